@@ -1,0 +1,175 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Text;
+using System.Xml.Serialization;
+
+namespace SYVOLIA.CmostPlus.Basics
+{
+    /// <summary>
+    /// Turns objects and arrays into text and back; each decompress call must be given the same
+    /// algorithm used to compress.
+    /// </summary>
+    public static class CompressUtilities
+    {
+        public static string CompressObject(object obj, CompressionAlgorithm algorithm)
+        {
+            // A null object gives an empty string, which DecompressObject turns back into null.
+            if (obj != null)
+            {
+                using (MemoryStream objectStream = new MemoryStream())
+                {
+                    XmlSerializer serializeTemplate = new XmlSerializer(obj.GetType());
+                    serializeTemplate.Serialize(objectStream, obj);
+                    // Rewinds the stream so the reader starts at the XML that was just written.
+                    objectStream.Position = 0;
+
+                    using (StreamReader reader = new StreamReader(objectStream, Encoding.UTF8))
+                    {
+                        var originalContent = reader.ReadToEnd();
+
+                        return CompressString(originalContent, algorithm);
+                    }
+                }
+            }
+
+            return string.Empty;
+        }
+
+        public static T DecompressObject<T>(string compressedString, CompressionAlgorithm algorithm) where T : class 
+        {
+            if (!string.IsNullOrEmpty(compressedString))
+            {
+                string originalString = DecompressString(compressedString, algorithm);
+
+                using (MemoryStream stream = new MemoryStream(Encoding.UTF8.GetBytes(originalString)))
+                {
+                    XmlSerializer deserialize = new XmlSerializer(typeof(T));
+
+                    stream.Position = 0;
+                    var deserializeObject = (T)deserialize.Deserialize(stream);
+                    return deserializeObject;
+                }
+            }
+
+            // Null or empty input gives null instead of throwing.
+            return default(T);
+        }
+
+        public static string CompressString(string text, CompressionAlgorithm algorithm)
+        {
+            // Null or empty text and the None algorithm both pass the text through unchanged.
+            if (string.IsNullOrEmpty(text) || algorithm == CompressionAlgorithm.None)
+            {
+                return text;
+            }
+
+            if (algorithm == CompressionAlgorithm.Deflate)
+            {
+                using (var outputStream = new MemoryStream())
+                {
+                    // The writer and deflate stream must be disposed before ToArray, or the
+                    // compressed data is incomplete.
+                    using (var compressionStream = new DeflateStream(outputStream, CompressionMode.Compress))
+                    using (var writer = new StreamWriter(compressionStream, Encoding.UTF8))
+                        writer.Write(text);
+
+                    // Line breaks are inserted into the Base64 output; FromBase64String skips that
+                    // whitespace when reading it back.
+                    return Convert.ToBase64String(outputStream.ToArray(), Base64FormattingOptions.InsertLineBreaks);
+                }
+            }
+            else
+            {
+                return text;
+            }
+        }
+
+        public static string DecompressString(string compressedText, CompressionAlgorithm algorithm)
+        {
+            if (string.IsNullOrEmpty(compressedText) || algorithm == CompressionAlgorithm.None)
+            {
+                return compressedText;
+            }
+
+            // Assumes Base64 input whenever the algorithm is not None; plain text fails here with
+            // a FormatException.
+            byte[] compressedBytes = Convert.FromBase64String(compressedText);
+
+            if (algorithm == CompressionAlgorithm.Deflate)
+            {
+                using (var outputStream = new MemoryStream(compressedBytes))
+                using (var compressionStream = new DeflateStream(outputStream, CompressionMode.Decompress))
+                using (var reader = new StreamReader(compressionStream, Encoding.UTF8))
+                    return reader.ReadToEnd();
+            }
+            else
+            {
+                return compressedText;
+            }
+        }
+
+        public static string WriteFloatArrayToBase64String(float[] fValues)
+        {
+            if (fValues != null && fValues.Length >= 1)
+            {
+                // Raw bytes of the array in machine byte order; three floats make 12 bytes, which
+                // is 16 Base64 characters.
+                var valuesGeo = new byte[fValues.Length * sizeof(float)];
+
+                Buffer.BlockCopy(fValues, 0, valuesGeo, 0, valuesGeo.Length);
+
+                return Convert.ToBase64String(valuesGeo);
+            }
+
+            // A null or empty array gives an empty string, and reading that back gives an empty
+            // array, not null.
+            return string.Empty;
+        }
+
+        public static string WriteDoubleArrayToBase64String(double[] dValues)
+        {
+            if (dValues != null && dValues.Length >= 1)
+            {
+                var valuesGeo = new byte[dValues.Length * sizeof(double)];
+                Buffer.BlockCopy(dValues, 0, valuesGeo, 0, valuesGeo.Length);
+                return Convert.ToBase64String(valuesGeo);
+            }
+
+            return string.Empty;
+        }
+
+        public static float[] ReadFloatArrayFromBase64String(string fValuesString)
+        {
+            if (!string.IsNullOrEmpty(fValuesString))
+            {
+                var valueByte = Convert.FromBase64String(fValuesString);
+
+                // Integer division drops any trailing bytes, yet BlockCopy still copies the full
+                // byte count.
+                var floatValue = new float[valueByte.Length / sizeof(float)];
+                Buffer.BlockCopy(valueByte, 0, floatValue, 0, valueByte.Length);
+
+                return floatValue;
+            }
+
+            return new float[0];
+        }
+
+        public static double[] ReadDoubleArrayFromBase64String(string dValuesString)
+        {
+            if (!string.IsNullOrEmpty(dValuesString))
+            {
+                var valueByte = Convert.FromBase64String(dValuesString);
+
+                var doubleValue = new double[valueByte.Length / sizeof(double)];
+                Buffer.BlockCopy(valueByte, 0, doubleValue, 0, valueByte.Length);
+
+                return doubleValue;
+            }
+
+            return new double[0];
+        }
+
+    }
+}

@@ -1,0 +1,107 @@
+using System.Globalization;
+using cmostx.connections.shared;
+
+namespace cmostx.connections.legacy;
+
+public static class LegacyHelper
+{
+    public static string GetSimulatorVersionFromExeFile(string exePath)
+    {
+        if (string.IsNullOrEmpty(exePath))
+        {
+            return string.Empty;
+        }
+
+        short major = 0;
+        short minor = 0;
+        string revision = string.Empty;
+        string extension = string.Empty;
+        var getVersionSuccessful = true;
+        SYVOLIAJobServiceHelper.GetProductName(exePath, string.Empty, ref major, ref minor, ref revision, ref extension,
+            ref getVersionSuccessful);
+        if (getVersionSuccessful)
+        {
+            // Major is padded to four digits and minor to two, so major 2023 and minor 1 give
+            // "2023.01".
+            var majorMinor = $"{major.ToString("D4", CultureInfo.InvariantCulture.NumberFormat)}.{minor.ToString("D2", CultureInfo.InvariantCulture.NumberFormat)}";
+            return string.IsNullOrEmpty(extension) ? majorMinor : majorMinor + extension;
+        }
+
+        // If the version lookup fails, the exe path itself is returned instead of a version.
+        return exePath;
+    }
+
+    /// <summary>
+    /// For simulator = mx and simulatorversion = "2023.1" --> return = "mx20231.exe"
+    /// </summary>
+    public static string GetSimulatorExeFileFromVersion(Simulator simulator, string simulatorVersion)
+    {
+        string versionString = simulator switch
+        {
+            Simulator.IMEX => "mx",
+            Simulator.GEM => "gm",
+            Simulator.STARS => "st",
+            _ => string.Empty
+        };
+        // Throws if simulatorVersion is null. An empty or blank version gives only the prefix,
+        // such as "mx.exe".
+        simulatorVersion = simulatorVersion.Trim();
+        if (string.IsNullOrEmpty(simulatorVersion))
+        {
+            return versionString + ".exe";
+        }
+
+        var withoutDot = simulatorVersion.Replace(".", string.Empty);
+        return versionString + withoutDot + ".exe";
+    }
+
+    /// <summary>
+    /// Lists distinct versions found under SYVOLIA_HOME, newest first. The list is empty if SYVOLIA_HOME is
+    /// unset or missing.
+    /// </summary>
+    public static List<string> GetSimulatorVersionsInLocalMachine(Simulator simulator)
+    {
+        var syvoliaHome = Environment.GetEnvironmentVariable("SYVOLIA_HOME");
+        var wildCard = simulator switch
+        {
+            Simulator.IMEX => "mx*.exe",
+            Simulator.GEM => "gm*.exe",
+            Simulator.STARS => "st*.exe",
+            _ => "mx*.exe"
+        };
+        var vers = new List<string>();
+        if (syvoliaHome != null && Directory.Exists(syvoliaHome))
+        {
+            foreach (var exePath in Directory.GetFiles(syvoliaHome, wildCard, SearchOption.AllDirectories))
+            {
+                // Drops the two-letter simulator prefix. "mx202310" becomes "202310", which then
+                // becomes "2023.10".
+                var versionMinusMagicNumber = Path.GetFileNameWithoutExtension(exePath).Substring(2);
+                var versionStandardFormat = versionMinusMagicNumber.Length == 6
+                    ? versionMinusMagicNumber.Insert(4, ".")
+                    : versionMinusMagicNumber;
+                if (!vers.Contains(versionStandardFormat))
+                {
+                    vers.Add(versionStandardFormat);
+                }
+            }
+        }
+
+        // The sort is ordinal on strings, so the descending order holds only while all names share
+        // the same format.
+        vers.Sort();
+        vers.Reverse();
+        return vers;
+    }
+
+    public static string GetLatestSimulatorVersionInLocalMachine(Simulator simulator)
+    {
+        var vers = GetSimulatorVersionsInLocalMachine(simulator);
+        if (vers.Count < 1)
+        {
+            return string.Empty;
+        }
+
+        return vers[0];
+    }
+}

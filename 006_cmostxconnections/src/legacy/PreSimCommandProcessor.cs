@@ -1,0 +1,275 @@
+namespace cmostx.connections.legacy
+{
+    using System.Collections.Generic;
+    using System.Diagnostics;
+    using System.IO;
+    using System.Text;
+    using System.Threading;
+
+    using cmostx.connections.shared;
+
+    using SYVOLIA.CmostPlus.Exceptions;
+
+    /// <summary>
+    /// Base for one pre-simulation step. The constructor already creates the temp folder and builds
+    /// the process arguments, so RuninTmpFolder must return a constant that does not depend on
+    /// subclass fields, because it is read before the subclass constructor runs.
+    /// </summary>
+    public abstract class PreSimCommandProcessor
+    {
+        protected readonly PreSimulationCommand myCommand;
+
+        protected readonly DerivedCaseInstructions myInstructions;
+
+        public static readonly string TempFolderNameForPreSimCommand = "PreSimTemp";
+
+        public abstract bool RuninTmpFolder
+        {
+            get;
+        }
+
+        public abstract void PrepareFiles();
+
+        public abstract void PostprocessFiles();
+
+        protected readonly string myDatFullPath = string.Empty;
+
+        protected readonly string myStudyFolder = string.Empty;
+
+        protected readonly string myProjectFolder = string.Empty;
+
+        protected readonly string myTempSilentFolder = string.Empty;
+
+        protected string myStartInfoFileName = string.Empty;
+
+        protected string myStartInfoArguments = string.Empty;
+
+        protected List<string> myFilesIntendToGenerate = new List<string>();
+
+        protected PreSimCommandProcessor(PreSimulationCommand command, DerivedCaseInstructions instructions,
+            string datFullPath)
+        {
+            this.myCommand = command;
+            this.myInstructions = instructions;
+            this.myDatFullPath = datFullPath;
+
+            // The study folder is the dataset's folder and the project folder is its parent.
+            // Relative script and project paths resolve against the project folder.
+            this.myStudyFolder = Path.GetDirectoryName(this.myDatFullPath);
+            this.myProjectFolder = Path.GetDirectoryName(this.myStudyFolder);
+
+            // Creating the folder wipes any stale "PreSimTemp" left by an earlier run in the same
+            // study folder.
+            this.myTempSilentFolder = this.createTempFolder();
+            this.myStartInfoFileName = this.myCommand.GetProcessStartInfoFileName(this.myProjectFolder);
+            // When the step runs in the temp folder, the argument points at a dataset copy with
+            // the same file name inside that folder.
+            if (this.RuninTmpFolder)
+            {
+                string tmpDatFullName = Path.Combine(this.myTempSilentFolder, Path.GetFileName(this.myDatFullPath));
+                this.myStartInfoArguments = this.myCommand.GetProcessStartInfoArguments(tmpDatFullName);
+            }
+            else
+            {
+                this.myStartInfoArguments = this.myCommand.GetProcessStartInfoArguments(this.myDatFullPath);
+            }
+        }
+            
+        public List<string> FilesIntendToGenerate
+        {
+            get
+            {
+                return this.myFilesIntendToGenerate;
+            }
+        }
+
+        public virtual bool RunEmbededMode()
+        {
+            Process process = new Process();
+            process.StartInfo.UseShellExecute = false;
+            process.StartInfo.CreateNoWindow = true;
+            process.StartInfo.FileName = this.myStartInfoFileName;
+            process.StartInfo.Arguments = this.myStartInfoArguments;
+            process.StartInfo.WorkingDirectory = this.RuninTmpFolder ? this.myTempSilentFolder : this.myStudyFolder;
+            if (process.Start())
+            {
+                // The timeout is in milliseconds, for example 30 minutes gives 1,800,000. A large
+                // MaxExecutionTimeMinutes overflows int. A false result means a timeout, and the
+                // process is not killed.
+                return process.WaitForExit(this.myCommand.MaxExecutionTimeMinutes * 1000 * 60);
+            }
+            else
+            {
+                throw new SYVOLIACmostEngineException("Run pre-simulation dataset processing command",
+                    "The process couldn't start", this.myStartInfoFileName + " " + this.myStartInfoArguments);
+            }
+        }
+
+        /// <summary>
+        /// Cleanup is best effort. Any failure while deleting the temp folder or the .tmp and .par
+        /// files is swallowed, so a locked file is left behind without an error.
+        /// </summary>
+        public virtual void Cleanup()
+        {
+            try
+            {
+                // delete temp folder
+                if (Directory.Exists(this.myTempSilentFolder))
+                {
+                    Directory.Delete(this.myTempSilentFolder, true);
+                }
+
+                // if generated by builder, delete "mydat.tmp" file
+                string tmpFile = Path.ChangeExtension(this.myDatFullPath, ".tmp");
+                if (File.Exists(tmpFile))
+                {
+                    File.Delete(tmpFile);
+                }
+
+                string parFile = Path.ChangeExtension(this.myDatFullPath, ".par");
+                if (File.Exists(parFile))
+                {
+                    File.Delete(parFile);
+                }
+            }
+            catch
+            {
+            }
+        }
+
+        /// <summary>
+        /// Polls up to 200 times, 6 seconds apart, which is about 20 minutes at most, until every
+        /// expected file exists. Relative entries resolve against the temp or study folder. It
+        /// returns silently on timeout or cancellation, so callers must check the files afterwards.
+        /// </summary>
+        public void WaitToWriteGeneratedFiles(CancellationToken cancellationToken)
+        {
+            bool found = true;
+            string generatedFileInTmpOrStudyFolder = string.Empty;
+            for (int i = 0; i < 200; i++)
+            {
+                found = true;
+                foreach (var generatedFile in this.myFilesIntendToGenerate)
+                {
+                    if (this.RuninTmpFolder)
+                    {
+                        generatedFileInTmpOrStudyFolder = Path.GetFullPath(generatedFile, this.myTempSilentFolder);
+                    }
+                    else
+                    {
+                        generatedFileInTmpOrStudyFolder = Path.GetFullPath(generatedFile, this.myStudyFolder);
+                    }
+
+                    if (!File.Exists(generatedFileInTmpOrStudyFolder))
+                    {
+                        found = false;
+                        break;
+                    }
+                }
+                
+                if(cancellationToken.IsCancellationRequested)
+                {
+	                return;
+                }
+
+                if (found)
+                {
+	                break;
+                }
+                else
+                {
+                    Thread.Sleep(6 * 1000);
+                    continue;
+                }
+            }
+        }
+
+        public void CheckFilesIntendToGenerate()
+        {
+            if (this.myFilesIntendToGenerate.Count > 0)
+            {
+                foreach (var generatedFile in this.myFilesIntendToGenerate)
+                {
+                    // Entries are checked as given with no folder resolution, so a relative entry
+                    // is tested against the process's current directory.
+                    if (!File.Exists(generatedFile))
+                    {
+	                    string err1 = "Run pre-simulation dataset processing command";
+	                    string description1 = "The command " + this.myCommand.Name +
+	                                           " didn't create the required file: " + generatedFile;
+	                    string detailsVerbositylevel501 = description1;
+	                    throw new SYVOLIACmostEngineException(err1, description1, detailsVerbositylevel501);
+                    }
+                }
+            }
+        }
+
+        public void CheckFinalDataset()
+        {
+            if (!File.Exists(this.myDatFullPath))
+            {
+	            string err2 = "Run pre-simulation dataset processing command";
+	            string description2 = "The command " + this.myCommand.Name +
+	                                   " didn't create the required dataset file: " + this.myDatFullPath;
+	            string detailsVerbositylevel502 = description2;
+	            throw new SYVOLIACmostEngineException(err2, description2, detailsVerbositylevel502);
+            }
+        }
+
+        /// <summary>
+        /// if the command needs it, writes a .par file with the parameter values next to the dataset,
+        /// and if the command needs it, copies the dataset to a .tmp file next to it
+        /// </summary>
+        public void prepareTmpParFilesForPreEXE()
+        {
+            if (this.myCommand.NeedParameterValuesFile)
+            {
+                string parFilePathFullName = Path.ChangeExtension(this.myDatFullPath, ".par");
+                string parFileContentStr = this.myInstructions.GetParValuesInMultiLineText();
+                File.WriteAllText(parFilePathFullName, parFileContentStr, Encoding.Default);
+            }
+
+            if (this.myCommand.NeedTmpDatasetFile)
+            {
+                string tmpPathFullName = Path.ChangeExtension(this.myDatFullPath, ".tmp");
+                File.Copy(this.myDatFullPath, tmpPathFullName, true);
+            }
+        }
+
+        /// <summary>
+        /// Tries the delete up to 7 times, 2 seconds apart, to ride out files that are briefly
+        /// locked. If every attempt fails, the existing folder is reused with its old contents.
+        /// </summary>
+        private string createTempFolder()
+        {
+            string folderFullName = Path.Combine(this.myStudyFolder, TempFolderNameForPreSimCommand);
+            int maxTryNumber = 7;
+            for (int i = 0; i < maxTryNumber; i++)
+            {
+                if (!Directory.Exists(folderFullName))
+                {
+	                break;
+                }
+
+                try
+                {
+	                Directory.Delete(folderFullName, true);
+                }
+                catch
+                {
+	                Thread.Sleep(2 * 1000);
+	                continue;
+                }
+
+                break;
+            }
+
+            if (!Directory.Exists(folderFullName))
+            {
+                Directory.CreateDirectory(folderFullName);
+            }
+
+            return folderFullName;
+        }
+    }
+}

@@ -1,0 +1,208 @@
+namespace cmostx.connections.legacy
+{
+    using System;
+    using System.Collections.Generic;
+    using System.IO;
+    using System.Text;
+
+    using cmostx.connections.shared;
+
+    using SYVOLIA.CmostPlus.Basics;
+    using SYVOLIA.CmostPlus.Exceptions;
+
+    /// <summary>
+    /// Runs the builder in the temp folder on a copy of the .tmp dataset. Include and binary paths
+    /// are rewritten to bare file names so they resolve inside the temp folder, and they are mapped
+    /// back when the output is copied to the study dataset.
+    /// </summary>
+    public class RunBuilderProcessor : PreSimCommandProcessor
+    {
+        private readonly string tmpFileNameOnly = string.Empty;
+
+        private readonly string tmpSourceFile = string.Empty;
+
+        private readonly string datDesinationFile = string.Empty;
+
+        private readonly string tmpDesinationFile = string.Empty;
+
+        private readonly Dictionary<string, string> dicDatFileBackReplacement;
+
+        private readonly Dictionary<string, string> dicIncludeFilesFullPathInTmpFolder;
+
+        public RunBuilderProcessor(PreSimulationCommand theCommand, DerivedCaseInstructions instructions,
+            string datFullPath)
+            : base(theCommand, instructions, datFullPath)
+        {
+            this.dicDatFileBackReplacement = new Dictionary<string, string>();
+            this.dicIncludeFilesFullPathInTmpFolder = new Dictionary<string, string>();
+            // The source is the .tmp copy next to the dataset, which prepareTmpParFilesForPreEXE
+            // must have written before PrepareFiles runs.
+            this.tmpSourceFile = Path.ChangeExtension(datFullPath, ".tmp");
+            this.tmpFileNameOnly = Path.GetFileName(this.tmpSourceFile);
+            this.tmpDesinationFile = Path.Combine(this.myTempSilentFolder, this.tmpFileNameOnly);
+            this.datDesinationFile = PathUtilities.ChangeFolder(datFullPath, this.myTempSilentFolder);
+            
+            this.myFilesIntendToGenerate.Clear();
+            this.myFilesIntendToGenerate.Add(this.datDesinationFile);
+        }
+
+        public override bool RuninTmpFolder
+        {
+            get
+            {
+                return true;
+            }
+        }
+
+        public override void PrepareFiles()
+        {
+            // Include and binary names are read from the .tmp copy, not the .dat file, because the
+            // builder works from that copy.
+            string[] lines = File.ReadAllLines(this.tmpSourceFile, Encoding.Default);
+            DatasetReader syvoliaDataRead = DatasetReader.CreateFromDatLines(this.tmpSourceFile, lines);
+
+            List<string> includeFileNames = syvoliaDataRead.GetIncludeFileNames();
+            List<string> binaryDataFileNames = syvoliaDataRead.GetBinaryDataFileNames();
+
+            var tmpFilesReplacement = new Dictionary<string, string>();
+            foreach (string filename in includeFileNames)
+            {
+                this.AddItemToDicForTmpForSilentBuilder(filename, tmpFilesReplacement);
+            }
+
+            foreach (string filename in binaryDataFileNames)
+            {
+                this.AddItemToDicForTmpForSilentBuilder(filename, tmpFilesReplacement);
+            }
+
+            // The reverse map restores the original paths in the builder output. Two different
+            // paths with the same file name would hit a duplicate key here.
+            foreach (string file in tmpFilesReplacement.Keys)
+            {
+                this.dicDatFileBackReplacement.Add(tmpFilesReplacement[file], file);
+            }
+
+            string[] tmpContent = StringUtilities.ReplaceStrings(lines, tmpFilesReplacement);
+
+            // write new tmp
+            File.WriteAllLines(this.tmpDesinationFile, tmpContent, Encoding.Default);
+
+            // then copy the includefile and binary file in study folder to the temporary folder
+            foreach (string filename in includeFileNames)
+            {
+                string fileFullPath = this.CopyIncludeBinaryFilesForSilentBuilder(filename, this.myTempSilentFolder);
+                // The .bak copy lets PostprocessFiles detect whether the builder changed the
+                // include file.
+                string fileBackup = fileFullPath + ".bak";
+                File.Copy(fileFullPath, fileBackup, true);
+                if (!this.dicIncludeFilesFullPathInTmpFolder.ContainsKey(fileFullPath))
+                {
+                    this.dicIncludeFilesFullPathInTmpFolder.Add(fileFullPath, fileBackup);
+                }
+            }
+
+            foreach (string filename in binaryDataFileNames)
+            {
+                string tmpFilePath = this.CopyIncludeBinaryFilesForSilentBuilder(filename, this.myTempSilentFolder);
+            }
+
+            // copy mseis file to temporary silent directory
+            try
+            {
+                // Copying mseis files is optional, and any failure is ignored.
+                foreach (string file in Directory.GetFiles(this.myStudyFolder, "*.cmgmseis", SearchOption.TopDirectoryOnly))
+                {
+                    string theMseisFileInTmpFolder = Path.Combine(this.myTempSilentFolder, Path.GetFileName(file));
+                    System.IO.File.Copy(file, theMseisFileInTmpFolder, true);
+                }
+            }
+            catch
+            {
+            }
+
+        }
+
+        public override void PostprocessFiles()
+        {
+            // This must run before the back-replacement, because it adds mappings from bare names
+            // to case-specific copies.
+            this.handleIncludeFilesThatMayBeModifiedByBuilder();
+
+            string[] tmpContent = StringUtilities.ReplaceStrings(
+                File.ReadAllLines(this.datDesinationFile, Encoding.Default), this.dicDatFileBackReplacement);
+
+            try
+            {
+                File.WriteAllLines(this.myDatFullPath, tmpContent, Encoding.Default);
+            }
+            catch (IOException e)
+            {
+	            string err3 = "Run pre-simulation dataset processing command";
+	            string description3 = "Failed to write: " + this.myDatFullPath +
+	                                   ", please make sure it is not used elsewhere";
+	            string detailsVerbositylevel503 = "Error in creating data set file for Run Builder Silently" +
+	                                               Environment.NewLine + e;
+	            throw new SYVOLIACmostEngineException(err3, description3, detailsVerbositylevel503);
+            }
+        }
+
+        /// <summary>
+        /// Only paths that contain a folder part are mapped. Bare names already resolve in the temp
+        /// folder. A path listed twice throws on Add.
+        /// </summary>
+        private void AddItemToDicForTmpForSilentBuilder(string thePath, Dictionary<string, string> dicTmpFilesReplacement)
+        {
+            string fileNameOnlyStr = Path.GetFileName(thePath);
+            if (fileNameOnlyStr != thePath)
+            {
+                dicTmpFilesReplacement.Add(thePath, fileNameOnlyStr);
+            }
+        }
+
+        private string CopyIncludeBinaryFilesForSilentBuilder(string thePath, string TempSilentFolder)
+        {
+            string srcFile = "";
+            string desFile = "";
+            string fileNameOnly = Path.GetFileName(thePath);
+
+            // An absolute path, a bare name and a relative path each resolve their source
+            // differently. All of them land flat in the temp folder under the bare file name.
+            if (Path.IsPathRooted(thePath))
+            {
+                srcFile = thePath;
+                desFile = Path.Combine(TempSilentFolder, fileNameOnly);
+            }
+            else if (fileNameOnly == thePath)
+            {
+                srcFile = Path.Combine(this.myStudyFolder, thePath);
+                desFile = Path.Combine(TempSilentFolder, thePath);
+            }
+            else
+            {
+                srcFile = Path.GetFullPath(thePath, this.myStudyFolder);
+                desFile = Path.Combine(TempSilentFolder, fileNameOnly);
+            }
+
+            IoUtilities.CopyFileInPreSim(srcFile, desFile, true);
+            return desFile;
+        }
+
+        private void handleIncludeFilesThatMayBeModifiedByBuilder()
+        {
+            // an include file changed by the executable is saved in the project folder under a case-specific name
+            foreach (var fileKV in this.dicIncludeFilesFullPathInTmpFolder)
+            {
+                if (!IoUtilities.CheckTwoTextFilesIdentical(fileKV.Key, fileKV.Value))
+                {
+                    string fileNameOnlyStr = Path.GetFileName(fileKV.Key);
+                    // For example, case "Case1" and "grid.inc" give "Case1_grid.inc" in the
+                    // project folder, and the dataset is pointed at that name.
+                    string path_tmpNameOnlyStr = this.myInstructions.DerivedCaseName + "_" + fileNameOnlyStr;
+                    string path_tmpFile = Path.Combine(this.myProjectFolder, path_tmpNameOnlyStr);
+                    File.Copy(fileKV.Key, path_tmpFile, true);
+                    this.dicDatFileBackReplacement[fileNameOnlyStr] = path_tmpNameOnlyStr;
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,535 @@
+namespace cmostx.connections.legacy
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Diagnostics;
+    using System.IO;
+    using System.Linq;
+    using System.Text;
+    using System.Text.RegularExpressions;
+    using System.Threading;
+
+    using cmostx.connections.shared;
+
+    using SYVOLIA.CmostPlus.Basics;
+    using SYVOLIA.CmostPlus.Exceptions;
+    using SYVOLIA.JobServiceHelper;
+
+    /// <summary>
+    /// Runs a GOCAD script in the temp folder after turning &lt;cmost&gt; tags into values. At most
+    /// one start is attempted at a time per process through GOCADInUse, and the number of running
+    /// gocad_run processes is capped.
+    /// </summary>
+    public class RunGocadProcessor : PreSimCommandProcessor
+    {
+        /// <summary>
+        /// 0 means free and 1 means a start is in progress. It is shared by all instances and reset
+        /// after the launched GOCAD process exits or fails to start.
+        /// </summary>
+        public static int GOCADInUse = 0;
+
+        private const int MaxGOCADLicenseNo = 100;
+
+        public RunGocadProcessor(PreSimulationCommand theCommand, DerivedCaseInstructions instructions,
+            string datFullPath)
+            : base(theCommand, instructions, datFullPath)
+        {
+            this.myFilesIntendToGenerate.Clear();
+        }
+
+        public override bool RuninTmpFolder
+        {
+            get
+            {
+                return true;
+            }
+        }
+
+        public override bool RunEmbededMode()
+        {
+            int maxTryTimeMS = this.myCommand.MaxExecutionTimeMinutes * 1000 * 60;
+
+            int waitedTimeMS = 0;
+            // The wait is counted in whole minutes, so the timeout is rounded to the next minute.
+            for (; waitedTimeMS < maxTryTimeMS; waitedTimeMS += 60000)
+            {
+                if (this.canRunGOCADNow())
+                {
+                    break;
+                }
+                else
+                {
+                    Thread.Sleep(60 * 1000); // wait when processing is still running
+                }
+            }
+
+            if (waitedTimeMS >= maxTryTimeMS)
+            {
+	            string err4 = "Run pre-simulation dataset processing command";
+	            string description4 =
+		            "GOCAD couldn't start. Did not get available GOCAD licence during the waiting time";
+	            string detailsVerbositylevel504 = this.myStartInfoFileName + " " + this.myStartInfoArguments;
+	            throw new SYVOLIACmostEngineException(err4, description4, detailsVerbositylevel504);
+            }
+                        
+            Process process = new Process();
+            process.StartInfo.UseShellExecute = false;
+            process.StartInfo.CreateNoWindow = true;
+            process.StartInfo.FileName = this.myStartInfoFileName;
+            process.StartInfo.Arguments = this.myStartInfoArguments;
+            process.StartInfo.WorkingDirectory = this.myTempSilentFolder;
+            if (process.Start())
+            {
+                // The launched executable is not the process waited on. The newest gocad_run
+                // started at or after it is treated as the real run, and if none appears, success
+                // is assumed.
+                Process mainProcess = getLatestGOCADRunProcess(process.StartTime);
+                if (mainProcess != null && !mainProcess.HasExited)
+                {
+                    bool y = mainProcess.WaitForExit(maxTryTimeMS);
+                    Interlocked.Exchange(ref GOCADInUse, 0);
+                    return y;
+                }
+                else
+                {
+                    Interlocked.Exchange(ref GOCADInUse, 0);
+                    return true;
+                }
+            }
+
+            Interlocked.Exchange(ref GOCADInUse, 0);
+	        throw new SYVOLIACmostEngineException("Run pre-simulation dataset processing command",
+		        "The process couldn't start", this.myStartInfoFileName + " " + this.myStartInfoArguments);
+        }
+
+        private bool canRunGOCADNow()
+        {
+	        // Atomically claims the slot. It is released again if the licence cap of 100 running
+	        // gocad_run processes is reached.
+	        if (Interlocked.Exchange(ref GOCADInUse, 1) != 0)
+	        {
+		        return false;
+	        }
+
+	        if (System.Diagnostics.Process.GetProcessesByName("gocad_run").Length >= MaxGOCADLicenseNo)
+	        {
+		        Interlocked.Exchange(ref GOCADInUse, 0);
+		        return false;
+	        }
+
+	        return true;
+        }
+
+        private static Process getLatestGOCADRunProcess(DateTime mainProcessStartTime)
+        {
+	        // Tries 120 times, but it sleeps only when no gocad_run process exists. While older
+	        // ones are running, the loop spins without delay.
+	        for (int i = 0; i < 120; i++)
+	        {
+		        Process[] gocadRunProcesses = System.Diagnostics.Process.GetProcessesByName("gocad_run");
+		        if (gocadRunProcesses.Length > 0)
+		        {
+			        int pidOfProcess = 0;
+			        int idOfLatestGOCADRunProcess = gocadRunProcesses[0].Id;
+
+			        DateTime startTimeOfLatestGOCADRunProcess = gocadRunProcesses[0].StartTime;
+			        foreach (Process process in gocadRunProcesses)
+			        {
+				        pidOfProcess = process.Id;
+				        // although the sequence of gocadRunProcesses is maybe irregular, use time to judge the latest
+				        if (process.StartTime > startTimeOfLatestGOCADRunProcess)
+				        {
+					        startTimeOfLatestGOCADRunProcess = process.StartTime;
+					        idOfLatestGOCADRunProcess = pidOfProcess;
+				        }
+			        }
+
+			        Process latestGOCADRunProcess = Process.GetProcessById(idOfLatestGOCADRunProcess);
+			        if (latestGOCADRunProcess.StartTime >= mainProcessStartTime)
+			        {
+				        return latestGOCADRunProcess;
+			        }
+		        }
+		        else
+		        {
+			        Thread.Sleep(1000);
+		        }
+	        }
+
+	        return null;
+        }
+
+        public override void PrepareFiles()
+        {
+            // The command must be a RunGocadSilently. Any other type gives a null reference here.
+            string projectFile = (this.myCommand as RunGocadSilently).GocadProjectFileRelativePath;
+            string masterScriptFile = (this.myCommand as RunGocadSilently).GocadMasterScriptFileRelativePath;
+            string masterXmlFile = (this.myCommand as RunGocadSilently).GocadMasterXmlFileRelativePath;
+            string switches = (this.myCommand as RunGocadSilently).ExecutableSwitches;
+            string abosPathOfProjectFile = Path.GetFullPath(projectFile, this.myProjectFolder);
+            if (!File.Exists(abosPathOfProjectFile))
+            {
+	            string err5 = "Run pre-simulation dataset processing command";
+	            string description5 = "GOCAD project file \"" + abosPathOfProjectFile + "\" can not be found";
+	            string dump5 = "Error in running GOCAD silently";
+	            throw new SYVOLIACmostEngineException(err5, description5, dump5);
+            }
+
+            string nameOnlyOfProjectFile = Path.GetFileName(abosPathOfProjectFile);
+            string absProjectFileInSilentFolder = Path.Combine(this.myTempSilentFolder, nameOnlyOfProjectFile);
+            IoUtilities.CopyFileInPreSim(abosPathOfProjectFile, absProjectFileInSilentFolder, true);
+
+            // Open original prj folder and copy settings files
+            string absPathOfPrjFolder_WithoutPrjSuffix = Path.GetFileNameWithoutExtension(abosPathOfProjectFile);
+            // The project's companion folder is expected next to it, for example "a.gp" with
+            // "a.prj".
+            string absPathOfProjectFolder = Path.GetDirectoryName(abosPathOfProjectFile) + "\\" +
+                                           absPathOfPrjFolder_WithoutPrjSuffix + ".prj";
+            string destinationProjectFolder =
+                Path.Combine(this.myTempSilentFolder, absPathOfPrjFolder_WithoutPrjSuffix + ".prj");
+
+            var dir = new DirectoryInfo(absPathOfProjectFolder);
+            var destinationDir = new DirectoryInfo(destinationProjectFolder);
+
+            IoUtilities.CopyFolderInPreSim(dir, destinationDir);
+
+            string abosPathOfScriptFile = Path.GetFullPath(masterScriptFile, this.myProjectFolder);
+            string nameOnlyOfMasterScriptFile = Path.GetFileName(abosPathOfScriptFile);
+            string absPathOfMasterScriptInSilentFolder = Path.Combine(this.myTempSilentFolder, nameOnlyOfMasterScriptFile);
+
+            IoUtilities.CopyFileInPreSim(abosPathOfScriptFile, absPathOfMasterScriptInSilentFolder, true);
+
+            bool ifMasterHasParameterTag = false;
+            if (DatasetReader.GetCmostParameters(abosPathOfScriptFile).Count > 0)
+            {
+                ifMasterHasParameterTag = true;
+            }
+
+            string absPathOfMasterScriptInStudyFolder = "";
+
+            // A tagged master script is written under the case name in the temp folder, and that
+            // file is the one scanned for outputs and run.
+            if (ifMasterHasParameterTag)
+            {
+                absPathOfMasterScriptInStudyFolder = this.GenerateJobNameTaggedFilefromUserMasterFile(absPathOfMasterScriptInSilentFolder);
+                this.myFilesIntendToGenerate = this.getJobNameTaggedIncFilesDefinedInGOCADScript(absPathOfMasterScriptInStudyFolder);
+            }
+            else
+            {
+                this.myFilesIntendToGenerate = this.getJobNameTaggedIncFilesDefinedInGOCADScript(absPathOfMasterScriptInSilentFolder);
+            }
+
+            if (!string.IsNullOrEmpty(masterXmlFile))
+            {
+                string abosPathOfMasterXmlFile = Path.GetFullPath(masterXmlFile, this.myProjectFolder);
+                string nameOnlyOfMasterXmlFile = Path.GetFileName(abosPathOfMasterXmlFile);
+                string absPathOfMasterXmlFileInSilentFolder = Path.Combine(this.myTempSilentFolder, nameOnlyOfMasterXmlFile);
+                bool ifMasterXmlHasParameterTag = false;
+                string nameOnlyOfMasterXmlFileWithoutExt = Path.GetFileNameWithoutExtension(abosPathOfMasterXmlFile);
+                IoUtilities.CopyFileInPreSim(
+                    abosPathOfMasterXmlFile, absPathOfMasterXmlFileInSilentFolder, true);
+                if (DatasetReader.GetCmostParameters(abosPathOfMasterXmlFile).Count > 0)
+                {
+                    ifMasterXmlHasParameterTag = true;
+                }
+
+                if (ifMasterXmlHasParameterTag)
+                {
+                    string absPathOfMasterXmlFileInStudyFolder =
+                        this.GenerateJobNameTaggedFilefromUserMasterFile(absPathOfMasterXmlFileInSilentFolder);
+                    string absPathMasterScriptFileToBeReplaced = string.Empty;
+                    if (ifMasterHasParameterTag)
+                    {
+                        absPathMasterScriptFileToBeReplaced = absPathOfMasterScriptInStudyFolder;
+                    }
+                    else
+                    {
+                        absPathMasterScriptFileToBeReplaced = absPathOfMasterScriptInSilentFolder;
+                    }
+
+                    string[] lines = null;
+
+                    lines = File.ReadAllLines(
+                        absPathMasterScriptFileToBeReplaced, Encoding.Default);
+                    var cpDictionary = new Dictionary<string, string>();
+                    // References to the xml base name inside the script are renamed to the
+                    // case-named xml file. This is a plain text replace, so other text containing
+                    // that name also changes.
+                    string nameOnlyOfMasterXmlFileInSilentFolder = Path.GetFileName(absPathOfMasterXmlFileInStudyFolder);
+                    string nameOnlyOfMasterXmlFileInSilentFolderNoExt = Path.GetFileNameWithoutExtension(absPathOfMasterXmlFileInStudyFolder);
+                    cpDictionary.Add(
+                        nameOnlyOfMasterXmlFileWithoutExt, nameOnlyOfMasterXmlFileInSilentFolderNoExt);
+                    lines = StringUtilities.ReplaceStrings(lines, cpDictionary);
+                    File.WriteAllLines(
+                        absPathMasterScriptFileToBeReplaced, lines, Encoding.Default);
+                }
+            }
+
+            string absPathOfProjectFileInSilentFolderInWindows = absProjectFileInSilentFolder;
+            string absPathOfMasterScriptFileInSilentFolderInWindows = string.Empty;
+
+            if (ifMasterHasParameterTag)
+            {
+                absPathOfMasterScriptFileInSilentFolderInWindows = absPathOfMasterScriptInStudyFolder;
+            }
+            else
+            {
+                absPathOfMasterScriptFileInSilentFolderInWindows = absPathOfMasterScriptInSilentFolder;
+            }
+
+            // A UNC path gets an extra leading backslash before it is passed to GOCAD.
+            if (absPathOfMasterScriptFileInSilentFolderInWindows.StartsWith(@"\\"))
+            {
+                absPathOfMasterScriptFileInSilentFolderInWindows = @"\" + absPathOfMasterScriptFileInSilentFolderInWindows;
+            }
+
+            string parametersToPassIntoGocad = switches +
+                                                   "  \"" + absPathOfProjectFileInSilentFolderInWindows +
+                                                   "\" -run-script \"" +
+                                                   absPathOfMasterScriptFileInSilentFolderInWindows +
+                                                   "\" -working-directory \"" + this.myTempSilentFolder + "\"";
+
+            this.myStartInfoArguments = parametersToPassIntoGocad;
+        }
+
+
+        /// <summary>
+        /// Replaces each &lt;cmost&gt;formula&lt;/cmost&gt; with its evaluated value and writes the
+        /// result as the case name plus the original extension in the same folder. A formula that
+        /// fails to evaluate throws and names the line.
+        /// </summary>
+        private string GenerateJobNameTaggedFilefromUserMasterFile(string masterFile)
+        {
+            // where the source script file and target file are.
+            string filename = Path.GetFileName(masterFile);
+            string dir = Path.GetDirectoryName(masterFile);
+
+            var lines = File.ReadAllLines(masterFile, Encoding.Default);
+            var cpDictionary = new Dictionary<string, string>();
+            var cmostPatten = new Regex(@"<cmost>(.*?)</cmost>",
+                                        RegexOptions.Compiled | RegexOptions.IgnoreCase);
+            for (int i = 0; i < lines.Length; i++)
+            {
+                for (Match cmostMatch = cmostPatten.Match(lines[i]); cmostMatch.Success; cmostMatch = cmostMatch.NextMatch())
+                {
+                    string value = cmostMatch.Groups[1].Value;
+                    string valueStr = string.Empty;
+                    string error = string.Empty;
+
+                    // Repeated formulas reuse their first value, so identical tags always get
+                    // identical text.
+                    if (cpDictionary.ContainsKey(value))
+                    {
+                        valueStr = cpDictionary[value];
+                    }
+                    else if (new CmostFormula(value, this.myInstructions.ParNameParValueDictionary,
+                        this.myInstructions.ParFormulaLanguage).EvaluateToString(out valueStr, out error))
+                    {
+                        double valueDBL;
+                        int valueINT;
+                        // Non-integer numbers are reformatted through CmostToG8. Integer text is
+                        // kept as evaluated.
+                        if (double.TryParse(valueStr, out valueDBL) && int.TryParse(valueStr, out valueINT) == false)
+                        {
+                            valueStr = valueDBL.CmostToG8();
+                        }
+
+                        cpDictionary.Add(value, valueStr);
+                    }
+                    else
+                    {
+	                    throw new SYVOLIAFileFormatException(masterFile, lines[i], error);
+                    }
+
+                    lines[i] = lines[i].Replace(cmostMatch.Groups[0].Value, valueStr);
+                }
+            }
+
+            string newMasterFilePath = Path.GetFullPath(Path.GetFileName(this.myInstructions.DerivedCaseName) + Path.GetExtension(filename), dir);
+
+            File.WriteAllLines(newMasterFilePath, lines, Encoding.Default);
+            return newMasterFilePath;
+        }
+
+        public override void PostprocessFiles()
+        {
+            foreach (var relativeFile in this.myFilesIntendToGenerate)
+            {
+                // Each output is patched in the temp folder, then copied flat into the study
+                // folder. A missing output makes GOCADBugFix skip it, and the copy then decides
+                // what happens.
+                string absFile = Path.GetFullPath(relativeFile, this.myTempSilentFolder);
+                string desFile = PathUtilities.ChangeFolder(absFile, this.myStudyFolder);
+                this.GOCADBugFix(absFile);
+                IoUtilities.CopyFileInPreSim(absFile, desFile, true);
+            }
+        }
+
+        /// <summary>
+        /// Keeps the leading "**" comment block, cuts the file at the first TRANSF line found after
+        /// that block, and appends " ALL" to the first line after the block if it starts with P and
+        /// does not already end in "all".
+        /// </summary>
+        private void GOCADBugFix(string absPathOfPreSimuGenIncFileInTemp)
+        {
+            if (File.Exists(absPathOfPreSimuGenIncFileInTemp))
+            {
+                string[] lines = File.ReadAllLines(
+                    absPathOfPreSimuGenIncFileInTemp, Encoding.Default);
+                string[] linesNoComment = new string[(int)lines.Length];
+                int indexLatest = (int)lines.Length - 1;
+                // After the loop this is the index of the last leading comment line, or -1 when
+                // there are no comment lines, so skippedFirstLines + 1 is the first content line.
+                int skippedFirstLines = -1;
+                string[] lineReturn;
+                for (int i = 0; i < (int)lines.Length; i++)
+                {
+                    if (!lines[i].StartsWith("**"))
+                    {
+                        break;
+                    }
+
+                    skippedFirstLines++;
+                }
+
+                for (int i = 0; i < (int)lines.Length; i++)
+                {
+                    if (lines[i].Contains("TRANSF") && i > skippedFirstLines + 1)
+                    {
+                        indexLatest = i;
+                        break;
+                    }
+
+                    linesNoComment[i] = lines[i];
+                }
+
+                // With no TRANSF line, indexLatest stays at the last line and the whole file is
+                // kept.
+                lineReturn = new string[indexLatest + 1];
+                for (int j = 0; j < indexLatest + 1; j++)
+                {
+                    var CRegex = new System.Text.RegularExpressions.Regex(@"^P", RegexOptions.IgnoreCase);
+                    if (j == skippedFirstLines + 1)
+                    {
+                        if (CRegex.Match(linesNoComment[j]).Success)
+                        {
+                            if (!linesNoComment[j].TrimEnd().EndsWith("All", true, null))
+                            {
+                                linesNoComment[j] = linesNoComment[j] + " ALL";
+                            }
+                        }
+                    }
+
+                    lineReturn[j] = linesNoComment[j];
+                }
+
+                File.WriteAllLines(absPathOfPreSimuGenIncFileInTemp, lineReturn, Encoding.Default);
+            }
+        }
+
+        private List<string> getJobNameTaggedIncFilesDefinedInGOCADScript(string jobNameTagScriptAbsFilePath)
+        {
+            List<string> result = new List<string>();
+
+            if (File.Exists(jobNameTagScriptAbsFilePath))
+            {
+                string[] Lines = File.ReadAllLines(
+                    jobNameTagScriptAbsFilePath, Encoding.Default);
+                // Matches the quoted file name after write_sgrid_as_SYVOLIA_ascii_file, only when
+                // it contains the case name.
+                var patternRegex = new Regex(
+                    "(?<=write_sgrid_as_SYVOLIA_ascii_file File_name \\\")" + ".*" +
+                                             Path.GetFileName(this.myInstructions.DerivedCaseName) + ".*?(?=\\\")",
+                    RegexOptions.IgnoreCase);
+                foreach (string aline in Lines)
+                {
+                    string matchStr = patternRegex.Match(aline).Value;
+                    if (!string.IsNullOrEmpty(matchStr))
+                    {
+                        string fileStr = Path.GetFullPath(matchStr, this.myTempSilentFolder);
+                        result.Add(fileStr);
+                    }
+
+                    // Each line that holds "macro::" adds the whole macro file list again, so
+                    // duplicates are possible.
+                    if (aline.Contains("macro" + "::"))
+                    {
+                        List<string> macroList = this.GetMacroParaNameList(Lines);
+                        foreach (string macroPara in macroList)
+                        {
+                            string fileStr = Path.GetFullPath(Path.GetFileName(this.myInstructions.DerivedCaseName) + macroPara, this.myTempSilentFolder);
+                            result.Add(fileStr);
+                        }
+                    }
+                }
+
+                return result;
+            }
+            else
+            {
+	            string err6 = "Run pre-simulation dataset processing command";
+	            string description6 = "GOCAD Script file " + jobNameTagScriptAbsFilePath + " is not found.";
+	            string detailsVerbositylevel506 = "Error in running GOCAD silently";
+	            throw new SYVOLIACmostEngineException(err6, description6, detailsVerbositylevel506);
+            }
+        }
+
+        /// <summary>
+        /// Maps WriteSGridAsSYVOLIASeveralAsciiFiles lines to output suffixes. save_geometry
+        /// "true" adds grid, connection and TRANSF files, and property names in a properties line
+        /// add their own files.
+        /// </summary>
+        public List<string> GetMacroParaNameList(string[] linesInMasterFile)
+        {
+            List<string> macroParaNameList = new List<string>();
+            var sgridBoolPattern = new Regex(@"(?<=WriteSGridAsSYVOLIASeveralAsciiFiles.+ save_geometry "").+(?=suffix)",
+                RegexOptions.None);
+            var sgridPropPattern = new Regex(@"(?<=WriteSGridAsSYVOLIASeveralAsciiFiles.+ properties "").",
+                RegexOptions.None);
+            foreach (string line in linesInMasterFile)
+            {
+                string matchStr = sgridBoolPattern.Match(line).Value;
+                // The lookahead stops just before "suffix", so the captured value includes the
+                // closing quote and a space.
+                if (matchStr == "true\" ")
+                {
+                    macroParaNameList.AddRange(new List<string>() { "_GRID.inc", "_SCONNECT.inc", "_TRANSF.inc" });
+                }
+
+                if (sgridPropPattern.Match(line).Success)
+                {
+	                if (line.Contains("POR"))
+	                {
+		                macroParaNameList.Add("_POR.inc");
+	                }
+                }
+
+                if (sgridPropPattern.Match(line).Success)
+                {
+	                if (line.Contains("PERMI"))
+	                {
+		                macroParaNameList.Add("_PERMI.inc");
+	                }
+                }
+
+                if (sgridPropPattern.Match(line).Success)
+                {
+	                if (line.Contains("PERMJ"))
+	                {
+		                macroParaNameList.Add("_PERMJ.inc");
+	                }
+                }
+
+                if (sgridPropPattern.Match(line).Success)
+                {
+	                if (line.Contains("PERMK"))
+	                {
+		                macroParaNameList.Add("_PERMK.inc");
+	                }
+                }
+            }
+
+            return macroParaNameList;
+        }
+    }
+}

@@ -1,0 +1,432 @@
+namespace cmostx.connections.shared
+{
+	using System.Collections.Generic;
+	using System.ComponentModel;
+
+	#region CalculationFrequencies
+	/// <summary>
+	/// Members use implicit values starting at 0, so reordering or inserting members changes the
+	/// numbers behind any stored values.
+	/// </summary>
+	[TypeConverter(typeof(CalculationFrequenciesConverter))]
+	public enum CalculationFrequencies
+	{
+		EveryCommonDataPoint,
+		EveryMinute,
+		EveryHour,
+		EveryDay,
+		EveryMonth,
+		EveryQuarter,
+		EveryYear
+	}
+	#endregion
+
+	#region CmostEventLevel
+	public enum CmostEventLevel
+	{
+		Error,
+		Warning,
+		Information
+	}
+	#endregion
+
+	#region CmostJobPriority
+	public enum CmostJobPriority
+	{
+		Low,
+		Normal,
+		High
+	}
+	#endregion
+
+	#region CmostJobStatus
+	public enum CmostJobStatus
+	{
+		Pending,		
+		Finished
+	}
+	#endregion
+
+	#region CmostSolutionCategory
+	public enum CmostSolutionCategory
+	{
+		General,
+		BaseCase,
+		Optimal,
+		UserRating,
+		Field,
+		Undefined,
+		Rating1,
+		Rating2,
+		Rating3,
+		Rating4,
+		Rating5
+	}
+	#endregion
+
+	#region ContinuousParSampling
+	[TypeConverter(typeof(ContinuousParSamplingConverter))]
+	public enum ContinuousParSampling
+	{
+		PredefinedLevels,
+		ContinuousUniform,
+		ContinuousPriorDistribution
+	}
+	#endregion
+
+	#region CurveSmoothingMethod
+	[TypeConverter(typeof(CurveSmoothingMethodConverter))]
+	public enum CurveSmoothingMethod
+	{
+		/// <summary>
+		/// These Description texts only take effect if CurveSmoothingMethodConverter reads them.
+		/// The enum itself does not use them.
+		/// </summary>
+		[Description("None")]
+		None,
+		[Description("Weighted Moving Average")]
+		WeightedMovingAverage,
+		[Description("Aitken Interpolation")]
+		AitkenInterpolation,
+		[Description("Akima Interpolation")]
+		AkimaInterpolation,
+		[Description("Cubic Spline")]
+		CubicSpline
+	}
+	#endregion
+
+	#region DataCreator
+	public enum DataCreator
+	{
+		Field,
+		Proxy,
+		Simulator
+	}
+	#endregion
+
+	#region DataSource
+	public enum DataSource
+	{
+		Reservoir,
+		Geomechanics
+	}
+	#endregion
+
+	#region DerivedCaseResultStatus
+	public enum DerivedCaseResultStatus
+	{
+		Unknown,
+		Killed,
+		Failed,
+		NormalTermination,
+		AbnormalTermination
+	}
+	#endregion
+
+	#region DiscreteParSampling
+	[TypeConverter(typeof(DiscreteParSamplingConverter))]
+	public enum DiscreteParSampling
+	{
+		EqualProbable,
+		HonorPriorDistribution
+	}
+	#endregion
+
+	#region DistancePath
+	[TypeConverter(typeof(DistancePathConverter))]
+	public enum DistancePath
+	{
+		[Description("MD")]
+		Md,
+		[Description("TVD")]
+		Tvd
+	}
+	#endregion
+
+	#region FieldDataTypes
+	public enum FieldDataTypes
+	{
+		Fhf,
+		WellLog,
+		Unknown
+	}
+	#endregion
+
+	#region FiniteDifferenceOptions
+	/// <summary>
+	/// The declaration order here differs from the converter's map order. Only the underlying
+	/// numbers, 0 to 2, depend on this order.
+	/// </summary>
+	[TypeConverter(typeof(FiniteDifferenceOptionsConverter))]
+	public enum FiniteDifferenceOptions
+	{
+		BackwardDifference,
+		ForwardDifference,
+		CentralDifference
+	}
+	#endregion
+
+	#region GetParDataTransferVarsAllDelegate
+	public delegate Dictionary<string, string> GetParDataTransferVarsAllDelegate();
+	#endregion
+
+	#region GetParDataTransferVarsPartialDelegate
+	public delegate Dictionary<string, string> GetParDataTransferVarsPartialDelegate(Parameter parInEdit);
+	#endregion
+
+	#region IDiscreteCandidate
+	public interface IDiscreteCandidate
+	{
+		double PriorProbability
+		{
+			get;
+		}
+		string TextValue
+		{
+			get;
+		}
+	}
+	#endregion
+
+	#region IRepeatableBaseData
+	public interface IRepeatableBaseData
+	{
+		bool CanRepeat();
+		IRepeatableBaseData RepeatForAnotherOriginName(string anotherOriginName);
+	}
+	#endregion
+
+	#region ISrTimeSeries
+	public interface ISrTimeSeries
+	{
+		DataSource Source { get; }
+		OriginTypes OriginType { get; }
+		string OriginName { get; set; }
+		string PropertyName { get; set; }
+	}
+	#endregion
+
+	#region JobStatusBrief
+	public enum JobStatusBrief
+	{
+		Unknown,
+		Waiting,
+		Running,
+		Failed,
+		Killed,
+		Complete
+	}
+	#endregion
+
+	#region NpvDefinitionPropertyFilter
+	[TypeConverter(typeof(PropertyFilterConverter))]
+	public enum NpvDefinitionPropertyFilter
+	{
+		DailyRate,
+		MonthlyRate,
+		QuarterlyRate,
+		YearlyRate,
+		InstantaneousRate,
+		AllProperties
+	}
+	#endregion
+
+	#region NumericalIntegrationOptions
+	/// <summary>
+	/// Implicit values run from 0 for BackwardRectangle to 2 for TrapezoidalRule. The converter map
+	/// must cover all three.
+	/// </summary>
+	[TypeConverter(typeof(NumericalIntegrationOptionsConverter))]
+	public enum NumericalIntegrationOptions
+	{
+		BackwardRectangle,
+		ForwardRectangle,
+		TrapezoidalRule
+	}
+	#endregion
+
+	#region OriginTypes
+	public enum OriginTypes
+	{
+		WELLS,
+		GROUPS,
+		SPECIALS,
+		SECTORS,
+		LAYERS,
+		LEASES,
+		FLEXWELL,
+		ISEGWELL,
+		MULTITYPE,
+		BLOCK,
+		NETWORKS
+	}
+	#endregion
+
+	#region OutputFrequencies
+	/// <summary>
+	/// Shares CalculationFrequenciesConverter with CalculationFrequencies. The members line up
+	/// one-to-one by position, except that the first is named differently.
+	/// </summary>
+	[TypeConverter(typeof(CalculationFrequenciesConverter))]
+	public enum OutputFrequencies
+	{
+		ALLDataPoints,
+		EveryMinute,
+		EveryHour,
+		EveryDay,
+		EveryMonth,
+		EveryQuarter,
+		EveryYear
+	}
+	#endregion
+
+	#region ParNature
+	[TypeConverter(typeof(ParNatureConverter))]
+	public enum ParNature
+	{
+		BrownUncertain,
+		GreenUncertain,
+		Control
+	}
+	#endregion
+
+	#region ParSource
+	[TypeConverter(typeof(ParSourceConverter))]
+	public enum ParSource
+	{
+		ContinuousDouble,
+		DiscreteDouble,
+		DiscreteInteger,
+		DiscreteText,
+		Formula
+	}
+	#endregion
+
+	#region PorosityType
+	public enum PorosityType
+	{
+		[Description("Undefined")]
+		Undefined,
+		[Description("Matrix")]
+		Matrix,
+		[Description("Fracture")]
+		Fracture,
+		[Description("All")]
+		All
+	}
+	#endregion
+
+	#region PreSimFileTypes
+	[TypeConverter(typeof(PreSimFileTypesConverter))]
+	public enum PreSimFileTypes
+	{
+		ParameterFile,
+		TemporaryDatasetFile,
+		SyvoliaDatFile,
+		GocadScriptFile,
+		UserFile,
+		Undefined
+	}
+	#endregion
+
+	#region PropVsDistType
+	[TypeConverter(typeof(PropVsDistTypeConverter))]
+	public enum PropVsDistType
+	{
+		[Description("Along linear path")]
+		AlongLinearPath = 1,
+		[Description("Along well path")]
+		AlongWellPath = 2,
+		[Description("Along trajectory")]
+		AlongWellTrajectory = 3
+	}
+	#endregion
+
+	#region ShowEventOptions
+	public enum ShowEventOptions
+	{
+		ShowError,
+		ShowWarning,
+		ShowInformation,
+		ShowAll
+	}
+	#endregion
+
+	#region Simulator
+	public enum Simulator
+	{
+		IMEX,
+		GEM,
+		STARS,
+		CoFlow,
+		Unknown
+	}
+	#endregion
+
+	#region TimeUnits
+	public enum TimeUnits
+	{
+		Second,
+		Minute,
+		Hour,
+		Day,
+		Month,
+		Quarter,
+		Year
+	}
+	#endregion
+
+	#region TransformationOptions
+	[TypeConverter(typeof(TransformationOptionsConverter))]
+	public enum TransformationOptions
+	{
+		None,
+		NumericalIntegration,
+		NumericalDifferentiation,
+		MovingAverage
+	}
+	#endregion
+
+	#region WellTrajFileType
+	[TypeConverter(typeof(WellTrajFileTypeConverter))]
+	public enum WellTrajFileType
+	{
+		/// <summary>
+		/// Explicit numbers with a gap between 8 and 12. Keep existing values unchanged when adding
+		/// members, and note that 0 is not a defined value.
+		/// </summary>
+		ProductionAnalyst = 1,
+		Table = 2,
+		Zmap = 3,
+		Gocad = 4,
+		Rms = 5,
+		EarthVision = 6,
+		Las = 7,
+		EclWellConnection = 8,
+		OilFieldManager = 12
+	}
+	#endregion
+
+	#region WorkPlans
+	[TypeConverter(typeof(WorkPlansConverter))]
+	public enum WorkPlans
+	{
+		[Description("All Time")]
+		AllTime,
+		[Description("Evenings and Weekends")]
+		EveningsWeekends,
+		[Description("Weekends")]
+		Weekends
+	}
+	#endregion
+
+	#region WorkingUnits
+	public enum WorkingUnits
+	{
+		SI,
+		Field,
+		Lab
+	}
+	#endregion
+
+}
