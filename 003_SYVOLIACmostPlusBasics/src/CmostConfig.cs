@@ -20,6 +20,7 @@ namespace SYVOLIA.CmostPlus.Basics
         /// settings.
         /// </summary>
         CmostExpression = 1,//do not change the order of the values, the order is determined by the content of config.xml (so we hide it from UI)
+        SyvoliaBuilder = 2,
     }
 
     /// <summary>
@@ -40,6 +41,11 @@ namespace SYVOLIA.CmostPlus.Basics
         PropertyName = 7,
         WellNameForPropertyVsDistance = 8,
         PropertyNameForPropertyVsDistance = 9,
+        OriginNameWithoutBlock = 10,
+        PropertyOrStaticProperty = 11,
+        CmostPetrelParameterList = 12,
+        PvdOriginName = 13,
+        PvdProperty = 14,
     }
 
     /// <summary>
@@ -50,12 +56,16 @@ namespace SYVOLIA.CmostPlus.Basics
         CmostInputObject = 0,
         GetParVarsAllDelegate = 1,
         GetParVarsPartialDelegate = 2,
+        NewObjectStructure = 3,
+        SummaryStatistics = 4,
+        UserDefinedTimeSeries = 5,
     }
 
     public enum CompressionAlgorithm
     {
-        NoCompression,
+        None,
         Deflate,
+        Gzip,
     }
 
     public enum CmostMessageTypes

@@ -56,7 +56,7 @@ namespace SYVOLIA.CmostPlus.Basics
             return default(T);
         }
 
-        public static string CompressString(string text, CompressionAlgorithm algorithm)
+        public static string CompressString(this string text, CompressionAlgorithm algorithm)
         {
             // Null or empty text and the None algorithm both pass the text through unchanged.
             if (string.IsNullOrEmpty(text) || algorithm == CompressionAlgorithm.None)
@@ -64,13 +64,13 @@ namespace SYVOLIA.CmostPlus.Basics
                 return text;
             }
 
-            if (algorithm == CompressionAlgorithm.Deflate)
+            if (algorithm == CompressionAlgorithm.Deflate || algorithm == CompressionAlgorithm.Gzip)
             {
                 using (var outputStream = new MemoryStream())
                 {
                     // The writer and deflate stream must be disposed before ToArray, or the
                     // compressed data is incomplete.
-                    using (var compressionStream = new DeflateStream(outputStream, CompressionMode.Compress))
+                    using (Stream compressionStream = algorithm == CompressionAlgorithm.Gzip ? new GZipStream(outputStream, CompressionMode.Compress) : new DeflateStream(outputStream, CompressionMode.Compress))
                     using (var writer = new StreamWriter(compressionStream, Encoding.UTF8))
                         writer.Write(text);
 
@@ -85,7 +85,7 @@ namespace SYVOLIA.CmostPlus.Basics
             }
         }
 
-        public static string DecompressString(string compressedText, CompressionAlgorithm algorithm)
+        public static string DecompressString(this string compressedText, CompressionAlgorithm algorithm)
         {
             if (string.IsNullOrEmpty(compressedText) || algorithm == CompressionAlgorithm.None)
             {
@@ -96,10 +96,10 @@ namespace SYVOLIA.CmostPlus.Basics
             // a FormatException.
             byte[] compressedBytes = Convert.FromBase64String(compressedText);
 
-            if (algorithm == CompressionAlgorithm.Deflate)
+            if (algorithm == CompressionAlgorithm.Deflate || algorithm == CompressionAlgorithm.Gzip)
             {
                 using (var outputStream = new MemoryStream(compressedBytes))
-                using (var compressionStream = new DeflateStream(outputStream, CompressionMode.Decompress))
+                using (Stream compressionStream = algorithm == CompressionAlgorithm.Gzip ? new GZipStream(outputStream, CompressionMode.Decompress) : new DeflateStream(outputStream, CompressionMode.Decompress))
                 using (var reader = new StreamReader(compressionStream, Encoding.UTF8))
                     return reader.ReadToEnd();
             }
@@ -109,7 +109,7 @@ namespace SYVOLIA.CmostPlus.Basics
             }
         }
 
-        public static string WriteFloatArrayToBase64String(float[] fValues)
+        public static string WriteFloatArrayToBase64String(this float[] fValues)
         {
             if (fValues != null && fValues.Length >= 1)
             {
@@ -127,7 +127,7 @@ namespace SYVOLIA.CmostPlus.Basics
             return string.Empty;
         }
 
-        public static string WriteDoubleArrayToBase64String(double[] dValues)
+        public static string WriteDoubleArrayToBase64String(this double[] dValues)
         {
             if (dValues != null && dValues.Length >= 1)
             {
@@ -139,7 +139,7 @@ namespace SYVOLIA.CmostPlus.Basics
             return string.Empty;
         }
 
-        public static float[] ReadFloatArrayFromBase64String(string fValuesString)
+        public static float[] ReadFloatArrayFromBase64String(this string fValuesString)
         {
             if (!string.IsNullOrEmpty(fValuesString))
             {
@@ -156,7 +156,7 @@ namespace SYVOLIA.CmostPlus.Basics
             return new float[0];
         }
 
-        public static double[] ReadDoubleArrayFromBase64String(string dValuesString)
+        public static double[] ReadDoubleArrayFromBase64String(this string dValuesString)
         {
             if (!string.IsNullOrEmpty(dValuesString))
             {

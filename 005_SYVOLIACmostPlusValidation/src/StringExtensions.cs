@@ -42,7 +42,7 @@ namespace SYVOLIA.CmostPlus.Validation
                             pathString = pathString.Trim();
                         }
 
-                        var indexOf = pathString.IndexOf(BackSlash, System.StringComparison.Ordinal);
+                        var indexOf = pathString.IndexOfAny(new[] { BackSlash[0], Path.DirectorySeparatorChar });
                         // A backslash is removed only when it is the first character left.
                         fileName = indexOf != 0 ? pathString : pathString.Remove(indexOf, 1);
                     }
@@ -156,8 +156,7 @@ namespace SYVOLIA.CmostPlus.Validation
 
         private static bool CmostIsValidFileNameAndPathForExtraCharacters(this string testString)
         {
-            // '/' is rejected too, so forward-slash separators are never accepted.
-            var invalid = new[] { '/', '*', '?', '<', '>', '\"', '|' };
+            var invalid = new[] { '/', '*', '?', '<', '>', '\"', '|' }.Where(c => c != Path.DirectorySeparatorChar).ToArray();
             return testString.IndexOfAny(invalid) < 0;
         }
     }
