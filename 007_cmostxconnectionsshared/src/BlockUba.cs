@@ -99,14 +99,6 @@ namespace cmostx.connections.shared
     }
   }
 
-  public interface ISrTimeSeries
-  {
-    DataSource Source { get; }
-    OriginTypes OriginType { get; }
-    string OriginName { get; }
-    string PropertyName { get; }
-  }
-
   /// <summary>
   /// Description of ISrTimeSeriesExtensions.
   /// </summary>

@@ -8,7 +8,6 @@ using cmostx.connections.shared;
 using System.Reflection;
 using SYVOLIA.CmostPlus.Basics;
 using System.ComponentModel;
-using SYVOLIA.CmostPlus.Validation.DataAnnotations;
 using SYVOLIA.CmostPlus.Exceptions;
 using System.Threading.Tasks;
 

@@ -100,7 +100,8 @@ namespace cmostx.connections.shared
 	{
 		Field,
 		Proxy,
-		Simulator
+		Simulator,
+		WinsmorPV
 	}
 	#endregion
 
@@ -108,7 +109,8 @@ namespace cmostx.connections.shared
 	public enum DataSource
 	{
 		Reservoir,
-		Geomechanics
+		Geomechanics,
+		SR3
 	}
 	#endregion
 
@@ -119,7 +121,8 @@ namespace cmostx.connections.shared
 		Killed,
 		Failed,
 		NormalTermination,
-		AbnormalTermination
+		AbnormalTermination,
+		Warnings
 	}
 	#endregion
 
@@ -258,7 +261,19 @@ namespace cmostx.connections.shared
 		ISEGWELL,
 		MULTITYPE,
 		BLOCK,
-		NETWORKS
+		NETWORKS,
+		WELL,
+		FIELD,
+		FoundationProperty,
+		WellCompletionProperty,
+		WellOperationProperty,
+		GridTimeProperty,
+		PerforationProperty,
+		RegionProperty,
+		SparseGridTimeProperty,
+		SurfaceNetworkProperty,
+		WellIactiveAndControls,
+		WellBoreProperties
 	}
 	#endregion
 
@@ -298,7 +313,9 @@ namespace cmostx.connections.shared
 		DiscreteDouble,
 		DiscreteInteger,
 		DiscreteText,
-		Formula
+		Formula,
+		Textbox,
+		DesignTable
 	}
 	#endregion
 
@@ -359,7 +376,8 @@ namespace cmostx.connections.shared
 		GEM,
 		STARS,
 		CoFlow,
-		Unknown
+		Unknown,
+		Excel
 	}
 	#endregion
 
@@ -425,7 +443,8 @@ namespace cmostx.connections.shared
 	{
 		SI,
 		Field,
-		Lab
+		Lab,
+		Melange
 	}
 	#endregion
 

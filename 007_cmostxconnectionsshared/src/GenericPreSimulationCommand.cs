@@ -1,4 +1,3 @@
-using SYVOLIA.CmostPlus.AbstractExtraction.DataSource;
 using SYVOLIA.CmostPlus.Basics;
 using SYVOLIA.CmostPlus.Exceptions;
 using System;
@@ -7,12 +6,8 @@ using System.ComponentModel;
 using System.Reflection;
 using System.Xml.Serialization;
 using System.Linq;
-using SYVOLIA.CmostPlus.AbstractExtraction.Data.ExtractedData;
-using SYVOLIA.CmostPlus.XPrn.Controls.PreExtraction;
 using SYVOLIA.CmostPlus.DataStructures;
-using CmostDataStructures;
 using cmostx.connections;
-using cmostx.connections.interactive.datacollection;
 
 namespace cmostx.connections.shared
 {

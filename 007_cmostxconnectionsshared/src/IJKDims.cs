@@ -1,13 +1,5 @@
 namespace cmostx.connections.shared
 {
-  /// <summary>
-  /// Which simulation grid a value belongs to.
-  /// </summary>
-  public enum DataSource
-  {
-    Reservoir,
-    Geomechanics,
-  }
   public class IJKDims
   {
     public DataSource Source { get; set; } 

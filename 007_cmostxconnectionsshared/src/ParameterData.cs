@@ -1,10 +1,7 @@
-using SYVOLIA.CmostPlus.AbstractExtraction.Data.ExtractedData;
-using cmostx.connections.interactive.datacollection;
 using SYVOLIA.CmostPlus.Basics;
 using SYVOLIA.CmostPlus.DataStructures;
 using SYVOLIA.CmostPlus.Exceptions;
 using SYVOLIA.CmostPlus.MathPlus;
-using SYVOLIA.CmostPlus.XPrn.Controls.PreExtraction;
 using System;
 using System.Reflection;
 using System.ComponentModel;
@@ -166,7 +163,7 @@ namespace cmostx.connections.shared
 				return null;
 			}
 
-			if (option == DiscreteParSampling.CmostSampleUniformly)
+			if (option == DiscreteParSampling.EqualProbable)
 			{
 				return candidates.CmostGenerateSampleUniform(random);
 			}

@@ -1,5 +1,3 @@
-using SYVOLIA.CmostPlus.AbstractExtraction.Data.ExtractedData;
-using SYVOLIA.CmostPlus.AbstractExtraction.DataSource;
 using SYVOLIA.CmostPlus.Basics;
 using SYVOLIA.CmostPlus.Exceptions;
 using System;

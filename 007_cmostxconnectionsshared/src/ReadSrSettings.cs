@@ -17,10 +17,23 @@ namespace cmostx.connections.shared
         /// </summary>
         public bool UseZValueForFirstMD { get; private set; }
 
+        /// <summary>
+        /// Whether connection results are converted to the preferred form. Set by the engine; the
+        /// readers do not consult it.
+        /// </summary>
+        public bool ConvertConnectionToPreferred { get; set; }
+
         public List<string> WellTrajFullPaths { get; } = new();
 
         public List<LinearPathInfo> LinearPathInfos { get; } = new();
         public List<string> BlockUbaStrings { get; } = new();
+
+        /// <summary>
+        /// Z is not used as the first measured depth.
+        /// </summary>
+        public ReadSrSettings(DataSource source, WorkingUnits units) : this(source, units, false)
+        {
+        }
 
         /// <summary>
         /// Create a new ReadSrSetttings object

@@ -791,7 +791,7 @@ namespace cmostx.connections.shared
         /// When no row matches the dimension and unit, the result silently falls back to gain 1 and
         /// offset 0, so a misspelled unit converts as an identity rather than throwing.
         /// </summary>
-        private static void GetConversionFactor(sbyte dim, string unitString, out double gain, out double offset)
+        public static void GetConversionFactor(sbyte dim, string unitString, out double gain, out double offset)
         {
             gain = 1.0;
             offset = 0.0;

@@ -85,8 +85,8 @@ namespace ResultsApiCS
 
     public class DataFile
     {
-        public enum PathType { WellPath, Trajectory, Linear };
-        public enum DistanceType { Measured, TrueVertical };
+        public enum PathType { Well, Trajectory, Linear };
+        public enum DistanceType { MeasuredDepth, TrueVerticalDepth };
 
         public DataFile()
         {
@@ -279,7 +279,7 @@ namespace ResultsApiCS
                 case DataFile.PathType.Linear:
                     results_path_type = ResultsApiCS.path_type.PT_LINEAR;
                     break;
-                case DataFile.PathType.WellPath:
+                case DataFile.PathType.Well:
                     results_path_type = ResultsApiCS.path_type.PT_WELL;
                     break;
                 case DataFile.PathType.Trajectory:
@@ -295,10 +295,10 @@ namespace ResultsApiCS
             distance_type results_distance_type;
             switch (dist_type)
             {
-                case DataFile.DistanceType.Measured:
+                case DataFile.DistanceType.MeasuredDepth:
                     results_distance_type = distance_type.DT_MEASURED;
                     break;
-                case DataFile.DistanceType.TrueVertical:
+                case DataFile.DistanceType.TrueVerticalDepth:
                     results_distance_type = distance_type.DT_TRUE_VERTICAL;
                     break;
                 default:
@@ -505,7 +505,7 @@ namespace ResultsApiCS
             }
         }
 
-        public enum UnitSystem { SI, Field, Lab, MODSI };
+        public enum UnitSystem { Si, Field, Lab, Oilfield };
 
         Error _error = new Error();
 
@@ -610,7 +610,7 @@ namespace ResultsApiCS
             results_unit_system unit_system = results_unit_system.US_SI;
             switch (system)
             {
-                case Project.UnitSystem.SI:
+                case Project.UnitSystem.Si:
                     unit_system = results_unit_system.US_SI;
                     break;
                 case Project.UnitSystem.Field:
@@ -619,7 +619,7 @@ namespace ResultsApiCS
                 case Project.UnitSystem.Lab:
                     unit_system = results_unit_system.US_LAB;
                     break;
-                case Project.UnitSystem.MODSI:
+                case Project.UnitSystem.Oilfield:
                     unit_system = results_unit_system.US_MODSI;
                     break;
                 default:

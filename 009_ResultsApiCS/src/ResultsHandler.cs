@@ -13,16 +13,16 @@ namespace ResultsApiCS
         /// numbering exactly; do not reorder or renumber.
         /// </summary>
         OT_UNKNOWN = 0,
-        OT_WELLS = 1,
-        OT_LAYERS = 2,
-        OT_GROUPS = 3,
-        OT_SECTORS = 4,
-        OT_LEASES = 5,
-        OT_ISEGWELL = 6,
-        OT_SPECHIST = 7,
-        OT_FLEXWELL = 8,
-        OT_MULTITYPE = 9,
-        OT_BLOCKPROP = 10
+        Foundation_Property = 1,
+        Well_Completion_Property = 2,
+        Well_Operation_Property = 3,
+        Grid_Time_Property = 4,
+        Perforation_Property = 5,
+        Region_Property = 6,
+        GridMap_Time_Property = 7,
+        Surface_Network_Property = 8,
+        Well_Iactive_And_Controls = 9,
+        Wellbore_Properties = 10
     } 
 
     /// <summary>Representation of the different numbering systems used to measure depth in a well</summary>
@@ -51,10 +51,11 @@ namespace ResultsApiCS
         /// <summary>
         /// Numbering must match the native library; renumbering would misidentify the simulator.
         /// </summary>
-        ST_UNKNOWN = 0, 
-        ST_IMEX = 1, 
-        ST_GEM = 2, 
-        ST_STARS = 3
+        UNKNOWN = 0, 
+        IMEX = 1, 
+        GEM = 2, 
+        STARS = 3,
+        EXCEL = 4
     }
 
     /// <summary>The current unit setting to use when converting an individual unit (e.g. temperature in Celsius to Kelvin)</summary> 

@@ -61,7 +61,7 @@ namespace cmostx.connections.legacy
 			{
 				WorkingUnits.Melange => Project.UnitSystem.Oilfield,
 				WorkingUnits.SI => Project.UnitSystem.Si,
-				WorkingUnits.FieldUnits => Project.UnitSystem.Field,
+				WorkingUnits.Field => Project.UnitSystem.Field,
 				_ => Project.UnitSystem.Field,
 			};
 			resultsProject.SetUnitSystem(unitSystem);
@@ -71,7 +71,7 @@ namespace cmostx.connections.legacy
 		{
 			// Only the Gmch source reads a sibling file. For example, "run.sr3" becomes
 			// "run.gmch.sr3". Every other source uses the path unchanged.
-			return source != DataSource.Gmch ? sr3Path : Path.ChangeExtension(sr3Path, ".gmch.sr3");
+			return source != DataSource.Geomechanics ? sr3Path : Path.ChangeExtension(sr3Path, ".gmch.sr3");
 		}
 
 		public static List<string> RegisterBlockUbasForValidation(string sr3FullPath, List<string> ubas)
@@ -145,20 +145,20 @@ namespace cmostx.connections.legacy
 						StopDateTime = hostSr3DataFile.SimulationEndTime.CmostParseDoubleDate(),
 						WellLiquidVolumeOutUnitSpecifiedBySimulator = getWellLiquidVolumeUnitString(hostSr3DataFile),
 					};
-					simulationMetadata.GridDimensions.Add(new IJKDims(DataSource.Sr3, (int)dims[0], (int)dims[1], (int)dims[2]));
-					simulationMetadata.Origins2018.AddRange(getAllOrigins(hostSr3DataFile, DataSource.Sr3));
+					simulationMetadata.GridDimensions.Add(new IJKDims(DataSource.SR3, (int)dims[0], (int)dims[1], (int)dims[2]));
+					simulationMetadata.Origins2018.AddRange(getAllOrigins(hostSr3DataFile, DataSource.SR3));
 					simulationMetadata.ComponentNames.AddRange(getComponentNames(hostSr3DataFile));
 
 					// The Gmch companion is optional. When it exists, it adds a second grid
-					// dimension entry and a second set of origins tagged DataSource.Gmch, but no
+					// dimension entry and a second set of origins tagged DataSource.Geomechanics, but no
 					// component names.
 					string gmchSr3Path = Path.ChangeExtension(sr3Path, ".gmch.sr3");
 					if (File.Exists(gmchSr3Path))
 					{
 						gmchSr3DataFile = openFile(gmchSr3Path);
 						dims = gmchSr3DataFile.Grids[0].Dimensions;
-						simulationMetadata.GridDimensions.Add(new IJKDims(DataSource.Gmch, (int)dims[0], (int)dims[1], (int)dims[2]));
-						simulationMetadata.Origins2018.AddRange(getAllOrigins(gmchSr3DataFile, DataSource.Gmch));
+						simulationMetadata.GridDimensions.Add(new IJKDims(DataSource.Geomechanics, (int)dims[0], (int)dims[1], (int)dims[2]));
+						simulationMetadata.Origins2018.AddRange(getAllOrigins(gmchSr3DataFile, DataSource.Geomechanics));
 					}
 					return simulationMetadata;
 				}
@@ -282,8 +282,8 @@ namespace cmostx.connections.legacy
 		{
 			return dataFile.SimulatorType switch
 			{
-				results_simulatortype.STARS => Simulator.Stars,
-				results_simulatortype.GEM => Simulator.Gem,
+				results_simulatortype.STARS => Simulator.STARS,
+				results_simulatortype.GEM => Simulator.GEM,
 				results_simulatortype.EXCEL => Simulator.Excel,
 				_ => Simulator.Unknown,
 			};
@@ -376,7 +376,7 @@ namespace cmostx.connections.legacy
 					fhfDataFile = openFile(fhfPath);
 					foreach (var othr in originTypes)
 					{
-						var otRecords = readTsRecordsForOriginType(fhfName, fhfDataFile, DataSource.Sr3, othr);
+						var otRecords = readTsRecordsForOriginType(fhfName, fhfDataFile, DataSource.SR3, othr);
 						tsRecords.AddRange(otRecords);
 					}
 					return tsRecords;
@@ -462,11 +462,11 @@ namespace cmostx.connections.legacy
 		{
 			switch (pvd.AlongPath)
 			{
-				case PropVsDistType.WellTrajectory:
+				case PropVsDistType.AlongWellTrajectory:
 					return readPvd_WellTrajectory(sr3Path, settings, pvd);
-				case PropVsDistType.WellPath:
+				case PropVsDistType.AlongWellPath:
 					return readPvd_WellPath(sr3Path, settings, pvd);
-				case PropVsDistType.LinearPath:
+				case PropVsDistType.AlongLinearPath:
 					return readPvd_LinearPath(sr3Path, settings, pvd);
 				default:
 					throw new NotImplementedException();
@@ -499,11 +499,11 @@ namespace cmostx.connections.legacy
 					{
 						switch (pvd.AlongPath)
 						{
-							case PropVsDistType.WellTrajectory:
-							case PropVsDistType.WellPath:
+							case PropVsDistType.AlongWellTrajectory:
+							case PropVsDistType.AlongWellPath:
 								pvdRecords.Add(getPvdRecord(sr3Name, mainDataFile, settings, pvd));
 								break;
-							case PropVsDistType.LinearPath:
+							case PropVsDistType.AlongLinearPath:
 								var pathInfo = findLinearPath(settings, pvd);
 								pvdRecords.Add(getPvdRecord(sr3Name, mainDataFile, settings, pvd, pathInfo));
 								break;
@@ -546,11 +546,11 @@ namespace cmostx.connections.legacy
 							{
 								// Every record from a well log is read as a well path in MD with
 								// block centres, using the file's own unit system.
-								ReadSrSettings settings = new ReadSrSettings(DataSource.Sr3, unitSystem, false);
-								SrPropertyVsDistance pvd = new SrPropertyVsDistance(DataSource.Sr3, twh.Text, sp.Name, recDate)
+								ReadSrSettings settings = new ReadSrSettings(DataSource.SR3, unitSystem, false);
+								SrPropertyVsDistance pvd = new SrPropertyVsDistance(DataSource.SR3, twh.Text, sp.Name, recDate)
 								{
-									AlongPath = PropVsDistType.WellPath,
-									TVDorMD = DistancePath.MD,
+									AlongPath = PropVsDistType.AlongWellPath,
+									TVDorMD = DistancePath.Md,
 									UseBlockCenter = true,
 									UseAccumulationFlow = false,
 									UseNormalizedFlow = false,
@@ -748,7 +748,9 @@ namespace cmostx.connections.legacy
 				OriginTypes.SparseGridTimeProperty => results_origin_type.GridMap_Time_Property,
 				OriginTypes.SurfaceNetworkProperty => results_origin_type.Surface_Network_Property,
 				OriginTypes.WellIactiveAndControls => results_origin_type.Well_Iactive_And_Controls,
-				OriginTypes.WellBorePropertie => results_origin_type.Wellbore_Properties,
+				OriginTypes.WellBoreProperties => results_origin_type.Wellbore_Properties,
+				// Well and field series (FIELD is an origin name) are foundation properties.
+				OriginTypes.WELL or OriginTypes.FIELD => results_origin_type.Foundation_Property,
 				_ => throw new NotImplementedException()
 			};
 		}
@@ -767,9 +769,9 @@ namespace cmostx.connections.legacy
 		{
 			return pvdType switch
 			{
-				PropVsDistType.LinearPath => DataFile.PathType.Linear,
-				PropVsDistType.WellPath => DataFile.PathType.Well,
-				PropVsDistType.WellTrajectory => DataFile.PathType.Trajectory,
+				PropVsDistType.AlongLinearPath => DataFile.PathType.Linear,
+				PropVsDistType.AlongWellPath => DataFile.PathType.Well,
+				PropVsDistType.AlongWellTrajectory => DataFile.PathType.Trajectory,
 				_ => throw new NotImplementedException()
 			};
 		}
@@ -778,8 +780,8 @@ namespace cmostx.connections.legacy
 		{
 			return distPath switch
 			{
-				DistancePath.MD => DataFile.DistanceType.MeasuredDepth,
-				DistancePath.TVD => DataFile.DistanceType.TrueVerticalDepth,
+				DistancePath.Md => DataFile.DistanceType.MeasuredDepth,
+				DistancePath.Tvd => DataFile.DistanceType.TrueVerticalDepth,
 				_ => throw new NotImplementedException()
 			};
 		}

@@ -13,9 +13,9 @@ public static class DeleteFileInstruction
         return status switch
         {
             DerivedCaseResultStatus.Failed => true,
-            DerivedCaseResultStatus.SevereErrors => false,
+            DerivedCaseResultStatus.AbnormalTermination => false,
             DerivedCaseResultStatus.Warnings => false,
-            DerivedCaseResultStatus.Success => true,
+            DerivedCaseResultStatus.NormalTermination => true,
             _ => false
         };
     }
@@ -25,9 +25,9 @@ public static class DeleteFileInstruction
         return status switch
         {
             DerivedCaseResultStatus.Failed => true,
-            DerivedCaseResultStatus.SevereErrors => false,
+            DerivedCaseResultStatus.AbnormalTermination => false,
             DerivedCaseResultStatus.Warnings => false,
-            DerivedCaseResultStatus.Success => false,
+            DerivedCaseResultStatus.NormalTermination => false,
             _ => false
         };
     }
@@ -41,9 +41,9 @@ public static class DeleteFileInstruction
         return status switch
         {
             DerivedCaseResultStatus.Failed => true,
-            DerivedCaseResultStatus.SevereErrors => true,
+            DerivedCaseResultStatus.AbnormalTermination => true,
             DerivedCaseResultStatus.Warnings => true,
-            DerivedCaseResultStatus.Success => true,
+            DerivedCaseResultStatus.NormalTermination => true,
             _ => false
         };
     }

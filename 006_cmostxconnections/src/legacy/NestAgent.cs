@@ -107,7 +107,7 @@ public sealed class NestAgent
         var status = nestClient.GetJobStatus(jobIdentifier);
         // A killed job is reported as Error, and a Nest Error is reported as
         // LauncherDatabaseError. An unknown proto status throws.
-        var jobStatus = status.Status switch
+        var jobStatus = (JobStatusProto)status.Status switch
         {
             JobStatusProto.Queued => JobStatus.Queued,
             JobStatusProto.Started => JobStatus.Running,

@@ -225,7 +225,7 @@ namespace cmostx.connections.legacy
             if (this.myCommand.NeedParameterValuesFile)
             {
                 string parFilePathFullName = Path.ChangeExtension(this.myDatFullPath, ".par");
-                string parFileContentStr = this.myInstructions.GetParValuesInMultiLineText();
+                string parFileContentStr = this.myInstructions.GetParValuesInMultiLineText(null);
                 File.WriteAllText(parFilePathFullName, parFileContentStr, Encoding.Default);
             }
 

@@ -13,7 +13,6 @@ namespace cmostx.connections.legacy
 
     using SYVOLIA.CmostPlus.Basics;
     using SYVOLIA.CmostPlus.Exceptions;
-    using SYVOLIA.JobServiceHelper;
 
     /// <summary>
     /// Runs a GOCAD script in the temp folder after turning &lt;cmost&gt; tags into values. At most
@@ -183,8 +182,8 @@ namespace cmostx.connections.legacy
             string absPathOfPrjFolder_WithoutPrjSuffix = Path.GetFileNameWithoutExtension(abosPathOfProjectFile);
             // The project's companion folder is expected next to it, for example "a.gp" with
             // "a.prj".
-            string absPathOfProjectFolder = Path.GetDirectoryName(abosPathOfProjectFile) + "\\" +
-                                           absPathOfPrjFolder_WithoutPrjSuffix + ".prj";
+            string absPathOfProjectFolder = Path.Combine(Path.GetDirectoryName(abosPathOfProjectFile),
+                                           absPathOfPrjFolder_WithoutPrjSuffix + ".prj");
             string destinationProjectFolder =
                 Path.Combine(this.myTempSilentFolder, absPathOfPrjFolder_WithoutPrjSuffix + ".prj");
 
@@ -338,7 +337,7 @@ namespace cmostx.connections.legacy
                     }
                     else
                     {
-	                    throw new SYVOLIAFileFormatException(masterFile, lines[i], error);
+	                    throw new SYVOLIAFileFormatException(masterFile, lines[i], error, null);
                     }
 
                     lines[i] = lines[i].Replace(cmostMatch.Groups[0].Value, valueStr);

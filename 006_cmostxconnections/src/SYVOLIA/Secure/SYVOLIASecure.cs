@@ -226,6 +226,20 @@ namespace SYVOLIA.Secure
             return MyLastReturnCode;
         }
 
+        /// <summary>
+        /// Releases the licences held and frees the message buffer the library writes into.
+        /// </summary>
+        public void Dispose()
+        {
+            if (MyErrorStringBuffer == IntPtr.Zero) { return; }
+            try { ReleaseLicenses(); }
+            finally
+            {
+                Marshal.FreeHGlobal(MyErrorStringBuffer);
+                MyErrorStringBuffer = IntPtr.Zero;
+            }
+        }
+
 
         /// <summary>
         /// The one local, unused, is passed by reference for seven slots, so the library sees a

@@ -1,0 +1,8 @@
+namespace SYVOLIA.JobService.Interfaces;
+
+public enum JobPriority
+{
+    Low,
+    Normal,
+    High
+}

@@ -1,0 +1,11 @@
+namespace SYVOLIA.JobService.Interfaces;
+
+public enum JobStatus
+{
+    Queued,
+    Running,
+    Error,
+    Finished,
+    FinishedWithError,
+    LauncherDatabaseError
+}

@@ -1,0 +1,22 @@
+namespace ResultsApiCS {
+
+using System;
+using System.Runtime.InteropServices;
+
+public class SWIGTYPE_p_timeseries {
+  private HandleRef swigCPtr;
+
+  internal SWIGTYPE_p_timeseries(IntPtr cPtr, bool futureUse) {
+    swigCPtr = new HandleRef(this, cPtr);
+  }
+
+  protected SWIGTYPE_p_timeseries() {
+    swigCPtr = new HandleRef(null, IntPtr.Zero);
+  }
+
+  internal static HandleRef getCPtr(SWIGTYPE_p_timeseries obj) {
+    return (obj == null) ? new HandleRef(null, IntPtr.Zero) : obj.swigCPtr;
+  }
+}
+
+}
