@@ -77,6 +77,16 @@ namespace CForce2.Engine
         }
 
         /// <summary>
+        /// Raises both change counters, so every view re-reads the messages and the run summaries.
+        /// </summary>
+        public void RaiseChangeCounters()
+        {
+            lock (myLock)
+                MessageChangeCount++;
+            ModelChangeCount++;
+        }
+
+        /// <summary>
         /// Only requests a stop; the loop checks the flag between steps, so the current step (a
         /// wellbore advance plus a reservoir march) still finishes.
         /// </summary>
@@ -419,7 +429,7 @@ namespace CForce2.Engine
             dblGemIO = 0; dblLFGrpcIO = 0; // two extra-profile
             bool vtNew = false;
             double slotTime = 0;
-            for (intStep = 1; intStep <= minPINum; intStep++)
+            for (intStep = 1; intStep <= minPINum && !StopFlag.StopFlag; intStep++)
             {
                 vtNew = vts[intStep - 1];
                 int maxWaitTime = intMaxWaitTime;
@@ -553,7 +563,7 @@ namespace CForce2.Engine
             if (_cfc.SyvoliaAdapter.ExePathName == "")
             {
                 string[] cs = SyvoliaAdapter.getInstalledGEMs();
-                if (cs.Length != 0)
+                if (cs?.Length > 0)
                     _cfc.SyvoliaAdapter.ExePathName = cs[cs.Length - 1];
             }
             if (_cfc.SyvoliaAdapter.ExePathName == "")
@@ -620,8 +630,8 @@ namespace CForce2.Engine
             return true;
         }
         /// <summary>
-        /// A version without gRPC support only logs an error; isGRPCEnabled then stays false and
-        /// the later steps use the non-gRPC branches.
+        /// A version without gRPC support logs an error and raises the stop flag: the loop reads
+        /// every result through the gRPC client, so the run ends before its first step.
         /// </summary>
         private void startLedaFlowgRPC()
         {
@@ -629,6 +639,7 @@ namespace CForce2.Engine
             {
                 publishMessage(_cfc.LedaFlowAdapter.LedaFlowSSHVersion + " does not support gRPC.",
                                     ControllerMessageTypes.Error, ControllerMessageOwner.LedaFlow);
+                StopFlag.StopFlag = true;
                 return;
             }
             _cfc.LedaFlowAdapter.isGRPCEnabled = true;

@@ -55,7 +55,7 @@ namespace CForce2.Engine
         }
 
         /// <summary>
-        /// Takes the file name after the last backslash and, if it matches letters followed by six
+        /// Takes the file name of the path and, if it matches letters followed by six
         /// digits and ".exe", returns characters 2-5 as the major and 6-7 as the minor version.
         /// Example: "gm202210.exe" gives "2022" and "10". Both outputs are empty when false is
         /// returned.
@@ -65,9 +65,7 @@ namespace CForce2.Engine
             sMajor = sMinor = "";
             if (fullPath == null) return false;
 
-            int nLastSlash = fullPath.LastIndexOf('\\');
-            // With no backslash, LastIndexOf gives -1, so the whole path is used as the name.
-            string strName = fullPath[(nLastSlash + 1)..];
+            string strName = Path.GetFileName(fullPath);
             const string strRegularExp = @"^[\w]+\d{6}\.exe";
             if (Regex.IsMatch(strName, strRegularExp))
             {
@@ -130,7 +128,7 @@ namespace CForce2.Engine
         public TsRecordEntity ReadTsRecord(string sr3FullPath, string wellName, string propertyName)
         {
             var record = new SrTimeSeries(DataSource.SR3,
-                                          OriginTypes.WELL,
+                                          OriginTypes.FoundationProperty,
                                           wellName,
                                           propertyName);
 
@@ -162,7 +160,7 @@ namespace CForce2.Engine
         public double GetAverageTemperature(string sr3FullPath)
         {
             var record = new SrTimeSeries(DataSource.SR3,
-                                          OriginTypes.FIELD,
+                                          OriginTypes.FoundationProperty,
                                           "FIELD",
                                           "Average Temperature SCTR");
 

@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Globalization;
+using System.Xml.Serialization;
 using CForce2.Engine;
 
 namespace CForce2.Engine
@@ -46,12 +47,14 @@ namespace CForce2.Engine
 				OnPropertyChanged("FastForward");
 			} 
 		}
+		[XmlIgnore]
 		public int Total {
 			get => total;
 			private set { 
 				total = value;
 			} 
 		}
+		[XmlIgnore]
 		public string StrSize {
 			get {
 				// Splits sizes, in seconds, into days, hours, minutes and seconds, leaving out

@@ -27,7 +27,7 @@ namespace CForce2.Engine
         [Description("Apply GEM perf-Layer IPR table to the corresponding LedaFlow well-zone")]
         [Reactive] public bool PerLayerZone { get; set; }
 
-        [UnitString("mm")]
+        [UnitString("m")]
         [DisplayName("Zone/Perf-Layer center-matching tolerence")]
         [Description("The tolerence in meter for matching the LedaFlow zone (toe-upward) and GEM perf-layer (surface-downward) by their center")]
         [Reactive] public double CenterTolerence { get; set; }

@@ -151,6 +151,7 @@ public class VmMain : ReactiveObject
         string selectedFile = await action;
         if (!string.IsNullOrEmpty(selectedFile))
         {
+            CfCase?.ReleaseFileLock();
             // The lock file sits beside the case file with an .lck extension, e.g. a.cfc pairs
             // with a.lck.
             string lockFilePath = System.IO.Path.ChangeExtension(selectedFile, ".lck");
@@ -226,7 +227,7 @@ public class VmMain : ReactiveObject
 
         // Only a case that already has a path is saved on exit; an unsaved new case is dropped
         // without a prompt.
-        if (CfCase?.CfcPath is string fpath && ! string.IsNullOrEmpty(fpath))
+        if (CfCase?.CfcPath is string fpath && ! string.IsNullOrEmpty(fpath) && CfCase.OwnsLock)
         {
                 CfCase?.Save(fpath);
         }
@@ -239,7 +240,26 @@ public class VmMain : ReactiveObject
     public ReactiveCommand<Unit, Unit> ValidateCommand { get; private set; }
     void validate()
     {
-
+        // The checks that would stop a run or refuse a dataset, reported together.
+        var problems = new List<string>();
+        foreach (var m in CfCase.SyvoliaModels)
+        {
+            if (!m.isValid())
+                problems.Add("Selected dataset \"" + m.SyvoliaDatPath + "\" doesn't contain *OUTBOARD setting with LedaFlow.");
+            else if (!m.obWellIPR())
+                problems.Add("Selected dataset \"" + m.SyvoliaDatPath + "\" doesn't output well IPR tables in OUTBOARD data.");
+        }
+        if (CfCase.WellCouplings.Count == 0)
+            problems.Add("No well is coupled.");
+        foreach (var wc in CfCase.WellCouplings)
+        {
+            if (!CfCase.SyvoliaModels.Any(m => m.WellNames.Contains(wc.SyvoliaWellName)) ||
+                !CfCase.LedaFlowModels.Any(m => m.WellNames.Contains(wc.LedaFlowWellName)))
+                problems.Add("Invalid well-pair: " + wc.SyvoliaWellName + "/" + wc.LedaFlowWellName);
+        }
+        if (CfCase.Controller.Settings.VariableTimeStepping && CfCase.Controller.Settings.lstTSEntry.Count == 0)
+            problems.Add("The variable time-step table is empty.");
+        Interactions.ShowMessage.Handle(problems.Count == 0 ? "The case is valid." : string.Join("\n", problems)).Subscribe();
     }
     
 
@@ -261,6 +281,7 @@ public class VmMain : ReactiveObject
     }
     public void RefreshController()
     {
+        Controller?.RaiseChangeCounters();
     }
 
 }

@@ -30,7 +30,8 @@ internal static class ResultsAPIPINVOKE {
   private sealed class ErrorState { public uint Code; public string Message = ""; }
   private sealed class ContextState { public readonly List<string> BlockOrigins = new List<string>(); }
   private sealed class ProjectState {
-    public ContextState Context; public int Units = -1;
+    public ContextState Context; public int Units = -1; public string PathName;
+    public readonly List<string> FileNames = new List<string>();
     public readonly List<FileState> Files = new List<FileState>();
     public readonly Dictionary<int, int[][]> Paths = new Dictionary<int, int[][]>();
   }
@@ -107,15 +108,21 @@ internal static class ResultsAPIPINVOKE {
   }
 
   public static IntPtr results_open_project(HandleRef results, string name, string working_directory, bool openProjectFiles, HandleRef out_error) {
-    return Call<IntPtr>(out_error, () => throw NotMade("results_open_project"));
+    // A results project file is plain text: the path of one of its data files a line ('#' starts a comment).
+    return Call(out_error, () => {
+      ProjectState p = new ProjectState { Context = Get<ContextState>(results), PathName = name };
+      p.FileNames.AddRange(System.IO.File.ReadAllLines(name).Select(l => l.Trim()).Where(l => l.Length > 0 && !l.StartsWith("#")));
+      if (openProjectFiles) p.Files.AddRange(p.FileNames.Select(f => new FileState { Project = p, Data = ResultsText.Read(f) }));
+      return Add(p);
+    });
   }
 
   public static bool results_save_project(HandleRef project, HandleRef out_error) {
-    return Call<bool>(out_error, () => throw NotMade("results_save_project"));
+    return Call(out_error, () => { ProjectState p = Get<ProjectState>(project); System.IO.File.WriteAllLines(p.PathName, p.FileNames); return true; });
   }
 
   public static bool results_save_as_project(HandleRef project, string pathAndFile, HandleRef out_error) {
-    return Call<bool>(out_error, () => throw NotMade("results_save_as_project"));
+    return Call(out_error, () => { Get<ProjectState>(project).PathName = pathAndFile; return results_save_project(project, out_error); });
   }
 
   public static void results_destruct_project(HandleRef results, HandleRef project) { Remove(project); }
@@ -136,11 +143,17 @@ internal static class ResultsAPIPINVOKE {
   }
 
   public static void results_get_project_files(HandleRef project, StringValueHandler handler, HandleRef client_data, HandleRef out_error) {
-    Call(out_error, () => throw NotMade("results_get_project_files"));
+    Call(out_error, () => { List<string> names = Get<ProjectState>(project).FileNames; for (int i = 0; i < names.Count; i++) handler(null, names[i], (uint)i); });
   }
 
   public static bool results_replace_file(HandleRef project, int fileHandle, string newPathAndFile, bool openFile, HandleRef out_error) {
-    return Call<bool>(out_error, () => throw NotMade("results_replace_file"));
+    return Call(out_error, () => {
+      ProjectState p = Get<ProjectState>(project);
+      if (fileHandle < 0 || fileHandle >= p.FileNames.Count) throw new ResultsException("No project file with handle " + fileHandle, 4);
+      p.FileNames[fileHandle] = newPathAndFile;
+      if (openFile) p.Files.Add(new FileState { Project = p, Data = ResultsText.Read(newPathAndFile) });
+      return true;
+    });
   }
 
   public static int results_get_simulator_type(HandleRef file, HandleRef out_error) {

@@ -83,7 +83,7 @@ public sealed class NestAgent
         };
         var version = submitInfo.ExeFile.Substring(2, 4) + "." + submitInfo.ExeFile.Substring(6, 2);
         // Assumes the install layout SYVOLIA_HOME\SIMULATOR\version\Win_x64\EXE.
-        var exeFile = $"{syvoliaHome}\\{simulator}\\{version}\\Win_x64\\EXE\\{submitInfo.ExeFile}";
+        var exeFile = Path.Combine(syvoliaHome, simulator, version, "Win_x64", "EXE", submitInfo.ExeFile);
         var (parentName, parentFullPath) = getParentArguments(submitInfo.InputFile);
         var request = new AddJobRequest
         {
