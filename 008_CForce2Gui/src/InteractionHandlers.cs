@@ -12,7 +12,7 @@ public static class InteractionHandlers
     /// Blocks until the box is dismissed, then completes the interaction with Unit so the awaiting
     /// caller resumes.
     /// </summary>
-    public static void ShowMessage(InteractionContext<string, Unit> context)
+    public static void ShowMessage(IInteractionContext<string, Unit> context)
     {
         System.Windows.MessageBox.Show
             (context.Input, "CO2LINK");
@@ -20,7 +20,7 @@ public static class InteractionHandlers
     }
 
     public static void SaveFile(
-        InteractionContext<SelectFileOptions, string> context)
+        IInteractionContext<SelectFileOptions, string> context)
     {
         SaveFileDialog saveFileDialog = new()
         {
@@ -37,7 +37,7 @@ public static class InteractionHandlers
     }
 
     public static void OpenFile(
-        InteractionContext<SelectFileOptions, string> context)
+        IInteractionContext<SelectFileOptions, string> context)
     {
         OpenFileDialog openFileDialog = new()
         {

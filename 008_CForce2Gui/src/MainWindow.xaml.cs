@@ -59,6 +59,17 @@ namespace CForce2.Gui
             Left = (double)Properties.Settings.Default.Left;
         }
 
+        private void saveWindowPositionSize()
+        {
+            // A maximized or minimized window keeps its normal bounds in RestoreBounds.
+            Rect b = WindowState == WindowState.Normal ? new Rect(Left, Top, Width, Height) : RestoreBounds;
+            Properties.Settings.Default.Width = b.Width;
+            Properties.Settings.Default.Height = b.Height;
+            Properties.Settings.Default.Top = b.Top;
+            Properties.Settings.Default.Left = b.Left;
+            Properties.Settings.Default.Save();
+        }
+
         private static void registerServices()
         {
             // CurrentDispatcher is the calling thread's dispatcher, so this must run on the UI
@@ -154,7 +165,7 @@ namespace CForce2.Gui
         protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
         {
             // Settings are saved before the view model is told to exit.
-            Properties.Settings.Default.Save();
+            saveWindowPositionSize();
             vmMain.exit();
 
             base.OnClosing(e);
@@ -163,7 +174,7 @@ namespace CForce2.Gui
         private void exit_clicked(object sender, RoutedEventArgs e)
         {
             // This menu item is also bound to ExitCommand; this handler only saves the settings.
-            Properties.Settings.Default.Save();
+            saveWindowPositionSize();
         }
 
         private void aboutMe_Clicked(object sender, RoutedEventArgs e)

@@ -22,6 +22,8 @@ namespace CForce2.Gui {
         private const string syvoliaLegendKey = "SYVOLIA";
         private const string lfLegendKey = "LedaFlow";
 
+        static bool IsInteger(double x) => x == Math.Floor(x);
+
         // get intevals and min and max
         static double GetNiceNumber(double x, int round) {
             // Zero or negative input has no order of magnitude, so NaN is returned and the caller

@@ -4,6 +4,7 @@ using CForce2.Gui;
 using CForce2.ViewModels;
 using SYVOLIA.CmostPlus.Basics;
 using ReactiveUI;
+using Splat;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -156,15 +157,15 @@ namespace CForce2.Gui
         }
 
         void enableDisableControllerSettings(ControllerStatus status) {
-            // Any status other than Stopped or Prepared leaves the editors as they are.
-            if (status == ControllerStatus.Stopped) {
+            // The settings are locked only while a run goes on (a case starts Stopped).
+            if (status == ControllerStatus.Running) {
                 foreach (var child in PanelSettings.Children) {
                     var child1 = child as CmostPropertyEditor;
                     if (child1 != null)
                         child1.SetCanEdit(false);
                 }
 
-            } else if (status == ControllerStatus.Prepared) {
+            } else {
                 foreach (var child in PanelSettings.Children) {
                     var child1 = child as CmostPropertyEditor;
                     if (child1 != null)

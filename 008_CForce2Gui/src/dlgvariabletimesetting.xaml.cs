@@ -21,8 +21,8 @@ namespace CForce2.Gui
             TimeEntry.ItemsSource = lstEntry;
             refItemsSource = lstEntry;
             setEntryIDs();
-            // The copy shares the entries but not later row additions or removals.
-            lstTSs = new ObservableCollection<TSEntry>(lstEntry);
+            // A copy of each entry, so that Cancel also undoes edits to existing rows.
+            lstTSs = new ObservableCollection<TSEntry>(lstEntry.Select(t => new TSEntry { Steps = t.Steps, Sizes = t.Sizes, FastForward = t.FastForward }));
         }
         private void setEntryIDs()
         {

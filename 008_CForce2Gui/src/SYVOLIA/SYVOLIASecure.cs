@@ -72,6 +72,24 @@ namespace SYVOLIA
             }
 
 
+            /// <summary>
+            /// Releases the licences held and frees the message buffer the dll writes into.
+            /// </summary>
+            public void Dispose()
+            {
+                if (this.MyErrorStringBuffer == IntPtr.Zero)
+                    return;
+                try
+                {
+                    this.ReleaseLicenses();
+                }
+                finally
+                {
+                    Marshal.FreeHGlobal(this.MyErrorStringBuffer);
+                    this.MyErrorStringBuffer = IntPtr.Zero;
+                }
+            }
+
             #endregion Overly Simple Constructors and Destructor
 
 
