@@ -243,8 +243,8 @@ namespace CForce2.Engine
         }
 
         /// <summary>
-        /// Finds the first GEM model containing the coupling's GEM well and the first LedaFlow
-        /// model containing its LedaFlow well. When a search finds nothing the index ends equal to
+        /// Finds the coupling's GEM model holding its GEM well and its LedaFlow model holding its
+        /// LedaFlow well. When a search finds nothing the index ends equal to
         /// Count, which the range checks below turn into false.
         /// </summary>
         private bool getLfSyvoliaModels4CoupledWell(WellCoupling ws, out int cm, out int lm)
@@ -254,14 +254,14 @@ namespace CForce2.Engine
             cm = 0;
             while (cm < _cfc.SyvoliaModels.Count)
             {
-                if (_cfc.SyvoliaModels[cm].WellNames.Contains(ws.SyvoliaWellName))
+                if (_cfc.SyvoliaModels[cm].SyvoliaDatPath == ws.SyvoliaDatPath && _cfc.SyvoliaModels[cm].WellNames.Contains(ws.SyvoliaWellName))
                     break;
                 cm++;
             }
             lm = 0;
             while (lm < _cfc.LedaFlowModels.Count)
             {
-                if (_cfc.LedaFlowModels[lm].WellNames.Contains(ws.LedaFlowWellName))
+                if (_cfc.LedaFlowModels[lm].Uuid == ws.LedaFlowUuid && _cfc.LedaFlowModels[lm].WellNames.Contains(ws.LedaFlowWellName))
                     break;
                 lm++;
             }
@@ -325,8 +325,6 @@ namespace CForce2.Engine
                 string strWellName = wc.SyvoliaWellName;
                 string lfWellName = wc.LedaFlowWellName;
                 int syvoliaLayers = _cfc.SyvoliaModels[cm].getSyvoliaPERFs(strWellName);
-                // Zone lists are filled by checkAndSetLedaFlowModel; a model that failed to load
-                // during startup has none for this well.
                 int lfLayers = _cfc.LedaFlowModels[lm].gRPCClient.llstWellZones[lfWellName].Count;
 
                 if (Settings.PerLayerZone)
@@ -435,9 +433,9 @@ namespace CForce2.Engine
                 int maxWaitTime = intMaxWaitTime;
                 if (vtNew)
                     maxWaitTime = 3 * intMaxWaitTime; // for very-long-time steps
-                // A failed or timed-out wait ends the loop as if stopped, so the final wait and
-                // plot store below are skipped.
-                if (!waitAndGetOutboardData(coupledWells, maxWaitTime))
+                // A failed or timed-out wait, or a GEM model that has ended or failed, ends the
+                // loop as if stopped, so the final wait and plot store below are skipped.
+                if (!waitAndGetOutboardData(coupledWells, maxWaitTime) || _cfc.SyvoliaModels.Any(x => x.bSimFailedOrEnded))
                 {
                     StopFlag.StopFlag = true;
                     break;
@@ -648,10 +646,11 @@ namespace CForce2.Engine
             List<string> msgErrs = new List<string>();
             foreach (LedaFlowModel lm in _cfc.LedaFlowModels)
             {
-                // A model that fails to load is only reported, and the run goes on with it.
+                // A model that fails to load is reported and ends the run before its first step.
                 if (!checkAndSetLedaFlowModel(lm, out s, msgErrs))
                 {
                     lfgRPCMsg(s, msgErrs);
+                    StopFlag.StopFlag = true;
                 }
             }
         }
@@ -896,6 +895,9 @@ namespace CForce2.Engine
                 return false;
             }
 
+            // A stop before every model answered leaves the step's data incomplete.
+            if (t < N)
+                return false;
             /// all done is ready
             foreach (SyvoliaModel cm in _cfc.SyvoliaModels)
             {
@@ -915,7 +917,7 @@ namespace CForce2.Engine
                 foreach (WellCoupling ws in _cfc.WellCouplings)
                 {
                     // Well names are compared ignoring case.
-                    if (String.Compare(ws.SyvoliaWellName, wellData.SyvoliaWellName, true) == 0)
+                    if (String.Compare(ws.SyvoliaWellName, wellData.SyvoliaWellName, true) == 0 && ws.SyvoliaDatPath == wellData.SyvoliaDatPath)
                     {
                         if (ws.syvoliaWellData != null)
                         {
@@ -1059,7 +1061,7 @@ namespace CForce2.Engine
                     idxSyvolia = 0;
                     for (; idxSyvolia < _cfc.SyvoliaModels.Count; idxSyvolia++)
                     {
-                        if (_cfc.SyvoliaModels[idxSyvolia].WellNames.Contains(cwd.wellName))
+                        if (_cfc.SyvoliaModels[idxSyvolia].SyvoliaDatPath == ws.SyvoliaDatPath)
                             break;
                     }
                     if (idxSyvolia >= 0 && idxSyvolia < _cfc.SyvoliaModels.Count)
@@ -1473,8 +1475,8 @@ namespace CForce2.Engine
                             var lj = lm.gRPCClient.zoneIDLogic2Physical(lfWell, ref zoneId) - 1;
                             // Maps the physical zone to a GEM layer counted from the far end: with
                             // 3 zones, physical zone 0 uses layer 3 and zone 2 uses layer 1. A
-                            // single zone uses layer 0, the whole well.
-                            int l = nln <= 1 ? 0 : nln - lj;
+                            // single zone, or per-well IPR, uses layer 0, the whole well.
+                            int l = nln <= 1 || !Settings.PerLayerZone || bForceWellIPR ? 0 : nln - lj;
                             List<double> lPres = new List<double>();
                             List<double> lTemp = new List<double>();
                             for (int k = 0; k < resTimeStep; k++)
@@ -1724,7 +1726,7 @@ namespace CForce2.Engine
             /// Time*Comp
             foreach (LedaFlowModel lm in _cfc.LedaFlowModels)
             { // models
-                foreach (string wellName in lm.WellNames.Where(x => pairs.Any(y => y.LedaFlowWellName == x)))
+                foreach (string wellName in lm.WellNames.Where(x => pairs.Any(y => y.LedaFlowUuid == lm.Uuid && y.LedaFlowWellName == x)))
                 { // wells
                   /// first find the well/zone
                     int idxW = getLFWellMatchingTimeEntry(lm, wellName, in tS);
@@ -1836,8 +1838,7 @@ namespace CForce2.Engine
         }
         /// <summary>
         /// Sends each GEM model the latest LedaFlow rate, temperature and pressure of its coupled
-        /// wells and marches it to the step time. Because the offset is added to the running
-        /// timeDay, each model after the first carries the offsets of the models before it.
+        /// wells and marches it to the step time, counted from the model's own time zero.
         /// </summary>
         private void marchSyvolia(int iTimeStep, bool bLastStep = false)
         {
@@ -1846,7 +1847,7 @@ namespace CForce2.Engine
             foreach (SyvoliaModel cm in _cfc.SyvoliaModels)
             {
                 SyvoliaWellOperateData cwod = new SyvoliaWellOperateData();
-                foreach (string wellName in cm.WellNames.Where(x => pairs.Any(y => y.SyvoliaWellName == x)))
+                foreach (string wellName in cm.WellNames.Where(x => pairs.Any(y => y.SyvoliaDatPath == cm.SyvoliaDatPath && y.SyvoliaWellName == x)))
                 {
                     WellControlData wz = wellControlDataList.Find(x => x.SyvoliaDatPath == cm.SyvoliaDatPath && x.SyvoliaWellName == wellName);
 
@@ -1858,8 +1859,7 @@ namespace CForce2.Engine
                     aa = wz.BHP[iTimeStep];
                     cwod.BHPDict.Add(wellName, aa);
                 }
-                timeDay += (cm.CouplingStartDateTime - cm.DateTimeZero).TotalDays;
-                syvoliaAdapter.OBMarch(cm, cwod, timeDay, bLastStep);
+                syvoliaAdapter.OBMarch(cm, cwod, timeDay + (cm.CouplingStartDateTime - cm.DateTimeZero).TotalDays, bLastStep);
                 syvoliaRunning(cm);
             }
         }

@@ -27,9 +27,9 @@ public class VmController : VmBase
         // registered.
         var scheduler = Splat.Locator.Current.GetService<IScheduler>();
 
-        // Start needs the lock held, a status other than NotYetStarted, and at least one well
+        // Start needs the lock held, a controller that is not running, and at least one well
         // couple.
-        var startEnabled = this.WhenAnyValue(x => x.Cfc.OwnsLock, x => x.ControllerStatus, x=>x.Cfc.WellCoupleCount, (y1,y2,y3) => (y1 == true)&&(y2 != ControllerStatus.NotYetStarted) && (y3>0));
+        var startEnabled = this.WhenAnyValue(x => x.Cfc.OwnsLock, x => x.ControllerStatus, x=>x.Cfc.WellCoupleCount, (y1,y2,y3) => (y1 == true)&&(y2 != ControllerStatus.Running) && (y3>0));
         var stopEnabled = this.WhenAnyValue(x => x.ControllerStatus, (y => y != ControllerStatus.Stopped));
         var refreshEnabled = this.WhenAnyValue(x => x.ControllerStatus, (y => y != ControllerStatus.Stopped));
         StartCommand = ReactiveCommand.Create(VmMain.StartController, startEnabled);

@@ -47,6 +47,9 @@ double mw = ds.MWs[Math.Max(co2, 0)];
 double rhoSc() => 101.325 * mw / (8.314 * 288.15);
 double rhoRes(Tank k) => k.P * mw / (z * 8.314 * (k.T + 273.15));
 double t = (ds.CouplingStart - ds.Zero).TotalDays;
+// A date card after the coupling start ends the run there, as a simulator ends at its last time card.
+double tEnd = ds.Lines.Select(SyvoliaDataset.Tokens).Where(x => x.Count > 3 && x[0] == "DATE")
+    .Select(x => (new DateTime((int)SyvoliaDataset.Num(x[1]), (int)SyvoliaDataset.Num(x[2]), (int)SyvoliaDataset.Num(x[3])) - ds.Zero).TotalDays).Append(0).Max();
 int step = 0;
 var results = new ResultsFileWriter("GEM", "FIELD", ds.Zero, 1, 1, 1, 1, 1, 1, 0);
 foreach (var (v, u) in new[] { ("Gas Rate SC", "ft3/day"), ("Well Block Pressure", "psi"), ("Well bottom hole temperature", "F"),
@@ -79,8 +82,9 @@ try
             return 0;
         }
         March(File.ReadAllLines(lf).Select(SyvoliaDataset.Tokens).Where(x => x.Count > 0).ToList());
-        Write(code == 9 ? -100 : 1);
-        if (code == 9)
+        bool end = code == 9 || (tEnd > (ds.CouplingStart - ds.Zero).TotalDays && t >= tEnd);
+        Write(end ? -100 : 1);
+        if (end)
             return 0;
     }
 }
