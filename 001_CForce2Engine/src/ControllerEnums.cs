@@ -7,7 +7,6 @@ namespace CForce2.Engine
     public enum ControllerStatus
     {
         NotYetStarted,
-        Prepared,
         Running,
         Stopped
     }

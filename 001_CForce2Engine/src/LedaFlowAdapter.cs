@@ -1,4 +1,3 @@
-using CForce2.Engine.Controller;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using System;

@@ -128,7 +128,7 @@ namespace CForce2.Engine
         public TsRecordEntity ReadTsRecord(string sr3FullPath, string wellName, string propertyName)
         {
             var record = new SrTimeSeries(DataSource.SR3,
-                                          OriginTypes.FoundationProperty,
+                                          OriginTypes.WELL,
                                           wellName,
                                           propertyName);
 
@@ -160,7 +160,7 @@ namespace CForce2.Engine
         public double GetAverageTemperature(string sr3FullPath)
         {
             var record = new SrTimeSeries(DataSource.SR3,
-                                          OriginTypes.FoundationProperty,
+                                          OriginTypes.FIELD,
                                           "FIELD",
                                           "Average Temperature SCTR");
 

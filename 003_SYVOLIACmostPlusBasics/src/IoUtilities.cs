@@ -31,7 +31,6 @@ namespace SYVOLIA.CmostPlus.Basics
 
         public static void CopyFileInPreSim(string sourceFile, string destinationFile, bool overwrite)
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(destinationFile)));
             File.Copy(sourceFile, destinationFile, overwrite);
         }
 

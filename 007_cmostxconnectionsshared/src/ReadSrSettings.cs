@@ -29,13 +29,6 @@ namespace cmostx.connections.shared
         public List<string> BlockUbaStrings { get; } = new();
 
         /// <summary>
-        /// Z is not used as the first measured depth.
-        /// </summary>
-        public ReadSrSettings(DataSource source, WorkingUnits units) : this(source, units, false)
-        {
-        }
-
-        /// <summary>
         /// Create a new ReadSrSetttings object
         /// </summary>
         /// <param name="source"></param>
@@ -43,7 +36,7 @@ namespace cmostx.connections.shared
         /// <param name="useZfor1stMD"></param>
         public ReadSrSettings(DataSource source,
                                WorkingUnits units,
-                               bool useZfor1stMD)
+                               bool useZfor1stMD = false)
         {
             Source = source;
             UnitSystem = units;

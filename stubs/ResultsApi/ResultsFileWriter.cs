@@ -60,22 +60,22 @@ namespace ResultsApiCS
         }
 
         /// <summary>Declares (or re-declares) a variable of an origin type.</summary>
-        public void Variable(string originType, string name, string unit, int[] dims = null, string[] components = null, string[] tracers = null)
+        public void Variable(string originType, string name, string unit, int[] dims = null, string[] components = null)
         {
-            string line = Line("VAR", originType, name, unit, Join(dims), Join(components), Join(tracers));
+            string line = Line("VAR", originType, name, unit, Join(dims), Join(components), "");
             int at = varKeys.IndexOf(originType + "\t" + name);
             if (at >= 0) { vars[at] = line; return; }
             varKeys.Add(originType + "\t" + name);
             vars.Add(line);
         }
 
-        /// <summary>Sets a series value at a step (0 = the last step added); declares the variable if needed.</summary>
-        public void Set(string originType, string origin, string name, double value, string component = "", string tracer = "", int step = 0)
+        /// <summary>Sets a series value at the last step added; declares the variable if needed.</summary>
+        public void Set(string originType, string origin, string name, double value, string component = "")
         {
             if (!varKeys.Contains(originType + "\t" + name)) { Variable(originType, name, ""); }
-            string key = Line("SERIES", originType, origin, name, component ?? "", tracer ?? "");
+            string key = Line("SERIES", originType, origin, name, component, "");
             if (!series.TryGetValue(key, out List<double> list)) { series[key] = list = new List<double>(); }
-            int index = (step == 0 ? times.Count : step) - 1;
+            int index = times.Count - 1;
             while (list.Count <= index) { list.Add(double.NaN); }
             list[index] = value;
         }
@@ -95,12 +95,6 @@ namespace ResultsApiCS
         public void GridValues(string name, int step, double[] blockValues)
         {
             values.Add(Line(new object[] { "GRIDVAL", name, step }.Concat(blockValues.Cast<object>()).ToArray()));
-        }
-
-        /// <summary>Values of a flow property on each block of a well's path at a step.</summary>
-        public void LayerValues(string well, string name, string component, int step, double[] blockValues)
-        {
-            values.Add(Line(new object[] { "LAYER", well, name, component ?? "", step }.Concat(blockValues.Cast<object>()).ToArray()));
         }
 
         /// <summary>Writes the whole file to a temporary name, then renames it over the target.</summary>

@@ -31,7 +31,7 @@ public class SettingsAndUnitsTests
     }
 
     [Fact]
-    public void ConsistsConvertEveryUnitTheEngineUses()
+    public void CONSTSConvertEveryUnitTheEngineUses()
     {
         Assert.Equal(100, CONSTS.singlePressureConversion(1, "bar", CONSTS.cfPUnit), 9);
         Assert.Equal(101.325, CONSTS.singlePressureConversion(101325, "pa", "kPa"), 9);

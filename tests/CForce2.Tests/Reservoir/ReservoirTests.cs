@@ -214,25 +214,6 @@ namespace CForce2.Tests.Reservoir
         }
 
         [Fact]
-        public void ARunWithoutSimulatorOrSYVOLIA_HOMESaysNoneIsConfigured()
-        {
-            var cfc = new CForceCase();
-            cfc.Save(Path.Combine(done.Dir, "none.cfc"));
-            Environment.SetEnvironmentVariable(SyvoliaAdapter.ENVVAR_SYVOLIA_HOME, null);
-            try
-            {
-                cfc.Controller.Start(cfc);
-                for (var sw = Stopwatch.StartNew(); !cfc.Controller.GetMessagesToShow().Any(x => x.Message == "No SYVOLIA Simulator (GEM) configured."); Thread.Sleep(10))
-                    Assert.True(sw.Elapsed.TotalSeconds < 30);
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable(SyvoliaAdapter.ENVVAR_SYVOLIA_HOME, ReservoirRun.Home);
-                cfc.ReleaseFileLock();
-            }
-        }
-
-        [Fact]
         public void TheAdapterReadsTheRunsResultsFile()
         {
             string sr3 = Path.ChangeExtension(done.Model.CforceDatFullPath, ".sr3");

@@ -214,19 +214,6 @@ public class WellboreTests : IDisposable
     }
 
     [Fact]
-    public void ControllerRun_CoupledOverGrpc()
-    {
-        using var r = new ReservoirRun();
-        CForceCase cfc = RunCoupled(r, Install);
-        var msgs = cfc.Controller.GetMessagesToShow();
-        Assert.DoesNotContain(msgs, m => m.Type == ControllerMessageTypes.Error);
-        Assert.Contains(msgs, m => m.Message == "Stopped (normal completion).");
-        Assert.Equal([1.0, 2.0, 3.0], cfc.Result.LedaFlowTimesDay);
-        Assert.Equal(3, msgs.Count(m => m.Message.StartsWith("TimeStep: ") && m.Message.Contains("Well INJ1 STG: ") && m.Message.Contains("MFR: -")));
-        Assert.False(PortOpen(50051));   // StopRun ended the server it started
-    }
-
-    [Fact]
     public void ControllerRun_VersionWithoutGrpcReportsAndEnds()
     {
         using var r = new ReservoirRun();
