@@ -200,8 +200,9 @@ namespace CForce2.Engine
         {
             errMsg = "";
             string[] exes = SyvoliaAdapter.getInstalledSYVOLIAExes("results*.exe");
-            List<string> files = SyvoliaModels.Where(m => m.CforceDatFullPath != null)
-                .Select(m => Path.ChangeExtension(m.CforceDatFullPath, ".sr3")).Where(File.Exists).ToList();
+            // each model runs in <case folder>/<model name>.run (SyvoliaModel.GetReadyForCforceRun)
+            List<string> files = CfcPath == null ? new List<string>() : SyvoliaModels
+                .Select(m => Path.Combine(CfcDirectory, m.ModelName + ".run", m.ModelName + ".sr3")).Where(File.Exists).ToList();
             if (exes == null || exes.Length == 0)
                 errMsg = "No SYVOLIA results viewer found under " + SyvoliaAdapter.ENVVAR_SYVOLIA_HOME + ".";
             else if (files.Count == 0)

@@ -188,8 +188,12 @@ namespace CForce2.Tests.Reservoir
         [Fact]
         public void TheResultsViewerShowsTheRunOrSaysNoneIsInstalled()
         {
-            var cfc = new CForceCase();
-            cfc.SyvoliaModels.Add(done.Model);
+            var saved = new CForceCase();
+            saved.SyvoliaModels.Add(done.Model);
+            saved.Save(Path.Combine(done.Dir, "viewer.cfc"));
+            saved.ReleaseFileLock();
+            var cfc = CForceCase.CreateFromFile(saved.CfcPath); // reopened: the run is behind it
+            cfc.ReleaseFileLock();
             string session = Path.ChangeExtension(done.Model.CforceDatFullPath, ".results");
             Assert.True(cfc.startSYVOLIAResultGraph(out string msg), msg);
             string view = "";
