@@ -89,11 +89,12 @@ namespace CForce2.Engine
         }
 
         /// <summary>
-        /// Writes the case to path; saved to a new path, the case moves its lock there.
+        /// Writes the case to path; saved to a new path, the case moves its lock there. A failed write changes nothing.
         /// </summary>
         public void Save(string path)
         {
-            XmlFileHelper.WriteObjectToFile(this, path, "Cannot save the case.");
+            if (!XmlFileHelper.WriteObjectToFile(this, path, "Cannot save the case."))
+                return;
             if (path != CfcPath || !OwnsLock)
             {
                 ReleaseFileLock();

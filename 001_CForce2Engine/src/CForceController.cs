@@ -624,6 +624,9 @@ namespace CForce2.Engine
                 foreach(var zone in lm.gRPCClient.llstWellZones[lfWell])
                     wz.LedaFlowLRes.Add(zone.payLen);
                 wz.LedaFlowNZones = lm.gRPCClient.llstWellZones[lfWell].Count();
+                // each physical position's listed zone number, for the plots and the CSV export
+                _cfc.WellCouplings[wellControlDataList.IndexOf(wz)].lstLFZonePhysical = Enumerable.Range(1, wz.LedaFlowNZones)
+                    .OrderBy(z => lm.gRPCClient.zoneIDLogic2Physical(lfWell, ref z)).ToList();
             }
             return true;
         }
@@ -1125,7 +1128,7 @@ namespace CForce2.Engine
             return false;
         }
         /// <summary>
-        /// Reads the IPR table of the perforation mapped to LedaFlow zone iZone.
+        /// Reads the IPR table of the perforation mapped to the LedaFlow zone at physical position iZone (0-based).
         /// </summary>
         private bool getPerfIPRTable(string syvoliaDatSet, string syvoliaWell,
                                         ref List<double> lstRates, ref List<double> lstBHPs,
@@ -1269,7 +1272,9 @@ namespace CForce2.Engine
         {
             List<double> lstBHPs = new List<double>();
             List<double> lstRates = new List<double>();
-            if (getPerfIPRTable(gemDatSet, syvoliaWell, ref lstRates, ref lstBHPs, iZone, bMass))
+            int zoneId = iZone + 1;
+            // the table of the perforation whose pressure the zone gets, by its physical position
+            if (getPerfIPRTable(gemDatSet, syvoliaWell, ref lstRates, ref lstBHPs, lm.gRPCClient.zoneIDLogic2Physical(lfWell, ref zoneId) - 1, bMass))
             {
                 if (lstRates.Count > 0)
                 {

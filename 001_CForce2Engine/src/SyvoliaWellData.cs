@@ -51,8 +51,8 @@ namespace CForce2.Engine
 
     /// <summary>
     /// The dataset keywords that both SyvoliaModel and the reservoir simulator read: INUNIT/OUTUNIT,
-    /// COMPNAME with MW, DATE/TIME cards, WELL, PERF rows (MD TVD J pore-volume), STANDIN-RES and
-    /// the OUTBOARD block (partner, OB-FILES, OB-IPR, OB-IPR-TABLE, OB-WAIT). "**" starts a
+    /// COMPNAME with MW, DATE/TIME cards, WELL, PERF rows (MD TVD J pore-volume) and the OUTBOARD
+    /// block (partner, the OB-FILES line, OB-IPR). "**" starts a
     /// comment, a leading '*' of a keyword is dropped, names are in single quotes. Also the signal
     /// files of the exchange: one line of two integers, written to a temporary name and renamed.
     /// </summary>
@@ -64,13 +64,10 @@ namespace CForce2.Engine
         public List<double> MWs = new();
         public List<string> Wells = new();
         public Dictionary<string, List<double[]>> Perfs = new();
-        public Dictionary<string, double> StandIn = new();
         public DateTime Zero, CouplingStart;
         public bool HasOutboard, WellIPR, LayerIPR;
         public string Partner = "";
-        public List<string> OBFiles = new();
-        public int OutboardLine = -1, OBFilesLine = -1, IprRows = 11;
-        public double IprMaxDP = 500, OBWaitSeconds = 3600;
+        public int OutboardLine = -1, OBFilesLine = -1;
 
         /// <summary>Unit strings of TIME, TEMPERATURE, PRESSURE, LENGTH, MASS, WELL-GAS-VOLUME, WELL-RATE-TIME.</summary>
         public static string[] UnitsOf(string system) => system == "FIELD"
@@ -141,10 +138,6 @@ namespace CForce2.Engine
                         if (!zeroSet) { ds.Zero = current; zeroSet = true; }
                         if (!ds.HasOutboard) ds.CouplingStart = current;
                         break;
-                    case "STANDIN-RES":
-                        for (int k = 1; k + 1 < t.Count; k += 2)
-                            ds.StandIn[t[k]] = Num(t[k + 1]);
-                        break;
                     case "WELL":
                         if (!ds.Wells.Contains(t[1])) ds.Wells.Add(t[1]);
                         break;
@@ -165,18 +158,10 @@ namespace CForce2.Engine
                         break;
                     case "OB-FILES":
                         ds.OBFilesLine = i;
-                        ds.OBFiles = t.Skip(1).ToList();
                         break;
                     case "OB-IPR":
                         ds.WellIPR = t.Contains("WELL");
                         ds.LayerIPR = t.Contains("LAYER");
-                        break;
-                    case "OB-IPR-TABLE":
-                        ds.IprRows = (int)Num(t[1]);
-                        ds.IprMaxDP = Num(t[2]);
-                        break;
-                    case "OB-WAIT":
-                        ds.OBWaitSeconds = Num(t[1]);
                         break;
                 }
             }

@@ -52,7 +52,7 @@ namespace CForce2.Engine
         public SyvoliaWellData syvoliaWellData { get; set; }
 
         /// <summary>
-        /// Logical to 1-based physical wellbore zone numbers; used only when it has one entry per zone.
+        /// Per physical wellbore zone (from the toe), its listed zone number, both 1-based; used only when it has one entry per zone.
         /// </summary>
         public List<int> lstLFZonePhysical { get; set; } = new List<int>();
     }

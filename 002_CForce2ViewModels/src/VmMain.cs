@@ -2,6 +2,7 @@ using CForce2.Engine;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using Splat;
+using SYVOLIA.CmostPlus.Basics;
 using System;
 using System.IO;
 using System.Reactive;
@@ -59,6 +60,10 @@ public class VmMain : ReactiveObject
         this.WhenAnyValue(x => x.CfCase, x => x.CfCase.CfcPath, x => x.CfCase.OwnsLock)
             .Subscribe(_ => updateTitle()).DisposeWith(disposables);
 
+        // The libraries' messages (a case file that cannot be read or written) go to the window.
+        CmostRootObject.CustomMessageRequested -= showCustomMessage;
+        CmostRootObject.CustomMessageRequested += showCustomMessage;
+
         CreateNewCommand = ReactiveCommand.Create(createNew);
 
         // Opening is allowed without a controller or while it is stopped, so a new case never
@@ -71,8 +76,8 @@ public class VmMain : ReactiveObject
 
         // A case that was never saved can always be saved, because that goes through Save As; a
         // saved case is only writable while this process holds its lock.
-        var canSave = this.WhenAnyValue(x => x.CfCase, x => x.ControllerStatus,
-                        (x1, x2) => x1 is not null && (string.IsNullOrEmpty(x1.CfcPath) || x1.OwnsLock) &&
+        var canSave = this.WhenAnyValue(x => x.CfCase, x => x.CfCase.CfcPath, x => x.CfCase.OwnsLock, x => x.ControllerStatus,
+                        (x1, _, _, x2) => x1 is not null && (string.IsNullOrEmpty(x1.CfcPath) || x1.OwnsLock) &&
                                     x2 == ControllerStatus.Stopped);
         SaveCommand = ReactiveCommand.CreateFromTask(save, canSave);
 
@@ -109,6 +114,11 @@ public class VmMain : ReactiveObject
 
         RefreshCommand = ReactiveCommand.Create(RefreshController, canRefresh);
 
+    }
+
+    private static void showCustomMessage(object sender, CustomMessageBoxEventArgs e)
+    {
+        Interactions.ShowMessage.Handle(e.Message).Subscribe();
     }
 
     private void updateTitle()
@@ -253,8 +263,8 @@ public class VmMain : ReactiveObject
             problems.Add("No well is coupled.");
         foreach (var wc in CfCase.WellCouplings)
         {
-            if (!CfCase.SyvoliaModels.Any(m => m.WellNames.Contains(wc.SyvoliaWellName)) ||
-                !CfCase.LedaFlowModels.Any(m => m.WellNames.Contains(wc.LedaFlowWellName)))
+            if (!CfCase.SyvoliaModels.Any(m => m.SyvoliaDatPath == wc.SyvoliaDatPath && m.WellNames.Contains(wc.SyvoliaWellName)) ||
+                !CfCase.LedaFlowModels.Any(m => m.Uuid == wc.LedaFlowUuid && m.WellNames.Contains(wc.LedaFlowWellName)))
                 problems.Add("Invalid well-pair: " + wc.SyvoliaWellName + "/" + wc.LedaFlowWellName);
         }
         if (CfCase.Controller.Settings.VariableTimeStepping && CfCase.Controller.Settings.lstTSEntry.Count == 0)

@@ -21,6 +21,7 @@ namespace SYVOLIA.CmostPlus.Basics
         private static readonly Regex regThis = new Regex(@"^\s*this\[(.*?)\]\s*=", RegexOptions.Compiled);
         private static readonly Regex regCmost = new Regex("<cmost>(.*?)</cmost>", RegexOptions.IgnoreCase | RegexOptions.Compiled);
         private static readonly Regex regToken = new Regex(@"""[^""]*""|'[^']*'|(?<![\w.])[A-Za-z_]\w*\b(?!\s*\()", RegexOptions.Compiled);
+        private static readonly HashSet<string> pythonKeywords = new HashSet<string> { "False", "None", "True", "and", "as", "assert", "break", "class", "continue", "def", "del", "elif", "else", "except", "finally", "for", "from", "global", "if", "import", "in", "is", "lambda", "nonlocal", "not", "or", "pass", "raise", "return", "try", "while", "with", "yield" };
         private static readonly object pythonLocker = new object();
         private static readonly ScriptEngine pythonEngine = Python.CreateEngine();
 
@@ -40,14 +41,14 @@ namespace SYVOLIA.CmostPlus.Basics
         }
 
         /// <summary>
-        /// names: the distinct variable names in the expression (not functions, members or text);
+        /// names: the distinct variable names in the expression (not functions, members, text or keywords);
         /// defaultValue: the text inside this[...] or empty; objName: the trimmed expression.
         /// </summary>
         public void GetTokensForFindingCmostParameters(out string[] names, out string defaultValue, out string objName)
         {
             objName = splitDefault(out defaultValue).Trim();
             names = regToken.Matches(objName).Select(m => m.Value)
-                .Where(token => token[0] != '"' && token[0] != '\'').Distinct().ToArray();
+                .Where(token => token[0] != '"' && token[0] != '\'' && !pythonKeywords.Contains(token)).Distinct().ToArray();
         }
 
         public bool EvaluateToDouble(out double result, out string error)

@@ -17,11 +17,8 @@ namespace SYVOLIA.CmostPlus.Validation {
             Message = msg;
         }
 
-        /// <summary>
-        /// The type is never set here, so it stays at the default, Information.
-        /// </summary>
-        public ValidationResult(string format, params object[] args) {
-            Message = string.Format(format, args);
+        public ValidationResult(string format, params object[] args)
+            : this(string.Format(format, args)) {
         }
 
         public ValidationResult(ValidationType theType, string message)

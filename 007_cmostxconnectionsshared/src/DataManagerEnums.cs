@@ -242,9 +242,17 @@ namespace cmostx.connections.shared
 	[TypeConverter(typeof(NumericalIntegrationOptionsConverter))]
 	public enum NumericalIntegrationOptions
 	{
+		/// <summary>
+		/// Represents the rectangle integration method.
+		/// </summary>
 		BackwardRectangle,
 		ForwardRectangle,
-		TrapezoidalRule
+		/// <summary>
+		/// Represents the trapezoidal integration method.
+		/// </summary>
+		TrapezoidalRule,
+		[Browsable(false)]
+		Trapezoidal = TrapezoidalRule
 	}
 	#endregion
 
@@ -253,6 +261,9 @@ namespace cmostx.connections.shared
 	{
 		WELLS,
 		GROUPS,
+		/// <summary>
+		/// SPECIALS marks origins that CanRepeat refuses to copy to another origin.
+		/// </summary>
 		SPECIALS,
 		SECTORS,
 		LAYERS,
@@ -273,7 +284,9 @@ namespace cmostx.connections.shared
 		SparseGridTimeProperty,
 		SurfaceNetworkProperty,
 		WellIactiveAndControls,
-		WellBoreProperties
+		WellBoreProperties,
+		FACILITIES,
+		FORMULAS
 	}
 	#endregion
 

@@ -420,6 +420,8 @@ namespace cmostx.connections.shared
 				map.Add(ParSource.DiscreteInteger, "Discrete Integer");
 				map.Add(ParSource.DiscreteText, "Discrete Text");
 				map.Add(ParSource.Formula, "Formula");
+				map.Add(ParSource.Textbox, "Text Box");
+				map.Add(ParSource.DesignTable, "Design Table");
 			}
 		}
 		public override object ConvertTo(ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value, Type destinationType)

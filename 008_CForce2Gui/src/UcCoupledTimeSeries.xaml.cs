@@ -174,7 +174,7 @@ namespace CForce2.Gui
                             // Result times are in days. Multiplying by 86400 gives seconds, which
                             // matches the "s" units row.
                             strLine = (this.ViewModel.Cfc.Result.SyvoliaTimesDay[i] * 86400.0) + ",";
-                            strLine += cTS.SyvoliaValues[i] + ", " + tmp[i - 1 + SYVOLIAIndex];
+                            strLine += cTS.SyvoliaValues[i] + (tmp.Count > 0 ? ", " + tmp[i - 1 + SYVOLIAIndex] : "");
                             sw.WriteLine(strLine);
                         }
                     }

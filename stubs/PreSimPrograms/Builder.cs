@@ -1,7 +1,8 @@
 // Stands in for the dataset builder (Builder.exe under SYVOLIA_HOME) that RunBuilderProcessor runs
 // silently as "-SilentExec -f <input .tmp> -o <output .dat>": it reads the input dataset, opens every
-// INCLUDE file it names (beside the input), and writes the output dataset; a missing file stops it
-// before it writes anything.
+// INCLUDE file it names (beside the input; text from "**" on is a comment), rewrites an include that
+// holds lower-case text in upper case, and writes the output dataset; a missing file stops it before
+// it writes the output.
 static class Builder
 {
     public static int Run(string[] args)
@@ -10,11 +11,13 @@ static class Builder
         if (input == null || output == null || !File.Exists(input))
             return Cmd.Fail("Builder: cannot read the input dataset " + input);
         string[] lines = File.ReadAllLines(input);
-        foreach (string line in lines.Where(l => l.TrimStart().TrimStart('*').StartsWith("INCLUDE", StringComparison.OrdinalIgnoreCase)))
+        foreach (string line in lines.Where(l => l.TrimStart().Split("**")[0].TrimStart('*').StartsWith("INCLUDE", StringComparison.OrdinalIgnoreCase)))
         {
-            string include = line.Split('\'', '"')[1];
-            if (!File.Exists(Path.Combine(Path.GetDirectoryName(Path.GetFullPath(input)), include)))
+            string include = line.Split('\'', '"')[1], file = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(input)), include);
+            if (!File.Exists(file))
                 return Cmd.Fail("Builder: include file not found: " + include);
+            if (File.ReadAllText(file) is var text && text != text.ToUpperInvariant())
+                File.WriteAllText(file, text.ToUpperInvariant());
         }
         File.WriteAllLines(output, lines.Prepend("** Dataset written by Builder from " + Path.GetFileName(input)));
         return 0;

@@ -1,10 +1,11 @@
 // Stands in for the reservoir simulator executable (gm202420.exe under SYVOLIA_HOME) that
 // SyvoliaModel.StartGEMThread starts with the command line of SyvoliaAdapter.CreateGEMExeArgs
 // (-f dataset, -wd working folder; -r/-parent are checked, the others accepted). It reads the dataset
-// keywords of SyvoliaDataset, runs a plain material-balance model (one tank per perforation whose
-// pressure rises with the mass injected into it), speaks the outboard exchange protocol (the
-// .gem2lf and .lf2gem files and their signal files) and writes its results file <base>.sr3 beside
-// its output in the plain-text format of stubs/ResultsApi/ResultsFileWriter.cs (FIELD units).
+// keywords of SyvoliaDataset and its own (STANDIN-RES, OB-FILES, OB-IPR-TABLE, OB-WAIT), runs a plain
+// material-balance model (one tank per perforation whose pressure rises with the mass injected into
+// it), speaks the outboard exchange protocol (the .gem2lf and .lf2gem files and their signal files)
+// and writes its results file <base>.sr3 beside its output in the plain-text format of
+// stubs/ResultsApi/ResultsFileWriter.cs (FIELD units).
 using System.Globalization;
 using CForce2.Engine;
 using ResultsApiCS;
@@ -33,18 +34,30 @@ string name = Path.GetFileNameWithoutExtension(dat);
 string log = Path.Combine(wd, name + ".log");
 File.WriteAllLines(log, notes);
 var ds = SyvoliaDataset.Read(dat);
-string ob = Path.Combine(wd, ds.OBFiles.Count > 0 ? ds.OBFiles[0] : name + ".gem2lf");
-string lf = Path.Combine(wd, ds.OBFiles.Count > 1 ? ds.OBFiles[1] : name + ".lf2gem");
+var standIn = new Dictionary<string, double>();
+var obFiles = new List<string>();
+int iprRows = 11;
+double iprMaxDP = 500, obWaitSeconds = 3600;
+foreach (var x in ds.Lines.Select(SyvoliaDataset.Tokens).Where(x => x.Count > 0))
+    switch (x[0])
+    {
+        case "STANDIN-RES": for (int k = 1; k + 1 < x.Count; k += 2) standIn[x[k]] = SyvoliaDataset.Num(x[k + 1]); break;
+        case "OB-FILES": obFiles = x.Skip(1).ToList(); break;
+        case "OB-IPR-TABLE": iprRows = (int)SyvoliaDataset.Num(x[1]); iprMaxDP = SyvoliaDataset.Num(x[2]); break;
+        case "OB-WAIT": obWaitSeconds = SyvoliaDataset.Num(x[1]); break;
+    }
+string ob = Path.Combine(wd, obFiles.Count > 0 ? obFiles[0] : name + ".gem2lf");
+string lf = Path.Combine(wd, obFiles.Count > 1 ? obFiles[1] : name + ".lf2gem");
 string F(double v) => v.ToString("R", CultureInfo.InvariantCulture);
 
 // The reservoir: per perforation a tank of pore volume V with pressure P (kPa) and temperature T (C).
 var perfs = ds.Wells.ToDictionary(w => w, w => ds.Perfs.GetValueOrDefault(w, new()).Select(r => new Tank
-{ MD = r[0], J = r[2], V = r[3], P = ds.StandIn.GetValueOrDefault("PINIT", 10000), T = ds.StandIn.GetValueOrDefault("TINIT", 50) }).ToList());
+{ MD = r[0], J = r[2], V = r[3], P = standIn.GetValueOrDefault("PINIT", 10000), T = standIn.GetValueOrDefault("TINIT", 50) }).ToList());
 var wells = ds.Wells.ToDictionary(w => w, w => new WellState());
-double ct = ds.StandIn.GetValueOrDefault("CT", 1e-6), z = ds.StandIn.GetValueOrDefault("ZRES", 0.7);
+double ct = standIn.GetValueOrDefault("CT", 1e-6), z = standIn.GetValueOrDefault("ZRES", 0.7);
 int co2 = ds.Components.FindIndex(c => c.ToUpperInvariant() == "CO2");
 double mw = ds.MWs[Math.Max(co2, 0)];
-double rhoSc() => 101.325 * mw / (8.314 * 288.15);
+double rhoSc() => mw / 28.97 * 1.2232; // as the controller takes it from the reported gas gravity
 double rhoRes(Tank k) => k.P * mw / (z * 8.314 * (k.T + 273.15));
 double t = (ds.CouplingStart - ds.Zero).TotalDays;
 // A date card after the coupling start ends the run there, as a simulator ends at its last time card.
@@ -68,7 +81,7 @@ try
         int seq, code;
         while (!SyvoliaDataset.ReadSignal(lf + ".signal", out seq, out code) || (seq != step && code > 0))
         {
-            if (waited.Elapsed.TotalSeconds > ds.OBWaitSeconds)
+            if (waited.Elapsed.TotalSeconds > obWaitSeconds)
             {
                 File.AppendAllText(log, "outboard wait expired\n");
                 SyvoliaDataset.WriteSignal(ob + ".signal", step + 1, -300);
@@ -173,10 +186,10 @@ void Write(int sig2)
                 continue;
             var tk = id == 0 ? ks : new List<Tank> { ks[id - 1] };
             double p0 = id == 0 ? pw : ks[id - 1].P;
-            o.Add($"   *IPR {id} {ds.IprRows}");
-            for (int j = 0; j < ds.IprRows; j++)
+            o.Add($"   *IPR {id} {iprRows}");
+            for (int j = 0; j < iprRows; j++)
             {
-                double p = p0 + j * ds.IprMaxDP / (ds.IprRows - 1), q = tk.Sum(k => k.J * (p - k.P));
+                double p = p0 + j * iprMaxDP / (iprRows - 1), q = tk.Sum(k => k.J * (p - k.P));
                 o.Add($"      {F(p)} {F(q / rhoSc())} {F(q)}");
             }
         }

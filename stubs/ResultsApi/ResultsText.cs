@@ -83,10 +83,10 @@ namespace ResultsApiCS
 
         internal static ResultsException Fail(string message) { return new ResultsException(message, 3); }
 
-        /// <summary>Block (i,j,k) of a UBA "i,j,k" or "i j k" inside the grid, or null.</summary>
+        /// <summary>Block (i,j,k) of a UBA "i,j,k", "i j k" or "{i, j, k}" inside the grid, or null.</summary>
         public int[] Block(string uba)
         {
-            string[] p = uba.Split(new[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] p = uba.Split(new[] { ',', ' ', '{', '}' }, StringSplitOptions.RemoveEmptyEntries);
             if (p.Length != 3) { return null; }
             int[] b = new int[3];
             for (int a = 0; a < 3; a++)

@@ -196,11 +196,12 @@ namespace cmostx.connections.legacy
                 {
                     string fileNameOnlyStr = Path.GetFileName(fileKV.Key);
                     // For example, case "Case1" and "grid.inc" give "Case1_grid.inc" in the
-                    // project folder, and the dataset is pointed at that name.
+                    // project folder, and the dataset is pointed at that copy by its path relative
+                    // to the dataset's folder.
                     string path_tmpNameOnlyStr = this.myInstructions.DerivedCaseName + "_" + fileNameOnlyStr;
                     string path_tmpFile = Path.Combine(this.myProjectFolder, path_tmpNameOnlyStr);
                     File.Copy(fileKV.Key, path_tmpFile, true);
-                    this.dicDatFileBackReplacement[fileNameOnlyStr] = path_tmpNameOnlyStr;
+                    this.dicDatFileBackReplacement[fileNameOnlyStr] = Path.GetRelativePath(this.myStudyFolder, path_tmpFile);
                 }
             }
         }

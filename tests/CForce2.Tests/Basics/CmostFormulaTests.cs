@@ -34,6 +34,8 @@ namespace CForce2.Tests.Basics
             new CmostFormula("pow(K1, 2) + K2 * \"K3\"").GetTokensForFindingCmostParameters(out names, out defaultValue, out objName);
             Assert.Equal(new[] { "K1", "K2" }, names);
             Assert.Equal("", defaultValue);
+            new CmostFormula("this[2]=SKINHI if KV > 0.5 and not LOWK else None").GetTokensForFindingCmostParameters(out names, out _, out _);
+            Assert.Equal(new[] { "SKINHI", "KV", "LOWK" }, names);
 
             Assert.False(new CmostFormula("PERM +* 2", pars, FormulaLanguages.Python).EvaluateToString(out _, out error));
             Assert.Contains("SyntaxError", error);

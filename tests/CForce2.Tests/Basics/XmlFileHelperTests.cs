@@ -16,6 +16,8 @@ namespace CForce2.Tests.Basics
             var messages = new List<CustomMessageBoxEventArgs>();
             EventHandler<CustomMessageBoxEventArgs> handler = (s, e) => { if (e.Message.Contains(folder)) messages.Add(e); };
             CmostRootObject.CustomMessageRequested += handler;
+            // a main window's view model made by an earlier test hands the messages on to its message box
+            using var box = CForce2.ViewModels.Interactions.ShowMessage.RegisterHandler(c => c.SetOutput(System.Reactive.Unit.Default));
             try
             {
                 Assert.True(XmlFileHelper.DirectoryExistence(Path.GetDirectoryName(file)));

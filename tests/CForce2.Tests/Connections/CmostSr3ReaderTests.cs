@@ -50,6 +50,16 @@ namespace CForce2.Tests.Connections
                     { AlongPath = PropVsDistType.AlongWellPath, TVDorMD = DistancePath.Tvd, UseBlockCenter = true });
                 Assert.Equal(new float[] { 5005, 5015, 5025 }, pvd.Distances);
                 Assert.Equal(new float[] { 2021, 2023, 2025 }, pvd.Values);
+
+                // A linear path and a block series named in the project's own "{i, j, k}" form.
+                var line = new LinearPathInfo { UbaFrom = "1 1 1", UbaTo = "2,1,3" };
+                settings.LinearPathInfos.Add(line);
+                settings.BlockUbaStrings.Add(line.UbaTo);
+                var lpvd = CmostSr3Reader.ReadPvdRecord(path, settings, new SrPropertyVsDistance(DataSource.SR3, line.OriginName, "Pressure", new DateTime(2025, 1, 11))
+                    { AlongPath = PropVsDistType.AlongLinearPath, TVDorMD = DistancePath.Tvd, UseBlockCenter = true });
+                Assert.Equal(new float[] { 2021, 2023, 2024, 2026 }, lpvd.Values);
+                var block = CmostSr3Reader.ReadTsRecord(path, settings, new SrTimeSeries(DataSource.SR3, OriginTypes.GridTimeProperty, "{2, 1, 3}", "Pressure"));
+                Assert.Equal(new float[] { 2016, 2026, 2036 }, block.Values);
             }
             finally { Directory.Delete(Path.GetDirectoryName(path), true); }
         }

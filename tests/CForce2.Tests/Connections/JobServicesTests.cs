@@ -14,7 +14,7 @@ namespace CForce2.Tests.Connections
     [Collection("SYVOLIA_HOME")]
     public sealed class JobServicesTests : IDisposable
     {
-        static readonly string StandIn = Path.Combine(Root(), "stubs", "out", "home", "GEM", "2024.20", "EXE", "gm202420.exe");
+        static readonly string StandIn = Path.Combine(Root(), "stubs", "out", "home", "GEM", "2024.20", "Win_x64", "EXE", "gm202420.exe");
         readonly string home = Directory.CreateTempSubdirectory("home").FullName;
         readonly string old = Environment.GetEnvironmentVariable("SYVOLIA_HOME");
         const CmostSchedulerMode Mode = CmostSchedulerMode.JobServiceOnly;

@@ -112,6 +112,13 @@ public sealed class CaseTests : IDisposable
         answer = P("c.cfc");
         Run(vm.SaveAsCommand);
         Assert.True(!File.Exists(P("a.lck")) && File.Exists(P("c.lck")));
+
+        // a place that cannot be written: the library's message is shown, the case keeps its path and lock
+        answer = P("missing/d.cfc");
+        Run(vm.SaveAsCommand);
+        Assert.Contains("d.cfc", shown.Last());
+        Assert.True(vm.CfCase.OwnsLock && File.Exists(P("c.lck")) && Can(vm.SaveCommand));
+        Assert.Equal("CO2LINK -- " + P("c.cfc"), vm.Title);
     }
 
     [Fact]
@@ -156,6 +163,9 @@ public sealed class CaseTests : IDisposable
         Run(vm.OpenCommand);
         Assert.Equal("CO2LINK -- " + answer + " [Read-Only]", vm.Title);
         Assert.False(Can(vm.SaveCommand) || Can(vm.StartCommand));
+        answer = P("c.cfc");
+        Run(vm.SaveAsCommand);    // saved under a new name, the case owns that lock
+        Assert.True(Can(vm.SaveCommand) && Can(vm.StartCommand));
     }
 
     [Fact]
@@ -259,11 +269,13 @@ public sealed class CaseTests : IDisposable
         cfc.SyvoliaModels.Add(SyvoliaAdapter.GetSyvoliaModel(Dataset("noob", "W1", "")));
         cfc.SyvoliaModels.Add(SyvoliaAdapter.GetSyvoliaModel(Dataset("noipr", "W2", "*OUTBOARD 'LedaFlow'\n*OB-IPR *LAYER")));
         cfc.WellCouplings.Add(new WellCoupling { SyvoliaWellName = "GONE", LedaFlowWellName = "INJ1" });
+        // a well of another dataset than the coupling's own, which the run would skip
+        cfc.WellCouplings.Add(new WellCoupling { SyvoliaDatPath = P("noob.dat"), SyvoliaWellName = "INJ1", LedaFlowUuid = "u1", LedaFlowWellName = "INJ1" });
         cfc.Controller.Settings.VariableTimeStepping = true;
         Run(vm.ValidateCommand);
         Assert.Equal($"Selected dataset \"{P("noob.dat")}\" doesn't contain *OUTBOARD setting with LedaFlow.\n" +
             $"Selected dataset \"{P("noipr.dat")}\" doesn't output well IPR tables in OUTBOARD data.\n" +
-            "Invalid well-pair: GONE/INJ1\nThe variable time-step table is empty.", shown.Last());
+            "Invalid well-pair: GONE/INJ1\nInvalid well-pair: INJ1/INJ1\nThe variable time-step table is empty.", shown.Last());
         cfc.WellCouplings.Clear();
         Run(vm.ValidateCommand);
         Assert.Contains("No well is coupled.", shown.Last());

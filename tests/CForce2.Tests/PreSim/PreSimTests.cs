@@ -72,9 +72,14 @@ public class PreSimTests : IDisposable
         Environment.SetEnvironmentVariable("SYVOLIA_HOME", Path.Combine(Out, "home"));
         var command = RunBuilderSilently.CreateNew("build");
         Assert.EndsWith("Builder.exe", command.ExecutablePath);
+        // A commented-out include of a file that is gone, and an include the builder rewrites.
+        File.WriteAllText(dat, "INCLUDE '../include/grid.inc'\n**INCLUDE 'old.inc'\nINCLUDE 'rock.inc'\nDATE 2020 1 1\n");
+        Write("Case1/rock.inc", "por con 0.25\n");
         Run(new RunBuilderProcessor(command, case1, dat));
-        Assert.Equal(new[] { "** Dataset written by Builder from Case1.tmp", "INCLUDE '../include/grid.inc'", "DATE 2020 1 1" },
+        string rock = Path.Combine("..", "Case1_rock.inc");
+        Assert.Equal(new[] { "** Dataset written by Builder from Case1.tmp", "INCLUDE '../include/grid.inc'", "**INCLUDE 'old.inc'", $"INCLUDE '{rock}'", "DATE 2020 1 1" },
             File.ReadAllLines(dat));
+        Assert.Equal("POR CON 0.25\n", File.ReadAllText(Path.Combine(study, rock)));
     }
 
     [Fact]

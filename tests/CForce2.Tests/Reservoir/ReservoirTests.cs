@@ -166,6 +166,7 @@ namespace CForce2.Tests.Reservoir
             Assert.Equal(1, r.Next());
             d = r.Coupling.syvoliaWellData;
             Assert.Equal(500000, d.lstWProps[6]);
+            Assert.Equal(500000 * d.getSCDensity(), d.lstWProps[8], 1e-6); // the mass the controller delivered
             Assert.True(d.llstWProps[1][2] > d.llstWProps[2][2] && d.llstWProps[2][2] > 15000);
             Assert.Equal(20, d.llstWProps[0][0]);
 
@@ -226,7 +227,7 @@ namespace CForce2.Tests.Reservoir
             Assert.Equal(d.lstWProps[2] / 6.894757, a.GetWellBlockPressure(sr3, "INJ1"), 0.01);
             Assert.Equal(d.lstWProps[6] * 35.3146667, a.GetGasRateSC(sr3, "INJ1"), 10.0);
             Assert.Equal(68, a.GetWellBlockTemperature(sr3, "INJ1"), 0.001);
-            Assert.Equal(d.dbl_II / (44.01 * 101.325 / (8.314 * 288.15)) * 35.3146667 * 6.894757, a.GetInjectivity(sr3, "INJ1"), 0.1);
+            Assert.Equal(d.dbl_II / d.getSCDensity() * 35.3146667 * 6.894757, a.GetInjectivity(sr3, "INJ1"), 0.1);
             double t = a.GetAverageTemperature(sr3);
             Assert.True(t < 140 && t > 68, t.ToString());
         }

@@ -180,7 +180,7 @@ public sealed class RunTests : IDisposable
     public void VariableStepsFastForwardAndPerLayerIprOnZonesMatchedToPerforations()
     {
         AddDataset("res", "INJ1");
-        AddCase("u1", "INJ1", (0, 1520), (20, 1500));  // zone 1 at the toe; centres 20 m apart, as the perforations
+        AddCase("u1", "INJ1", (20, 1500), (0, 1520));  // zones listed from the top; centres 20 m apart, as the perforations
         (s.VariableTimeStepping, s.PerLayerZone, s.CenterTolerence) = (true, true, 1);
         s.lstTSEntry.Add(new TSEntry { ID = 1, Steps = 2, Sizes = 3600 });
         s.lstTSEntry.Add(new TSEntry { ID = 2, Steps = 1, Sizes = 86400, FastForward = true });
@@ -200,11 +200,14 @@ public sealed class RunTests : IDisposable
         for (int k = 0; k < 4; k++)
         {
             Assert.Equal(rate.LedaFlowValues[k], rate.LedaFlowZoneValues[0][k] + rate.LedaFlowZoneValues[1][k], 1e-3);
-            // zone 1 (toe) takes in on the deeper perforation's IPR (J 40), zone 2 on the upper one's (J 50)
+            // zone 1 (top) takes in on the upper perforation's IPR (J 50), zone 2 (toe) on the deeper one's (J 40)
             for (int z = 0; z < 2; z++)
-                Assert.Equal((z == 0 ? 40 : 50) * (bhp.LedaFlowZoneValues[z][k] - pres.LedaFlowZoneValues[z][k]), rate.LedaFlowZoneValues[z][k] * RhoSc, 1e-3);
+                Assert.Equal((z == 0 ? 50 : 40) * (bhp.LedaFlowZoneValues[z][k] - pres.LedaFlowZoneValues[z][k]), rate.LedaFlowZoneValues[z][k] * RhoSc, 1e-3);
             Assert.True(rate.LedaFlowZoneValues[0][k] > 0 && rate.LedaFlowZoneValues[1][k] > 0);
         }
+        // each perforation is paired with its zone as the plots pair them: perforation p with physical zone 3 - p
+        for (int p = 1; p <= 2; p++)
+            Assert.Equal(pres.SyvoliaPerfValues[p - 1][1], pres.LedaFlowZoneValues[cfc.WellCouplings[0].lstLFZonePhysical[2 - p] - 1][1], 1e-6);
 
         // a dataset with one perforation against the two zones: per-well IPR for the whole run
         vm.CfCase.RemoveCoupleBySyvoliaModel(cfc.SyvoliaModels[0]);

@@ -82,6 +82,7 @@ namespace CForce2.Tests.Shared
             reals.Data.DiscreteDoubles.Add(new DiscreteDouble { DoubleValue = 0.1 });
             reals.Data.DiscreteDoubles.Add(new DiscreteDouble { DoubleValue = 0.1 });
             Assert.Equal("Discrete values are not unique for parameter (PORO)", reals.GetValidationResults().Errors.Single().Message);
+            Assert.Equal(new[] { "Text Box", "Design Table" }, new[] { ParSource.Textbox, ParSource.DesignTable }.Select(s => System.ComponentModel.TypeDescriptor.GetConverter(s).ConvertToString(s)));
         }
     }
 }

@@ -83,6 +83,7 @@ namespace CForce2.Tests.Validation
         {
             Assert.True(new Well { Layers = 10, Rate = 100 }.IsValid());
             Assert.Contains("[11] should be between 1 and 10", OnlyError(new Well { Layers = 11 }, "Layers"));
+            Assert.Equal(ValidationType.Error, new RangeAttribute(1, 10).IsValid("abc", new ValidationContext(new Well()) { MemberName = "Layers" }).Type);
             var w = new Well { Rate = 150 };
             Assert.Contains("should be between 0 and 100", OnlyError(w, "Rate"));
             w.High = 200;
