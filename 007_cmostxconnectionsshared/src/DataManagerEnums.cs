@@ -11,12 +11,33 @@ namespace cmostx.connections.shared
 	[TypeConverter(typeof(CalculationFrequenciesConverter))]
 	public enum CalculationFrequencies
 	{
+		/// <summary>
+		/// Use the time stop of common data points in time series definitions.
+		/// </summary>
 		EveryCommonDataPoint,
+		/// <summary>
+		/// Every minute.
+		/// </summary>
 		EveryMinute,
+		/// <summary>
+		/// Every hour.
+		/// </summary>
 		EveryHour,
+		/// <summary>
+		/// Every day.
+		/// </summary>
 		EveryDay,
+		/// <summary>
+		/// Ever month.
+		/// </summary>
 		EveryMonth,
+		/// <summary>
+		/// Every season.
+		/// </summary>
 		EveryQuarter,
+		/// <summary>
+		/// Every year.
+		/// </summary>
 		EveryYear
 	}
 	#endregion
@@ -106,6 +127,9 @@ namespace cmostx.connections.shared
 	#endregion
 
 	#region DataSource
+	/// <summary>
+	/// Which simulation grid a value belongs to.
+	/// </summary>
 	public enum DataSource
 	{
 		Reservoir,
@@ -163,8 +187,17 @@ namespace cmostx.connections.shared
 	[TypeConverter(typeof(FiniteDifferenceOptionsConverter))]
 	public enum FiniteDifferenceOptions
 	{
+		/// <summary>
+		/// Represents backward difference method.
+		/// </summary>
 		BackwardDifference,
+		/// <summary>
+		/// Represents forward difference method.
+		/// </summary>
 		ForwardDifference,
+		/// <summary>
+		/// Represents central difference method.
+		/// </summary>
 		CentralDifference
 	}
 	#endregion
@@ -257,6 +290,9 @@ namespace cmostx.connections.shared
 	#endregion
 
 	#region OriginTypes
+	/// <summary>
+	/// Represent an origin in DBC that is uncertain.
+	/// </summary>
 	public enum OriginTypes
 	{
 		WELLS,
@@ -395,25 +431,64 @@ namespace cmostx.connections.shared
 	#endregion
 
 	#region TimeUnits
+	/// <summary>
+	/// Generalizes enum of time units for all possible time peripherals.  This will be casted to SPE Time Unit.
+	/// </summary>
 	public enum TimeUnits
 	{
+		/// <summary>
+		/// Every second.
+		/// </summary>
 		Second,
+		/// <summary>
+		/// Every minute.
+		/// </summary>
 		Minute,
+		/// <summary>
+		/// Every hour.
+		/// </summary>
 		Hour,
+		/// <summary>
+		/// Every day.
+		/// </summary>
 		Day,
+		/// <summary>
+		/// Ever month.
+		/// </summary>
 		Month,
+		/// <summary>
+		/// Every season.
+		/// </summary>
 		Quarter,
+		/// <summary>
+		/// Every year.
+		/// </summary>
 		Year
 	}
 	#endregion
 
 	#region TransformationOptions
+	/// <summary>
+	/// Represents options to adjust time series with given mathematical function.
+	/// </summary>
 	[TypeConverter(typeof(TransformationOptionsConverter))]
 	public enum TransformationOptions
 	{
+		/// <summary>
+		/// Represent no transformation option.
+		/// </summary>
 		None,
+		/// <summary>
+		/// Represent numerical integration transformation option.
+		/// </summary>
 		NumericalIntegration,
+		/// <summary>
+		/// Represent numerical difference transformation option.
+		/// </summary>
 		NumericalDifferentiation,
+		/// <summary>
+		/// Represent moving average transformation option.
+		/// </summary>
 		MovingAverage
 	}
 	#endregion
