@@ -16,7 +16,8 @@ static class Builder
             string include = line.Split('\'', '"')[1], file = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(input)), include);
             if (!File.Exists(file))
                 return Cmd.Fail("Builder: include file not found: " + include);
-            if (File.ReadAllText(file) is var text && text != text.ToUpperInvariant())
+            string text = File.ReadAllText(file);
+            if (text != text.ToUpperInvariant())
                 File.WriteAllText(file, text.ToUpperInvariant());
         }
         File.WriteAllLines(output, lines.Prepend("** Dataset written by Builder from " + Path.GetFileName(input)));
