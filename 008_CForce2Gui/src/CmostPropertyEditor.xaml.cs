@@ -125,8 +125,8 @@ namespace CForce2.Gui
             }
             else
             {
-                // canEdit is not applied to the text box here; SetCanEdit is what changes it.
                 TextBoxEdit.Visibility = Visibility.Visible;
+                TextBoxEdit.IsEnabled = canEdit;
                 TextBoxEdit.SetBinding(TextBox.TextProperty, bind);
             }
         }

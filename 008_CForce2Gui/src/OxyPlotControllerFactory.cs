@@ -33,7 +33,7 @@ namespace CForce2.Gui
                 OxyColors.DeepPink,
                 OxyColors.SandyBrown,
                 OxyColors.DarkCyan,
-                OxyColors.Gold,
+                OxyColors.Teal,
                 OxyColors.LightCoral,
                 OxyColors.LawnGreen,
                 OxyColors.Silver

@@ -520,7 +520,7 @@ namespace CForce2.Gui {
             // The range covers every value up to the shorter list, including points skipped above
             // by the flags or the offset.
             int numPoints = Math.Min(yseries.Count, xseries.Count);
-            for (int i = idxStart; i < numPoints; i++) {
+            for (int i = Math.Max(idxStart - yOffSYVOLIA, 0); i < numPoints; i++) {
                 if (yMin > yseries[i]) { yMin = yseries[i]; }
                 if (yMax < yseries[i]) { yMax = yseries[i]; }
             }

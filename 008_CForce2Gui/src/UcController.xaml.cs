@@ -69,10 +69,15 @@ namespace CForce2.Gui
             EditZonePerf.BindToProperty(settings, "PerLayerZone");
             EditZonePerfCenter.BindToProperty(settings, "CenterTolerence");
 
-            settings.PropertyChanged += (o, e) => switchBetweenAdaptiveAndFixed();
+            var theSettings = settings;
+            System.ComponentModel.PropertyChangedEventHandler onSettingChanged = (o, e) => switchBetweenAdaptiveAndFixed();
+            theSettings.PropertyChanged += onSettingChanged;
+            Disposable.Create(() => theSettings.PropertyChanged -= onSettingChanged).DisposeWith(disposables);
             switchBetweenAdaptiveAndFixed();
 
-            // WPF refuses to set ItemsSource while Items still holds entries, so clear it first.
+            // WPF refuses to set ItemsSource while Items still holds entries, so clear it first
+            // (after an earlier activation's ItemsSource is let go).
+            DgLogs.ItemsSource = null;
             DgLogs.Items.Clear();
             DgLogs.ItemsSource = ViewModel.MessagesToShow;
             DgLogs.SelectedIndex = -1;
