@@ -131,12 +131,13 @@ namespace SYVOLIA.CmostPlus.Basics
         public static double CmostRoundDecimalForDouble(double value)
         {
             var valueResult = value;
-            // Tiny values are returned unchanged.
+            // Tiny values are returned unchanged, and so are NaN, infinity and values of 1e16 or
+            // more, which hold no fraction.
             if (Math.Abs(value) < 1e-7) //1e-7 is a magic number
             {
                 valueResult = value;
             }
-            else if (((decimal)(value * 1e12) % 1000000000000) != 0)
+            else if (Math.Abs(value) < 1e16 && ((decimal)(value * 1e12) % 1000000000000) != 0)
             {
                 valueResult = Math.Round(value, digits: 12);//round to 12 digits to avoid some edge case issues
             }

@@ -103,7 +103,7 @@ namespace SYVOLIA.CmostPlus.Basics
         public static bool CmostIsValidDoubleValue(this string sample, double lowerLimit, double upperLimit)
         {
             double result;
-            var parseResult = double.TryParse(sample, out result);
+            var parseResult = sample.CmostIsDouble(out result);
             return parseResult && result.CmostInRange(lowerLimit, upperLimit);
         }
 
@@ -200,8 +200,8 @@ namespace SYVOLIA.CmostPlus.Basics
             if (tempString.StartsWith("\"") && tempString.EndsWith("\""))
             {
                 // Drops exactly one character at each end of the trimmed text. A lone quote is
-                // also matched here by both StartsWith and EndsWith.
-                editedString = tempString.Substring(1, tempString.Length - 1 - 1);
+                // also matched here by both StartsWith and EndsWith, and gives empty text.
+                editedString = tempString.Substring(1, Math.Max(0, tempString.Length - 1 - 1));
             }
             return editedString;
         }
@@ -219,7 +219,8 @@ namespace SYVOLIA.CmostPlus.Basics
 
                 tempString = tempString.Remove(index, stringToRemove.Length);
                 index = tempString.LastIndexOf(stringToRemove);
-                tempString = tempString.Remove(index, stringToRemove.Length);
+                // A lone marker is both the first and the last occurrence, so it is removed once.
+                tempString = index < 0 ? tempString : tempString.Remove(index, stringToRemove.Length);
             }
 
             return tempString;
@@ -269,8 +270,8 @@ namespace SYVOLIA.CmostPlus.Basics
                         {
                             tempStr = tempStr.CmostRemoveStartAndEnd(textQualifier);
                         }
-                        // Tokens closed by a delimiter also have their surrounding quotes reduced
-                        // to one pair, but the final token below is not.
+                        // Tokens closed by a delimiter, like the final token below, also have
+                        // their surrounding quotes reduced to one pair.
                         tempStr = tempStr.CmostLeaveOnePairDoubleQuotationMarks();
                         tokens.Add(tempStr);
                         sb.Clear();
@@ -285,11 +286,12 @@ namespace SYVOLIA.CmostPlus.Basics
             //add the final token to the collection.
             if (sb.Length != 0)
             {
-                string tempStr = sb.ToString();
+                string tempStr = sb.ToString().Trim();
                 if (textQualifier != null)
                 {
                     tempStr = tempStr.CmostRemoveStartAndEnd(textQualifier);
                 }
+                tempStr = tempStr.CmostLeaveOnePairDoubleQuotationMarks();
                 tokens.Add(tempStr);
             }
             else if (delimiters != null && delimiters.Contains(lastDelimChar))
@@ -569,9 +571,8 @@ namespace SYVOLIA.CmostPlus.Basics
             {
                 builder.AppendFormat("{0}{1}", separator, item);
             }
-            // The Trim also strips the separator's characters from the ends of the first and last
-            // items.
-            return builder.ToString().Trim(separator.ToCharArray());
+            // Only the separator written before the first item is cut off.
+            return builder.ToString().Substring(Math.Min(separator.Length, builder.Length));
         }
 
         public static string CmostGetFirstNumChars(this string input, int numChars)

@@ -19,9 +19,9 @@ namespace SYVOLIA.CmostPlus.Basics
         private const string EXP = "function EXP(x)  {  return Math.exp(x); }";
         private const string LN = "function LN(x)  {  return Math.log(x); }";
         /// <summary>
-        /// The factor turns the natural log into base 10, that is log10(x) = ln(x) * 0.434294481.
+        /// Base-10 log, exact for powers of ten, e.g. LOG10(1000) is 3.
         /// </summary>
-        private const string LOG10 = "function LOG10(x)  { return 0.434294481 * Math.log(x); }";
+        private const string LOG10 = "function LOG10(x)  { return Math.log10(x); }";
        
         private const string MAX = "function MAX(...args)  {  return Math.max(...args); }";
         private const string MIN = "function MIN(...args)  {  return Math.min(...args); }";

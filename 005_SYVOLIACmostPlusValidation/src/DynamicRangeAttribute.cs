@@ -54,6 +54,9 @@ namespace SYVOLIA.CmostPlus.Validation
             // change between validations.
             Minimum = GetPropertyValue(minInfos, context.ObjectInstance);
             Maximum = GetPropertyValue(maxInfos, context.ObjectInstance);
+            // A bound that is not set yet, e.g. an unset nullable number, leaves no range to check.
+            if (Minimum == null || Maximum == null)
+                return ValidationResult.Success;
              
             // The operand type follows the runtime type of the minimum found, for example int when
             // Parent.Min is an int.
@@ -66,14 +69,15 @@ namespace SYVOLIA.CmostPlus.Validation
         private IEnumerable<PropertyInfo> minInfos;
 
         /// <summary>
-        /// Each getter is applied to the result of the previous one. An empty chain returns null.
+        /// Each getter is applied to the result of the previous one. An empty chain, or a null
+        /// part on the way, returns null.
         /// </summary>
         private object GetPropertyValue(IEnumerable<PropertyInfo> pInfos, object instance)
         {
             object value = null;
             foreach (var pInfo in pInfos)
             {
-                value = pInfo.GetValue(instance, null);
+                value = instance == null ? null : pInfo.GetValue(instance, null);
                 instance = value;
             }
 

@@ -136,8 +136,8 @@ namespace SYVOLIA.CmostPlus.Validation
             object val = null;
             try
             {
-                // Only format, cast and not-supported failures are turned into results. Others,
-                // such as OverflowException for "99999999999" in the int branch, propagate.
+                // Format, cast and not-supported failures are turned into results, and an overflow,
+                // such as "99999999999" in the int branch, into the out-of-range result.
                 // Convert.ToInt32 rounds half to even, so 2.5 is compared as 2.
                 val = Conversion(value);
             }
@@ -152,6 +152,10 @@ namespace SYVOLIA.CmostPlus.Validation
             catch (NotSupportedException)
             {
                 return new ValidationResult("Could not convert value [{0}]", new object[] { value });
+            }
+            catch (OverflowException)
+            {
+                return new ValidationResult(FormatErrorMessage(context.DisplayName, value));
             }
 
             var min = (IComparable)Minimum;

@@ -58,8 +58,8 @@ namespace SYVOLIA.CmostPlus.Validation
                 if (string.IsNullOrEmpty(displayName))
                 {
                     // The first DisplayNameAttribute on the property wins. The lookup is by name
-                    // on the runtime type.
-                    var attributes = ObjectType.GetProperty(MemberName).GetCustomAttributes(typeof(DisplayNameAttribute), true);
+                    // on the runtime type; an unset name or one that is no property finds none.
+                    var attributes = ObjectType.GetProperty(MemberName ?? string.Empty)?.GetCustomAttributes(typeof(DisplayNameAttribute), true) ?? Array.Empty<object>();
                     if (attributes.Length > 0)
                     {
                         var attribute = attributes[0] as DisplayNameAttribute;

@@ -23,7 +23,7 @@ namespace ResultsApiCS
 
         /// <summary>
         /// Releases the native path if Destroy was not called; this runs on the finalizer thread,
-        /// after which the project it refers to may already be closed.
+        /// after which the project it refers to may already be closed, and the path with it.
         /// </summary>
         ~LinearPath()
         {
@@ -34,10 +34,11 @@ namespace ResultsApiCS
         {
             // Guarded so a second call, or the finalizer after an explicit Destroy, does not
             // release the native path twice.
-            if (_path_handle != ResultsAPI.UNDEFINED_HANDLE)
+            if (_path_handle != ResultsAPI.UNDEFINED_HANDLE && _project.Handle != null)
             {
                 // Needs the owning project's handle; a LinearPath built with the default
-                // constructor keeps an undefined handle and so never reaches this line.
+                // constructor keeps an undefined handle, and one whose project is closed was
+                // released with that project, so neither reaches this line.
                 ResultsAPI.results_destruct_linear_path(_project.Handle, _path_handle);
                 _path_handle = ResultsAPI.UNDEFINED_HANDLE;
             }
@@ -539,7 +540,9 @@ namespace ResultsApiCS
 
         public void Create(String name, String working_directory)
         {
+            SWIGTYPE_p_project replaced = _isOpen ? _project : null;
             _project = ResultsAPI.results_create_project(_context, name, working_directory,  _error);
+            if (replaced != null) ResultsAPI.results_destruct_project(_context, replaced);
             // Open state follows whether the native call returned a project; a failed Create or
             // Open leaves the project closed.
             _isOpen = _project != null;
@@ -547,9 +550,10 @@ namespace ResultsApiCS
 
         public void Open(String name, String working_directory, Boolean openProjectFiles)
         {
-            // The project created in the constructor is overwritten here without being destructed
-            // first.
+            // The project created in the constructor is destructed once the new one is opened.
+            SWIGTYPE_p_project replaced = _isOpen ? _project : null;
             _project = ResultsAPI.results_open_project(_context, name, working_directory, openProjectFiles, _error);
+            if (replaced != null) ResultsAPI.results_destruct_project(_context, replaced);
             _isOpen = _project != null;
         }
 

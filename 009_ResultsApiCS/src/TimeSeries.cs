@@ -67,6 +67,7 @@ namespace ResultsApiCS
         {
             get
             {
+                CheckIfNotDestroyed();
                 List<string> origins = new List<string>();
                 // The callback runs once per origin during the native call, so the list is
                 // complete only after results_timeseries_get_origins returns.
@@ -86,6 +87,7 @@ namespace ResultsApiCS
         {
             get
             {
+                CheckIfNotDestroyed();
                 List<Variable> vars = new List<Variable>();
                 // Invoked once per variable; the nested component and tracer queries run inside
                 // this callback, so each variable triggers two more native calls while the outer

@@ -60,6 +60,8 @@ namespace CForce2.Tests.Basics
             Assert.Equal(9, value);
             Assert.True(V8ScriptEvaluator.Evaluate("LOOKUP(2, [1, 2], ['a', 'b'])", out string text, out error), error);
             Assert.Equal("b", text);
+            Assert.True(V8ScriptEvaluator.Evaluate("Math.floor(LOG10(1000))", out text, out error), error);
+            Assert.Equal("3", text);
             Assert.False(V8ScriptEvaluator.Evaluate("1 +", out _, out error));
             Assert.Contains("SyntaxError", error);
         }

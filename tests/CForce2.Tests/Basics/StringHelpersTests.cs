@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using SYVOLIA.CmostPlus.Basics;
 using Xunit;
 
@@ -28,6 +29,36 @@ namespace CForce2.Tests.Basics
             Assert.Equal("2024-01-15 06:00:00", time.CmostToIsoFormat(true));
             Assert.Equal("2024-01-15T06:00:00", new IsoDateTimeConverter().ConvertTo(time, typeof(string)));
             Assert.Equal(20240115.25, time.CmostToDoubleDateTime());
+        }
+
+        [Fact]
+        public void LoneQuotesSplitAndLimitWithoutThrowing()
+        {
+            Assert.Equal("", "\"".CmostRemoveDoubleQuotationMarks());
+            Assert.Equal("a", "a\n\"\nb".CmostLimitNumberOfLines(1));
+            Assert.Equal("", " \" ".CmostRemoveStartAndEnd("\""));
+            Assert.Equal(new[] { "a", "" }, "a,\"".CmostSplit(new[] { ',' }, "\"", false));
+        }
+
+        [Fact]
+        public void NumberChecksAndRoundingKeepToInvariantNumbers()
+        {
+            Assert.Equal(double.NaN, DoubleExtensionMethods.CmostRoundDecimalForDouble(double.NaN));
+            Assert.Equal(double.PositiveInfinity, DoubleExtensionMethods.CmostRoundDecimalForDouble(double.PositiveInfinity));
+            Assert.Equal(1e20, DoubleExtensionMethods.CmostRoundDecimalForDouble(1e20));
+            Assert.Equal(0.3, DoubleExtensionMethods.CmostRoundDecimalForDouble(0.1 + 0.2));
+
+            var culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                Assert.True("0.5".CmostIsValidDoubleValue(0, 1));
+                Assert.False("1.5".CmostIsValidDoubleValue(0, 1));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
     }
 }

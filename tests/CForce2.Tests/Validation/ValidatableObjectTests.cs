@@ -40,6 +40,15 @@ namespace CForce2.Tests.Validation
             (int)value % 2 == 0 ? ValidationResult.Success : new ValidationResult(ValidationType.Error, "must be even");
     }
 
+    public class Band : ValidatableObject
+    {
+        public double? Low { get; set; }
+        public Well Parent { get; set; }
+
+        [DynamicRange(DynamicMin = "Low", DynamicMax = "Parent.High")]
+        public double Rate { get; set; } = 50;
+    }
+
     public class ValidatableObjectTests
     {
         static string OnlyError(Well w, string property)
@@ -88,6 +97,20 @@ namespace CForce2.Tests.Validation
             Assert.Contains("should be between 0 and 100", OnlyError(w, "Rate"));
             w.High = 200;
             Assert.True(w.IsValid());
+
+            Assert.Contains("[99999999999] should be between 1 and 10", new RangeAttribute(1, 10).IsValid("99999999999", new ValidationContext(new Well()) { MemberName = "Layers" }).Message);
+            Assert.True(new Band().IsValid());
+            Assert.True(new Band { Low = 0, Parent = new Well() }.IsValid());
+            Assert.Contains("[50] should be between 60 and 100", new Band { Low = 60, Parent = new Well() }["Rate"]);
+        }
+
+        [Fact]
+        public void DisplayNameFallsBackWithoutAProperty()
+        {
+            Assert.Null(new ValidationContext(new Well()).DisplayName);
+            Assert.Equal("Nope", new ValidationContext(new Well()) { MemberName = "Nope" }.DisplayName);
+            Assert.Equal("Well name", new ValidationContext(new Well()) { MemberName = "Name" }.DisplayName);
+            Assert.Contains("[11] should be between 1 and 10", new RangeAttribute(1, 10).IsValid(11, new ValidationContext(new Well())).Message);
         }
 
         [Fact]
