@@ -359,8 +359,8 @@ namespace SYVOLIA.CmostPlus.Basics
                 }
 
                 var literalString = currentShortString.CmostToLiteralForShortString();
-                literalString = literalString.TrimStart('\"');
-                literalString = literalString.TrimEnd('\"');
+                literalString = literalString.Substring(1);
+                literalString = literalString.Substring(0, literalString.Length - 1);
                 literal += literalString;
             }
 

@@ -136,8 +136,9 @@ namespace SYVOLIA.CmostPlus.Validation
             object val = null;
             try
             {
-                // Format, cast and not-supported failures are turned into results, and an overflow,
-                // such as "99999999999" in the int branch, into the out-of-range result.
+                // Format, cast and not-supported failures, and a type converter's refusal, are turned
+                // into results, and an overflow, such as "99999999999" in the int branch, into the
+                // out-of-range result.
                 // Convert.ToInt32 rounds half to even, so 2.5 is compared as 2.
                 val = Conversion(value);
             }
@@ -156,6 +157,10 @@ namespace SYVOLIA.CmostPlus.Validation
             catch (OverflowException)
             {
                 return new ValidationResult(FormatErrorMessage(context.DisplayName, value));
+            }
+            catch (ArgumentException)
+            {
+                return new ValidationResult("Could not convert value [{0}]", new object[] { value });
             }
 
             var min = (IComparable)Minimum;

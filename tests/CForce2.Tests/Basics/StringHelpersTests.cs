@@ -17,6 +17,7 @@ namespace CForce2.Tests.Basics
             Assert.Matches("^V[0-9]{4}$", valid);
             Assert.Equal("W_03", new List<string> { "w_01", "W_02" }.CmostGetUniqueNameIgnoreCase("W_", 2));
             Assert.Equal("\"a\\\"b\"", "a\"b".CmostToLiteral());
+            Assert.Equal("\"5\\\"\"", "5\"".CmostToLiteral());
             Assert.Equal("\"C:\\sim\\gm.exe\"", "C:\\sim\\gm.exe\"".CmostAddDoubleQuotationMarks());
             Assert.Equal(new[] { "a", "b,c", "" }, "a,, \"b,c\",".CmostSplit(new[] { ',' }, "\"", true));
 

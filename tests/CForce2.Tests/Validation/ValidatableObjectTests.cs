@@ -98,7 +98,9 @@ namespace CForce2.Tests.Validation
             w.High = 200;
             Assert.True(w.IsValid());
 
-            Assert.Contains("[99999999999] should be between 1 and 10", new RangeAttribute(1, 10).IsValid("99999999999", new ValidationContext(new Well()) { MemberName = "Layers" }).Message);
+            var layers = new ValidationContext(new Well()) { MemberName = "Layers" };
+            Assert.Contains("[99999999999] should be between 1 and 10", new RangeAttribute(1, 10).IsValid("99999999999", layers).Message);
+            Assert.Equal(ValidationType.Error, new RangeAttribute(typeof(int), "1", "10").IsValid("99999999999", layers).Type);
             Assert.True(new Band().IsValid());
             Assert.True(new Band { Low = 0, Parent = new Well() }.IsValid());
             Assert.Contains("[50] should be between 60 and 100", new Band { Low = 60, Parent = new Well() }["Rate"]);
