@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using SYVOLIA.CmostPlus.Basics;
 using Xunit;
 
@@ -16,6 +17,7 @@ namespace CForce2.Tests.Basics
             Assert.Matches("^V[0-9]{4}$", valid);
             Assert.Equal("W_03", new List<string> { "w_01", "W_02" }.CmostGetUniqueNameIgnoreCase("W_", 2));
             Assert.Equal("\"a\\\"b\"", "a\"b".CmostToLiteral());
+            Assert.Equal("\"5\\\"\"", "5\"".CmostToLiteral());
             Assert.Equal("\"C:\\sim\\gm.exe\"", "C:\\sim\\gm.exe\"".CmostAddDoubleQuotationMarks());
             Assert.Equal(new[] { "a", "b,c", "" }, "a,, \"b,c\",".CmostSplit(new[] { ',' }, "\"", true));
 
@@ -28,6 +30,36 @@ namespace CForce2.Tests.Basics
             Assert.Equal("2024-01-15 06:00:00", time.CmostToIsoFormat(true));
             Assert.Equal("2024-01-15T06:00:00", new IsoDateTimeConverter().ConvertTo(time, typeof(string)));
             Assert.Equal(20240115.25, time.CmostToDoubleDateTime());
+        }
+
+        [Fact]
+        public void LoneQuotesSplitAndLimitWithoutThrowing()
+        {
+            Assert.Equal("", "\"".CmostRemoveDoubleQuotationMarks());
+            Assert.Equal("a", "a\n\"\nb".CmostLimitNumberOfLines(1));
+            Assert.Equal("", " \" ".CmostRemoveStartAndEnd("\""));
+            Assert.Equal(new[] { "a", "" }, "a,\"".CmostSplit(new[] { ',' }, "\"", false));
+        }
+
+        [Fact]
+        public void NumberChecksAndRoundingKeepToInvariantNumbers()
+        {
+            Assert.Equal(double.NaN, DoubleExtensionMethods.CmostRoundDecimalForDouble(double.NaN));
+            Assert.Equal(double.PositiveInfinity, DoubleExtensionMethods.CmostRoundDecimalForDouble(double.PositiveInfinity));
+            Assert.Equal(1e20, DoubleExtensionMethods.CmostRoundDecimalForDouble(1e20));
+            Assert.Equal(0.3, DoubleExtensionMethods.CmostRoundDecimalForDouble(0.1 + 0.2));
+
+            var culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                Assert.True("0.5".CmostIsValidDoubleValue(0, 1));
+                Assert.False("1.5".CmostIsValidDoubleValue(0, 1));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
     }
 }
