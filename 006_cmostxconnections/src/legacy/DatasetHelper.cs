@@ -42,7 +42,7 @@ namespace cmostx.connections.legacy
                     {
                         //numerical
                         double dblDefaultValue = double.NaN;
-                        if (double.TryParse(defaultValue, out dblDefaultValue))
+                        if (defaultValue.CmostIsDouble(out dblDefaultValue))
                         {
                             // The search range is the default plus or minus 25% of its magnitude,
                             // so 2 gives 1.5 to 2.5, -4 gives -5 to -3, and 0 gives 0 to 0.
@@ -76,7 +76,7 @@ namespace cmostx.connections.legacy
             Regex regexComment = new Regex(@"(?<=\A\s*\*?\s*comment\s['""])..", RegexOptions.IgnoreCase);
             for (int i = 0; i < originalLines.Length; i++)
             {
-                if (originalLines[i].ToUpper().Trim().StartsWith("COMMENT", true, CultureInfo.InvariantCulture))
+                if (DatasetReader.TrimAndRemoveFirstKeywordIndicator(originalLines[i]).StartsWith("COMMENT", true, CultureInfo.InvariantCulture))
                 {
                     if (regexComment.IsMatch(originalLines[i]))
                     {
@@ -85,6 +85,10 @@ namespace cmostx.connections.legacy
                         origCommentLabel = regexComment.Match(originalLines[i]).Value;
                         ProcessedLines[i] = "**Commented_out_by_CMOST " + originalLines[i];
                         changeInCommentIdentifier = true;
+                    }
+                    else
+                    {
+                        ProcessedLines[i] = originalLines[i];
                     }
                 }
                 else
@@ -124,7 +128,7 @@ namespace cmostx.connections.legacy
                 {
                     // Removing this tag does not set a change flag, so it is never reported on its
                     // own.
-                    ProcessedLines[i] = originalLines[i].Replace("CMOST$MODIFIED$LINE", "");
+                    ProcessedLines[i] = ProcessedLines[i].Replace("CMOST$MODIFIED$LINE", "");
                 }
             }
 

@@ -455,8 +455,7 @@ namespace cmostx.connections.legacy
 				if (lines[i].StartsWith("FILENAME", StringComparison.OrdinalIgnoreCase)) {
 					string[] line = lines[i].Split(new char[] { }, StringSplitOptions.RemoveEmptyEntries);
 					line[0] = line[0].ToUpperInvariant();
-					// A FILENAME line with no second token throws IndexOutOfRangeException here.
-					line[1] = line[1].ToUpperInvariant();
+					line = Array.ConvertAll(line, token => token.ToUpperInvariant());
 					if (line[0] == "FILENAME" || line[0] == "FILENAMES") {
 						bool isRestart = false;
 						// The last token is skipped because it holds the file name, not a type
@@ -526,8 +525,8 @@ namespace cmostx.connections.legacy
 					string[] tokens = lines[i].Split(new char[] { }, StringSplitOptions.RemoveEmptyEntries);
 					string potentialKeyword = tokens[0].ToUpperInvariant();
 					// Only the token right after FILENAME is taken as the input type; a FILENAME
-					// line with one token throws here.
-					string inputType = tokens[1].ToUpperInvariant();
+					// line with one token has none.
+					string inputType = tokens.Length > 1 ? tokens[1].ToUpperInvariant() : string.Empty;
 					if (potentialKeyword == "FILENAME" || potentialKeyword == "FILENAMES") {
 						if (inputType == "BINDATA-IN" || inputType == "*BINDATA-IN" || inputType == "SIPDATA-IN" || inputType == "*SIPDATA-IN") {
 							string inputFileName = DatasetReader.GetFirstQuotedString(lines[i]);
@@ -733,7 +732,7 @@ namespace cmostx.connections.legacy
 						switch (strSplit1.Length)
 						{
 							case 4:
-								if (!strSplit1[0].StartsWith("DATE", true, null))
+								if (!strSplit1[0].StartsWith("DATE", true, null) && !strSplit1[0].StartsWith("*DATE", true, null))
 								{
 									break;
 								}
@@ -746,7 +745,7 @@ namespace cmostx.connections.legacy
 								break;
 
 							case 2:
-								if (strSplit1[0].StartsWith("TIME", true, null))
+								if (strSplit1[0].StartsWith("TIME", true, null) || strSplit1[0].StartsWith("*TIME", true, null))
 								{
 									flagWsrfTime = false;
 									flagWsrfDate = true;
@@ -764,8 +763,8 @@ namespace cmostx.connections.legacy
 
 							case 3:
 								// end of block data
-								if (strSplit1[0].StartsWith("WSRF", true, null) && strSplit1[1].StartsWith("GRID", true, null) ||
-									strSplit1[1].StartsWith("*GRID", true, null))
+								if ((strSplit1[0].StartsWith("WSRF", true, null) || strSplit1[0].StartsWith("*WSRF", true, null)) &&
+									(strSplit1[1].StartsWith("GRID", true, null) || strSplit1[1].StartsWith("*GRID", true, null)))
 								{
 									cmostDatesOrTimes = AddEachDatesOrTimesGroup(cmostDatesOrTimes, dateOrTimeSubList);
 									dateOrTimeSubList.Clear();
@@ -797,7 +796,7 @@ namespace cmostx.connections.legacy
 										flagWsrfGrid0 = true;
 										flagWsrfGridFrequency = false;
 									}
-									else if (strSplit1[2].CmostIsDouble() && System.Convert.ToDouble(strSplit1[2]) > 0.0)
+									else if (strSplit1[2].CmostIsDouble() && System.Convert.ToDouble(strSplit1[2], CultureInfo.InvariantCulture) > 0.0)
 									{
 										flagWsrfTime = false;
 										flagWsrfDate = false;
@@ -998,7 +997,7 @@ namespace cmostx.connections.legacy
 				throw new FormatException($"'{cmmLine}' format is not correct (Line Number: {i + 1}).\n");
 			}
 
-			return Convert.ToDouble(strSplit1[1]);
+			return Convert.ToDouble(strSplit1[1], CultureInfo.InvariantCulture);
 		}
 
 		public static DateTime GetDateValue(string cmmLine, int i, DateTime dt)
@@ -1029,14 +1028,14 @@ namespace cmostx.connections.legacy
 				// zero, so the result is midnight of that day.
 				if (string.IsNullOrWhiteSpace(txtSplit1[1]) || string.IsNullOrWhiteSpace(txtSplit1[1]))
 				{
-					double fraction = Convert.ToDouble("." + 0);
+					double fraction = Convert.ToDouble("." + 0, CultureInfo.InvariantCulture);
 					dt = new DateTime(year, month, day) + TimeSpan.FromDays(fraction);
 				}
 				else if (txtSplit1[1].CmostIsDouble())
 				{
 					// The digits after the dot become a fraction of a day: "2020 1 15.25" gives 15
 					// January 2020 plus 0.25 day, i.e. 06:00.
-					double fraction = Convert.ToDouble("." + txtSplit1[1]);
+					double fraction = Convert.ToDouble("." + txtSplit1[1], CultureInfo.InvariantCulture);
 					dt = new DateTime(year, month, day) + TimeSpan.FromDays(fraction);
 				}
 				else
@@ -1198,7 +1197,7 @@ namespace cmostx.connections.legacy
 			//Otherwise, treat unsymmetric quotations as escaped quotations
 			//Removing the leading and ending unsymmetric quotation symbols, if any
 			string[] restartKeywords = new string[] { "INCLUDE", "*INCLUDE", "BINARY_DATA", "*BINARY_DATA", "FLXB-IN", "*FLXB-IN" };
-			string[] filenameKeywords = new string[] { "INDEX-IN", "*INDEX-IN", "BINDATA-IN", "*BINDATA-IN" };
+			string[] filenameKeywords = new string[] { "INDEX-IN", "*INDEX-IN", "SR3-IN", "*SR3-IN", "BINDATA-IN", "*BINDATA-IN", "SIPDATA-IN", "*SIPDATA-IN" };
 
 			string[] tokens = inputString.Split(new char[] { }, StringSplitOptions.RemoveEmptyEntries);
 			if (tokens.Length >= 2)
@@ -1210,7 +1209,7 @@ namespace cmostx.connections.legacy
 					// both quotes would not reach here.
 					return RemoveUnpairedSingleQuotationMark(tokens[1]);
 				}
-				else if (filenameKeywords.Any(x => x == tokens[1]) && tokens.Length >= 3)
+				else if (filenameKeywords.Any(x => x == tokens[1].ToUpperInvariant()) && tokens.Length >= 3)
 				{
 					return RemoveUnpairedSingleQuotationMark(tokens[2]);
 				}

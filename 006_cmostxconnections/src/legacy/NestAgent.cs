@@ -29,7 +29,7 @@ public sealed class NestAgent
         lock (mylock)
         {
             // Check if the service is running
-            if (!Mutex.TryOpenExisting("Global\\CmostNestServiceByCMGL", out _))
+            if (!Mutex.TryOpenExisting("Global\\CmostNestServiceByCMGL", out var serviceMutex))
             {
                 var path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
                 // The process is started without waiting for it, so the first calls may fail while
@@ -40,8 +40,9 @@ public sealed class NestAgent
                         UseShellExecute = true,
                         CreateNoWindow = false
                     }
-                );
+                )?.Dispose();
             }
+            serviceMutex?.Dispose();
 
             if (agent == null)
             {
@@ -200,8 +201,7 @@ public sealed class NestAgent
             {
                 var split = lines[i].Split(Array.Empty<char>(), StringSplitOptions.RemoveEmptyEntries);
                 split[0] = split[0].ToUpperInvariant();
-                // A FILENAME line with a single token throws here.
-                split[1] = split[1].ToUpperInvariant();
+                split = Array.ConvertAll(split, token => token.ToUpperInvariant());
                 if (split[0] == "FILENAME" || split[0] == "FILENAMES")
                 {
                     var found = false;

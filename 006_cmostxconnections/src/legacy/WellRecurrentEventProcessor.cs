@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -142,15 +143,15 @@ namespace cmostx.connections.legacy
             string header;
             if (this.isLabUnit)
             {
-                header = string.Format("TIME {0}", elapsedTime.ToString("G7"));
+                header = string.Format("TIME {0}", elapsedTime.ToString("G7", CultureInfo.InvariantCulture));
             }
             else
             {
                 var dateTimeRounded = new DateTime(time.Year, time.Month, time.Day);
                 var hoursRemaining = (time - dateTimeRounded).TotalHours;
-                var dayTime = time.ToString("yyyy M d") + (hoursRemaining / 24).ToString(".###");
+                var dayTime = time.ToString("yyyy M d", CultureInfo.InvariantCulture) + (hoursRemaining / 24).ToString(".###", CultureInfo.InvariantCulture);
 
-                header = string.Format("DATE {0} **TIME = {1}", dayTime, elapsedTime.ToString("G7"));
+                header = string.Format("DATE {0} **TIME = {1}", dayTime, elapsedTime.ToString("G7", CultureInfo.InvariantCulture));
             }
             return header;
         }
@@ -206,12 +207,12 @@ namespace cmostx.connections.legacy
                         // A value such as "2020 1 15.5" is split into the date "2020 1 15" plus
                         // half a day.
                         string date = matchingP.Value.Split(".".ToArray())[0];
-                        double days = double.Parse("0." + matchingP.Value.Split(".".ToArray())[1]);
-                        result = DateTime.Parse(date) + TimeSpan.FromDays(days);
+                        double days = double.Parse("0." + matchingP.Value.Split(".".ToArray())[1], CultureInfo.InvariantCulture);
+                        result = DateTime.Parse(date, CultureInfo.InvariantCulture) + TimeSpan.FromDays(days);
                     }
                     else
                     {
-                        result = DateTime.Parse(matchingP.Value);
+                        result = DateTime.Parse(matchingP.Value, CultureInfo.InvariantCulture);
                     }
                 }
             }
@@ -221,7 +222,7 @@ namespace cmostx.connections.legacy
                 Match matchingP = regexP.Match(splitLine);
                 if (matchingP.Success)
                 {
-                    double aValue = double.Parse(matchingP.Value);
+                    double aValue = double.Parse(matchingP.Value, CultureInfo.InvariantCulture);
                     if (isLabUnit)
                     {
                         result = simulationStart + TimeSpan.FromMinutes(aValue);
@@ -257,8 +258,8 @@ namespace cmostx.connections.legacy
             {
                 DateTime endEventTime = GetEndDateTime(we);
                 // Recurring events repeat from start to end, both included. A frequency of zero or
-                // less never moves forward, so the loop does not end.
-                while (eventTime <= endEventTime)
+                // less gives the first event only.
+                while (eventTime <= endEventTime && (index == 0 || GetFrequency(we) > 0))
                 {
                     string aNewEventCardContent = GetContentOfNewTimeCard(we, eventTime);
                     if (!aDict.ContainsKey(eventTime))
@@ -346,7 +347,7 @@ namespace cmostx.connections.legacy
             double value;
             // An unknown parameter or a value that is not a number gives 0.0. A name missing from
             // the dictionary throws.
-            return name == null || !double.TryParse(this.parValues[name], out value) ? 0.0 : value;
+            return name == null || !this.parValues[name].CmostIsDouble(out value) ? 0.0 : value;
         }
 
         private readonly List<Parameter> parameters;

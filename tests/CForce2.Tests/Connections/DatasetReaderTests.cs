@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using System.Globalization;
 using cmostx.connections.legacy;
 using cmostx.connections.shared;
 using Xunit;
@@ -53,6 +54,43 @@ namespace CForce2.Tests.Connections
                 Assert.Contains("should be written to the SR3 file", Assert.Throws<FormatException>(() => never.GetPvdDatesAndTimes()).Message);
             }
             finally { Directory.Delete(dir, true); }
+        }
+
+        [Fact]
+        public void StarredScheduleKeywordsAreRead()
+        {
+            var reader = DatasetReader.CreateFromDatLines("/study/case.dat", new[] { "*DATE 2025 01 01", "*WSRF GRID TIME", "*TIME 10", "*DATE 2025 02 01", "*STOP" });
+            reader.GetPvdDatesAndTimes();
+            Assert.True(reader.FlagForAllWsrfGridTime);
+            Assert.Contains("2025-01-11T00:00:00", reader.AllDatesOrTimesInWsrfGridTime);
+            Assert.Contains("2025-02-01T00:00:00", reader.AllDatesOrTimesInWsrfGridTime);
+        }
+
+        [Fact]
+        public void DecimalsAreReadAlikeUnderACommaCulture()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var reader = DatasetReader.CreateFromDatLines("/study/case.dat", new[] { "DATE 2025 01 01", "TIME 10.5", "DATE 2025 02 01.25", "STOP" });
+                reader.GetPvdDatesAndTimes();
+                Assert.Contains("2025-01-11T12:00:00", reader.AllDatesOrTimesInWsrfGridTime);
+                Assert.Contains("2025-02-01T06:00:00", reader.AllDatesOrTimesInWsrfGridTime);
+
+                var porosity = Assert.Single(DatasetReader.GetCmostParameters(new[] { "POR CON <cmost>this[0.2]=Porosity</cmost>" }));
+                Assert.Equal((0.15, 0.25), (porosity.Data.ContinuousDouble.LowerLimit, porosity.Data.ContinuousDouble.UpperLimit));
+            }
+            finally { CultureInfo.CurrentCulture = culture; }
+        }
+
+        [Fact]
+        public void CommentMarkerLinesAreConvertedAndOtherLinesKept()
+        {
+            string[] lines = { "COMMENT", "*COMMENT '//'", "// note", "DATE 2025 01 01" };
+            var processed = new string[lines.Length];
+            Assert.True(DatasetHelper.ProcessCommentAndResultCmostKeywords(lines, processed, "case.dat", out _));
+            Assert.Equal(new[] { "COMMENT", "**Commented_out_by_CMOST *COMMENT '//'", "** note", "DATE 2025 01 01" }, processed);
         }
     }
 }

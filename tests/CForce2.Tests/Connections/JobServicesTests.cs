@@ -95,6 +95,9 @@ namespace CForce2.Tests.Connections
 
             Assert.Equal(-1, LegacyJobServices.SubmitJob(Mode, new JobSubmitInfo { ExeFile = "gm202420.exe", InputFile = Path.Combine(home, "missing.dat") }, out error));
             Assert.Contains("missing.dat", error);
+            string names = Dataset("names", 1);
+            File.WriteAllText(names, "*FILENAMES\n*OUTPUT 'names.out'\n" + File.ReadAllText(names));
+            Assert.True(LegacyJobServices.SubmitJob(Mode, new JobSubmitInfo { ExeFile = "gm202420.exe", InputFile = names, AddlCmdLineSwitches = "" }, out error) > 0, error);
             var noExe = LegacyJobServices.SubmitJob(Mode, new JobSubmitInfo { ExeFile = "gm203010.exe", InputFile = submit.InputFile, AddlCmdLineSwitches = "" }, out error);
             var failed = WaitFor(noExe, s => true);
             Assert.Equal(JobStatus.LauncherDatabaseError, failed.Status);

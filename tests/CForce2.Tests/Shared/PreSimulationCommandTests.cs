@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using cmostx.connections.legacy;
 using cmostx.connections.shared;
 using SYVOLIA.CmostPlus.Validation;
 using Xunit;
@@ -67,6 +69,40 @@ namespace CForce2.Tests.Shared
             Assert.Equal((5.0, 1.0, 2880.0), (ev.StartTimeDoubleValue, ev.FrequencyDayOrMin, ev.EndTimeDoubleValue));
             Assert.Equal("Well & Recurrent Event: acid job", ev.ToString());
             Assert.Empty(ev.GetValidationResults().Errors);
+        }
+
+        [Fact]
+        public void WellEventCardsKeepTheirTimesUnderACommaCultureAndAZeroFrequencyEnds()
+        {
+            var parameters = new[] { "tstart", "freq" }.Select(Parameter.CreateNew).ToList();
+            var shut = WellRecurrentEvent.CreateNew("shut");
+            shut.IsOneTime = false;
+            shut.IsStartUseParameter = true;
+            shut.StartParameterGuid = parameters[0].Guid;
+            shut.FrequencyDayOrMin = 30;
+            shut.Content = "SHUTIN 'P1'";
+            var instructions = new DerivedCaseInstructions("Case1")
+            {
+                Parameters = parameters, ParNameParValueDictionary = new() { ["tstart"] = "10.5", ["freq"] = "0" }, PathVariablesDictionary = new(),
+                WellEvents = new() { shut }, SimulationStart = new DateTime(2020, 1, 1), SimulationEnd = new DateTime(2020, 4, 1)
+            };
+            static string[] Plain(IEnumerable<string> lines) => lines.Where(l => l != "" && !l.StartsWith("**")).ToArray();
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(new[] { "DATE 2020 1 1 **TIME = 0", "DATE 2020 1 11.5 **TIME = 10.5", "SHUTIN 'P1'", "DATE 2020 1 21.5 **TIME = 20.5",
+                    "DATE 2020 2 1.5 **TIME = 31.5", "DATE 2020 2 10.5 **TIME = 40.5", "SHUTIN 'P1'", "DATE 2020 3 11.5 **TIME = 70.5", "SHUTIN 'P1'",
+                    "DATE 2020 4 1 **TIME = 91", "STOP" },
+                    Plain(new WellRecurrentEventProcessor(instructions).GenerateAndAddNewTimeTablesToDataset(new[] { "DATE 2020 1 1", "TIME 20.5", "DATE 2020 2 1.5", "DATE 2020 4 1", "STOP" })));
+            }
+            finally { CultureInfo.CurrentCulture = culture; }
+
+            shut.IsFreqUseParameter = true;
+            shut.FreqParameterGuid = parameters[1].Guid;
+            var preview = Task.Run(() => new WellRecurrentEventProcessor(instructions).PreviewTimeCards());
+            Assert.True(preview.Wait(TimeSpan.FromSeconds(10)), "a zero frequency never ends");
+            Assert.Equal(new[] { "DATE 2020 1 11.5 **TIME = 10.5", "SHUTIN 'P1'" }, Plain(preview.Result.Split(Environment.NewLine)));
         }
     }
 }
