@@ -91,9 +91,9 @@ namespace cmostx.connections.legacy
             finally
             {
                 // Saves and closes even when an exception is thrown, so any replacement made
-                // before the error is kept.
-                project?.Save();
-                project?.Close();
+                // before the error is kept. The project is closed even when saving fails.
+                try { project?.Save(); }
+                finally { project?.Close(); }
             }
         }
 

@@ -102,9 +102,9 @@ namespace cmostx.connections.legacy
 				finally
 				{
 					closeFile(sr3DataFile);
-					// Origins are cleared only when every UBA registered. When any failed, the
-					// ones already registered stay on the shared project.
-					if (validationMessages.Count <= 0) { resultsProject.ClearBlockOrigins(); }
+					// Origins are cleared even when some failed, so the ones already registered do
+					// not stay on the shared project.
+					resultsProject.ClearBlockOrigins();
 				}
 			}
 		}
@@ -299,11 +299,11 @@ namespace cmostx.connections.legacy
 			// new key rather than a stale hit. The unit system is also part of the key because the
 			// same curve is returned in different units per system.
 			string cacheKey = $"{sr3Path}_{sr3LastWrite}_{its.Source}_{its.OriginType}_{its.OriginName}_{its.PropertyName}_{settings.UnitSystem}";
-			// A cached record is returned without opening the file, so unit system and block
-			// origins given in settings have no effect on a hit.
-			if (cachedTsRecords.ContainsKey(cacheKey)) { return cachedTsRecords[cacheKey]; }
 			lock (sr3Lock)
 			{
+				// A cached record is returned without opening the file, so unit system and block
+				// origins given in settings have no effect on a hit.
+				if (cachedTsRecords.ContainsKey(cacheKey)) { return cachedTsRecords[cacheKey]; }
 				DataFile dataFile = null;
 				try
 				{
@@ -505,7 +505,8 @@ namespace cmostx.connections.legacy
 								break;
 							case PropVsDistType.AlongLinearPath:
 								var pathInfo = findLinearPath(settings, pvd);
-								pvdRecords.Add(getPvdRecord(sr3Name, mainDataFile, settings, pvd, pathInfo));
+								// A well name with no LinearPathInfo gives no record, as ReadPvdRecord gives null.
+								if (pathInfo != null) { pvdRecords.Add(getPvdRecord(sr3Name, mainDataFile, settings, pvd, pathInfo)); }
 								break;
 						}
 					}
@@ -630,9 +631,9 @@ namespace cmostx.connections.legacy
 			LinearPathInfo lpi = findLinearPath(settings, pvd);
 			// Null is returned when no LinearPathInfo matches the well name.
 			if (lpi == null) { return null; }
-			cachedLinearPaths.Clear();
 			lock (sr3Lock)
 			{
+				cachedLinearPaths.Clear();
 				DataFile dataFile = null;
 				string targetSr3Path = TranslateSr3PathForSource(sr3Path, pvd.Source);
 				if (!File.Exists(targetSr3Path)) { return null; }

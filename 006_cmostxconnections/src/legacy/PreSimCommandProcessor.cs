@@ -85,7 +85,7 @@ namespace cmostx.connections.legacy
 
         public virtual bool RunEmbededMode()
         {
-            Process process = new Process();
+            using Process process = new Process();
             process.StartInfo.UseShellExecute = false;
             process.StartInfo.CreateNoWindow = true;
             process.StartInfo.FileName = this.myStartInfoFileName;

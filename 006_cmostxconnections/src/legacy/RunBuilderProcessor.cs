@@ -148,14 +148,14 @@ namespace cmostx.connections.legacy
 
         /// <summary>
         /// Only paths that contain a folder part are mapped. Bare names already resolve in the temp
-        /// folder. A path listed twice throws on Add.
+        /// folder. A path listed twice is mapped once.
         /// </summary>
         private void AddItemToDicForTmpForSilentBuilder(string thePath, Dictionary<string, string> dicTmpFilesReplacement)
         {
             string fileNameOnlyStr = Path.GetFileName(thePath);
             if (fileNameOnlyStr != thePath)
             {
-                dicTmpFilesReplacement.Add(thePath, fileNameOnlyStr);
+                dicTmpFilesReplacement[thePath] = fileNameOnlyStr;
             }
         }
 

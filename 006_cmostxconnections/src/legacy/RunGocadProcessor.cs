@@ -71,32 +71,36 @@ namespace cmostx.connections.legacy
 	            throw new SYVOLIACmostEngineException(err4, description4, detailsVerbositylevel504);
             }
                         
-            Process process = new Process();
+            using Process process = new Process();
             process.StartInfo.UseShellExecute = false;
             process.StartInfo.CreateNoWindow = true;
             process.StartInfo.FileName = this.myStartInfoFileName;
             process.StartInfo.Arguments = this.myStartInfoArguments;
             process.StartInfo.WorkingDirectory = this.myTempSilentFolder;
-            if (process.Start())
+            // The slot is released however the start and the wait end, also when they throw.
+            try
             {
-                // The launched executable is not the process waited on. The newest gocad_run
-                // started at or after it is treated as the real run, and if none appears, success
-                // is assumed.
-                Process mainProcess = getLatestGOCADRunProcess(process.StartTime);
-                if (mainProcess != null && !mainProcess.HasExited)
+                if (process.Start())
                 {
-                    bool y = mainProcess.WaitForExit(maxTryTimeMS);
-                    Interlocked.Exchange(ref GOCADInUse, 0);
-                    return y;
-                }
-                else
-                {
-                    Interlocked.Exchange(ref GOCADInUse, 0);
-                    return true;
+                    // The launched executable is not the process waited on. The newest gocad_run
+                    // started at or after it is treated as the real run, and if none appears, success
+                    // is assumed.
+                    using Process mainProcess = getLatestGOCADRunProcess(process.StartTime);
+                    if (mainProcess != null && !mainProcess.HasExited)
+                    {
+                        return mainProcess.WaitForExit(maxTryTimeMS);
+                    }
+                    else
+                    {
+                        return true;
+                    }
                 }
             }
+            finally
+            {
+                Interlocked.Exchange(ref GOCADInUse, 0);
+            }
 
-            Interlocked.Exchange(ref GOCADInUse, 0);
 	        throw new SYVOLIACmostEngineException("Run pre-simulation dataset processing command",
 		        "The process couldn't start", this.myStartInfoFileName + " " + this.myStartInfoArguments);
         }
@@ -110,7 +114,9 @@ namespace cmostx.connections.legacy
 		        return false;
 	        }
 
-	        if (System.Diagnostics.Process.GetProcessesByName("gocad_run").Length >= MaxGOCADLicenseNo)
+	        Process[] gocadRunProcesses = System.Diagnostics.Process.GetProcessesByName("gocad_run");
+	        Array.ForEach(gocadRunProcesses, p => p.Dispose());
+	        if (gocadRunProcesses.Length >= MaxGOCADLicenseNo)
 	        {
 		        Interlocked.Exchange(ref GOCADInUse, 0);
 		        return false;
@@ -121,8 +127,7 @@ namespace cmostx.connections.legacy
 
         private static Process getLatestGOCADRunProcess(DateTime mainProcessStartTime)
         {
-	        // Tries 120 times, but it sleeps only when no gocad_run process exists. While older
-	        // ones are running, the loop spins without delay.
+	        // Tries 120 times, one second apart, also while only older gocad_run processes run.
 	        for (int i = 0; i < 120; i++)
 	        {
 		        Process[] gocadRunProcesses = System.Diagnostics.Process.GetProcessesByName("gocad_run");
@@ -143,16 +148,17 @@ namespace cmostx.connections.legacy
 				        }
 			        }
 
+			        Array.ForEach(gocadRunProcesses, p => p.Dispose());
 			        Process latestGOCADRunProcess = Process.GetProcessById(idOfLatestGOCADRunProcess);
 			        if (latestGOCADRunProcess.StartTime >= mainProcessStartTime)
 			        {
 				        return latestGOCADRunProcess;
 			        }
+
+			        latestGOCADRunProcess.Dispose();
 		        }
-		        else
-		        {
-			        Thread.Sleep(1000);
-		        }
+
+		        Thread.Sleep(1000);
 	        }
 
 	        return null;

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using SYVOLIA.CmostPlus.Basics;
 using SYVOLIA.CmostPlus.Exceptions;
 using cmostx.connections.shared;
@@ -83,7 +84,7 @@ namespace cmostx.connections.legacy
         /// </summary>
         public override bool RunEmbededMode()
         {
-            var refProcess = new Process();
+            using var refProcess = new Process();
 
             //The UseShellExecute property to false enables you to redirect input, output, and error streams.
             refProcess.StartInfo.UseShellExecute = false;
@@ -96,9 +97,17 @@ namespace cmostx.connections.legacy
 
             if (refProcess.Start())
             {
-                // Reading to the end blocks until the process closes its output, so the timeout
-                // below only applies after that.
-                string output = refProcess.StandardOutput.ReadToEnd();
+                // The output is read while the process runs, so the limit, given in minutes and
+                // converted to milliseconds (e.g. 30 minutes gives 1,800,000 ms), applies to the run.
+                // A process that does not exit in time is killed and false is returned.
+                Task<string> outputTask = refProcess.StandardOutput.ReadToEndAsync();
+                if (!refProcess.WaitForExit(myCommand.MaxExecutionTimeMinutes * 1000 * 60))
+                {
+                    refProcess.Kill(true);
+                    return false;
+                }
+
+                string output = outputTask.Result;
 
                 // Petrel process does not make a error code return when there is a error in executing the process.
                 // Need to then check the output for error
@@ -110,9 +119,7 @@ namespace cmostx.connections.legacy
                     throw new SYVOLIACmostEngineException(caption, text, detail);
                 }
 
-                // The limit is given in minutes and converted to milliseconds, e.g. 30 minutes
-                // gives 1,800,000 ms; a false return means the process did not exit in time.
-                return refProcess.WaitForExit(myCommand.MaxExecutionTimeMinutes * 1000 * 60);
+                return true;
             }
             else
             {

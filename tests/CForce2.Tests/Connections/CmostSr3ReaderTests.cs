@@ -60,6 +60,12 @@ namespace CForce2.Tests.Connections
                 Assert.Equal(new float[] { 2021, 2023, 2024, 2026 }, lpvd.Values);
                 var block = CmostSr3Reader.ReadTsRecord(path, settings, new SrTimeSeries(DataSource.SR3, OriginTypes.GridTimeProperty, "{2, 1, 3}", "Pressure"));
                 Assert.Equal(new float[] { 2016, 2026, 2036 }, block.Values);
+
+                // In a batch, a linear path that no LinearPathInfo names gives no record and the rest is read.
+                var batch = CmostSr3Reader.ReadPvdRecords(path, settings, new List<SrPropertyVsDistance> {
+                    new(DataSource.SR3, "INJ1", "Pressure", new DateTime(2025, 1, 11)) { AlongPath = PropVsDistType.AlongWellPath, TVDorMD = DistancePath.Tvd, UseBlockCenter = true },
+                    new(DataSource.SR3, "NOPATH", "Pressure", new DateTime(2025, 1, 11)) { AlongPath = PropVsDistType.AlongLinearPath, TVDorMD = DistancePath.Tvd, UseBlockCenter = true } });
+                Assert.Equal(new float[] { 2021, 2023, 2025 }, Assert.Single(batch).Values);
             }
             finally { Directory.Delete(Path.GetDirectoryName(path), true); }
         }

@@ -1,3 +1,5 @@
+using System.ComponentModel;
+using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using cmostx.connections.legacy;
 using cmostx.connections.shared;
@@ -43,6 +45,14 @@ public class PreSimTests : IDisposable
         return path;
     }
 
+    /// <summary>A shell script written under the project, as a program to start.</summary>
+    string Script(string relative, string text)
+    {
+        string path = Write(relative, "#!/bin/sh\n" + text);
+        File.SetUnixFileMode(path, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+        return path;
+    }
+
     Guid Guid(string name) => case1.Parameters.Single(p => p.Name == name).Guid;
 
     /// <summary>The caller's sequence; the program has ended when RunEmbededMode returns, so the wait looks once.</summary>
@@ -83,19 +93,52 @@ public class PreSimTests : IDisposable
     }
 
     [Fact]
-    public void GocadRunsTheMasterScriptWithValuesAndItsGridFileIsFixedAndCopied()
+    public void BuilderTakesAPathThatIsBothIncludeAndBinaryData()
+    {
+        Environment.SetEnvironmentVariable("SYVOLIA_HOME", Path.Combine(Out, "home"));
+        string[] lines = { "INCLUDE '../include/grid.inc'", "FILENAME BINDATA-IN '../include/grid.inc'", "DATE 2020 1 1" };
+        File.WriteAllLines(dat, lines);
+        Run(new RunBuilderProcessor(RunBuilderSilently.CreateNew("build"), case1, dat));
+        Assert.Equal(lines.Prepend("** Dataset written by Builder from Case1.tmp"), File.ReadAllLines(dat));
+    }
+
+    RunGocadSilently Gocad(string executable)
     {
         Write("model.gp", "SGrid grid 2 2 1\n");
         Write("model.prj/settings", "x");
         Write("master.script", "gocad on SGrid grid set_property PORO <cmost>por*0.8</cmost>\n" +
                                "gocad on SGrid grid write_sgrid_as_SYVOLIA_ascii_file File_name \"Case1_grid.inc\"\n");
         var command = RunGocadSilently.CreateNew("gocad");
-        command.ExecutablePath = Path.Combine(Out, "gocad", "gocad_run");
+        command.ExecutablePath = executable;
         command.GocadProjectFileRelativePath = "model.gp";
         command.GocadMasterScriptFileRelativePath = "master.script";
-        Run(new RunGocadProcessor(command, case1, dat));
+        return command;
+    }
+
+    [Fact]
+    public void GocadRunsTheMasterScriptWithValuesAndItsGridFileIsFixedAndCopied()
+    {
+        Run(new RunGocadProcessor(Gocad(Path.Combine(Out, "gocad", "gocad_run")), case1, dat));
         Assert.Equal(new[] { "** SGrid grid written by gocad_run from model.gp", "PORO ALL", "4*0.2" },
             File.ReadAllLines(Path.Combine(study, "Case1_grid.inc")));
+    }
+
+    [Fact]
+    public void GocadAfterAFailedStartWaitsForTheRunItsLauncherStartsBesideAnOlderRun()
+    {
+        var failed = new RunGocadProcessor(Gocad(Path.Combine(project, "no_gocad")), case1, dat);
+        failed.PrepareFiles();
+        Assert.Throws<Win32Exception>(() => failed.RunEmbededMode());
+        // An older gocad_run still runs while the launcher starts this run's gocad_run seconds later.
+        using var older = Process.Start(new ProcessStartInfo(Script("old/gocad_run", "read line\n")) { RedirectStandardInput = true });
+        try
+        {
+            var command = Gocad(Script("gocad", $"sleep 5\nexec '{Path.Combine(Out, "gocad", "gocad_run")}' \"$@\"\n"));
+            command.MaxExecutionTimeMinutes = 1;
+            Run(new RunGocadProcessor(command, case1, dat));
+            Assert.Equal("4*0.2", File.ReadAllLines(Path.Combine(study, "Case1_grid.inc"))[^1]);
+        }
+        finally { older.Kill(); }
     }
 
     RunPetrelSilently Petrel(string workflow, string switches)
@@ -119,6 +162,20 @@ public class PreSimTests : IDisposable
         var lines = File.ReadAllLines(Path.Combine(study, "Case1_por.inc"));
         Assert.Equal("** Property name in Petrel: PORO", lines[0]);
         Assert.Equal("0.3 0.4 0.25 0.3", lines[1].Trim());
+    }
+
+    [Fact]
+    public void APetrelRunThatStallsIsStoppedAtItsTimeLimit()
+    {
+        var command = Petrel("make_por", "");
+        command.ExecutablePath = Script("stall/petrel", "echo $$ > petrel.pid\nexec sleep 150\n");
+        command.MaxExecutionTimeMinutes = 1;
+        var petrel = new RunPetrelProcessor(command, case1, dat);
+        petrel.PrepareFiles();
+        Assert.False(petrel.RunEmbededMode());
+        string stat = $"/proc/{File.ReadAllText(Path.Combine(study, "petrel.pid")).Trim()}/stat";
+        static bool Ended(string stat) { try { return File.ReadAllText(stat).Contains(") Z "); } catch (IOException) { return true; } }
+        Assert.True(SpinWait.SpinUntil(() => Ended(stat), 5000));
     }
 
     [Theory]
