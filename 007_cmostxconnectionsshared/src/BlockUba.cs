@@ -19,10 +19,23 @@ namespace cmostx.connections.shared
     private string propertyName = string.Empty;
     private OriginTypes originType;
 
-    /// <summary>
-    /// Has no setter and is not set here, so it always keeps the enum default.
-    /// </summary>
-    public DataSource Source { get; }
+    private DataSource source;
+
+    public DataSource Source
+    {
+      get
+      {
+        return source;
+      }
+      set
+      {
+        if (value != source)
+        {
+          source = value;
+          notifyPropertyChanged(() => Source);
+        }
+      }
+    }
 
     public OriginTypes OriginType
     {
@@ -374,7 +387,7 @@ namespace cmostx.connections.shared
     public IRepeatableBaseData RepeatForAnotherOriginName(string anotherOriginName)
     {
       SrTimeSeries result = (SrTimeSeries)this.CloneWithNewGuid();
-      // Unlike the property-versus-distance series, this copy does take the new origin name.
+      // Like the property-versus-distance series, this copy takes the new origin name.
       result.OriginName = anotherOriginName;
 
       return result;

@@ -16,7 +16,7 @@ public static class CmostLaunchProcess
         // text.
         var syvoliaExeArguments = string.Format(argumentFormat, fileName);
 
-        var process = new Process
+        using var process = new Process
         {
             StartInfo = {
                 UseShellExecute = false,

@@ -334,9 +334,9 @@ namespace cmostx.connections.shared
                     if (IsValidDataRange())
                     {
                         // This mode spreads points evenly from the lower to the upper limit
-                        // instead of drawing at random; for nSamples = 1 the step divides by zero
-                        // and the single value is the lower limit.
-                        var dVal = (upperLimit - lowerLimit) / (nSamples - 1);
+                        // instead of drawing at random; for nSamples = 1 the step is 0 and the
+                        // single value is the lower limit.
+                        var dVal = nSamples > 1 ? (upperLimit - lowerLimit) / (nSamples - 1) : 0;
                         var doubles = new double[nSamples];
                         for (var i = 0; i < nSamples; i++)
                         {

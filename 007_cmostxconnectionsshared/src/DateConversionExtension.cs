@@ -11,7 +11,7 @@ public static class DateConversionExtension
     public static DateTime CmostParseDoubleDate(this double theDoubleDate) {
         // G16 keeps up to 16 significant digits so the fractional day survives, e.g. 20240115.25
         // gives "20240115.25".
-        var str = theDoubleDate.ToString("G16");
+        var str = theDoubleDate.ToString("G16", CultureInfo.InvariantCulture);
 
         // Fewer than eight characters cannot hold YYYYMMDD; longer input that is still malformed
         // fails later in parsing or in the DateTime constructor.

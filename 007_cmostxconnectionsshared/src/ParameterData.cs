@@ -46,9 +46,10 @@ namespace cmostx.connections.shared
 			set
 			{
 				// Null is ignored so ContinuousDouble never becomes null. The old object's handler
-				// is not removed, so a replaced object can still raise change notices here.
+				// is removed first, so a replaced object no longer raises change notices here.
 				if (value != null)
 				{
+					continuousDouble.PropertyChanged -= new PropertyChangedEventHandler(continuousDouble_PropertyChanged);
 					continuousDouble = value;
 					continuousDouble.PropertyChanged += new PropertyChangedEventHandler(continuousDouble_PropertyChanged);
 					notifyPropertyChanged(MethodBase.GetCurrentMethod());

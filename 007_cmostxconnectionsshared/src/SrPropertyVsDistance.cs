@@ -319,11 +319,12 @@ namespace cmostx.connections.shared
     }
 
     /// <summary>
-    /// The new origin name is not applied; the copy gets a new identity and keeps this well name.
+    /// The copy gets a new identity and takes the new origin name as its well name.
     /// </summary>
     public SrPropertyVsDistance RepeatForAnotherOriginName(string anotherOriginName)
     {
       SrPropertyVsDistance result = (SrPropertyVsDistance) CloneWithNewGuid();
+      result.WellName = anotherOriginName;
       return result;
     }
 

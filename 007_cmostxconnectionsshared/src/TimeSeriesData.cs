@@ -415,7 +415,7 @@ namespace cmostx.connections.shared
             }
 
             // forward search failed, do search again but in reverse 
-            for (int i = 0; i < previousFindIndex; i++)
+            for (int i = 0; i < Math.Min(previousFindIndex, TsPoints.Count); i++)
             {
                 var tspoint = TsPoints[i];
                 if (tspoint.MatchTime(theTime, ReferenceTime))
@@ -781,7 +781,7 @@ namespace cmostx.connections.shared
                 }
             }
 
-            for (int i = 0; i < previousFindIndex; i++)
+            for (int i = 0; i < Math.Min(previousFindIndex, TsPoints.Count - 1); i++)
             {
                 double value = tryInterpolate(i, i + 1, theDateTime);
                 if (!double.IsNaN(value))

@@ -100,7 +100,7 @@ namespace cmostx.connections.shared
             // nearest integer, with halves going to the even neighbour, and throws
             // OverflowException if the result does not fit.
             return (T) Convert.ChangeType(
-                (double.Parse(value.ToString(System.Globalization.NumberFormatInfo.InvariantInfo)) * gain) + offset,
+                (double.Parse(value.ToString(System.Globalization.NumberFormatInfo.InvariantInfo), System.Globalization.NumberFormatInfo.InvariantInfo) * gain) + offset,
                 typeof(T));
         }
 
@@ -118,7 +118,7 @@ namespace cmostx.connections.shared
             GetGainAndOffset(dimensionality, fromUnit, toUnit, out gain, out offset);
             // Same invariant round trip as the overload above, without building the unit label.
             return (T) Convert.ChangeType(
-                (double.Parse(value.ToString(System.Globalization.NumberFormatInfo.InvariantInfo)) * gain) + offset,
+                (double.Parse(value.ToString(System.Globalization.NumberFormatInfo.InvariantInfo), System.Globalization.NumberFormatInfo.InvariantInfo) * gain) + offset,
                 typeof(T));
         }
 
@@ -709,7 +709,7 @@ namespace cmostx.connections.shared
             unitConversionTable.Add(new UnitConversionInfo(9, "cp", 1.0, 0.0));
             // Viscosity is referenced to cp, so one kPa-day is about 8.64e10 cp.
             unitConversionTable.Add(new UnitConversionInfo(9, "kPa-day", 8.6399806e+10, 0.0));
-            unitConversionTable.Add(new UnitConversionInfo(9, "kPa-hr", 3.59999193e+11,
+            unitConversionTable.Add(new UnitConversionInfo(9, "kPa-hr", 3.59999193e+09,
                 0.0));
 
             unitConversionTable.Add(new UnitConversionInfo(10, "J", 1.0, 0.0));

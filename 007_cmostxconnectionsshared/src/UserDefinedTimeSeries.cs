@@ -39,10 +39,7 @@ namespace cmostx.connections.shared
 
          // Only the identifier created with the field is subscribed here; a replacement assigned
          // later subscribes through the setter.
-         fieldDataIdentifier.PropertyChanged += (object o, PropertyChangedEventArgs e) =>
-         {
-            this.notifyPropertyChanged(() => FieldDataIdentifier);
-         };
+         fieldDataIdentifier.PropertyChanged += fieldDataIdentifier_PropertyChanged;
          #endregion
       }
       /// <summary>
@@ -285,21 +282,27 @@ namespace cmostx.connections.shared
 
          set
          {
-            // Null and the same instance are ignored. The handler attached to the previous
-            // identifier is never removed, so edits to an identifier that has been replaced still
-            // raise FieldDataIdentifier here.
+            // Null and the same instance are ignored. The previous identifier is unsubscribed, so
+            // edits to an identifier that has been replaced no longer raise FieldDataIdentifier here.
             if (value != null && value != fieldDataIdentifier)
             {
+               fieldDataIdentifier.PropertyChanged -= fieldDataIdentifier_PropertyChanged;
+
                // Update the value //
                fieldDataIdentifier = value;
 
                // Subscribe the PropertyChanged event //
-               fieldDataIdentifier.PropertyChanged += (object o, PropertyChangedEventArgs e) => { notifyPropertyChanged(() => FieldDataIdentifier); };
+               fieldDataIdentifier.PropertyChanged += fieldDataIdentifier_PropertyChanged;
 
                // Notify observers //
                notifyPropertyChanged(() => FieldDataIdentifier);
             }
          }
+      }
+
+      private void fieldDataIdentifier_PropertyChanged(object o, PropertyChangedEventArgs e)
+      {
+         notifyPropertyChanged(() => FieldDataIdentifier);
       }
 
       public override List<CmostRootObject> GetAllCmostObjects()
@@ -528,10 +531,10 @@ namespace cmostx.connections.shared
             // name shadows an elapsed-time variable of the same name.
             if (dataTransferVars.ContainsKey(srTimeSeriesVarName.VarName) == false)
             {
-               // GetTsData can return null, which getCommonPointTimes checks for, and nothing here
-               // guards against it.
+               // GetTsData can return null, as getCommonPointTimes also allows; a missing series
+               // gives NaN, so the formula yields no point at this time.
                TimeSeriesData tsData = vectorStore.GetTsData(srTimeSeriesVarName, unit);
-               dataTransferVars.Add(srTimeSeriesVarName.VarName, (tsData.GetYValueAt(time)).CmostToG8());
+               dataTransferVars.Add(srTimeSeriesVarName.VarName, (tsData?.GetYValueAt(time) ?? double.NaN).CmostToG8());
             }
          }
 

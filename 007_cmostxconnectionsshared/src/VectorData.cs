@@ -159,9 +159,9 @@ namespace cmostx.connections.shared
                 UnitSystem = unit,
                 SeriesShortName = System.IO.Path.GetFileName(logFullPath)
             };
+            weightPvdData.importEntityRecordData(record);
             weightPvdData.SeriesName =
                 $"{logFullPath}_{weightPvdData.DataSource}_{weightPvdData.OriginName}_{weightPvdData.PropertyName}_{weightPvdData.RecordDateTime.CmostToIsoFormat(false)}";
-            weightPvdData.importEntityRecordData(record);
 
             // Every imported point starts with weight 1, and the list is cleared first so calling
             // this twice adds no duplicates.
@@ -241,7 +241,7 @@ namespace cmostx.connections.shared
                 }
             }
 
-            for (int i = 0; i < previousFindIndex; i++)
+            for (int i = 0; i < Math.Min(previousFindIndex, WeightedPvdPoints.Count); i++)
             {
                 WeightedPvdPoint point = WeightedPvdPoints[i];
                 if (point.MatchDistance(theDistance, range))
@@ -297,8 +297,8 @@ namespace cmostx.connections.shared
                 UnitSystem = unit,
                 SeriesShortName = System.IO.Path.GetFileName(fhfFullPath)
             }; 
-            spanTimeSeries.SeriesName = $"{fhfFullPath}_{spanTimeSeries.DataSource}_{spanTimeSeries.OriginType}_{spanTimeSeries.OriginName}_{spanTimeSeries.PropertyName}";
             spanTimeSeries.importEntityRecordData(record, false);
+            spanTimeSeries.SeriesName = $"{fhfFullPath}_{spanTimeSeries.DataSource}_{spanTimeSeries.OriginType}_{spanTimeSeries.OriginName}_{spanTimeSeries.PropertyName}";
             
             // Every imported point starts with weight 1, and the list is cleared first.
             spanTimeSeries.WeightedTsPoints.Clear();
@@ -363,7 +363,7 @@ namespace cmostx.connections.shared
                 }
             }
 
-            for (int i = 0; i < previousFindIndex; i++)
+            for (int i = 0; i < Math.Min(previousFindIndex, WeightedTsPoints.Count); i++)
             {
                 WeightedTsPoint point = WeightedTsPoints[i];
                 if (point.MatchTime(theTime, referenceTime))

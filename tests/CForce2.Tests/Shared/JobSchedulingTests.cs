@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using cmostx.connections.shared;
 using Xunit;
 
@@ -13,6 +14,18 @@ namespace CForce2.Tests.Shared
             Assert.Equal(new DateTime(1999, 12, 31), 19991231.0.CmostParseDoubleDate());
             Assert.Throws<ArgumentException>(() => 2024.5.CmostParseDoubleDate());
             Assert.Throws<ArgumentOutOfRangeException>(() => 20241301.0.CmostParseDoubleDate());
+
+            // The fractional day is read the same under a comma-decimal culture.
+            var culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                Assert.Equal(new DateTime(2024, 1, 15, 6, 0, 0), 20240115.25.CmostParseDoubleDate());
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -39,6 +39,12 @@ namespace CForce2.Tests.Shared
             Assert.Equal(ts.TsPoints.Select(p => (p.Time, p.Y)), back.TsPoints.Select(p => (p.Time, p.Y)));
 
             Assert.Throws<SYVOLIA.CmostPlus.Exceptions.SYVOLIASr3FhfDataException>(() => TimeSeriesData.Create(record(days, new float[3]), WorkingUnits.SI, false));
+
+            // A hit on a late point, then a shorter list: a time with no point finds none.
+            var start = new DateTime(2020, 1, 1);
+            Assert.Equal(198f, ts.GetTsPoint(start.AddDays(99)).Y);
+            ts.TsPoints.RemoveRange(2, 3);
+            Assert.Null(ts.GetTsPoint(start.AddDays(10)));
         }
 
         [Theory]
@@ -63,6 +69,19 @@ namespace CForce2.Tests.Shared
             Assert.Equal(Enumerable.Range(0, 5).Select(d => start.AddDays(d)), ts.TsPoints.Select(p => p.Time));
             Assert.Equal(expected, ts.TsPoints.Select(p => p.Y));
             Assert.Equal("case.vdr_Reservoir_WELLS_User Defined_SQ", ts.SeriesName);
+        }
+
+        [Fact]
+        public void UserDefinedSeriesGivesNaNForASeriesMissingFromTheStore()
+        {
+            var start = new DateTime(2021, 3, 1);
+            var uts = UserDefinedTimeSeries.CreateNew("SQ", new SimulationMetadata("run1.sr3") { StartDateTime = start, StopDateTime = start.AddDays(4) });
+            var q = SrTimeSeriesVariable.CreateNew("q");
+            q.OriginType = OriginTypes.WELLS;
+            q.OriginName = "INJ1";
+            q.PropertyName = "Oil Rate SC";
+            uts.SrTsVariables.Add(q);
+            Assert.Equal("NaN", uts.GetRunModeDataTransferVars(new CmostVectorDataStore(), start, WorkingUnits.SI)["q"]);
         }
     }
 }

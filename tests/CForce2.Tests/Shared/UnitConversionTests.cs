@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using cmostx.connections.shared;
 using Xunit;
 
@@ -34,6 +35,25 @@ namespace CForce2.Tests.Shared
             Assert.Equal((1.0, 0.0), (gain, offset));
             Assert.Throws<ArgumentOutOfRangeException>(() => UnitConversions.ConvertValue(1.0, new List<sbyte> { 22 }, WorkingUnits.SI, WorkingUnits.Field));
             Assert.Throws<ArgumentException>(() => UnitConversions.ConvertValue(1L, rate, WorkingUnits.SI, WorkingUnits.Field));
+        }
+
+        [Fact]
+        public void FractionalValuesConvertUnderACommaDecimalCulture()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                // 1.5 psi is 10.342 kPa, with and without the label.
+                var pressure = new List<sbyte> { 3 };
+                Assert.Equal(10.342, UnitConversions.ConvertValue(1.5, pressure, WorkingUnits.Field, WorkingUnits.SI, out string label), 3);
+                Assert.Equal("kPa", label);
+                Assert.Equal(10.342, UnitConversions.ConvertValue(1.5, pressure, WorkingUnits.Field, WorkingUnits.SI), 3);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
     }
 }

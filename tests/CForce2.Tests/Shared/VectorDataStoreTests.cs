@@ -59,5 +59,45 @@ namespace CForce2.Tests.Shared
                 Directory.Delete(folder, true);
             }
         }
+
+        [Fact]
+        public void WeightedFieldDataIsNamedAndFoundByItsIdentity()
+        {
+            var its = new SrTimeSeries(DataSource.Geomechanics, OriginTypes.WELLS, "OBS1", "Stress");
+            var tsRecord = new TsRecordEntity("field", its)
+            {
+                StartTime = 20200101.0, Times = new double[] { 0, 10, 20 }, Values = new float[] { 5, 6, 7 },
+                PropertyStringUnit = "kPa", PropertyUnitDims = new() { 3 }
+            };
+            var wts = WeightedTimeSeriesData.Create("/data/field.fhf", WorkingUnits.SI, tsRecord);
+            Assert.Equal("/data/field.fhf_Geomechanics_WELLS_OBS1_Stress", wts.SeriesName);
+
+            var store = new CmostVectorDataStore();
+            store.AddWeightedTsData(wts);
+            var fdi = new FieldDataIdentification { Source = DataSource.Geomechanics, OriginType = OriginTypes.WELLS, OriginName = "OBS1", PropertyName = "Stress" };
+            Assert.Same(wts, store.GetWeightedFieldTsData(fdi, WorkingUnits.SI));
+
+            // A hit on the last point, then fewer points: a time with no point finds none.
+            Assert.Equal(7f, wts.GetWeightedTsPoint(new DateTime(2020, 1, 21)).Y);
+            wts.WeightedTsPoints.RemoveAt(2);
+            wts.WeightedTsPoints.RemoveAt(1);
+            Assert.Null(wts.GetWeightedTsPoint(new DateTime(2020, 1, 6)));
+
+            var pvd = new SrPropertyVsDistance(DataSource.Reservoir, "OBS1", "Temperature", new DateTime(2020, 6, 1));
+            var pvdRecord = new PvdRecordEntity("log", pvd)
+            {
+                Distances = new float[] { 100, 200, 300 }, Values = new float[] { 50, 60, 70 },
+                DistanceUnitString = "m", PropertyUnitString = "C", PropertyDims = new() { 2 }
+            };
+            var wpvd = WeightedPvdData.Create("/data/obs1.las", WorkingUnits.SI, pvdRecord);
+            Assert.Equal("/data/obs1.las_Reservoir_OBS1_Temperature_2020-06-01T00:00:00", wpvd.SeriesName);
+            Assert.Equal(70f, wpvd.GetWeightedPvdPoint(300).PValue);
+            wpvd.WeightedPvdPoints.RemoveAt(2);
+            wpvd.WeightedPvdPoints.RemoveAt(1);
+            Assert.Null(wpvd.GetWeightedPvdPoint(150));
+
+            // A repeated profile follows the new well.
+            Assert.Equal("OBS2", pvd.RepeatForAnotherOriginName("OBS2").WellName);
+        }
     }
 }
