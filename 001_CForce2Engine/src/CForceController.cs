@@ -415,7 +415,7 @@ namespace CForce2.Engine
             foreach (WellCoupling wc in _cfc.WellCouplings)
                 coupledWells.Add(wc);
             /// Simulation
-            int minPINum = wellControlDataList[0].sortPITime.Keys.Count;
+            int minPINum = wellControlDataList[0].sortPITime.Keys.Count - 1;
             // Per-step flag: true marks a step that fast-forwards LedaFlow and gets the longer
             // outboard wait.
             var vts = new List<bool>(wellControlDataList[0].sortPITime.Values);
@@ -761,7 +761,7 @@ namespace CForce2.Engine
         }
         /// <summary>
         /// Prepares and starts each GEM model in turn. The first model that cannot be prepared
-        /// aborts the start, and models already started are left running.
+        /// aborts the start, and models already started are stopped.
         /// </summary>
         private bool startAllSyvoliaModels(string strGEMFullPath)
         {
@@ -771,6 +771,12 @@ namespace CForce2.Engine
                 {
                     publishMessage("Failed to prepare " + cm.ModelName,
                                         ControllerMessageTypes.Error, ControllerMessageOwner.SYVOLIAModel);
+                    foreach (SyvoliaModel started in _cfc.SyvoliaModels.TakeWhile(x => x != cm))
+                    {
+                        syvoliaStopped(started);
+                        started.CreateLFSignalFile((int)GemOBStatus.NotRunning);
+                        started.releaseTask();
+                    }
                     return false;
                 }
                 // The run timer starts before the GEM thread, so startup time counts toward the
@@ -1816,9 +1822,12 @@ namespace CForce2.Engine
                             BH_T = zoneProps.bht;
                             pRes = 0;
                             // Uses the reservoir pressure read above, which is only filled when
-                            // the getResPT query succeeded.
-                            pRes = lstResPres[idxZZ];
-                            pRes = CONSTS.singlePressureConversion(pRes, "pa", CONSTS.cfPUnit);
+                            // the getResPT query succeeded; otherwise 0, as for the well.
+                            if (lstResPres != null)
+                            {
+                                pRes = lstResPres[idxZZ];
+                                pRes = CONSTS.singlePressureConversion(pRes, "pa", CONSTS.cfPUnit);
+                            }
                             volumeFlowRate_Std = -1.0 * massRate * 24 * 3600 / fDensityKgM3;
                             bWell = false;
                             idxZone = idxZZ;
@@ -1831,7 +1840,7 @@ namespace CForce2.Engine
                    /// set component composition to gem
                    List<List<double>> lllstZoneResComps = lm.gRPCClient.runLFCase_getWellCompositions(wellName, idxW); // list-zone*(time*comp)
                     var cmJ = matchingGemModel(lm.Uuid, wellName);
-                    if (cmJ != null)
+                    if (cmJ != null && lllstZoneResComps != null)
                     {
                         int ii = 0; // only first zone for the well
                         cmJ.setInjectionCompositions(coupledWellBore.pairLFName2GEMName, lllstZoneResComps[ii]);
@@ -1864,7 +1873,17 @@ namespace CForce2.Engine
                     aa = wz.BHP[iTimeStep];
                     cwod.BHPDict.Add(wellName, aa);
                 }
-                syvoliaAdapter.OBMarch(cm, cwod, timeDay + (cm.CouplingStartDateTime - cm.DateTimeZero).TotalDays, bLastStep);
+                try
+                {
+                    syvoliaAdapter.OBMarch(cm, cwod, timeDay + (cm.CouplingStartDateTime - cm.DateTimeZero).TotalDays, bLastStep);
+                }
+                catch (Exception e)
+                {
+                    // an exchange file that cannot be written ends the run after this step
+                    publishMessage("Cannot write the outboard data of " + cm.ModelName + ": " + e.Message,
+                                        ControllerMessageTypes.Error, ControllerMessageOwner.SYVOLIAModel);
+                    StopFlag.StopFlag = true;
+                }
                 syvoliaRunning(cm);
             }
         }

@@ -265,8 +265,9 @@ namespace CForce2.Engine
             strList.Add($"TIME   {time:G13}");
 
 
-            // retry while the file is in use by another process
-            while (true)
+            // retry while the file is in use by another process; a path that stays unwritable
+            // throws to the caller
+            for (int n = 0; ; n++)
             {
                 try
                 {
@@ -288,7 +289,7 @@ namespace CForce2.Engine
 
                     break;
                 }
-                catch (Exception)
+                catch (IOException) when (n < 50)
                 {
                     Thread.Sleep(getRandom.Next(1, 5));
                 }
@@ -411,10 +412,7 @@ namespace CForce2.Engine
                 {
                     string[] tokens = lines[i].Split(Array.Empty<char>(),
                                                StringSplitOptions.RemoveEmptyEntries);
-                    tokens[0] = tokens[0].ToUpperInvariant();
-                    // Indexing tokens[1] throws when the FILENAME keyword stands alone on its
-                    // line.
-                    tokens[1] = tokens[1].ToUpperInvariant();
+                    tokens = Array.ConvertAll(tokens, x => x.ToUpperInvariant());
                     if (tokens[0] == "FILENAME" || tokens[0] == "FILENAMES")
                     {
                         bool bFound = false;

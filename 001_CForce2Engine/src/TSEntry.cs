@@ -86,7 +86,7 @@ namespace CForce2.Engine
 				{
 					sss = $"{(int)s} S";
 				}
-				StrSize =  $"{sdd} {shh} {smm} {sss}".Trim();
+				StrSize =  string.Join(" ", new[] { sdd, shh, smm, sss }.Where(x => x.Length > 0));
 				return strSize;
 			}
 			private set {

@@ -162,15 +162,8 @@ public class VmMain : ReactiveObject
         if (!string.IsNullOrEmpty(selectedFile))
         {
             CfCase?.ReleaseFileLock();
-            // The lock file sits beside the case file with an .lck extension, e.g. a.cfc pairs
-            // with a.lck.
-            string lockFilePath = System.IO.Path.ChangeExtension(selectedFile, ".lck");
-            // Any existing lock file is deleted before loading, so a lock left by an earlier
-            // session does not block the case.
-            if (File.Exists(lockFilePath))
-            {
-                File.Delete(lockFilePath);
-            }
+            // A lock file beside the case (a.cfc pairs with a.lck) is another process's, so it
+            // stays and the case opens read-only.
             CfCase = CForceCase.CreateFromFile(selectedFile);
         }
     }

@@ -91,6 +91,11 @@ public sealed class CaseTests : IDisposable
         AddDataset("INJ1");
         AddCase("u1", "INJ1");
         Assert.True(Can(vm.StartCommand));
+        // a controller that has not run yet starts from its own page too
+        vm.Controller.Status = ControllerStatus.NotYetStarted;
+        var view = new VmController(vm);
+        Assert.True(Can(view.StartCommand) && Can(vm.StartCommand));
+        view.Dispose();
     }
 
     [Fact]
@@ -166,6 +171,21 @@ public sealed class CaseTests : IDisposable
         answer = P("c.cfc");
         Run(vm.SaveAsCommand);    // saved under a new name, the case owns that lock
         Assert.True(Can(vm.SaveCommand) && Can(vm.StartCommand));
+    }
+
+    [Fact]
+    public void OpeningACaseLockedByAnotherInstanceLeavesItsLock()
+    {
+        Run(vm.CreateNewCommand);
+        answer = P("a.cfc");
+        Run(vm.SaveAsCommand);
+        Run(vm.CloseCommand);
+        var other = CForceCase.CreateFromFile(answer);    // as another running instance opens it
+        Run(vm.OpenCommand);
+        Assert.True(other.OwnsLock && File.Exists(P("a.lck")));
+        Assert.Equal("CO2LINK -- " + answer + " [Read-Only]", vm.Title);
+        Assert.False(Can(vm.SaveCommand));
+        other.ReleaseFileLock();
     }
 
     [Fact]

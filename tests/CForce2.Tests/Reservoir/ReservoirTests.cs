@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
+using System.Threading.Tasks;
 using CForce2.Engine;
 using Xunit;
 
@@ -184,6 +185,33 @@ namespace CForce2.Tests.Reservoir
             r.Model.CreateLFSignalFile((int)GemOBStatus.NotRunning);
             for (var sw = Stopwatch.StartNew(); r.Model.isOutboardSgnlReady(out _, out _) != GemOBStatus.NotRunning; Thread.Sleep(10))
                 Assert.True(sw.Elapsed.TotalSeconds < 30);
+        }
+
+        [Fact]
+        public void GemArgumentsNameTheParentOfARestartDataset()
+        {
+            using var r = new ReservoirRun();
+            string dat = r.Dataset("restart");
+            string body = File.ReadAllText(dat);
+            // the keyword alone on its line, its arguments on the next
+            File.WriteAllText(dat, "*FILENAMES\n   *OUTPUT *INDEX-OUT\n" + body);
+            Assert.DoesNotContain("-parent", r.Adapter.CreateGEMExeArgs(dat));
+            File.WriteAllText(dat, "*FILENAMES\n*FILENAME *INDEX-IN 'parent.irf'\n" + body);
+            Assert.EndsWith($" -r \"{Path.Combine(r.Dir, "parent.irf")}\" -parent \"parent.irf\"", r.Adapter.CreateGEMExeArgs(dat));
+        }
+
+        [Fact]
+        public async Task AnExchangeFileThatCannotBeWrittenFailsTheMarch()
+        {
+            using var r = new ReservoirRun();
+            var m = SyvoliaAdapter.GetSyvoliaModel(r.Dataset("nowrite"));
+            Assert.True(m.GetReadyForCforceRun(r.Dir));
+            var wod = new SyvoliaWellOperateData();
+            wod.RateDict["INJ1"] = wod.TempDict["INJ1"] = wod.BHPDict["INJ1"] = 1;
+            Directory.CreateDirectory(m.CforceLFData);    // access denied
+            await Assert.ThrowsAsync<UnauthorizedAccessException>(() => Task.Run(() => r.Adapter.OBMarch(m, wod, 10)).WaitAsync(TimeSpan.FromSeconds(20)));
+            Directory.Delete(Path.GetDirectoryName(m.CforceLFData), true);    // the folder is missing
+            await Assert.ThrowsAsync<DirectoryNotFoundException>(() => Task.Run(() => r.Adapter.OBMarch(m, wod, 10)).WaitAsync(TimeSpan.FromSeconds(20)));
         }
 
         [Fact]

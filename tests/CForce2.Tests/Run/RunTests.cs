@@ -316,6 +316,32 @@ public sealed class RunTests : IDisposable
     }
 
     [Fact]
+    public async Task ASecondDatasetThatFailsToPrepareStopsTheFirst()
+    {
+        AddDataset("res", "INJ1");
+        AddDataset("resB", "INJ2");
+        AddCase("u1", "INJ1 INJ2", (0, 1500));
+        File.Delete(P("resB.dat"));   // the dataset left its folder after it was added
+        Run("Failed to prepare resB");
+        await cfc.SyvoliaModels[0].myTaskHandle.WaitAsync(TimeSpan.FromSeconds(30));
+        Assert.Contains("stopped by the controller (-200)", File.ReadAllText(P("res.run", "res.log")));
+        Assert.True(Can(vm.StartCommand));
+    }
+
+    [Fact]
+    public void AVariableTableShorterThanTheStepCapRunsToItsEnd()
+    {
+        AddDataset("res", "INJ1");
+        AddCase("u1", "INJ1", (0, 1500));
+        s.VariableTimeStepping = true;
+        s.lstTSEntry.Add(new TSEntry { ID = 1, Steps = 2, Sizes = 86400 });   // MaxTimeSteps stays 3
+        Run();
+        Assert.Contains(Msgs, m => m.Message == "Stopped (normal completion).");
+        Assert.Equal([1.0, 2.0], cfc.Result.LedaFlowTimesDay);
+        AssertEnded();
+    }
+
+    [Fact]
     public void AReservoirSimulatorEndingEarlyEndsTheRunAtItsEnd()
     {
         AddDataset("res", "INJ1", end: "*DATE 2030 02 03\n");   // two days after the coupling start
