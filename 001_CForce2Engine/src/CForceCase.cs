@@ -103,11 +103,14 @@ namespace CForce2.Engine
             }
         }
 
+        private FileStream lockStream;
+
         private void takeFileLock()
         {
             try
             {
-                new FileStream(Path.ChangeExtension(CfcPath, ".lck"), FileMode.CreateNew).Dispose();
+                // held open while owned, so another instance can tell a live lock from one left behind
+                lockStream = new FileStream(Path.ChangeExtension(CfcPath, ".lck"), FileMode.CreateNew, FileAccess.ReadWrite, FileShare.None);
                 OwnsLock = true;
             }
             catch (Exception)
@@ -123,6 +126,7 @@ namespace CForce2.Engine
         {
             if (!OwnsLock)
                 return;
+            lockStream.Dispose();
             File.Delete(Path.ChangeExtension(CfcPath, ".lck"));
             OwnsLock = false;
         }

@@ -162,8 +162,16 @@ public class VmMain : ReactiveObject
         if (!string.IsNullOrEmpty(selectedFile))
         {
             CfCase?.ReleaseFileLock();
-            // A lock file beside the case (a.cfc pairs with a.lck) is another process's, so it
-            // stays and the case opens read-only.
+            // The lock file sits beside the case file with an .lck extension, e.g. a.cfc pairs
+            // with a.lck.
+            string lockFilePath = System.IO.Path.ChangeExtension(selectedFile, ".lck");
+            // A lock file that no running instance holds open is deleted before loading, so a lock
+            // left by an earlier session does not block the case; a held one stays (read-only).
+            if (File.Exists(lockFilePath))
+            {
+                try { new FileStream(lockFilePath, FileMode.Open, FileAccess.ReadWrite, FileShare.None, 1, FileOptions.DeleteOnClose).Dispose(); }
+                catch (IOException) { }
+            }
             CfCase = CForceCase.CreateFromFile(selectedFile);
         }
     }

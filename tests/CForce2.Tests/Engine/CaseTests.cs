@@ -174,7 +174,7 @@ public sealed class CaseTests : IDisposable
     }
 
     [Fact]
-    public void OpeningACaseLockedByAnotherInstanceLeavesItsLock()
+    public void OpeningACaseLockedByAnotherInstanceLeavesItsLockButNotOneLeftBehind()
     {
         Run(vm.CreateNewCommand);
         answer = P("a.cfc");
@@ -186,6 +186,9 @@ public sealed class CaseTests : IDisposable
         Assert.Equal("CO2LINK -- " + answer + " [Read-Only]", vm.Title);
         Assert.False(Can(vm.SaveCommand));
         other.ReleaseFileLock();
+        File.WriteAllText(P("a.lck"), "");                // left behind by an ended session
+        Run(vm.OpenCommand);
+        Assert.True(vm.CfCase.OwnsLock && Can(vm.SaveCommand));
     }
 
     [Fact]
