@@ -454,7 +454,6 @@ namespace cmostx.connections.legacy
 			for (int i = 0; i <= stopLineIndex; i++) {
 				if (lines[i].StartsWith("FILENAME", StringComparison.OrdinalIgnoreCase)) {
 					string[] line = lines[i].Split(new char[] { }, StringSplitOptions.RemoveEmptyEntries);
-					line[0] = line[0].ToUpperInvariant();
 					line = Array.ConvertAll(line, token => token.ToUpperInvariant());
 					if (line[0] == "FILENAME" || line[0] == "FILENAMES") {
 						bool isRestart = false;

@@ -200,7 +200,6 @@ public sealed class NestAgent
             if (lines[i].StartsWith("FILENAME", StringComparison.OrdinalIgnoreCase))
             {
                 var split = lines[i].Split(Array.Empty<char>(), StringSplitOptions.RemoveEmptyEntries);
-                split[0] = split[0].ToUpperInvariant();
                 split = Array.ConvertAll(split, token => token.ToUpperInvariant());
                 if (split[0] == "FILENAME" || split[0] == "FILENAMES")
                 {
