@@ -194,12 +194,12 @@ namespace ResultsApiCS
                 {
                     SpatialProperty prop = new SpatialProperty(name, handle);
                     prop.Unit = unit;
-                    List<int> ndimlist = new List<int>();
+                    List<int> dimList = new List<int>();
                     // Dimension codes arrive as signed bytes and are widened to int, keeping
                     // negative values.
                     for (int index=0; index<num_dim; ++index)
-                        ndimlist.Add(dim_data[index]);
-                    prop.Dimensionality = ndimlist;
+                        dimList.Add(dim_data[index]);
+                    prop.Dimensionality = dimList;
                     spatprops.Add(prop);
                 };
                 ResultsAPI.results_get_available_spatial_properties(_project.Handle, _handle, handler, null, _error);
@@ -231,7 +231,7 @@ namespace ResultsApiCS
         public List<UInt32> GetTimesForPath(UInt32 well_handle)
         {
             List<UInt32> indices = new List<UInt32>();
-            StringValueHandler handler = delegate(String dta, String timestep_text, UInt32 timestep_index)
+            StringValueHandler handler = delegate(String client_data, String timestep_text, UInt32 timestep_index)
             {
                 indices.Add(timestep_index);
             };
@@ -326,7 +326,7 @@ namespace ResultsApiCS
 
             // The native call invokes this once per sample, so the returned list keeps the order
             // the library reports, and is empty if it reports none.
-            PropertyVsDistanceDataHandler handler = delegate(String dta, Single distance, Single value)
+            PropertyVsDistanceDataHandler handler = delegate(String client_data, Single distance, Single value)
             {
                 values.Add(new PvDItem(distance, value));
             };
@@ -360,7 +360,7 @@ namespace ResultsApiCS
             // path, so no path type is accepted.
             UInt32 prop_handle = (UInt32)ResultsAPI.UNDEFINED_HANDLE;
 
-            PropertyVsDistanceDataHandler handler = delegate(String dta, Single distance, Single value)
+            PropertyVsDistanceDataHandler handler = delegate(String client_data, Single distance, Single value)
             {
                 values.Add(new PvDItem(distance, value));
             };
@@ -417,7 +417,7 @@ namespace ResultsApiCS
 
             // If the library reports several strings the last wins; if none, the empty string is
             // returned.
-            StringValueHandler handler = delegate(String dta, String text, UInt32 index)
+            StringValueHandler handler = delegate(String client_data, String text, UInt32 index)
             {
                 unit_string = text;
             };
@@ -469,7 +469,7 @@ namespace ResultsApiCS
         /// Lets an Error be passed directly where the generated bindings expect the native error
         /// pointer.
         /// </summary>
-        public static implicit operator SWIGTYPE_p_resultserror(Error t) { return t._error; }
+        public static implicit operator SWIGTYPE_p_resultserror(Error error) { return error._error; }
 
         SWIGTYPE_p_resultserror _error;
     }

@@ -92,7 +92,7 @@ namespace ResultsApiCS
                 // Invoked once per variable; the nested component and tracer queries run inside
                 // this callback, so each variable triggers two more native calls while the outer
                 // enumeration is still in progress.
-                TimevalueVariableHandler handle = (string client_data, string variable_name, uint index, string unit_string, uint num_dim, sbyte[] dim) =>
+                TimevalueVariableHandler handler = (string client_data, string variable_name, uint index, string unit_string, uint num_dim, sbyte[] dim) =>
                 {
                     Variable v = new Variable(variable_name);
                     v.UnitString = unit_string;
@@ -106,23 +106,23 @@ namespace ResultsApiCS
                     v.Dimensionalities = dimList;
                     v.Index = index;
                     List<string> components = new List<string>();
-                    StringValueHandler comp = (data, component_name, component_index) =>
+                    StringValueHandler componentHandler = (data, component_name, component_index) =>
                     {
                         components.Add(component_name);
                     };
                     // The variable's index, not its name, selects which components are listed.
-                    ResultsAPI.results_timeseries_get_components_for_parameter(this._ts, comp, index, null, this._error);
+                    ResultsAPI.results_timeseries_get_components_for_parameter(this._ts, componentHandler, index, null, this._error);
                     v.Components = components;
                     List<string> tracers = new List<string>();
-                    StringValueHandler trace = (data, tracer_name, tracer_index) =>
+                    StringValueHandler tracerHandler = (data, tracer_name, tracer_index) =>
                     {
                         tracers.Add(tracer_name);
                     };
-                    ResultsAPI.results_timeseries_get_tracers_for_parameter(this._ts, trace, index, null, this._error);
+                    ResultsAPI.results_timeseries_get_tracers_for_parameter(this._ts, tracerHandler, index, null, this._error);
                     v.Tracers = tracers;
                     vars.Add(v);
                 };
-                ResultsAPI.results_timeseries_get_variables(this._ts, handle, null, this._error);
+                ResultsAPI.results_timeseries_get_variables(this._ts, handler, null, this._error);
                 return vars;
             }
         }
@@ -138,12 +138,12 @@ namespace ResultsApiCS
             // Stays null if the native call never invokes the callback, which is how an unknown
             // handle shows up to the caller.
             Variable v = null;
-            ParameterHandler parameter = (string client_data, string name, string unit) =>
+            ParameterHandler handler = (string client_data, string name, string unit) =>
             {
                 v = new Variable(name);
                 v.UnitString = unit;
             };
-            ResultsAPI.results_timeseries_get_parameter_data(this._ts, handle, parameter, null, this._error);
+            ResultsAPI.results_timeseries_get_parameter_data(this._ts, handle, handler, null, this._error);
             return v;
         }
 
