@@ -71,7 +71,7 @@ internal static class ResultsAPIPINVOKE {
 
   private static void Call(HandleRef error, Action body) { Call(error, () => { body(); return 0; }); }
 
-  private static ResultsException NotMade(string call) {
+  private static ResultsException NotProvided(string call) {
     return new ResultsException(call + " is not provided by the managed results replacement (stubs/ResultsApi): the project does not use it", 5);
   }
 
@@ -172,7 +172,7 @@ internal static class ResultsAPIPINVOKE {
   }
 
   public static void results_get_unit_string(HandleRef project, int dimensionality, StringValueHandler handler, HandleRef client_data, HandleRef out_error) {
-    Call(out_error, () => throw NotMade("results_get_unit_string"));
+    Call(out_error, () => throw NotProvided("results_get_unit_string"));
   }
 
   public static void results_get_all_available_origin_types(HandleRef context, HandleRef file, AvailableOriginTypesHandler handler, HandleRef client_data, HandleRef out_error) {
@@ -272,7 +272,7 @@ internal static class ResultsAPIPINVOKE {
   }
 
   public static uint results_timeseries_get_keyword_index(HandleRef timeseries, string keyword, HandleRef out_error) {
-    return Call<uint>(out_error, () => throw NotMade("results_timeseries_get_keyword_index"));
+    return Call<uint>(out_error, () => throw NotProvided("results_timeseries_get_keyword_index"));
   }
 
   public static void results_get_time_table_entries(HandleRef project, HandleRef file, TimetableEntryHandler handler, HandleRef client_data, HandleRef out_error) {
@@ -287,7 +287,7 @@ internal static class ResultsAPIPINVOKE {
   }
 
   public static void results_get_refined_dimensions(HandleRef project, HandleRef file, uint gridHandle, uint timeStepHandle, string uba, ListHandler handler, HandleRef client_data, HandleRef out_error) {
-    Call(out_error, () => throw NotMade("results_get_refined_dimensions"));
+    Call(out_error, () => throw NotProvided("results_get_refined_dimensions"));
   }
 
   public static void results_get_available_spatial_properties(HandleRef project, HandleRef file, SpatPropHandler handler, HandleRef client_data, HandleRef out_error) {
@@ -298,11 +298,11 @@ internal static class ResultsAPIPINVOKE {
   }
 
   public static void results_get_spatial_property_timesteps(HandleRef project, HandleRef file, int prop, int pathType, TimetableEntryHandler handler, HandleRef client_data, HandleRef out_error) {
-    Call(out_error, () => throw NotMade("results_get_spatial_property_timesteps"));
+    Call(out_error, () => throw NotProvided("results_get_spatial_property_timesteps"));
   }
 
   public static void results_get_flow_property_timesteps(HandleRef project, HandleRef file, int param, int pathType, TimetableEntryHandler handler, HandleRef client_data, HandleRef out_error) {
-    Call(out_error, () => throw NotMade("results_get_flow_property_timesteps"));
+    Call(out_error, () => throw NotProvided("results_get_flow_property_timesteps"));
   }
 
   public static void results_get_wells(HandleRef project, HandleRef file, StringValueHandler handler, HandleRef client_data, HandleRef out_error) {

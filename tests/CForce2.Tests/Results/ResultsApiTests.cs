@@ -12,11 +12,11 @@ namespace CForce2.Tests.Results
             try
             {
                 string path = Path.Combine(folder, "case.sr3");
-                var w = new ResultsFileWriter("GEM", "SI", new DateTime(2025, 1, 1), 1, 1, 1, 10, 10, 10, 1000);
-                w.Variable("Foundation_Property", "Gas Rate SC", "m3/day");
-                w.AddTime(0);
-                w.Set("Foundation_Property", "INJ1", "Gas Rate SC", 100);
-                w.Save(path);
+                var writer = new ResultsFileWriter("GEM", "SI", new DateTime(2025, 1, 1), 1, 1, 1, 10, 10, 10, 1000);
+                writer.Variable("Foundation_Property", "Gas Rate SC", "m3/day");
+                writer.AddTime(0);
+                writer.Set("Foundation_Property", "INJ1", "Gas Rate SC", 100);
+                writer.Save(path);
 
                 var project = new Project();
                 TimeSeries ts = project.OpenFile(path).CreateTimeSeries(results_origin_type.Foundation_Property);
