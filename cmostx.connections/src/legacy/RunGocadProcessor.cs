@@ -64,11 +64,11 @@ namespace cmostx.connections.legacy
 
             if (waitedTimeMS >= maxTryTimeMS)
             {
-	            string err4 = "Run pre-simulation dataset processing command";
-	            string description4 =
+	            string err = "Run pre-simulation dataset processing command";
+	            string description =
 		            "GOCAD couldn't start. Did not get available GOCAD licence during the waiting time";
-	            string detailsVerbositylevel504 = this.myStartInfoFileName + " " + this.myStartInfoArguments;
-	            throw new SYVOLIACmostEngineException(err4, description4, detailsVerbositylevel504);
+	            string details = this.myStartInfoFileName + " " + this.myStartInfoArguments;
+	            throw new SYVOLIACmostEngineException(err, description, details);
             }
                         
             using Process process = new Process();
@@ -171,24 +171,24 @@ namespace cmostx.connections.legacy
             string masterScriptFile = (this.myCommand as RunGocadSilently).GocadMasterScriptFileRelativePath;
             string masterXmlFile = (this.myCommand as RunGocadSilently).GocadMasterXmlFileRelativePath;
             string switches = (this.myCommand as RunGocadSilently).ExecutableSwitches;
-            string abosPathOfProjectFile = Path.GetFullPath(projectFile, this.myProjectFolder);
-            if (!File.Exists(abosPathOfProjectFile))
+            string absPathOfProjectFile = Path.GetFullPath(projectFile, this.myProjectFolder);
+            if (!File.Exists(absPathOfProjectFile))
             {
-	            string err5 = "Run pre-simulation dataset processing command";
-	            string description5 = "GOCAD project file \"" + abosPathOfProjectFile + "\" can not be found";
-	            string dump5 = "Error in running GOCAD silently";
-	            throw new SYVOLIACmostEngineException(err5, description5, dump5);
+	            string err = "Run pre-simulation dataset processing command";
+	            string description = "GOCAD project file \"" + absPathOfProjectFile + "\" can not be found";
+	            string dump = "Error in running GOCAD silently";
+	            throw new SYVOLIACmostEngineException(err, description, dump);
             }
 
-            string nameOnlyOfProjectFile = Path.GetFileName(abosPathOfProjectFile);
+            string nameOnlyOfProjectFile = Path.GetFileName(absPathOfProjectFile);
             string absProjectFileInSilentFolder = Path.Combine(this.myTempSilentFolder, nameOnlyOfProjectFile);
-            IoUtilities.CopyFileInPreSim(abosPathOfProjectFile, absProjectFileInSilentFolder, true);
+            IoUtilities.CopyFileInPreSim(absPathOfProjectFile, absProjectFileInSilentFolder, true);
 
             // Open original prj folder and copy settings files
-            string absPathOfPrjFolder_WithoutPrjSuffix = Path.GetFileNameWithoutExtension(abosPathOfProjectFile);
+            string absPathOfPrjFolder_WithoutPrjSuffix = Path.GetFileNameWithoutExtension(absPathOfProjectFile);
             // The project's companion folder is expected next to it, for example "a.gp" with
             // "a.prj".
-            string absPathOfProjectFolder = Path.Combine(Path.GetDirectoryName(abosPathOfProjectFile),
+            string absPathOfProjectFolder = Path.Combine(Path.GetDirectoryName(absPathOfProjectFile),
                                            absPathOfPrjFolder_WithoutPrjSuffix + ".prj");
             string destinationProjectFolder =
                 Path.Combine(this.myTempSilentFolder, absPathOfPrjFolder_WithoutPrjSuffix + ".prj");
@@ -198,26 +198,26 @@ namespace cmostx.connections.legacy
 
             IoUtilities.CopyFolderInPreSim(dir, destinationDir);
 
-            string abosPathOfScriptFile = Path.GetFullPath(masterScriptFile, this.myProjectFolder);
-            string nameOnlyOfMasterScriptFile = Path.GetFileName(abosPathOfScriptFile);
+            string absPathOfScriptFile = Path.GetFullPath(masterScriptFile, this.myProjectFolder);
+            string nameOnlyOfMasterScriptFile = Path.GetFileName(absPathOfScriptFile);
             string absPathOfMasterScriptInSilentFolder = Path.Combine(this.myTempSilentFolder, nameOnlyOfMasterScriptFile);
 
-            IoUtilities.CopyFileInPreSim(abosPathOfScriptFile, absPathOfMasterScriptInSilentFolder, true);
+            IoUtilities.CopyFileInPreSim(absPathOfScriptFile, absPathOfMasterScriptInSilentFolder, true);
 
             bool ifMasterHasParameterTag = false;
-            if (DatasetReader.GetCmostParameters(abosPathOfScriptFile).Count > 0)
+            if (DatasetReader.GetCmostParameters(absPathOfScriptFile).Count > 0)
             {
                 ifMasterHasParameterTag = true;
             }
 
-            string absPathOfMasterScriptInStudyFolder = "";
+            string absPathOfTaggedMasterScript = "";
 
             // A tagged master script is written under the case name in the temp folder, and that
             // file is the one scanned for outputs and run.
             if (ifMasterHasParameterTag)
             {
-                absPathOfMasterScriptInStudyFolder = this.GenerateJobNameTaggedFilefromUserMasterFile(absPathOfMasterScriptInSilentFolder);
-                this.myFilesIntendToGenerate = this.getJobNameTaggedIncFilesDefinedInGOCADScript(absPathOfMasterScriptInStudyFolder);
+                absPathOfTaggedMasterScript = this.GenerateJobNameTaggedFilefromUserMasterFile(absPathOfMasterScriptInSilentFolder);
+                this.myFilesIntendToGenerate = this.getJobNameTaggedIncFilesDefinedInGOCADScript(absPathOfTaggedMasterScript);
             }
             else
             {
@@ -226,26 +226,26 @@ namespace cmostx.connections.legacy
 
             if (!string.IsNullOrEmpty(masterXmlFile))
             {
-                string abosPathOfMasterXmlFile = Path.GetFullPath(masterXmlFile, this.myProjectFolder);
-                string nameOnlyOfMasterXmlFile = Path.GetFileName(abosPathOfMasterXmlFile);
+                string absPathOfMasterXmlFile = Path.GetFullPath(masterXmlFile, this.myProjectFolder);
+                string nameOnlyOfMasterXmlFile = Path.GetFileName(absPathOfMasterXmlFile);
                 string absPathOfMasterXmlFileInSilentFolder = Path.Combine(this.myTempSilentFolder, nameOnlyOfMasterXmlFile);
                 bool ifMasterXmlHasParameterTag = false;
-                string nameOnlyOfMasterXmlFileWithoutExt = Path.GetFileNameWithoutExtension(abosPathOfMasterXmlFile);
+                string nameOnlyOfMasterXmlFileWithoutExt = Path.GetFileNameWithoutExtension(absPathOfMasterXmlFile);
                 IoUtilities.CopyFileInPreSim(
-                    abosPathOfMasterXmlFile, absPathOfMasterXmlFileInSilentFolder, true);
-                if (DatasetReader.GetCmostParameters(abosPathOfMasterXmlFile).Count > 0)
+                    absPathOfMasterXmlFile, absPathOfMasterXmlFileInSilentFolder, true);
+                if (DatasetReader.GetCmostParameters(absPathOfMasterXmlFile).Count > 0)
                 {
                     ifMasterXmlHasParameterTag = true;
                 }
 
                 if (ifMasterXmlHasParameterTag)
                 {
-                    string absPathOfMasterXmlFileInStudyFolder =
+                    string absPathOfTaggedMasterXmlFile =
                         this.GenerateJobNameTaggedFilefromUserMasterFile(absPathOfMasterXmlFileInSilentFolder);
                     string absPathMasterScriptFileToBeReplaced = string.Empty;
                     if (ifMasterHasParameterTag)
                     {
-                        absPathMasterScriptFileToBeReplaced = absPathOfMasterScriptInStudyFolder;
+                        absPathMasterScriptFileToBeReplaced = absPathOfTaggedMasterScript;
                     }
                     else
                     {
@@ -260,8 +260,7 @@ namespace cmostx.connections.legacy
                     // References to the xml base name inside the script are renamed to the
                     // case-named xml file. This is a plain text replace, so other text containing
                     // that name also changes.
-                    string nameOnlyOfMasterXmlFileInSilentFolder = Path.GetFileName(absPathOfMasterXmlFileInStudyFolder);
-                    string nameOnlyOfMasterXmlFileInSilentFolderNoExt = Path.GetFileNameWithoutExtension(absPathOfMasterXmlFileInStudyFolder);
+                    string nameOnlyOfMasterXmlFileInSilentFolderNoExt = Path.GetFileNameWithoutExtension(absPathOfTaggedMasterXmlFile);
                     cpDictionary.Add(
                         nameOnlyOfMasterXmlFileWithoutExt, nameOnlyOfMasterXmlFileInSilentFolderNoExt);
                     lines = StringUtilities.ReplaceStrings(lines, cpDictionary);
@@ -275,7 +274,7 @@ namespace cmostx.connections.legacy
 
             if (ifMasterHasParameterTag)
             {
-                absPathOfMasterScriptFileInSilentFolderInWindows = absPathOfMasterScriptInStudyFolder;
+                absPathOfMasterScriptFileInSilentFolderInWindows = absPathOfTaggedMasterScript;
             }
             else
             {
@@ -311,11 +310,11 @@ namespace cmostx.connections.legacy
 
             var lines = File.ReadAllLines(masterFile, Encoding.Default);
             var cpDictionary = new Dictionary<string, string>();
-            var cmostPatten = new Regex(@"<cmost>(.*?)</cmost>",
+            var cmostPattern = new Regex(@"<cmost>(.*?)</cmost>",
                                         RegexOptions.Compiled | RegexOptions.IgnoreCase);
             for (int i = 0; i < lines.Length; i++)
             {
-                for (Match cmostMatch = cmostPatten.Match(lines[i]); cmostMatch.Success; cmostMatch = cmostMatch.NextMatch())
+                for (Match cmostMatch = cmostPattern.Match(lines[i]); cmostMatch.Success; cmostMatch = cmostMatch.NextMatch())
                 {
                     string value = cmostMatch.Groups[1].Value;
                     string valueStr = string.Empty;
@@ -381,13 +380,13 @@ namespace cmostx.connections.legacy
             {
                 string[] lines = File.ReadAllLines(
                     absPathOfPreSimuGenIncFileInTemp, Encoding.Default);
-                string[] linesNoComment = new string[(int)lines.Length];
-                int indexLatest = (int)lines.Length - 1;
+                string[] linesNoComment = new string[lines.Length];
+                int indexLatest = lines.Length - 1;
                 // After the loop this is the index of the last leading comment line, or -1 when
                 // there are no comment lines, so skippedFirstLines + 1 is the first content line.
                 int skippedFirstLines = -1;
                 string[] lineReturn;
-                for (int i = 0; i < (int)lines.Length; i++)
+                for (int i = 0; i < lines.Length; i++)
                 {
                     if (!lines[i].StartsWith("**"))
                     {
@@ -397,7 +396,7 @@ namespace cmostx.connections.legacy
                     skippedFirstLines++;
                 }
 
-                for (int i = 0; i < (int)lines.Length; i++)
+                for (int i = 0; i < lines.Length; i++)
                 {
                     if (lines[i].Contains("TRANSF") && i > skippedFirstLines + 1)
                     {
@@ -472,10 +471,10 @@ namespace cmostx.connections.legacy
             }
             else
             {
-	            string err6 = "Run pre-simulation dataset processing command";
-	            string description6 = "GOCAD Script file " + jobNameTagScriptAbsFilePath + " is not found.";
-	            string detailsVerbositylevel506 = "Error in running GOCAD silently";
-	            throw new SYVOLIACmostEngineException(err6, description6, detailsVerbositylevel506);
+	            string err = "Run pre-simulation dataset processing command";
+	            string description = "GOCAD Script file " + jobNameTagScriptAbsFilePath + " is not found.";
+	            string details = "Error in running GOCAD silently";
+	            throw new SYVOLIACmostEngineException(err, description, details);
             }
         }
 
