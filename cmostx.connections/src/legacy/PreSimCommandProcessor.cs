@@ -194,11 +194,10 @@ namespace cmostx.connections.legacy
                     // is tested against the process's current directory.
                     if (!File.Exists(generatedFile))
                     {
-	                    string err1 = "Run pre-simulation dataset processing command";
-	                    string description1 = "The command " + this.myCommand.Name +
+	                    string err = "Run pre-simulation dataset processing command";
+	                    string description = "The command " + this.myCommand.Name +
 	                                           " didn't create the required file: " + generatedFile;
-	                    string detailsVerbositylevel501 = description1;
-	                    throw new SYVOLIACmostEngineException(err1, description1, detailsVerbositylevel501);
+	                    throw new SYVOLIACmostEngineException(err, description, description);
                     }
                 }
             }
@@ -208,11 +207,10 @@ namespace cmostx.connections.legacy
         {
             if (!File.Exists(this.myDatFullPath))
             {
-	            string err2 = "Run pre-simulation dataset processing command";
-	            string description2 = "The command " + this.myCommand.Name +
+	            string err = "Run pre-simulation dataset processing command";
+	            string description = "The command " + this.myCommand.Name +
 	                                   " didn't create the required dataset file: " + this.myDatFullPath;
-	            string detailsVerbositylevel502 = description2;
-	            throw new SYVOLIACmostEngineException(err2, description2, detailsVerbositylevel502);
+	            throw new SYVOLIACmostEngineException(err, description, description);
             }
         }
 

@@ -21,9 +21,9 @@ namespace cmostx.connections.legacy
 
         private readonly string tmpSourceFile = string.Empty;
 
-        private readonly string datDesinationFile = string.Empty;
+        private readonly string datDestinationFile = string.Empty;
 
-        private readonly string tmpDesinationFile = string.Empty;
+        private readonly string tmpDestinationFile = string.Empty;
 
         private readonly Dictionary<string, string> dicDatFileBackReplacement;
 
@@ -39,11 +39,11 @@ namespace cmostx.connections.legacy
             // must have written before PrepareFiles runs.
             this.tmpSourceFile = Path.ChangeExtension(datFullPath, ".tmp");
             this.tmpFileNameOnly = Path.GetFileName(this.tmpSourceFile);
-            this.tmpDesinationFile = Path.Combine(this.myTempSilentFolder, this.tmpFileNameOnly);
-            this.datDesinationFile = PathUtilities.ChangeFolder(datFullPath, this.myTempSilentFolder);
+            this.tmpDestinationFile = Path.Combine(this.myTempSilentFolder, this.tmpFileNameOnly);
+            this.datDestinationFile = PathUtilities.ChangeFolder(datFullPath, this.myTempSilentFolder);
             
             this.myFilesIntendToGenerate.Clear();
-            this.myFilesIntendToGenerate.Add(this.datDesinationFile);
+            this.myFilesIntendToGenerate.Add(this.datDestinationFile);
         }
 
         public override bool RuninTmpFolder
@@ -85,7 +85,7 @@ namespace cmostx.connections.legacy
             string[] tmpContent = StringUtilities.ReplaceStrings(lines, tmpFilesReplacement);
 
             // write new tmp
-            File.WriteAllLines(this.tmpDesinationFile, tmpContent, Encoding.Default);
+            File.WriteAllLines(this.tmpDestinationFile, tmpContent, Encoding.Default);
 
             // then copy the includefile and binary file in study folder to the temporary folder
             foreach (string filename in includeFileNames)
@@ -103,7 +103,7 @@ namespace cmostx.connections.legacy
 
             foreach (string filename in binaryDataFileNames)
             {
-                string tmpFilePath = this.CopyIncludeBinaryFilesForSilentBuilder(filename, this.myTempSilentFolder);
+                this.CopyIncludeBinaryFilesForSilentBuilder(filename, this.myTempSilentFolder);
             }
 
             // copy mseis file to temporary silent directory
@@ -129,7 +129,7 @@ namespace cmostx.connections.legacy
             this.handleIncludeFilesThatMayBeModifiedByBuilder();
 
             string[] tmpContent = StringUtilities.ReplaceStrings(
-                File.ReadAllLines(this.datDesinationFile, Encoding.Default), this.dicDatFileBackReplacement);
+                File.ReadAllLines(this.datDestinationFile, Encoding.Default), this.dicDatFileBackReplacement);
 
             try
             {
@@ -137,12 +137,12 @@ namespace cmostx.connections.legacy
             }
             catch (IOException e)
             {
-	            string err3 = "Run pre-simulation dataset processing command";
-	            string description3 = "Failed to write: " + this.myDatFullPath +
+	            string err = "Run pre-simulation dataset processing command";
+	            string description = "Failed to write: " + this.myDatFullPath +
 	                                   ", please make sure it is not used elsewhere";
-	            string detailsVerbositylevel503 = "Error in creating data set file for Run Builder Silently" +
+	            string details = "Error in creating data set file for Run Builder Silently" +
 	                                               Environment.NewLine + e;
-	            throw new SYVOLIACmostEngineException(err3, description3, detailsVerbositylevel503);
+	            throw new SYVOLIACmostEngineException(err, description, details);
             }
         }
 
