@@ -24,7 +24,7 @@ namespace cmostx.connections.legacy
             // base list is replaced rather than extended.
             myFilesIntendToGenerate.Clear();
             myFilesIntendToGenerate.Add(datFullPath);
-            myFilesIntendToGenerate.AddRange(getAbsolutOutputFilePaths());
+            myFilesIntendToGenerate.AddRange(getAbsoluteOutputFilePaths());
         }
 
         /// <summary>
@@ -50,11 +50,11 @@ namespace cmostx.connections.legacy
             // The cast assumes the command is always a RunPetrelSilently; any other command type
             // throws here.
             var petCommand = (RunPetrelSilently)myCommand;
-            foreach (string aOutputFile in getAbsolutOutputFilePaths())
+            foreach (string aOutputFile in getAbsoluteOutputFilePaths())
             {
                 // Only output files that contain the property header marker are reshaped; other
                 // outputs are left as written.
-                if (checkIfPetrelOutputtedPropterty(aOutputFile))
+                if (checkIfPetrelOutputtedProperty(aOutputFile))
                 {
                     postProcessPetrelPropertyOutputFile(aOutputFile,
                                                         petCommand.IMax,
@@ -66,7 +66,7 @@ namespace cmostx.connections.legacy
             }
         }
 
-        private bool checkIfPetrelOutputtedPropterty(string filePath)
+        private bool checkIfPetrelOutputtedProperty(string filePath)
         {
             // Reads the whole file to look for the marker, so a missing output file throws here.
             string text = File.ReadAllText(filePath);
@@ -218,22 +218,22 @@ namespace cmostx.connections.legacy
 
             foreach (string aline in inputString)
             {
-                string trimedLine = aline.Trim();
+                string trimmedLine = aline.Trim();
                 if (isFillingData == false)
                 {
-                    if (trimedLine.Contains("Property name in Petrel"))
+                    if (trimmedLine.Contains("Property name in Petrel"))
                     {
                         isFillingData = true;
                     }
                     myoutputString.Append("** ");
-                    myoutputString.Append(trimedLine);
+                    myoutputString.Append(trimmedLine);
                     myoutputString.Append(Environment.NewLine);
                 }
                 else
                 {
-                    if (trimedLine.Length > 0)
+                    if (trimmedLine.Length > 0)
                     {
-                        string[] arrayLineStrings = trimedLine.Split(" ".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                        string[] arrayLineStrings = trimmedLine.Split(" ".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
                         foreach (string oneString in arrayLineStrings)
                         {
                             if (oneString.Contains("*") == true)
@@ -255,7 +255,7 @@ namespace cmostx.connections.legacy
                         }
                         // The "/" token is collected into the list before stopping, and is checked
                         // and removed below.
-                        if (trimedLine.Contains("/"))
+                        if (trimmedLine.Contains("/"))
                         {
                             break;
                         }
@@ -273,7 +273,7 @@ namespace cmostx.connections.legacy
                 throw new Exception("Error in reading property outputed from Petrel. Last char is not '/'.");
             }
 
-            var myarray = new string[iMax, jMax, kMax];
+            var gridValues = new string[iMax, jMax, kMax];
             // The value count must equal iMax*jMax*kMax exactly, e.g. 10*20*3 = 600 values.
             if (numbersList.Count != (iMax * jMax * kMax))
             {
@@ -289,7 +289,7 @@ namespace cmostx.connections.legacy
                 {
                     for (int xi = 0; xi < iMax; xi++)
                     {
-                        myarray[xi, yj, zk] = numbersList[k];
+                        gridValues[xi, yj, zk] = numbersList[k];
                         k++;
                     }
                 }
@@ -309,22 +309,22 @@ namespace cmostx.connections.legacy
                         // output layer 0 takes input layer 2.
                         if ((!reverseJ) && (!reverseK))
                         {
-                            content = myarray[xi, yj, zk];
+                            content = gridValues[xi, yj, zk];
                         }
 
                         if ((!reverseJ) && (reverseK))
                         {
-                            content = myarray[xi, yj, kMax - zk - 1];
+                            content = gridValues[xi, yj, kMax - zk - 1];
                         }
 
                         if ((reverseJ) && (!reverseK))
                         {
-                            content = myarray[xi, jMax - yj - 1, zk];
+                            content = gridValues[xi, jMax - yj - 1, zk];
                         }
 
                         if ((reverseJ) && reverseK)
                         {
-                            content = myarray[xi, jMax - yj - 1, kMax - zk - 1];
+                            content = gridValues[xi, jMax - yj - 1, kMax - zk - 1];
                         }
 
                         sb14.Append(content);
@@ -354,14 +354,14 @@ namespace cmostx.connections.legacy
         /// Output paths come from the case's value for each output parameter, without quotes,
         /// resolved against the study folder.
         /// </summary>
-        private IEnumerable<string> getAbsolutOutputFilePaths()
+        private IEnumerable<string> getAbsoluteOutputFilePaths()
         {
             var fileList = new List<string>();
             foreach (var parGuid in (myCommand as RunPetrelSilently).WorkflowOutputParameters.Select(x => x.ParameterGuid).ToList())
             {
                 string aRelativeFilePath = myInstructions.ParGuidParValueDictionary[parGuid].CmostRemoveDoubleQuotationMarks();
-                string aAbsolutFilePath = Path.Combine(myStudyFolder, aRelativeFilePath);
-                fileList.Add(aAbsolutFilePath);
+                string aAbsoluteFilePath = Path.Combine(myStudyFolder, aRelativeFilePath);
+                fileList.Add(aAbsoluteFilePath);
             }
             return fileList;
         }
