@@ -589,19 +589,19 @@ namespace cmostx.connections.legacy
 		private string getRealParentSr3Path(string parentWhatever)
 		{
 			//If the file input to "RESTART" input is "***.RSTR", the parent sr3 is named "***.sr3", IRF and MRF are named "***.irf", "***.mrf"
-			string parenSr3;
+			string parentSr3;
 			// "base.rstr" becomes "base.rstr.sr3"; any other name just has its extension replaced,
 			// e.g. "base.irf" becomes "base.sr3".
 			if (Path.GetExtension(parentWhatever).ToUpper() == ".RSTR")
 			{
-				parenSr3 = parentWhatever + ".sr3";
+				parentSr3 = parentWhatever + ".sr3";
 			}
 			else
 			{
-				parenSr3 = Path.ChangeExtension(parentWhatever, ".sr3");
+				parentSr3 = Path.ChangeExtension(parentWhatever, ".sr3");
 			}
 			string pathForDat = Path.GetDirectoryName(datOrCmmFullPath);
-			return Path.GetFullPath(parenSr3, pathForDat);
+			return Path.GetFullPath(parentSr3, pathForDat);
 		}
 
 		/// <summary>
@@ -636,13 +636,13 @@ namespace cmostx.connections.legacy
 					// grid output in the SR3 file.
 					if (cmmLines[i].IndexOf("WSRF", StringComparison.OrdinalIgnoreCase) >= 0 && cmmLines[i].IndexOf("GRID", StringComparison.OrdinalIgnoreCase) >= 0 && cmmLines[i].IndexOf("NEVER", StringComparison.OrdinalIgnoreCase) >= 0 && cmmLines[i].IndexOf("GRIDDEFORM", StringComparison.OrdinalIgnoreCase) < 0)
 					{
-						string[] strSplit1 = TokenizeCmmLine(cmmLines[i]);
+						string[] tokens = TokenizeCmmLine(cmmLines[i]);
 
-						if (strSplit1.Length == 3)
+						if (tokens.Length == 3)
 						{
-							if (((strSplit1[0].StartsWith("WSRF", true, null) || strSplit1[0].StartsWith("*WSRF", true, null)) &&
-								  (strSplit1[1].StartsWith("GRID", true, null) || strSplit1[1].StartsWith("*GRID", true, null)) &&
-								  (strSplit1[2].StartsWith("NEVER", true, null) || strSplit1[2].StartsWith("*NEVER", true, null))))
+							if (((tokens[0].StartsWith("WSRF", true, null) || tokens[0].StartsWith("*WSRF", true, null)) &&
+								  (tokens[1].StartsWith("GRID", true, null) || tokens[1].StartsWith("*GRID", true, null)) &&
+								  (tokens[2].StartsWith("NEVER", true, null) || tokens[2].StartsWith("*NEVER", true, null))))
 							{
 								throw new FormatException($"'{cmmLines[i]}' cannot be used since Property vs. Distance Series [Reservoir Data Source] should be written to the SR3 file (Line Number: {i + 1}).\n");
 							}
@@ -659,9 +659,9 @@ namespace cmostx.connections.legacy
 					{
 						if (cmmLines[i].StartsWith("STOP", true, null) || cmmLines[i].StartsWith("*STOP", true, null))
 						{
-							string[] strSplit1 = TokenizeCmmLine(cmmLines[i]);
+							string[] tokens = TokenizeCmmLine(cmmLines[i]);
 
-							if (strSplit1.Length == 1 && strSplit1[0].Length == 4)
+							if (tokens.Length == 1 && tokens[0].Length == 4)
 							{
 								cmostDatesOrTimes = AddEachDatesOrTimesGroup(cmostDatesOrTimes, dateOrTimeSubList);
 								dateOrTimeSubList.Clear();
@@ -724,14 +724,14 @@ namespace cmostx.connections.legacy
 																  cmmLines[i].StartsWith("*DATE", true, null))) )
 						)
 					{
-						string[] strSplit1 = TokenizeCmmLine(cmmLines[i]);
+						string[] tokens = TokenizeCmmLine(cmmLines[i]);
 
 						// Token counts tell the lines apart: four tokens is a DATE y m d, two a
 						// TIME t, three a WSRF GRID option.
-						switch (strSplit1.Length)
+						switch (tokens.Length)
 						{
 							case 4:
-								if (!strSplit1[0].StartsWith("DATE", true, null) && !strSplit1[0].StartsWith("*DATE", true, null))
+								if (!tokens[0].StartsWith("DATE", true, null) && !tokens[0].StartsWith("*DATE", true, null))
 								{
 									break;
 								}
@@ -744,7 +744,7 @@ namespace cmostx.connections.legacy
 								break;
 
 							case 2:
-								if (strSplit1[0].StartsWith("TIME", true, null) || strSplit1[0].StartsWith("*TIME", true, null))
+								if (tokens[0].StartsWith("TIME", true, null) || tokens[0].StartsWith("*TIME", true, null))
 								{
 									flagWsrfTime = false;
 									flagWsrfDate = true;
@@ -762,13 +762,13 @@ namespace cmostx.connections.legacy
 
 							case 3:
 								// end of block data
-								if ((strSplit1[0].StartsWith("WSRF", true, null) || strSplit1[0].StartsWith("*WSRF", true, null)) &&
-									(strSplit1[1].StartsWith("GRID", true, null) || strSplit1[1].StartsWith("*GRID", true, null)))
+								if ((tokens[0].StartsWith("WSRF", true, null) || tokens[0].StartsWith("*WSRF", true, null)) &&
+									(tokens[1].StartsWith("GRID", true, null) || tokens[1].StartsWith("*GRID", true, null)))
 								{
 									cmostDatesOrTimes = AddEachDatesOrTimesGroup(cmostDatesOrTimes, dateOrTimeSubList);
 									dateOrTimeSubList.Clear();
 
-									if (strSplit1[2].StartsWith("TIME", true, null) || strSplit1[2].StartsWith("*TIME", true, null))
+									if (tokens[2].StartsWith("TIME", true, null) || tokens[2].StartsWith("*TIME", true, null))
 									{
 										flagWsrfTime = false;
 										flagWsrfDate = false;
@@ -777,7 +777,7 @@ namespace cmostx.connections.legacy
 										flagWsrfGrid0 = false;
 										flagWsrfGridFrequency = false;
 									}
-									else if (strSplit1[2].StartsWith("TNEXT", true, null) || strSplit1[2].StartsWith("*TNEXT", true, null))
+									else if (tokens[2].StartsWith("TNEXT", true, null) || tokens[2].StartsWith("*TNEXT", true, null))
 									{
 										flagWsrfTime = false;
 										flagWsrfDate = false;
@@ -786,7 +786,7 @@ namespace cmostx.connections.legacy
 										flagWsrfGrid0 = false;
 										flagWsrfGridFrequency = false;
 									}
-									else if ((strSplit1[2].StartsWith("0", true, null)))
+									else if ((tokens[2].StartsWith("0", true, null)))
 									{
 										flagWsrfTime = false;
 										flagWsrfDate = false;
@@ -795,7 +795,7 @@ namespace cmostx.connections.legacy
 										flagWsrfGrid0 = true;
 										flagWsrfGridFrequency = false;
 									}
-									else if (strSplit1[2].CmostIsDouble() && System.Convert.ToDouble(strSplit1[2], CultureInfo.InvariantCulture) > 0.0)
+									else if (tokens[2].CmostIsDouble() && System.Convert.ToDouble(tokens[2], CultureInfo.InvariantCulture) > 0.0)
 									{
 										flagWsrfTime = false;
 										flagWsrfDate = false;
@@ -833,7 +833,7 @@ namespace cmostx.connections.legacy
 							// recorded; the look-ahead also stops at the next WSRF GRID line.
 							for (int j = i + 1; j < cmmLines.Length; j++)
 							{
-								string[] strSplit2 = TokenizeCmmLine(cmmLines[j]);
+								string[] nextLineTokens = TokenizeCmmLine(cmmLines[j]);
 								if (cmmLines[j].IndexOf("TIME", StringComparison.OrdinalIgnoreCase) >= 0)
 								{
 									if (cmmLines[j].StartsWith("TIME", true, null) || cmmLines[j].StartsWith("*TIME", true, null))
@@ -855,7 +855,7 @@ namespace cmostx.connections.legacy
 										break;
 									}
 								}
-								if (cmmLines[j].IndexOf("WSRF", StringComparison.OrdinalIgnoreCase) >= 0 && cmmLines[j].IndexOf("GRID", StringComparison.OrdinalIgnoreCase) >= 0 && cmmLines[j].IndexOf("GRIDDEFORM", StringComparison.OrdinalIgnoreCase) < 0 && strSplit2.Length == 3 && (strSplit2[2].StartsWith("TIME", true, null) || strSplit2[2].StartsWith("*TIME", true, null) || strSplit2[2].StartsWith("TNEXT", true, null) || strSplit2[2].StartsWith("*TNEXT", true, null) || strSplit2[2].CmostIsDouble() || strSplit2[2].StartsWith("0", true, null) || strSplit2[2].CmostIsDouble()))
+								if (cmmLines[j].IndexOf("WSRF", StringComparison.OrdinalIgnoreCase) >= 0 && cmmLines[j].IndexOf("GRID", StringComparison.OrdinalIgnoreCase) >= 0 && cmmLines[j].IndexOf("GRIDDEFORM", StringComparison.OrdinalIgnoreCase) < 0 && nextLineTokens.Length == 3 && (nextLineTokens[2].StartsWith("TIME", true, null) || nextLineTokens[2].StartsWith("*TIME", true, null) || nextLineTokens[2].StartsWith("TNEXT", true, null) || nextLineTokens[2].StartsWith("*TNEXT", true, null) || nextLineTokens[2].CmostIsDouble() || nextLineTokens[2].StartsWith("0", true, null) || nextLineTokens[2].CmostIsDouble()))
 								{
 									break;
 								}
@@ -981,72 +981,72 @@ namespace cmostx.connections.legacy
 			return parent;
 		}
 
-		public static double GetTimeValue(string cmmLine, int i)
+		public static double GetTimeValue(string cmmLine, int lineIndex)
 		{
-			string[] strSplit1 = cmmLine.Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+			string[] tokens = cmmLine.Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
 
 			// The second whitespace token must be numeric, e.g. "TIME 30" gives 30.
-			if (strSplit1.Length < 2)
+			if (tokens.Length < 2)
 			{
-				throw new FormatException($"'{cmmLine}' format is not correct (Line Number: {i + 1}).\n");
+				throw new FormatException($"'{cmmLine}' format is not correct (Line Number: {lineIndex + 1}).\n");
 			}
 
-			if (!strSplit1[1].CmostIsDouble())
+			if (!tokens[1].CmostIsDouble())
 			{
-				throw new FormatException($"'{cmmLine}' format is not correct (Line Number: {i + 1}).\n");
+				throw new FormatException($"'{cmmLine}' format is not correct (Line Number: {lineIndex + 1}).\n");
 			}
 
-			return Convert.ToDouble(strSplit1[1], CultureInfo.InvariantCulture);
+			return Convert.ToDouble(tokens[1], CultureInfo.InvariantCulture);
 		}
 
-		public static DateTime GetDateValue(string cmmLine, int i, DateTime dt)
+		public static DateTime GetDateValue(string cmmLine, int lineIndex, DateTime dt)
 		{
-			string[] strSplit2 = cmmLine.Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+			string[] tokens = cmmLine.Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
 
-			if (strSplit2.Length < 4)
+			if (tokens.Length < 4)
 			{
-				throw new FormatException($"'{cmmLine}' format is not correct (Line Number: {i + 1}).\n");
+				throw new FormatException($"'{cmmLine}' format is not correct (Line Number: {lineIndex + 1}).\n");
 			}
 
-			if (!strSplit2[1].CmostIsDouble() || !strSplit2[2].CmostIsDouble() || !strSplit2[3].CmostIsDouble())
+			if (!tokens[1].CmostIsDouble() || !tokens[2].CmostIsDouble() || !tokens[3].CmostIsDouble())
 			{
 
-				throw new FormatException($"'{cmmLine}' format is not correct (Line Number: {i + 1}).\n");
+				throw new FormatException($"'{cmmLine}' format is not correct (Line Number: {lineIndex + 1}).\n");
 			}
 
 			// The day token may carry a day fraction; year and month must still be whole numbers
 			// or Convert.ToInt32 throws.
-			if (strSplit2[3].Contains("."))
+			if (tokens[3].Contains("."))
 			{
-				string[] txtSplit1 = strSplit2[3].Split('.');
-				int year = Convert.ToInt32(strSplit2[1]);
-				int month = Convert.ToInt32(strSplit2[2]);
-				int day = Convert.ToInt32(txtSplit1[0]);
+				string[] dayParts = tokens[3].Split('.');
+				int year = Convert.ToInt32(tokens[1]);
+				int month = Convert.ToInt32(tokens[2]);
+				int day = Convert.ToInt32(dayParts[0]);
 
 				// An empty fraction after the dot, as in "2020 1 15.", is taken as a fraction of
 				// zero, so the result is midnight of that day.
-				if (string.IsNullOrWhiteSpace(txtSplit1[1]) || string.IsNullOrWhiteSpace(txtSplit1[1]))
+				if (string.IsNullOrWhiteSpace(dayParts[1]) || string.IsNullOrWhiteSpace(dayParts[1]))
 				{
 					double fraction = Convert.ToDouble("." + 0, CultureInfo.InvariantCulture);
 					dt = new DateTime(year, month, day) + TimeSpan.FromDays(fraction);
 				}
-				else if (txtSplit1[1].CmostIsDouble())
+				else if (dayParts[1].CmostIsDouble())
 				{
 					// The digits after the dot become a fraction of a day: "2020 1 15.25" gives 15
 					// January 2020 plus 0.25 day, i.e. 06:00.
-					double fraction = Convert.ToDouble("." + txtSplit1[1], CultureInfo.InvariantCulture);
+					double fraction = Convert.ToDouble("." + dayParts[1], CultureInfo.InvariantCulture);
 					dt = new DateTime(year, month, day) + TimeSpan.FromDays(fraction);
 				}
 				else
 				{
-					throw new FormatException($"'{cmmLine}' format is not correct (Line Number: {i + 1}).\n");
+					throw new FormatException($"'{cmmLine}' format is not correct (Line Number: {lineIndex + 1}).\n");
 				}
 			}
 			else
 			{
-				int year = Convert.ToInt32(strSplit2[1]);
-				int month = Convert.ToInt32(strSplit2[2]);
-				int day = Convert.ToInt32(strSplit2[3]);
+				int year = Convert.ToInt32(tokens[1]);
+				int month = Convert.ToInt32(tokens[2]);
+				int day = Convert.ToInt32(tokens[3]);
 				dt = new DateTime(year, month, day);
 			}
 			return dt;
@@ -1129,14 +1129,14 @@ namespace cmostx.connections.legacy
 										// included file are copied as text, not followed.
 										using (StreamReader includeReader = new StreamReader(includeFullPath, Encoding.Default))
 										{
-											string line2 = string.Empty;
-											while (line2 != null)
+											string includeLine = string.Empty;
+											while (includeLine != null)
 											{
-												line2 = includeReader.ReadLine();
-												if (line2 != null)
+												includeLine = includeReader.ReadLine();
+												if (includeLine != null)
 												{
-													line2 = DatasetReader.TrimAndRemoveFirstKeywordIndicator(line2);
-													allLines.Add(line2);
+													includeLine = DatasetReader.TrimAndRemoveFirstKeywordIndicator(includeLine);
+													allLines.Add(includeLine);
 												}
 											}
 										}
@@ -1288,7 +1288,7 @@ namespace cmostx.connections.legacy
 
 		public static List<Parameter> GetCmostParameters(string cmmFullPath)
 		{
-			return GetCmostParameters(ReadAllLinesPlusIncludes(cmmFullPath, out List<string> includes, false, null));
+			return GetCmostParameters(ReadAllLinesPlusIncludes(cmmFullPath, out _, false, null));
 		}
 
 		public static List<string> GetFileNamesFromString(string inputString, BindingList<Parameter> parameters)
@@ -1315,7 +1315,7 @@ namespace cmostx.connections.legacy
 				{
 					if (parameter.Name == tempParameterName)
 					{
-						if (((int)parameter.Source == (int)ParSource.DesignTable) && parameter.Active)
+						if ((parameter.Source == ParSource.DesignTable) && parameter.Active)
 						{
 							foreach (DiscreteText cmostData in parameter.Data.DiscreteTexts)
 							{
