@@ -374,9 +374,9 @@ namespace cmostx.connections.legacy
 				{
 					SetUnitSystem(unitSystem);
 					fhfDataFile = openFile(fhfPath);
-					foreach (var othr in originTypes)
+					foreach (var originType in originTypes)
 					{
-						var otRecords = readTsRecordsForOriginType(fhfName, fhfDataFile, DataSource.SR3, othr);
+						var otRecords = readTsRecordsForOriginType(fhfName, fhfDataFile, DataSource.SR3, originType);
 						tsRecords.AddRange(otRecords);
 					}
 					return tsRecords;
@@ -611,7 +611,7 @@ namespace cmostx.connections.legacy
 					dataFile = openFile(targetSr3Path);
 					// The trajectory files only need to be open while the curve is read. They are
 					// not passed on and are closed in finally.
-					foreach (var ffwt in settings.WellTrajFullPaths) { dataFiles.Add(openFile(ffwt)); }
+					foreach (var wellTrajFullPath in settings.WellTrajFullPaths) { dataFiles.Add(openFile(wellTrajFullPath)); }
 					return getPvdRecord(sr3Name, dataFile, settings, pvd);
 				}
 				finally
@@ -653,10 +653,10 @@ namespace cmostx.connections.legacy
 
 		private static LinearPathInfo findLinearPath(ReadSrSettings settings, SrPropertyVsDistance pvd)
 		{
-			foreach (var lpu in settings.LinearPathInfos)
+			foreach (var linearPathInfo in settings.LinearPathInfos)
 			{
 				// The first entry whose origin name equals the well name wins.
-				if (lpu.OriginName == pvd.WellName) { return lpu; }
+				if (linearPathInfo.OriginName == pvd.WellName) { return linearPathInfo; }
 			}
 			return null;
 		}

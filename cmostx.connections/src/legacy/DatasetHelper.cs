@@ -93,13 +93,13 @@ namespace cmostx.connections.legacy
                 }
                 else
                 {
-                    string copyLine2 = originalLines[i].Trim();
-                    if (copyLine2.StartsWith(origCommentLabel, true, CultureInfo.InvariantCulture) &&
+                    string trimmedLine = originalLines[i].Trim();
+                    if (trimmedLine.StartsWith(origCommentLabel, true, CultureInfo.InvariantCulture) &&
                         origCommentLabel != commentLabel)
                     {
                         // The custom marker's characters are trimmed from both ends of the line
                         // before the default label is added, so "//abc" becomes "**abc".
-                        ProcessedLines[i] = commentLabel + copyLine2.Trim(origCommentLabel.ToCharArray());
+                        ProcessedLines[i] = commentLabel + trimmedLine.Trim(origCommentLabel.ToCharArray());
                         changeInCommentIdentifier = true;
                     }
                     else
@@ -132,18 +132,18 @@ namespace cmostx.connections.legacy
                 }
             }
 
-            List<string> sbc = new List<string>();
+            List<string> messages = new List<string>();
             if (changeInModifyMethodOFAIoutput)
             {
-                sbc.Add("Existing RESULTS CMOST AI keywords in file (" + fullPath + ") is commented out.");
+                messages.Add("Existing RESULTS CMOST AI keywords in file (" + fullPath + ") is commented out.");
             }
             if (changeInCommentIdentifier)
             {
-                sbc.Add("User defined COMMENT indicator is changed to the default format(**) in file (" + fullPath + ").");
+                messages.Add("User defined COMMENT indicator is changed to the default format(**) in file (" + fullPath + ").");
             }
             if (changeInCommentIdentifier || changeInModifyMethodOFAIoutput)
             {
-                changeMessage = string.Join(Environment.NewLine, sbc.ToArray());
+                changeMessage = string.Join(Environment.NewLine, messages.ToArray());
                 return true;
             }
             changeMessage = string.Empty;
