@@ -76,10 +76,10 @@ public static class LegacyHelper
             {
                 // Drops the two-letter simulator prefix. "mx202310" becomes "202310", which then
                 // becomes "2023.10".
-                var versionMinusMagicNumber = Path.GetFileNameWithoutExtension(exePath).Substring(2);
-                var versionStandardFormat = versionMinusMagicNumber.Length == 6
-                    ? versionMinusMagicNumber.Insert(4, ".")
-                    : versionMinusMagicNumber;
+                var versionWithoutPrefix = Path.GetFileNameWithoutExtension(exePath).Substring(2);
+                var versionStandardFormat = versionWithoutPrefix.Length == 6
+                    ? versionWithoutPrefix.Insert(4, ".")
+                    : versionWithoutPrefix;
                 if (!vers.Contains(versionStandardFormat))
                 {
                     vers.Add(versionStandardFormat);

@@ -50,7 +50,7 @@ public static class LegacyJobServices
         }
 
         // Schedulers managed by a queen are left out of the result.
-        return schedInfo.Where(x => !x.ManagedByQueen).ToArray()
+        return schedInfo.Where(x => !x.ManagedByQueen)
             .Select(x => new Scheduler(x.Name, x.Type, x.Address, x.AddlSubmitSwitches)).ToArray();
     }
 

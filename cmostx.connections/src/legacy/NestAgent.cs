@@ -72,7 +72,7 @@ public sealed class NestAgent
     public JobStatusInfo AddJob(JobSubmitInfo submitInfo)
     {
         var syvoliaHome = Environment.GetEnvironmentVariable("SYVOLIA_HOME");
-        // ExeFile must follow the "mx20231 0.exe" style layout: a two-letter prefix, four digits
+        // ExeFile must follow the "mx202310.exe" style layout: a two-letter prefix, four digits
         // of major and two of minor, as in "gm202310.exe" giving version "2023.10". A shorter name
         // throws here or in Substring.
         var simulator = submitInfo.ExeFile[..2] switch

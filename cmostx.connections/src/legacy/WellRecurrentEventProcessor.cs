@@ -343,7 +343,7 @@ namespace cmostx.connections.legacy
 
         private double GetParameterDoubleValue(Guid parameterGuid)
         {
-            string name = this.parameters.Find(x => x.Guid == parameterGuid)?.Name ?? null;
+            string name = this.parameters.Find(x => x.Guid == parameterGuid)?.Name;
             double value;
             // An unknown parameter or a value that is not a number gives 0.0. A name missing from
             // the dictionary throws.
