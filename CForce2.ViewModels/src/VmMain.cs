@@ -157,8 +157,7 @@ public class VmMain : ReactiveObject
 
 
         SelectFileOptions ops = new SelectFileOptions("Open CO2LINK File", "CO2LINK File (*.cfc)|*.cfc|All Files (*.*)|*.*", null);
-        var action = Interactions.OpenFile.Handle(ops);
-        string selectedFile = await action;
+        string selectedFile = await Interactions.OpenFile.Handle(ops);
         if (!string.IsNullOrEmpty(selectedFile))
         {
             CfCase?.ReleaseFileLock();
@@ -179,10 +178,10 @@ public class VmMain : ReactiveObject
     public ReactiveCommand<Unit, Unit> SaveCommand { get; private set; }
     async Task save()
     {
-        var x = CfCase.CfcPath;
-        if (!string.IsNullOrEmpty(x))
+        var path = CfCase.CfcPath;
+        if (!string.IsNullOrEmpty(path))
         {
-            CfCase.Save(x);
+            CfCase.Save(path);
         }
         else
         {
@@ -198,8 +197,7 @@ public class VmMain : ReactiveObject
         SelectFileOptions ops = new SelectFileOptions(string.IsNullOrEmpty(CfCase.CfcPath) ? 
             "Save CO2LINK File" : "Save CO2LINK File As",
             "CO2LINK File (*.cfc)|*.cfc|All Files (*.*)|*.*", null);
-        var action = Interactions.SaveFile.Handle(ops);
-        var filepath = await action;
+        var filepath = await Interactions.SaveFile.Handle(ops);
 
         if(!string.IsNullOrEmpty(filepath))
         {
