@@ -53,10 +53,10 @@ namespace CForce2.Gui
 
         private void setWindowPositionSize()
         {
-            Width = (double)Properties.Settings.Default.Width;
-            Height = (double)Properties.Settings.Default.Height;
-            Top = (double)Properties.Settings.Default.Top;
-            Left = (double)Properties.Settings.Default.Left;
+            Width = Properties.Settings.Default.Width;
+            Height = Properties.Settings.Default.Height;
+            Top = Properties.Settings.Default.Top;
+            Left = Properties.Settings.Default.Left;
         }
 
         private void saveWindowPositionSize()
@@ -153,13 +153,13 @@ namespace CForce2.Gui
 
             // A new workspace view and view model are built on every case change; nothing from the
             // previous workspace is reused.
-            UcWorkspace UcWorksapce = new UcWorkspace();
+            UcWorkspace ucWorkspace = new UcWorkspace();
 
-            VmWorkspace vmWorksapce = new VmWorkspace(vmMain);
+            VmWorkspace vmWorkspace = new VmWorkspace(vmMain);
 
-            UcWorksapce.ViewModel = vmWorksapce;
+            ucWorkspace.ViewModel = vmWorkspace;
 
-            MainContentControl.Content = UcWorksapce;
+            MainContentControl.Content = ucWorkspace;
         }
 
         protected override void OnClosing(System.ComponentModel.CancelEventArgs e)

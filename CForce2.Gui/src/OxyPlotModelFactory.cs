@@ -281,7 +281,7 @@ namespace CForce2.Gui {
             pm.Legends.Add(legend);
         }
 
-        private static void addLengndToPlot(PlotModel pm) {
+        private static void addLegendToPlot(PlotModel pm) {
             Legend legend = new Legend() {
                 LegendPlacement = LegendPlacement.Outside,
                 LegendPosition = LegendPosition.TopCenter,
@@ -342,7 +342,7 @@ namespace CForce2.Gui {
 
             // also add legend
             if (!bPerfZone | bWell) {
-                addLengndToPlot(pm);
+                addLegendToPlot(pm);
                 ledaFlowValues = new List<double>(cts.LedaFlowValues);
                 lstLFValuesUnitConverted(cts.SyvoliaPropertyName, cts.SyvoliaValueUnit, ref ledaFlowValues);
                 var retTuple = getCtsSeries(true, syvoliaTimesDay, cts.SyvoliaValues,
@@ -380,13 +380,13 @@ namespace CForce2.Gui {
                 for (int idPerf = 1; idPerf <= nPerfZone; idPerf++) {
                     // Perforations run opposite to zone numbering: with 4 entries, PERF 1 pairs
                     // with zone 4 and PERF 4 with zone 1.
-                    int idZone1710 = nPerfZone - idPerf + 1;
+                    int idZone = nPerfZone - idPerf + 1;
                     // The physical zone list replaces that number only when it has exactly one
                     // entry per perforation; its values index LedaFlowZoneValues from 1, so each
                     // must lie in 1..Count.
                     int idZonePhysical = (cts.WellCouple.lstLFZonePhysical != null
                         && cts.WellCouple.lstLFZonePhysical.Count == nPerfZone) ?
-                        cts.WellCouple.lstLFZonePhysical[idZone1710 - 1] : idZone1710;
+                        cts.WellCouple.lstLFZonePhysical[idZone - 1] : idZone;
                     // SyvoliaPerfValues must hold at least one list per perforation; empty lists are
                     // skipped.
                     if (cts.SyvoliaPerfValues[idPerf - 1].Count > 0) {
@@ -586,7 +586,7 @@ namespace CForce2.Gui {
             // over the markers.
             pm.Series.Add(lineSeriesLF);
             pm.Series.Add(lineSeriesSYVOLIA);
-            addLengndToPlot(pm);
+            addLegendToPlot(pm);
 
             return pm;
         }

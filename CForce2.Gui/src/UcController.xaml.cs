@@ -140,7 +140,7 @@ namespace CForce2.Gui
                     tElapsed = run.RunTimeDisplay_MSms;
                 }
 
-                addUIElement(createTextBlock(tElapsed), sumGrid, i, 3); ;
+                addUIElement(createTextBlock(tElapsed), sumGrid, i, 3);
                 // Bars fill at most 90% of the panel. With a 500 px panel and a scale of 110 s,
                 // the ratio is 450/110 ≈ 4.09 px/s, so a 30 s run is about 123 px wide.
                 double possibleMaxLen = PanelStatus.ActualWidth * 0.9;
@@ -165,16 +165,16 @@ namespace CForce2.Gui
             // The settings are locked only while a run goes on (a case starts Stopped).
             if (status == ControllerStatus.Running) {
                 foreach (var child in PanelSettings.Children) {
-                    var child1 = child as CmostPropertyEditor;
-                    if (child1 != null)
-                        child1.SetCanEdit(false);
+                    var editor = child as CmostPropertyEditor;
+                    if (editor != null)
+                        editor.SetCanEdit(false);
                 }
 
             } else {
                 foreach (var child in PanelSettings.Children) {
-                    var child1 = child as CmostPropertyEditor;
-                    if (child1 != null)
-                        child1.SetCanEdit(true);
+                    var editor = child as CmostPropertyEditor;
+                    if (editor != null)
+                        editor.SetCanEdit(true);
                 }
                 // The loop above enabled every editor, including the fixed-step ones, so reapply
                 // the mode-dependent read-only state.
@@ -228,8 +228,8 @@ namespace CForce2.Gui
             if (ViewModel.Cfc.SyvoliaModels.Count > 0)
                 startTime = ViewModel.Cfc.SyvoliaModels[0].CouplingStartDateTime;
             DlgVariableTimeSetting tsWin = new DlgVariableTimeSetting(settings.lstTSEntry, startTime);
-            bool? DialogResult = tsWin.ShowDialog();
-            if (DialogResult == true) {
+            bool? dialogResult = tsWin.ShowDialog();
+            if (dialogResult == true) {
                 settings.SetTimeDuration();
                 settings.MaxTimeSteps = settings.MaxTimeStepSize();
             } else {

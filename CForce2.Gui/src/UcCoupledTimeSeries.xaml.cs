@@ -151,7 +151,7 @@ namespace CForce2.Gui
                     sw.WriteLine(strLine);
 
                     int nValuecnt = cTS.SyvoliaValues.Count;
-                    List<double> tmp;
+                    List<double> lfValues;
                     // write Well Phys. Output
                     if (!this.ViewModel.Cfc.Controller.Settings.PerLayerZone || ViewModel.Controller.bForceWellIPR || plotWellOnly)
                     {
@@ -162,8 +162,8 @@ namespace CForce2.Gui
 
                         // The converter takes a copy, so cTS.LedaFlowValues itself is never the
                         // list handed to it by ref.
-                        tmp = new List<double>(cTS.LedaFlowValues);
-                        OxyPlotModelFactory.lstLFValuesUnitConverted(cTS.SyvoliaPropertyName, cTS.SyvoliaValueUnit, ref tmp);
+                        lfValues = new List<double>(cTS.LedaFlowValues);
+                        OxyPlotModelFactory.lstLFValuesUnitConverted(cTS.SyvoliaPropertyName, cTS.SyvoliaValueUnit, ref lfValues);
                         
                         // Rows start at index 1, so the first SYVOLIA sample is never written. Each
                         // row pairs SyvoliaValues[i] with LedaFlow value i - 1 + SYVOLIAIndex. For
@@ -174,7 +174,7 @@ namespace CForce2.Gui
                             // Result times are in days. Multiplying by 86400 gives seconds, which
                             // matches the "s" units row.
                             strLine = (this.ViewModel.Cfc.Result.SyvoliaTimesDay[i] * 86400.0) + ",";
-                            strLine += cTS.SyvoliaValues[i] + (tmp.Count > 0 ? ", " + tmp[i - 1 + SYVOLIAIndex] : "");
+                            strLine += cTS.SyvoliaValues[i] + (lfValues.Count > 0 ? ", " + lfValues[i - 1 + SYVOLIAIndex] : "");
                             sw.WriteLine(strLine);
                         }
                     }
@@ -193,25 +193,25 @@ namespace CForce2.Gui
 
                         sw.WriteLine(strLine.TrimEnd(new char[] { ',', ' ' }));
 
-                        var la = new List<List<double>>();
-                        var lb = new List<List<double>>();
+                        var syvoliaZoneValues = new List<List<double>>();
+                        var lfZoneValues = new List<List<double>>();
                         for (int j = 1; j <= LFZLength; j++)
                         {
-                            la.Add(cTS.SyvoliaPerfValues[j - 1]); // SYVOLIA zone value
+                            syvoliaZoneValues.Add(cTS.SyvoliaPerfValues[j - 1]); // SYVOLIA zone value
                             // Physical zone index conversion
                             int zid = LFZLength - j + 1;
                             int zoneIdx = cTS.WellCouple.lstLFZonePhysical != null && cTS.WellCouple.lstLFZonePhysical.Count == LFZLength
                                             ? cTS.WellCouple.lstLFZonePhysical[zid - 1]
                                             : zid;
-                            tmp = new List<double>(cTS.LedaFlowZoneValues[zoneIdx - 1]);
-                            OxyPlotModelFactory.lstLFValuesUnitConverted(cTS.SyvoliaPropertyName, cTS.SyvoliaValueUnit, ref tmp);
-                            lb.Add(tmp);                            
+                            lfValues = new List<double>(cTS.LedaFlowZoneValues[zoneIdx - 1]);
+                            OxyPlotModelFactory.lstLFValuesUnitConverted(cTS.SyvoliaPropertyName, cTS.SyvoliaValueUnit, ref lfValues);
+                            lfZoneValues.Add(lfValues);                            
                         }
                         for (int i = 1; i < nValuecnt - SYVOLIAIndex; i++)
                         {
                             strLine = (this.ViewModel.Cfc.Result.SyvoliaTimesDay[i] * 86400.0) + ", ";
                             for (int j = 1; j <= LFZLength; j++)
-                                strLine += la[j-1][i] + ",  " + lb[j-1][i -1 + SYVOLIAIndex] + ",";
+                                strLine += syvoliaZoneValues[j-1][i] + ",  " + lfZoneValues[j-1][i -1 + SYVOLIAIndex] + ",";
                             sw.WriteLine(strLine.TrimEnd(new char[] { ',', ' ' }));
                         }
                     }

@@ -100,7 +100,7 @@ namespace CForce2.Gui
             LedaFlowAdapter lfAdapter = _cfc.LedaFlowAdapter;
 
             int portnum = 50051;
-            lfAdapter.tryToStart_gRPCServer(50051);
+            lfAdapter.tryToStart_gRPCServer(portnum);
             lm.creategRPCClient(lfAdapter.gRPCServerIP, portnum);
 
             wellNames = lm.gRPCClient?.runLFCase_getWellnames();

@@ -556,15 +556,15 @@ namespace CForce2.Gui
             {
                 theCfc.WellCouplings.Add(wc);
             }
-            foreach (WellCouplingBase lstWell in lstWellPairs)
+            foreach (WellCouplingBase wellPair in lstWellPairs)
             {
                 theCfc.WellCouplings.Add(new WellCoupling
                 {
-                    LedaFlowCaseName = lstWell.LedaFlowCaseName,
-                    LedaFlowUuid = lstWell.LedaFlowUuid,
-                    LedaFlowWellName = lstWell.LedaFlowWellName,
-                    SyvoliaDatPath = lstWell.SyvoliaDatPath,
-                    SyvoliaWellName = lstWell.SyvoliaWellName,
+                    LedaFlowCaseName = wellPair.LedaFlowCaseName,
+                    LedaFlowUuid = wellPair.LedaFlowUuid,
+                    LedaFlowWellName = wellPair.LedaFlowWellName,
+                    SyvoliaDatPath = wellPair.SyvoliaDatPath,
+                    SyvoliaWellName = wellPair.SyvoliaWellName,
                     AutoCoupled = false
                 });
             }
