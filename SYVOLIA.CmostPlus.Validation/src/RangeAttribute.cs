@@ -29,8 +29,8 @@ namespace SYVOLIA.CmostPlus.Validation
         public RangeAttribute(double min, double max)
             : this()
         {
-            Minimum = (object)min;
-            Maximum = (object)max;
+            Minimum = min;
+            Maximum = max;
             OperandType = typeof(double);
         }
 
@@ -43,8 +43,8 @@ namespace SYVOLIA.CmostPlus.Validation
         public RangeAttribute(int min, int max)
             : this()
         {
-            Minimum = (object)min;
-            Maximum = (object)max;
+            Minimum = min;
+            Maximum = max;
             // Minimum stays a boxed int. SetupConversion picks its branch from the runtime type of
             // Minimum, so the int branch is used and OperandType is not consulted.
             OperandType = typeof(double);
