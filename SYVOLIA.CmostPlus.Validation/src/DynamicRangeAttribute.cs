@@ -88,10 +88,10 @@ namespace SYVOLIA.CmostPlus.Validation
         /// The queue is consumed one segment per recursive call. An empty segment, as in "A..B",
         /// ends the chain at that point.
         /// </summary>
-        private IEnumerable<PropertyInfo> ResolvePropertyInfo(Type objType, Queue<string> propertyName)
+        private IEnumerable<PropertyInfo> ResolvePropertyInfo(Type objType, Queue<string> propertyPath)
         {
             var propertyInfos = new List<PropertyInfo>();
-            var name = propertyName.Dequeue();
+            var name = propertyPath.Dequeue();
             if (!string.IsNullOrEmpty(name))
             {
                 var prop = objType.GetProperty(name, BindingFlags.Instance | BindingFlags.Public);
@@ -103,8 +103,8 @@ namespace SYVOLIA.CmostPlus.Validation
 
                 propertyInfos.Add(prop);
 
-                if (propertyName.Count > 0)
-                    propertyInfos.AddRange(ResolvePropertyInfo(prop.PropertyType, propertyName));
+                if (propertyPath.Count > 0)
+                    propertyInfos.AddRange(ResolvePropertyInfo(prop.PropertyType, propertyPath));
             }
 
             return propertyInfos;

@@ -31,28 +31,28 @@ namespace SYVOLIA.CmostPlus.Validation
 
         public override ValidationResult IsValid(object value, ValidationContext context)
         {
-            var rValue = value as string;
-            if (string.IsNullOrEmpty(rValue))
+            var fileName = value as string;
+            if (string.IsNullOrEmpty(fileName))
             {
                 return ValidationResult.Success;
             }
 
-            if (IsFileName && !rValue.CmostIsValidFileName())
+            if (IsFileName && !fileName.CmostIsValidFileName())
             {
-                return new ValidationResult(context.DisplayName + " (" + rValue + ") contains invalid characters");
+                return new ValidationResult(context.DisplayName + " (" + fileName + ") contains invalid characters");
             }
 
             // An existing directory is rejected whatever the flags are set to.
-            if (Directory.Exists(rValue))
+            if (Directory.Exists(fileName))
             {
-                return new ValidationResult(context.DisplayName + " (" + rValue + ") cannot be an existing directory.");
+                return new ValidationResult(context.DisplayName + " (" + fileName + ") cannot be an existing directory.");
             }
 
             if (IsFullPath && MustExist)
             {
-                if (!rValue.CmostIsFileExists())
+                if (!fileName.CmostIsFileExists())
                 {
-                    return new ValidationResult("The given file (" + rValue + ") could not be found");
+                    return new ValidationResult("The given file (" + fileName + ") could not be found");
                 }
             }
 
@@ -60,20 +60,20 @@ namespace SYVOLIA.CmostPlus.Validation
             {
                 // MustNotExist also requires the containing directory to exist and to be a valid
                 // path.
-                if (!rValue.CmostIsValidDirectory(IsAllowRelativePath))
+                if (!fileName.CmostIsValidDirectory(IsAllowRelativePath))
                 {
-                    return new ValidationResult("The given path (" + rValue + ") is not valid");
+                    return new ValidationResult("The given path (" + fileName + ") is not valid");
                 }
-                if (rValue.CmostIsFileExists())
+                if (fileName.CmostIsFileExists())
                 {
-                    return new ValidationResult("The given file (" + rValue + ") should not exist");
+                    return new ValidationResult("The given file (" + fileName + ") should not exist");
                 }
             }
 
             // Only rooted paths can pass this check; see CmostIsValidDirectory.
-            if (IsFullPath && !rValue.CmostIsValidFullPath(IsAllowRelativePath))
+            if (IsFullPath && !fileName.CmostIsValidFullPath(IsAllowRelativePath))
             {
-                return new ValidationResult("The given directory and/or path (" + rValue + ") is not valid");
+                return new ValidationResult("The given directory and/or path (" + fileName + ") is not valid");
             }
 
             return ValidationResult.Success;

@@ -4,20 +4,20 @@ namespace SYVOLIA.CmostPlus.Validation
     {
         public override ValidationResult IsValid(object value, ValidationContext context)
         {
-            var rValue = value as string;
-            if (string.IsNullOrWhiteSpace(rValue))
+            var folderName = value as string;
+            if (string.IsNullOrWhiteSpace(folderName))
             {
                 return new ValidationResult(ValidationType.Error,"Folder name cannot be empty");
             }
 
-            if (!rValue.CmostIsValidPath())
+            if (!folderName.CmostIsValidPath())
             {
                 return new ValidationResult(ValidationType.Error, "Folder name contains invalid characters");
             }
 
             // This blocks for up to five seconds. A check that times out is reported as "Folder
             // does not exist".
-            if (!StringExtensions.CmostDoesDirectoryExist(rValue).Result)
+            if (!StringExtensions.CmostDoesDirectoryExist(folderName).Result)
             {
                 return new ValidationResult(ValidationType.Error,"Folder does not exist");
             }

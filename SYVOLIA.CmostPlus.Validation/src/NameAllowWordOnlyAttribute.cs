@@ -17,10 +17,10 @@ namespace SYVOLIA.CmostPlus.Validation
         private const byte space_value = 32;
         private const byte underscore_value = 95;
 
-        private bool isSpaceAllowd = true;
+        private bool isSpaceAllowed = true;
         public NameAllowWordOnlyAttribute(bool isSpaceAllowed = true)
         {
-            isSpaceAllowd = isSpaceAllowed;
+            this.isSpaceAllowed = isSpaceAllowed;
         }
 
         public override ValidationResult IsValid(object value, ValidationContext context)
@@ -32,7 +32,7 @@ namespace SYVOLIA.CmostPlus.Validation
                 return ValidationResult.Success;
             }
 
-            string msg = isSpaceAllowd ? "The Name can only contain alphabetic characters, numeric values, space and underscore"
+            string msg = isSpaceAllowed ? "The Name can only contain alphabetic characters, numeric values, space and underscore"
                             : "The Name can only contain alphabetic characters, numeric values, and underscore";
 
             // Every non-ASCII character encodes to UTF-8 bytes of 128 or above, so any accented or
@@ -44,7 +44,7 @@ namespace SYVOLIA.CmostPlus.Validation
                 if (!((b >= A_value && b <= Z_value) || 
                     (b >= a_value && b <= z_value) || 
                     (b >= zero_value && b <= nine_value) || 
-                    (b == space_value && isSpaceAllowd) || 
+                    (b == space_value && isSpaceAllowed) || 
                     (b == underscore_value)))
                 {
                     return new ValidationResult(msg);

@@ -10,15 +10,15 @@ namespace SYVOLIA.CmostPlus.Validation
 
         public override ValidationResult IsValid(object value, ValidationContext context)
         {
-            var rValue = value as string;
+            var stringValue = value as string;
             // Whitespace-only text passes at any length, for example 300 spaces against a limit of
             // 256. Length counts UTF-16 code units.
-            if (string.IsNullOrWhiteSpace(rValue))
+            if (string.IsNullOrWhiteSpace(stringValue))
             {
                 return ValidationResult.Success;
             }
 
-            if (rValue.Length > allowedLength)
+            if (stringValue.Length > allowedLength)
             {
                 return new ValidationResult($"The allowed length is {allowedLength}");
             }

@@ -181,17 +181,17 @@ namespace SYVOLIA.CmostPlus.Validation
                 // error.
                 if (propertyGetters.ContainsKey(propertyName))
                 {
-                    var sb = new List<string>();
+                    var errorMessages = new List<string>();
                     foreach (var validator in validators[propertyName])
                     {
                         // This runs the validator again and stores its message in ErrorMessage,
                         // which is read on the next line.
                         if (!IsValid(propertyName, validator))
                         {
-                            sb.Add(validator.ErrorMessage);
+                            errorMessages.Add(validator.ErrorMessage);
                         }
                     }
-                    return string.Join(Environment.NewLine, sb);
+                    return string.Join(Environment.NewLine, errorMessages);
                 }
                 return string.Empty;
             }
@@ -247,9 +247,9 @@ namespace SYVOLIA.CmostPlus.Validation
 
         IList<CmostValidationAttribute> GetValidations(PropertyInfo property)
         {
-            var oValidators = property.GetCustomAttributes(typeof(CmostValidationAttribute), true).ToList();
+            var attributes = property.GetCustomAttributes(typeof(CmostValidationAttribute), true).ToList();
             var returnValidators = new List<CmostValidationAttribute>();
-            foreach (var validator in oValidators)
+            foreach (var validator in attributes)
             {
                 // NoValidation markers are excluded so they do not count as validators.
                 if (validator.GetType() != typeof(NoValidationAttribute))
