@@ -10,7 +10,7 @@ namespace SYVOLIA.CmostPlus.Exceptions
         /// <summary>
         /// Both extra values are kept only for ToString.
         /// </summary>
-        public SYVOLIACannotGetSchedulerInfoException(string errorMessage, string jobSchedulersMode,String troubleshootingInfo)
+        public SYVOLIACannotGetSchedulerInfoException(string errorMessage, string jobSchedulersMode, string troubleshootingInfo)
             : base(errorMessage)
         {
             schedulersMode = jobSchedulersMode;

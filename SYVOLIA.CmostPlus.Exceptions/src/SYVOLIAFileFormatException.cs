@@ -39,8 +39,7 @@ namespace SYVOLIA.CmostPlus.Exceptions
             // own text stands in for that list.
             if (InnerException != null)
             {
-                // The null-conditional is redundant, as the branch already checks for null.
-                msg += Environment.NewLine + InnerException?.ToString();
+                msg += Environment.NewLine + InnerException.ToString();
             }
             else
             {
