@@ -169,7 +169,7 @@ namespace SYVOLIA.CmostPlus.Basics
         public const string MrfGeoExtension = ".gmch.mrf";
         public const string Sr3Extension = ".sr3";
         public const string Sr3GeomExtension = ".gmch.sr3";
-        public const string Sr3RstrGeomExtenstion = ".rstr.gmch.sr3";
+        public const string Sr3RstrGeomExtension = ".rstr.gmch.sr3";
         public const string RrfExtension = ".rrf";
         public const string RstExtension = ".rst";
         public const string HdfExtension = ".hdf";
@@ -179,7 +179,7 @@ namespace SYVOLIA.CmostPlus.Basics
         public const string BakExtension = ".bak";
         public const string Bak2Extension = ".bak2";
         public const string SignalExtension = ".signal";
-        public const string ScriptExtesnion = ".script";
+        public const string ScriptExtension = ".script";
         public const string LasExtension = ".las";
         public const string SingleWellLogExtension = ".log";
         public const string MultipleWellLogExtension = ".wlg";

@@ -595,7 +595,7 @@ namespace SYVOLIA.CmostPlus.Basics
         /// <summary>
         /// Lines are joined with Environment.NewLine, and no newline follows the last kept line.
         /// </summary>
-        public static string CmosGetFirstNumLines(this string input, int numLines)
+        public static string CmostGetFirstNumLines(this string input, int numLines)
         {
             if (string.IsNullOrWhiteSpace(input))
             {
