@@ -58,8 +58,8 @@ namespace SYVOLIA.CmostPlus.Basics
             // sub-collection's own entry comes after its contents.
             List<GuidWithName> guidNameList = new List<GuidWithName>();
 
-            List<CmostRootObject> allCmostOjbects = GetAllCmostObjects();
-            foreach (CmostRootObject rootObj in allCmostOjbects)
+            List<CmostRootObject> allCmostObjects = GetAllCmostObjects();
+            foreach (CmostRootObject rootObj in allCmostObjects)
             {
                 CmostNamedRootObject namedRootObject = rootObj as CmostNamedRootObject;
                 if (namedRootObject != null)
@@ -99,10 +99,10 @@ namespace SYVOLIA.CmostPlus.Basics
 
         public bool CanImportCmostObject(CmostRootObject cmostObject)
         {
-            List<CmostRootObject> allCmostOjbects = GetAllCmostObjects();
+            List<CmostRootObject> allCmostObjects = GetAllCmostObjects();
             // Checks only direct members, so an object whose Guid sits in a nested collection is
             // still accepted.
-            return !allCmostOjbects.CmostContainsObjectWithGuid(cmostObject.Guid);
+            return !allCmostObjects.CmostContainsObjectWithGuid(cmostObject.Guid);
         }
 
         public List<CmostRootObject> GetAllCmostObjectsRecursive()

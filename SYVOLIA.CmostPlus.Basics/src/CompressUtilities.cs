@@ -19,8 +19,8 @@ namespace SYVOLIA.CmostPlus.Basics
             {
                 using (MemoryStream objectStream = new MemoryStream())
                 {
-                    XmlSerializer serializeTemplate = new XmlSerializer(obj.GetType());
-                    serializeTemplate.Serialize(objectStream, obj);
+                    XmlSerializer serializer = new XmlSerializer(obj.GetType());
+                    serializer.Serialize(objectStream, obj);
                     // Rewinds the stream so the reader starts at the XML that was just written.
                     objectStream.Position = 0;
 
@@ -44,10 +44,10 @@ namespace SYVOLIA.CmostPlus.Basics
 
                 using (MemoryStream stream = new MemoryStream(Encoding.UTF8.GetBytes(originalString)))
                 {
-                    XmlSerializer deserialize = new XmlSerializer(typeof(T));
+                    XmlSerializer serializer = new XmlSerializer(typeof(T));
 
                     stream.Position = 0;
-                    var deserializeObject = (T)deserialize.Deserialize(stream);
+                    var deserializeObject = (T)serializer.Deserialize(stream);
                     return deserializeObject;
                 }
             }
@@ -98,8 +98,8 @@ namespace SYVOLIA.CmostPlus.Basics
 
             if (algorithm == CompressionAlgorithm.Deflate || algorithm == CompressionAlgorithm.Gzip)
             {
-                using (var outputStream = new MemoryStream(compressedBytes))
-                using (Stream compressionStream = algorithm == CompressionAlgorithm.Gzip ? new GZipStream(outputStream, CompressionMode.Decompress) : new DeflateStream(outputStream, CompressionMode.Decompress))
+                using (var compressedStream = new MemoryStream(compressedBytes))
+                using (Stream compressionStream = algorithm == CompressionAlgorithm.Gzip ? new GZipStream(compressedStream, CompressionMode.Decompress) : new DeflateStream(compressedStream, CompressionMode.Decompress))
                 using (var reader = new StreamReader(compressionStream, Encoding.UTF8))
                     return reader.ReadToEnd();
             }
@@ -115,11 +115,11 @@ namespace SYVOLIA.CmostPlus.Basics
             {
                 // Raw bytes of the array in machine byte order; three floats make 12 bytes, which
                 // is 16 Base64 characters.
-                var valuesGeo = new byte[fValues.Length * sizeof(float)];
+                var valueBytes = new byte[fValues.Length * sizeof(float)];
 
-                Buffer.BlockCopy(fValues, 0, valuesGeo, 0, valuesGeo.Length);
+                Buffer.BlockCopy(fValues, 0, valueBytes, 0, valueBytes.Length);
 
-                return Convert.ToBase64String(valuesGeo);
+                return Convert.ToBase64String(valueBytes);
             }
 
             // A null or empty array gives an empty string, and reading that back gives an empty
@@ -131,9 +131,9 @@ namespace SYVOLIA.CmostPlus.Basics
         {
             if (dValues != null && dValues.Length >= 1)
             {
-                var valuesGeo = new byte[dValues.Length * sizeof(double)];
-                Buffer.BlockCopy(dValues, 0, valuesGeo, 0, valuesGeo.Length);
-                return Convert.ToBase64String(valuesGeo);
+                var valueBytes = new byte[dValues.Length * sizeof(double)];
+                Buffer.BlockCopy(dValues, 0, valueBytes, 0, valueBytes.Length);
+                return Convert.ToBase64String(valueBytes);
             }
 
             return string.Empty;

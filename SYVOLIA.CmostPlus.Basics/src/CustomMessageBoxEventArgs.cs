@@ -12,11 +12,11 @@ namespace SYVOLIA.CmostPlus.Basics
         public string Message { get; }
         public string Header { get; }
 
-        public CustomMessageBoxEventArgs(string header, MessageButtons buttonType, CmostMessageTypes messType, string mess)
+        public CustomMessageBoxEventArgs(string header, MessageButtons buttonType, CmostMessageTypes messageType, string message)
         {
             ButtonType = buttonType;
-            MessageType = messType;
-            Message = mess;
+            MessageType = messageType;
+            Message = message;
             Header = header;
         }
     }

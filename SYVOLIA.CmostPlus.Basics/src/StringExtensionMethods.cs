@@ -312,19 +312,19 @@ namespace SYVOLIA.CmostPlus.Basics
         public static string CmostRemoveSingleOrDoubleQuotationMarks(this string inputString)
         {
             string tempString;
-            int index1 = inputString.IndexOf("\"");
-            int index2 = inputString.IndexOf("\"", index1 + 1);
+            int doubleQuoteStart = inputString.IndexOf("\"");
+            int doubleQuoteEnd = inputString.IndexOf("\"", doubleQuoteStart + 1);
 
-            int index3 = inputString.IndexOf("\'");
-            int index4 = inputString.IndexOf("\'", index3 + 1);
+            int singleQuoteStart = inputString.IndexOf("\'");
+            int singleQuoteEnd = inputString.IndexOf("\'", singleQuoteStart + 1);
 
-            if (index1 >= 0 && index2 >= 0)
+            if (doubleQuoteStart >= 0 && doubleQuoteEnd >= 0)
             {
-                tempString = inputString.Substring(index1 + 1, index2 - index1 - 1);
+                tempString = inputString.Substring(doubleQuoteStart + 1, doubleQuoteEnd - doubleQuoteStart - 1);
             }
-            else if (index3 >= 0 && index4 >= 0)
+            else if (singleQuoteStart >= 0 && singleQuoteEnd >= 0)
             {
-                tempString = inputString.Substring(index3 + 1, index4 - index3 - 1);
+                tempString = inputString.Substring(singleQuoteStart + 1, singleQuoteEnd - singleQuoteStart - 1);
             }
             else
             {
@@ -392,10 +392,10 @@ namespace SYVOLIA.CmostPlus.Basics
             }
 
             var shortenedString = input;
-            var whiteSpaces = new char[] { '\r', '\n' };
+            var lineBreaks = new char[] { '\r', '\n' };
             // The empty qualifier never matches a single character, and merging consecutive
             // delimiters means a "\r\n" pair makes one break; blank lines are dropped as well.
-            var lines = input.CmostSplit(whiteSpaces, "", true);
+            var lines = input.CmostSplit(lineBreaks, "", true);
 
             // Input with no more than numLines lines is returned unchanged, and lastLine is
             // appended only when lines were cut.

@@ -16,8 +16,8 @@ namespace SYVOLIA.CmostPlus.Basics
         //"{20}/{1, 1, 20, 10}"
         private static char[] TrimmedChars = new char[] { '{', '}', ' ' };
         private static char[] AllSeparators = new char[] { '{', '/', ',', '}' };
-        private const string UbaStartPrentice = "{";
-        private const string UbaEndPrentice = "}";
+        private const string UbaStartBrace = "{";
+        private const string UbaEndBrace = "}";
 
         private const string UbaIjkAcceptedSeparatorFormat = "{0}, ";
         private const string UbaIjkFormat = "{0}{1}, {2}, {3}{4}";
@@ -39,16 +39,16 @@ namespace SYVOLIA.CmostPlus.Basics
                 string oneResultString = string.Empty;
                 foreach (var oneSplit in splittedString)
                 {
-                    var intValue = 1.0;
-                    if (double.TryParse(oneSplit, out intValue))
+                    var value = 1.0;
+                    if (double.TryParse(oneSplit, out value))
                     {
                         // Values are truncated to int, so "2.7" becomes 2, and text that does not
                         // parse is dropped.
-                        oneResultString += string.Format(UbaIjkAcceptedSeparatorFormat, (int)intValue);
+                        oneResultString += string.Format(UbaIjkAcceptedSeparatorFormat, (int)value);
                     }
                 }
                 oneResultString = oneResultString.TrimEnd(IjkUserInputAllowedSeparators);
-                oneUbaBlock = UbaStartPrentice + oneResultString + UbaEndPrentice;
+                oneUbaBlock = UbaStartBrace + oneResultString + UbaEndBrace;
                 result += oneUbaBlock + RefinedGridSeparators[0];
             }
 
@@ -65,7 +65,7 @@ namespace SYVOLIA.CmostPlus.Basics
             {
                 throw new ArgumentOutOfRangeException("i", "The I, J, and K values should be bigger than 0.");
             }
-            return string.Format(UbaIjkFormat, UbaStartPrentice, i, j, k, UbaEndPrentice);
+            return string.Format(UbaIjkFormat, UbaStartBrace, i, j, k, UbaEndBrace);
         }
 
         public static bool CmostIsValidUbaString(this string uba)
