@@ -47,8 +47,7 @@ namespace SYVOLIA.CmostPlus.Basics
                     XmlSerializer serializer = new XmlSerializer(typeof(T));
 
                     stream.Position = 0;
-                    var deserializeObject = (T)serializer.Deserialize(stream);
-                    return deserializeObject;
+                    return (T)serializer.Deserialize(stream);
                 }
             }
 

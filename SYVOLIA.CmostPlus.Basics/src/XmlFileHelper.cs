@@ -96,7 +96,7 @@ namespace SYVOLIA.CmostPlus.Basics
                 {
                     var serializer = new XmlSerializer(typeof(T));
 
-                    objectFromFile = (T)(serializer.Deserialize(readFileStream));
+                    objectFromFile = (T)serializer.Deserialize(readFileStream);
                 }
             }
             catch
