@@ -27,7 +27,7 @@ namespace SYVOLIA.CmostPlus.Basics
         /// </summary>
         public static string GetSyvoliaExeFullPathForTheLatestVersion(string exeName)
         {
-            string home = Environment.GetEnvironmentVariable("SYVOLIA_HOME");
+            string home = Environment.GetEnvironmentVariable(Constants.SYVOLIAHome);
             if (string.IsNullOrEmpty(home) || !Directory.Exists(home))
             {
                 return string.Empty;

@@ -73,7 +73,7 @@ namespace SYVOLIA.CmostPlus.Basics
                     // Only a positive Major up to 2016 needs converting; a missing or zero Major
                     // returns false with version "0.x", e.g. Major 2012, Minor 5 gives true and
                     // "2012.5".
-                    return (intMajor > 0) && (intMajor <= 2016);
+                    return (intMajor > 0) && (intMajor <= Constants.MajorVersion2016);
                 }
             }
         }
