@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.Linq;
-using System.Security;
 
 namespace SYVOLIA.CmostPlus.Basics
 {
