@@ -16,8 +16,3 @@ namespace CForce2.Engine
         public string UnitString { get; }
     }
 }
-
-// Imported by the controller settings (XModelSolution.cs); it holds no types of its own.
-namespace WellEngagement2
-{
-}

@@ -5,7 +5,6 @@ using System.Collections.ObjectModel;
 
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
-using WellEngagement2;
 
 namespace CForce2.Engine
 {
@@ -13,7 +12,7 @@ namespace CForce2.Engine
     class NoLocalIPAdrException : Exception
     {
         public NoLocalIPAdrException()
-            : base(string.Format("Can not get the local machine IP address!"))
+            : base("Can not get the local machine IP address!")
         {
         }
     }
