@@ -82,10 +82,10 @@ namespace CForce2.Engine
         }
 
         /// <summary>
-        /// Despite its name, this returns a step count: MaxTimeSteps in fixed mode, otherwise the
-        /// total Steps across all entries.
+        /// The number of time steps: MaxTimeSteps in fixed mode, otherwise the total Steps across
+        /// all entries.
         /// </summary>
-        public int MaxTimeStepSize()
+        public int TimeStepCount()
         {
             if (!VariableTimeStepping)
                 return MaxTimeSteps;

@@ -189,7 +189,7 @@ namespace CForce2.Gui
 
             // Switching modes changes how the step cap and duration are derived, so recompute
             // both.
-            settings.MaxTimeSteps = settings.MaxTimeStepSize();
+            settings.MaxTimeSteps = settings.TimeStepCount();
             settings.SetTimeDuration();
             if (settings.VariableTimeStepping) {
                 EditFixedTimeStep.TextBoxEdit.Background = sbReadOnly;
@@ -231,7 +231,7 @@ namespace CForce2.Gui
             bool? DialogResult = tsWin.ShowDialog();
             if (DialogResult == true) {
                 settings.SetTimeDuration();
-                settings.MaxTimeSteps = settings.MaxTimeStepSize();
+                settings.MaxTimeSteps = settings.TimeStepCount();
             } else {
                 settings.lstTSEntry = new ObservableCollection<TSEntry>(tsWin.lstTSs);
             }

@@ -13,7 +13,7 @@ public class SettingsAndUnitsTests
     {
         var s = new ControllerSettings { FixedTimeStepSize = 30, MaxTimeSteps = 100, lstTSEntry = new ObservableCollection<TSEntry>() };
         s.SetTimeDuration();
-        Assert.Equal((3000.0, 100, 0.0), (s.CouplingDuration, s.MaxTimeStepSize(), s.GetRunTimeDuration()));
+        Assert.Equal((3000.0, 100, 0.0), (s.CouplingDuration, s.TimeStepCount(), s.GetRunTimeDuration()));
         var wc = new WellCoupling { SyvoliaWellName = "INJ1", LedaFlowUuid = "u1" };
         var fixedSteps = new WellControlData(wc, s.MaxTimeSteps, s.FixedTimeStepSize);
         Assert.Equal((101, 3000.0, "INJ1"), (fixedSteps.sortPITime.Count, fixedSteps.sortPITime.Keys[^1], fixedSteps.SyvoliaWellName));
@@ -23,7 +23,7 @@ public class SettingsAndUnitsTests
         s.lstTSEntry.Add(new TSEntry { Steps = 5, Sizes = 3600, FastForward = true });
         s.SetTimeDuration();
         Assert.Equal((600, 18000), (s.lstTSEntry[0].Total, s.lstTSEntry[1].Total));
-        Assert.Equal((18600.0, 600.0, 18000.0, 15), (s.CouplingDuration, s.GetRunTimeDuration(), s.GetSleepTimeDuration(), s.MaxTimeStepSize()));
+        Assert.Equal((18600.0, 600.0, 18000.0, 15), (s.CouplingDuration, s.GetRunTimeDuration(), s.GetSleepTimeDuration(), s.TimeStepCount()));
         var steps = new WellControlData(wc, s.lstTSEntry.ToList());
         Assert.Equal(16, steps.sortPITime.Count);
         Assert.Equal((540.0, false, 600.0, true, 18600.0), (steps.sortPITime.Keys[9], steps.sortPITime.Values[9], steps.sortPITime.Keys[10], steps.sortPITime.Values[10], steps.sortPITime.Keys[15]));

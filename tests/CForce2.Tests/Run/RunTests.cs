@@ -185,7 +185,7 @@ public sealed class RunTests : IDisposable
         s.lstTSEntry.Add(new TSEntry { ID = 1, Steps = 2, Sizes = 3600 });
         s.lstTSEntry.Add(new TSEntry { ID = 2, Steps = 1, Sizes = 86400, FastForward = true });
         s.lstTSEntry.Add(new TSEntry { ID = 3, Steps = 1, Sizes = 3600 });
-        s.MaxTimeSteps = s.MaxTimeStepSize();
+        s.MaxTimeSteps = s.TimeStepCount();
         Run();
         var msgs = Msgs;
         Assert.All(msgs, m => Assert.Equal(ControllerMessageTypes.Information, m.Type));
