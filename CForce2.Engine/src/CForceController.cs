@@ -72,7 +72,7 @@ namespace CForce2.Engine
             // Cleared before the task starts so a stop request left over from an earlier run does
             // not end this one at its first check.
             StopFlag.StopFlag = false;
-            Task task = new Task(new Action(run));
+            Task task = new Task(run);
             task.Start();
         }
 
@@ -249,8 +249,6 @@ namespace CForce2.Engine
         /// </summary>
         private bool getLfSyvoliaModels4CoupledWell(WellCoupling ws, out int cm, out int lm)
         {
-            cm = -1;
-            lm = -1;
             cm = 0;
             while (cm < _cfc.SyvoliaModels.Count)
             {
@@ -990,7 +988,7 @@ namespace CForce2.Engine
         /// Appends one perforation's values to the per-layer plot series; idLayer starts at 1 while
         /// SyvoliaPerfValues starts at 0.
         /// </summary>
-        private void storeSyvoliaWellLayerRsults(List<CoupledTimeSeries> ctsList, SyvoliaWellData cwd, int idLayer)
+        private void storeSyvoliaWellLayerResults(List<CoupledTimeSeries> ctsList, SyvoliaWellData cwd, int idLayer)
         {
 
             for (int j = 0; j < ctsList.Count; j++)
@@ -1016,9 +1014,9 @@ namespace CForce2.Engine
         /// Appends the whole-well GEM values (layer 0) for each plotted property and records the
         /// GEM unit. Density is converted from kg/m3 into GEM mass-per-gas-volume units.
         /// </summary>
-        private void storeSyvoliaWellRsults(List<CoupledTimeSeries> ctsList, SyvoliaModel cmd, SyvoliaWellData cwd)
+        private void storeSyvoliaWellResults(List<CoupledTimeSeries> ctsList, SyvoliaModel cmd, SyvoliaWellData cwd)
         {
-            string str1 = (cmd.MassUnits_GEM[1] + "/" + cmd.Well_Gas_VolumeUnits_GEM[1]);
+            string densityUnit = cmd.MassUnits_GEM[1] + "/" + cmd.Well_Gas_VolumeUnits_GEM[1];
             for (int j = 0; j < ctsList.Count; j++)
             {
                 CoupledTimeSeries ws = ctsList[j];
@@ -1046,14 +1044,14 @@ namespace CForce2.Engine
                 else if (ws.idxPlotProperty() == PLOT_PROP_.WELL_PHASE_DENSITY)
                 {
                     double x = cwd.getSCDensity();
-                    x = CONSTS.multiUnitConversion(x, "kg/m3", str1);
+                    x = CONSTS.multiUnitConversion(x, "kg/m3", densityUnit);
                     ws.SyvoliaValues.Add(x);
-                    ws.SyvoliaValueUnit = str1;
+                    ws.SyvoliaValueUnit = densityUnit;
                 }
                 else if (ws.idxPlotProperty() == PLOT_PROP_.WELL_FLUID_DENSITY)
                 {
                     ws.SyvoliaValues.Add(cwd.getApparentDensity());
-                    ws.SyvoliaValueUnit = str1;
+                    ws.SyvoliaValueUnit = densityUnit;
                 }
             }
         }
@@ -1066,8 +1064,7 @@ namespace CForce2.Engine
                 SyvoliaWellData cwd = ws.syvoliaWellData;
                 if (cwd != null)
                 {
-                    int idxSyvolia = -1;
-                    idxSyvolia = 0;
+                    int idxSyvolia = 0;
                     for (; idxSyvolia < _cfc.SyvoliaModels.Count; idxSyvolia++)
                     {
                         if (_cfc.SyvoliaModels[idxSyvolia].SyvoliaDatPath == ws.SyvoliaDatPath)
@@ -1093,13 +1090,13 @@ namespace CForce2.Engine
                             }
                         }
                         SyvoliaModel cm = _cfc.SyvoliaModels[idxSyvolia];
-                        storeSyvoliaWellRsults(ctsList, cm, cwd);
+                        storeSyvoliaWellResults(ctsList, cm, cwd);
                         // perf/layers
                         if (Settings.PerLayerZone && !bForceWellIPR)
                         {
                             for (int l = 1; l <= k; l++)
                             {
-                                storeSyvoliaWellLayerRsults(ctsList, cwd, l);
+                                storeSyvoliaWellLayerResults(ctsList, cwd, l);
                             }
                         }
                     }
@@ -1339,19 +1336,14 @@ namespace CForce2.Engine
                 lfRunning(lm);
                 foreach (string lfW in lm.WellNames)
                 {
-                    string gemDatSet = "", syvoliaWell = "";
-
-                    (string syvoliaDatFN, string syvoliaWellName) = matchingSYVOLIAWell(lm.Uuid, lfW);
-                    gemDatSet = syvoliaDatFN;
-                    syvoliaWell = syvoliaWellName;
+                    (string gemDatSet, string syvoliaWell) = matchingSYVOLIAWell(lm.Uuid, lfW);
 
                     List<WellControlData> lstWZD = wellControlDataList.Where(x =>
                                                         x.LedaFlowUuid == lm.Uuid && x.LedaFlowWellName == lfW &&
                                                         x.SyvoliaDatPath == gemDatSet && x.SyvoliaWellName == syvoliaWell).ToList();
                     if (lstWZD.Count == 1)
                     {
-                        int i = 0;
-                        WellControlData wz = lstWZD[i];
+                        WellControlData wz = lstWZD[0];
                         // resP from SYVOLIA
                         double pResPa = wz.PIResPres[iTimeStep - 1] * 100000;
                         double tResK = wz.PIResTemp[iTimeStep - 1];
@@ -1471,7 +1463,7 @@ namespace CForce2.Engine
                     {
                         WellControlData wz = lstWZD[i];
                         string gemDatSet = wz.SyvoliaDatPath;
-                        string syvoliaWell = wz.SyvoliaWellName; ;
+                        string syvoliaWell = wz.SyvoliaWellName;
                         string lfWell = wz.LedaFlowWellName;
                         // The same value is repeated once per composition time entry so the list
                         // lengths match LedaFlow's tables.
@@ -1544,10 +1536,10 @@ namespace CForce2.Engine
         /// controller's pressure and temperature units. Positive rates are logged and set to 0, so
         /// only flow into the reservoir (negative) passes. A failed query returns zeros.
         /// </summary>
-        private (double tHour, double vfr, double bhp, double bht) getLFWellProperties(LedaFlowModel lm, string wellName, in double tHS) // used before getting index based time entry
+        private (double lfTime, double vfr, double bhp, double bht) getLFWellProperties(LedaFlowModel lm, string wellName, in double tS) // used before getting index based time entry
         {
             List<(WpfLFgRPCClient.LFgRPCClient.TrendPropType, int)> lst = new List<(WpfLFgRPCClient.LFgRPCClient.TrendPropType, int)>();
-            double fR = 0, tHour = 0, pPa = 0, tK = 0;
+            double fR = 0, lfTime = 0, pPa = 0, tK = 0;
             lst.Add((WpfLFgRPCClient.LFgRPCClient.TrendPropType.WELL_INFLOW_MassRate, 1));
             lst.Add((WpfLFgRPCClient.LFgRPCClient.TrendPropType.ZONE_PRESSURE, 1));
             lst.Add((WpfLFgRPCClient.LFgRPCClient.TrendPropType.ZONE_TEMPERATURE, 1));
@@ -1555,11 +1547,11 @@ namespace CForce2.Engine
             List<(double, double)> valueList = null;
             if (lm.gRPCClient.runLFCase_getTrendProperty(wellName, lst, out valueList))
             {
-                tHour = valueList[0].Item1;
+                lfTime = valueList[0].Item1;
                 fR = valueList[0].Item2;
                 // Warns when LedaFlow reports a time more than 0.01 s from the expected one.
-                if (Math.Abs(tHour - tHS) > 0.01)
-                    publishMessage($"{lm.shortUuid} LedaFlow at {tHour:0.00} seconds.", ControllerMessageTypes.Warning, ControllerMessageOwner.LedaFlow);
+                if (Math.Abs(lfTime - tS) > 0.01)
+                    publishMessage($"{lm.shortUuid} LedaFlow at {lfTime:0.00} seconds.", ControllerMessageTypes.Warning, ControllerMessageOwner.LedaFlow);
                 if (fR > 0)
                     publishMessage($"{lm.shortUuid} Mass rate {fR} is forced to 0.", ControllerMessageTypes.Warning, ControllerMessageOwner.SYVOLIAModel);
                 fR = Math.Min(0, fR);
@@ -1570,7 +1562,7 @@ namespace CForce2.Engine
                 tK = CONSTS.singleTemperatureConversion(tK, "k",
                                                             CONSTS.cfTUnit);
             }
-            return (tHour, fR, pPa, tK);
+            return (lfTime, fR, pPa, tK);
         }
         /// <summary>
         /// Reads rate, pressure and temperature for zones 1..nZones in one query; values come back
@@ -1635,11 +1627,10 @@ namespace CForce2.Engine
         private List<List<double>> getLFWellZoneCompositions(LedaFlowModel lm, string wellName, in double tS)
         {
             int iTs = getLFWellMatchingTimeEntry(lm, wellName, tS);
-            var v = lm.gRPCClient.runLFCase_getWellCompositions(wellName, iTs);
-            return v;
+            return lm.gRPCClient.runLFCase_getWellCompositions(wellName, iTs);
         }
         private void setLFWellZoneCompositions(LedaFlowModel lm, string wellName,
-                                                in double tHS, List<List<double>> llstComps)
+                                                in double tS, List<List<double>> llstComps)
         {
             lm.gRPCClient.runLFCase_setWellCompositions(wellName, llstComps);
         }
@@ -1648,10 +1639,10 @@ namespace CForce2.Engine
         /// Seven properties are requested per zone; only rate, pressure and temperature are used,
         /// read at positions 0, 2 and 3.
         /// </summary>
-        private (double vfr, double bhp, double bht) getLFWellZoneProperties(LedaFlowModel lm, string wellName, int idZone, in double tHS) // used before getting index based time entry
+        private (double vfr, double bhp, double bht) getLFWellZoneProperties(LedaFlowModel lm, string wellName, int idZone, in double tS) // used before getting index based time entry
         {
             List<(WpfLFgRPCClient.LFgRPCClient.TrendPropType, int)> lst = new List<(WpfLFgRPCClient.LFgRPCClient.TrendPropType, int)>();
-            double fR = 0, tHour = 0, pPa = 0, tK = 0;
+            double fR = 0, lfTime = 0, pPa = 0, tK = 0;
             lst.Add((WpfLFgRPCClient.LFgRPCClient.TrendPropType.ZONE_WELL_INFLOW_MassRate, idZone));
             lst.Add((WpfLFgRPCClient.LFgRPCClient.TrendPropType.ZONE_DENSITY, idZone));
 			lst.Add((WpfLFgRPCClient.LFgRPCClient.TrendPropType.ZONE_PRESSURE, idZone));
@@ -1663,10 +1654,10 @@ namespace CForce2.Engine
 			List<(double, double)> valueList = null;
             if (lm.gRPCClient.runLFCase_getTrendProperty(wellName, lst, out valueList))
             {
-                tHour = valueList[0].Item1;
+                lfTime = valueList[0].Item1;
                 fR = valueList[0].Item2;
-                if (Math.Abs(tHour - tHS) > 0.01)
-                    publishMessage($"{lm.shortUuid} LedaFlow at {tHour:0.00} seconds.", ControllerMessageTypes.Warning, ControllerMessageOwner.LedaFlow);
+                if (Math.Abs(lfTime - tS) > 0.01)
+                    publishMessage($"{lm.shortUuid} LedaFlow at {lfTime:0.00} seconds.", ControllerMessageTypes.Warning, ControllerMessageOwner.LedaFlow);
                 if (fR > 0)
                     publishMessage($"{lm.shortUuid} Mass rate {fR} is forced to 0.", ControllerMessageTypes.Warning, ControllerMessageOwner.SYVOLIAModel);
                 fR = Math.Min(0, fR);
@@ -1842,8 +1833,8 @@ namespace CForce2.Engine
                     var cmJ = matchingGemModel(lm.Uuid, wellName);
                     if (cmJ != null && lllstZoneResComps != null)
                     {
-                        int ii = 0; // only first zone for the well
-                        cmJ.setInjectionCompositions(coupledWellBore.pairLFName2GEMName, lllstZoneResComps[ii]);
+                        // only first zone for the well
+                        cmJ.setInjectionCompositions(coupledWellBore.pairLFName2GEMName, lllstZoneResComps[0]);
                     }
                 }
             }
@@ -1868,10 +1859,8 @@ namespace CForce2.Engine
                     // Dictionary Add throws if the same well name appears twice in one model's
                     // couplings.
                     cwod.RateDict.Add(wellName, wz.VolumeFlowRate[iTimeStep]);
-                    double aa = wz.BHT[iTimeStep];
-                    cwod.TempDict.Add(wellName, aa);
-                    aa = wz.BHP[iTimeStep];
-                    cwod.BHPDict.Add(wellName, aa);
+                    cwod.TempDict.Add(wellName, wz.BHT[iTimeStep]);
+                    cwod.BHPDict.Add(wellName, wz.BHP[iTimeStep]);
                 }
                 try
                 {
