@@ -17,7 +17,7 @@ namespace CForce2.Engine
 {
     public class SyvoliaAdapter : ReactiveObject
     {
-        private static readonly Random getRandom = new();
+        private static readonly Random random = new();
         public static readonly string syvoliaLayerIPR = "-layer_ipr";
         public static readonly string ENVVAR_SYVOLIA_HOME = "SYVOLIA_HOME";
 
@@ -202,7 +202,7 @@ namespace CForce2.Engine
 
             string alterLine = "ALTER  " + strNames;
             string rateLine = "       " + strRates;
-            string injteLine = "INJ-TEMP  " + strNames;
+            string injTempLine = "INJ-TEMP  " + strNames;
             string tempLine = "          " + strTemps;
             string timeLine = $"TIME   {time:G13}";
 
@@ -210,7 +210,7 @@ namespace CForce2.Engine
             {
                 alterLine,
                 rateLine,
-                injteLine,
+                injTempLine,
                 tempLine,
                 timeLine
             };
@@ -291,7 +291,7 @@ namespace CForce2.Engine
                 }
                 catch (IOException) when (n < 50)
                 {
-                    Thread.Sleep(getRandom.Next(1, 5));
+                    Thread.Sleep(random.Next(1, 5));
                 }
             }
         }
@@ -306,20 +306,20 @@ namespace CForce2.Engine
             {
                 ExePathName = @"C:\Program Files (x86)\SYVOLIA\GEM\2022.10\Win_x64\EXE\gm202210.exe";
             }
-            string unixdatName = datFullPath.CmostAddDoubleQuotationMarks();
-            string unixFilePath = Path.GetDirectoryName(datFullPath);
-            string unixWdName = unixFilePath.CmostAddDoubleQuotationMarks();
+            string quotedDatName = datFullPath.CmostAddDoubleQuotationMarks();
+            string datDir = Path.GetDirectoryName(datFullPath);
+            string quotedWdName = datDir.CmostAddDoubleQuotationMarks();
 
-            string otherArgs = $"-f {unixdatName} -wd {unixWdName} -log -doms -parasol 4 -wait";
+            string otherArgs = $"-f {quotedDatName} -wd {quotedWdName} -log -doms -parasol 4 -wait";
 
             // Opens and reads the dataset, so a missing file throws here.
             var (paramod, fullParamod) = getParentArguments(datFullPath);
             if (!string.IsNullOrEmpty(paramod))
             {
-                string unixdatParamodName = fullParamod.CmostAddDoubleQuotationMarks();
-                string unixdatParentName = paramod.CmostAddDoubleQuotationMarks();
-                otherArgs = $"{otherArgs} -r {unixdatParamodName}" +
-                    $" -parent {unixdatParentName}";
+                string quotedParamodName = fullParamod.CmostAddDoubleQuotationMarks();
+                string quotedParentName = paramod.CmostAddDoubleQuotationMarks();
+                otherArgs = $"{otherArgs} -r {quotedParamodName}" +
+                    $" -parent {quotedParentName}";
             }
 
             CForceCase.startProcess(ExePathName, otherArgs, false);
@@ -332,14 +332,14 @@ namespace CForce2.Engine
         /// </summary>
         public string CreateGEMExeArgs(string datFullPath)
         {
-            string unixdatName = datFullPath.CmostAddDoubleQuotationMarks();
-            string unixFilePath = Path.GetDirectoryName(datFullPath);
-            string unixWdName = unixFilePath.CmostAddDoubleQuotationMarks();
+            string quotedDatName = datFullPath.CmostAddDoubleQuotationMarks();
+            string datDir = Path.GetDirectoryName(datFullPath);
+            string quotedWdName = datDir.CmostAddDoubleQuotationMarks();
 
             string otherArgs = string.Empty;
             if (StrOtherOptions is null || StrOtherOptions.Length == 0)
             {
-                otherArgs += "-wd " + unixWdName;
+                otherArgs += "-wd " + quotedWdName;
 
                 if (NumThreads > 1)
                     otherArgs += " " + $"-doms -parasol {NumThreads}";
@@ -348,7 +348,7 @@ namespace CForce2.Engine
             {
                 if (!StrOtherOptions.Contains("-wd"))
                 {
-                    otherArgs += "-wd " + unixWdName;
+                    otherArgs += "-wd " + quotedWdName;
                 }
                 if (!StrOtherOptions.Contains("-parasol") && NumThreads > 1)
                 {
@@ -357,15 +357,15 @@ namespace CForce2.Engine
                 otherArgs += " " + StrOtherOptions;
             }
 
-            otherArgs += @" -obup_debug -f " + unixdatName;
+            otherArgs += @" -obup_debug -f " + quotedDatName;
 
             var (paramod, fullParamod) = getParentArguments(datFullPath);
             if (!string.IsNullOrEmpty(paramod))
             {
-                string unixdatParamodName = fullParamod.CmostAddDoubleQuotationMarks();
-                string unixdatParentName = paramod.CmostAddDoubleQuotationMarks();
-                otherArgs = $"{otherArgs} -r {unixdatParamodName}" +
-                    $" -parent {unixdatParentName}";
+                string quotedParamodName = fullParamod.CmostAddDoubleQuotationMarks();
+                string quotedParentName = paramod.CmostAddDoubleQuotationMarks();
+                otherArgs = $"{otherArgs} -r {quotedParamodName}" +
+                    $" -parent {quotedParentName}";
             }
 
             return otherArgs;
