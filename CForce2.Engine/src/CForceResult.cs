@@ -64,8 +64,8 @@ public class CForceResult : CForceRoot
     //
     public (double, double) totalRunTime_MS()
     {
-        var resultSYVOLIA = (double)0;
-        var resultLedaFlow = (double)0;
+        var resultSYVOLIA = 0.0;
+        var resultLedaFlow = 0.0;
 
         foreach (var s in RunSummaryList)
         {

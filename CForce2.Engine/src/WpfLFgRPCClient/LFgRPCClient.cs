@@ -251,7 +251,7 @@ namespace WpfLFgRPCClient
         {
             values = null;
             var r = new TrendRequest { Uuid = _uuid, Well = well };
-            r.Items.AddRange(req.Select(x => new TrendItem { Property = (TrendProperty)(int)x.Item1, Zone = x.Item2 }));
+            r.Items.AddRange(req.Select(x => new TrendItem { Property = (TrendProperty)x.Item1, Zone = x.Item2 }));
             var reply = call(() => _client.GetTrends(r), x => x.Status);
             if (!ok(reply))
                 return false;
