@@ -996,7 +996,7 @@ namespace CForce2.Engine
                 CoupledTimeSeries ct = ctsList[j];
                 if (ct.idxPlotProperty() == PLOT_PROP_.WELL_FLUID_RATE)
                     continue;
-                if (ct.idxPlotProperty() == PLOT_PROP_.WELL_SANDF_RPESSURE)
+                if (ct.idxPlotProperty() == PLOT_PROP_.WELL_SANDF_PRESSURE)
                 {
                     ct.SyvoliaPerfValues[idLayer - 1].Add(cwd.llstWProps[idLayer][1]);
                 }
@@ -1026,7 +1026,7 @@ namespace CForce2.Engine
                     ws.SyvoliaValues.Add(cwd.llstWProps[0][6]);
                     ws.SyvoliaValueUnit = cmd.Well_Gas_VolumeUnits_GEM[1] + "/" + cmd.TimeUnits_GEM[1];
                 }
-                else if (ws.idxPlotProperty() == PLOT_PROP_.WELL_SANDF_RPESSURE)
+                else if (ws.idxPlotProperty() == PLOT_PROP_.WELL_SANDF_PRESSURE)
                 {
                     ws.SyvoliaValues.Add(cwd.llstWProps[0][1]);
                     ws.SyvoliaValueUnit = cmd.PressureUnits_GEM[1];
@@ -1688,7 +1688,7 @@ namespace CForce2.Engine
                         ws.LedaFlowValues.Add(vfr);
                     else ws.LedaFlowZoneValues[idxZone].Add(vfr);
                 }
-                else if (ws.idxPlotProperty() == PLOT_PROP_.WELL_SANDF_RPESSURE)
+                else if (ws.idxPlotProperty() == PLOT_PROP_.WELL_SANDF_PRESSURE)
                 {
                     if (bWell)
                         ws.LedaFlowValues.Add(bhp);

@@ -8,7 +8,7 @@ namespace CForce2.Engine
     public static class PLOT_PROP_
     {
         public const int WELL_FLUID_RATE = 0;
-        public const int WELL_SANDF_RPESSURE = 1;
+        public const int WELL_SANDF_PRESSURE = 1;
         public const int WELL_SANDF_RTEMP = 2;
         public const int PERF_RES_PRESS = 3;
         public const int WELL_PHASE_DENSITY = 4;
@@ -64,7 +64,7 @@ namespace CForce2.Engine
         public bool plotZoneLayerOnly()
         {
             int i = idxPlotProperty();
-            return i >= PLOT_PROP_.WELL_SANDF_RPESSURE && i <= PLOT_PROP_.PERF_RES_PRESS;
+            return i >= PLOT_PROP_.WELL_SANDF_PRESSURE && i <= PLOT_PROP_.PERF_RES_PRESS;
         }
 
         public bool plotWellOnly()

@@ -156,7 +156,7 @@ public sealed class RunTests : IDisposable
         Assert.All(cfc.Result.CtsList, c => Assert.Equal((4, c.idxPlotProperty() < PLOT_PROP_.WELL_PHASE_DENSITY ? 3 : 0), (c.SyvoliaValues.Count, c.LedaFlowValues.Count)));
         Assert.DoesNotContain(cfc.Result.CtsList.SelectMany(c => c.SyvoliaValues.Skip(1).Concat(c.LedaFlowValues)), v => !(v > 0));
 
-        var (rate, bhp, pres) = (Series(0)[PLOT_PROP_.WELL_FLUID_RATE], Series(0)[PLOT_PROP_.WELL_SANDF_RPESSURE], Series(0)[PLOT_PROP_.PERF_RES_PRESS]);
+        var (rate, bhp, pres) = (Series(0)[PLOT_PROP_.WELL_FLUID_RATE], Series(0)[PLOT_PROP_.WELL_SANDF_PRESSURE], Series(0)[PLOT_PROP_.PERF_RES_PRESS]);
         Assert.Equal(15000, pres.SyvoliaValues[0]);
         for (int k = 0; k < 3; k++)
         {
@@ -194,7 +194,7 @@ public sealed class RunTests : IDisposable
         Assert.Equal(new[] { 3600.0, 7200, 93600, 97200 }.Select(x => x / 24.0 / 3600.0), cfc.Result.LedaFlowTimesDay);
         Assert.Equal([true, true, false, true], cfc.Result.LedaFlowValueFlags);
 
-        var (rate, bhp, pres) = (Series(0)[PLOT_PROP_.WELL_FLUID_RATE], Series(0)[PLOT_PROP_.WELL_SANDF_RPESSURE], Series(0)[PLOT_PROP_.PERF_RES_PRESS]);
+        var (rate, bhp, pres) = (Series(0)[PLOT_PROP_.WELL_FLUID_RATE], Series(0)[PLOT_PROP_.WELL_SANDF_PRESSURE], Series(0)[PLOT_PROP_.PERF_RES_PRESS]);
         Assert.All(pres.SyvoliaPerfValues, p => Assert.Equal(5, p.Count));
         Assert.True(pres.SyvoliaPerfValues.All(p => p[4] > p[0]));
         for (int k = 0; k < 4; k++)
