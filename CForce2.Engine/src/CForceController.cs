@@ -636,7 +636,7 @@ namespace CForce2.Engine
         {
             if (!_cfc.LedaFlowAdapter.gRPCEnabledVersion())
             {
-                publishMessage(_cfc.LedaFlowAdapter.LedaFlowSSHVersion + " does not support gRPC.",
+                publishMessage(_cfc.LedaFlowAdapter.LedaFlowVersion + " does not support gRPC.",
                                     ControllerMessageTypes.Error, ControllerMessageOwner.LedaFlow);
                 StopFlag.StopFlag = true;
                 return;

@@ -65,7 +65,7 @@ namespace CForce2.Engine
         /// <summary>
         /// The installed version for messages, e.g. "LedaFlow 2.0".
         /// </summary>
-        public string LedaFlowSSHVersion => "LedaFlow " + (installedVersion() is { Length: > 0 } v ? v : $"(no version.txt beside '{ServerExePath}')");
+        public string LedaFlowVersion => "LedaFlow " + (installedVersion() is { Length: > 0 } v ? v : $"(no version.txt beside '{ServerExePath}')");
 
         public bool gRPCEnabledVersion()
         {
@@ -165,7 +165,7 @@ namespace CForce2.Engine
         /// </summary>
         public void March(string uuid, List<WellControlData> data, int iTimeStep)
         {
-            throw new InvalidOperationException($"{LedaFlowSSHVersion} has no gRPC service: case {uuid} cannot march step {iTimeStep}.");
+            throw new InvalidOperationException($"{LedaFlowVersion} has no gRPC service: case {uuid} cannot march step {iTimeStep}.");
         }
     }
 }
