@@ -150,7 +150,7 @@ namespace CForce2.Engine
         /// into one number, e.g. version 2024 and month 20 give 2024*100+20 = 202420, the lowest
         /// value that keeps per-layer IPR.
         /// </summary>
-        private void doValidations_0()
+        private void validatePerLayerSetting()
         {
             if (Settings.PerLayerZone)
             {
@@ -296,7 +296,7 @@ namespace CForce2.Engine
         /// decides whether per-layer IPR is still possible and compares zone and perforation
         /// spacing.
         /// </summary>
-        private bool doValidations_1(List<WellCoupling> coupledWells)
+        private bool validateCouplings(List<WellCoupling> coupledWells)
         {
 
             foreach (WellCoupling wc in coupledWells)
@@ -420,7 +420,7 @@ namespace CForce2.Engine
             if (minPINum > Settings.MaxTimeSteps)
                 minPINum = Settings.MaxTimeSteps;
             int intStep = 0;
-            doValidations_0();
+            validatePerLayerSetting();
 
             dblGemIO = 0; dblLFGrpcIO = 0; // two extra-profile
             bool vtNew = false;
@@ -450,7 +450,7 @@ namespace CForce2.Engine
                         sum.EstimedMaxTimeS = sum.RunTime.TotalSeconds * Settings.MaxTimeSteps;
                     }
                     /// matching
-                    if (!doValidations_1(coupledWells))
+                    if (!validateCouplings(coupledWells))
                     {
                         StopFlag.StopFlag = true;
                         break;
