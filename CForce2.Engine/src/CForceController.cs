@@ -1385,11 +1385,11 @@ namespace CForce2.Engine
             /// first pass
             foreach (LedaFlowModel lqm in _cfc.LedaFlowModels)
             {
-                List<double> sMsg = null;
-                if (lqm.gRPCClient.runLFCase_getGlobalSamplesTrendProfile_Intervals(out sMsg))
+                List<double> intervals = null;
+                if (lqm.gRPCClient.runLFCase_getGlobalSamplesTrendProfile_Intervals(out intervals))
                 {
                     bResults.Add(true);
-                    sSamples.Add((sMsg[0], sMsg[1], sMsg[2]));
+                    sSamples.Add((intervals[0], intervals[1], intervals[2]));
                 }
                 else
                 {
