@@ -5,7 +5,6 @@ using System.Collections.ObjectModel;
 
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
-using WellEngagement2;
 
 namespace CForce2.Engine
 {
@@ -13,7 +12,7 @@ namespace CForce2.Engine
     class NoLocalIPAdrException : Exception
     {
         public NoLocalIPAdrException()
-            : base(string.Format("Can not get the local machine IP address!"))
+            : base("Can not get the local machine IP address!")
         {
         }
     }
@@ -83,10 +82,10 @@ namespace CForce2.Engine
         }
 
         /// <summary>
-        /// Despite its name, this returns a step count: MaxTimeSteps in fixed mode, otherwise the
-        /// total Steps across all entries.
+        /// The number of time steps: MaxTimeSteps in fixed mode, otherwise the total Steps across
+        /// all entries.
         /// </summary>
-        public int MaxTimeStepSize()
+        public int TimeStepCount()
         {
             if (!VariableTimeStepping)
                 return MaxTimeSteps;
