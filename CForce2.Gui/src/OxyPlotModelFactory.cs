@@ -34,34 +34,34 @@ namespace CForce2.Gui {
             //Get the order
             int exp = (int)Math.Floor(Math.Log10(x));
             //The result should be between 1 and 10
-            double val = x / Math.Pow(10, exp);
-            double val2;
+            double mantissa = x / Math.Pow(10, exp);
+            double niceMantissa;
 
             // Non-zero round picks the nearest of 1, 2, 5, 10 using midpoints 1.5, 3 and 7; zero
             // round picks the smallest one not below the mantissa. For 0.37 both give 0.5; for 23
             // rounding gives 20 and the other mode 50.
             if (round != 0) {
-                if (val - 1.5 < 0) {
-                    val2 = 1;
-                } else if (val - 3.0 < 0) {
-                    val2 = 2;
-                } else if (val - 7.0 < 0) {
-                    val2 = 5;
+                if (mantissa - 1.5 < 0) {
+                    niceMantissa = 1;
+                } else if (mantissa - 3.0 < 0) {
+                    niceMantissa = 2;
+                } else if (mantissa - 7.0 < 0) {
+                    niceMantissa = 5;
                 } else {
-                    val2 = 10;
+                    niceMantissa = 10;
                 }
             } else {
-                if (val - 1.0 <= 0) {
-                    val2 = 1;
-                } else if (val - 2.0 <= 0) {
-                    val2 = 2;
-                } else if (val - 5.0 <= 0) {
-                    val2 = 5;
+                if (mantissa - 1.0 <= 0) {
+                    niceMantissa = 1;
+                } else if (mantissa - 2.0 <= 0) {
+                    niceMantissa = 2;
+                } else if (mantissa - 5.0 <= 0) {
+                    niceMantissa = 5;
                 } else {
-                    val2 = 10;
+                    niceMantissa = 10;
                 }
             }
-            return val2 * Math.Pow(10, exp);
+            return niceMantissa * Math.Pow(10, exp);
         }
 
         //numTicks for the ticks including
