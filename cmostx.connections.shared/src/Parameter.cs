@@ -842,7 +842,7 @@ namespace cmostx.connections.shared
         /// ContinuousDouble parameter named with a "_log" suffix and must add it to the study. If
         /// the transform is not possible, nothing changes and logPar is null.
         /// </summary>
-        public bool PerformaLogTransformation(FormulaLanguages lan, out Parameter? logPar)
+        public bool PerformLogTransformation(FormulaLanguages lan, out Parameter? logPar)
         {
             if (!this.CanLogTransform)
             {

@@ -67,7 +67,7 @@ namespace cmostx.connections.shared {
 
       // The record must have non-null, non-empty distance and value arrays of equal length, or an
       // exception naming the family and key is thrown.
-      if (ValidateEntitityRecord(record)) {
+      if (ValidateEntityRecord(record)) {
         //import pvd point
         pvdData.importEntityRecordData(record);
       }
@@ -277,7 +277,7 @@ namespace cmostx.connections.shared {
         return;
 
       // Values is indexed in step with Distances. This relies on the equal lengths checked in
-      // ValidateEntitityRecord.
+      // ValidateEntityRecord.
       PvdPoints.Add(new PvdPoint(record.Distances[0], record.Values[0]));
       for (int i = 1; i < record.Distances.Length; i++) {
         var distance = record.Distances[i];
@@ -413,7 +413,7 @@ namespace cmostx.connections.shared {
     /// </summary>
     /// <param name="record">The entity to validate</param>
     /// <returns>True if it is valid</returns>
-    public static bool ValidateEntitityRecord(PvdRecordEntity record) {
+    public static bool ValidateEntityRecord(PvdRecordEntity record) {
       if (record == null) {
         return false;
       }

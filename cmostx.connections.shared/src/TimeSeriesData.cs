@@ -270,7 +270,7 @@ namespace cmostx.connections.shared
 
             // handle Daily, Monthly, Quarterly and Yearly for simulator results only                                                                                                  
             if (this.Creator == DataCreator.Simulator)
-                handleDailyMonthlyQuaterlyYearly();
+                handleDailyMonthlyQuarterlyYearly();
         }
 
         /// <summary>
@@ -576,7 +576,7 @@ namespace cmostx.connections.shared
 
                 case TransformationOptions.NumericalIntegration:
                     NumericalIntegrationSettings NIsettings = (NumericalIntegrationSettings)uts.TransformationSetting;
-                    resultTsPoints = calculateIntergration(originalList, NIsettings);
+                    resultTsPoints = calculateIntegration(originalList, NIsettings);
                     break;
 
                 default:
@@ -592,7 +592,7 @@ namespace cmostx.connections.shared
         /// Gives a running total that starts at 0 on the first point. For example, the trapezoid
         /// rule over Y=2 then Y=4, one day apart in Day units, gives 3.
         /// </summary>
-        private List<TsPoint> calculateIntergration(List<TsPoint> originalList, NumericalIntegrationSettings NIsettings)
+        private List<TsPoint> calculateIntegration(List<TsPoint> originalList, NumericalIntegrationSettings NIsettings)
         {
             var result = new List<TsPoint>();
 
@@ -735,7 +735,7 @@ namespace cmostx.connections.shared
         /// Turns each sample into a step. For example, (t0, 5), (t1, 8) becomes (t0−1s, 5), (t0+1s,
         /// 8), (t1−1s, 8), so interpolation holds each value flat over its period.
         /// </summary>
-        private void handleDailyMonthlyQuaterlyYearly()
+        private void handleDailyMonthlyQuarterlyYearly()
         {
             if (IsDailyMonthlyQuarterlyYearly() == false) // only for daily, monthly, quarterly and yearly
                 return;

@@ -61,7 +61,7 @@ namespace cmostx.connections.shared
             InitializeSiUnits();
             InitializeFieldUnits();
             InitializeLabUnits();
-            InititialzeUnitConversionTable();
+            InitializeUnitConversionTable();
         }
 
         #endregion
@@ -625,7 +625,7 @@ namespace cmostx.connections.shared
             LabUnits.Add(new UnitInfo(21, "Temperature Difference", "C", "C"));
         }
 
-        private static void InititialzeUnitConversionTable()
+        private static void InitializeUnitConversionTable()
         {
             // Lookups ignore case and take the first match within a dimension, so spellings that
             // differ only in case, such as "day" and "DAY", must map to the same factor. If they
