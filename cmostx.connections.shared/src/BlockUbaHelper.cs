@@ -245,35 +245,35 @@ namespace cmostx.connections.shared
         return 0;
       }
 
-      List<int> times1 = UBAStringUtilities.CmostParseUbaString(ubas1[0]);
-      List<int> times2 = UBAStringUtilities.CmostParseUbaString(ubas2[0]);
+      List<int> ijk1 = UBAStringUtilities.CmostParseUbaString(ubas1[0]);
+      List<int> ijk2 = UBAStringUtilities.CmostParseUbaString(ubas2[0]);
 
-      if (times1.Count != 3 || times2.Count != 3)
+      if (ijk1.Count != 3 || ijk2.Count != 3)
       {
         return 0;
       }
 
-      if (times1[0] < times2[0])
+      if (ijk1[0] < ijk2[0])
       {
         return -1;
       }
-      if (times1[0] > times2[0])
+      if (ijk1[0] > ijk2[0])
       {
         return 1;
       }
-      if (times1[1] < times2[1])
+      if (ijk1[1] < ijk2[1])
       {
         return -1;
       }
-      if (times1[1] > times2[1])
+      if (ijk1[1] > ijk2[1])
       {
         return 1;
       }
-      if (times1[2] < times2[2])
+      if (ijk1[2] < ijk2[2])
       {
         return -1;
       }
-      if (times1[2] > times2[2])
+      if (ijk1[2] > ijk2[2])
       {
         return 1;
       }

@@ -16,13 +16,13 @@ namespace cmostx.connections.shared
 		{
 			if(context.ObjectInstance is UserDefinedTimeSeries)
 			{
-				var instance1 = context.ObjectInstance as UserDefinedTimeSeries;
-				var csd1 = instance1.CalculationStartDateTime;
-				var ced1 = instance1.CalculationEndDateTime;
+				var instance = context.ObjectInstance as UserDefinedTimeSeries;
+				var startDate = instance.CalculationStartDateTime;
+				var endDate = instance.CalculationEndDateTime;
 
-				if(csd1 > ced1)
+				if(startDate > endDate)
 				{
-					return new ValidationResult($"The Calculation Start Date ({csd1}) must be less than the Calculation End Date ({ced1})");
+					return new ValidationResult($"The Calculation Start Date ({startDate}) must be less than the Calculation End Date ({endDate})");
 				}
 
 			}

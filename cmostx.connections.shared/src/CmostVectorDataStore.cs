@@ -461,19 +461,19 @@ namespace cmostx.connections.shared
             // The lookup asks for SI so the stored object itself is returned and the weight lands
             // on it; a converted copy would take the change and then be dropped. If no such series
             // exists this line throws on null.
-            var w = GetWeightedFieldTsData(its, WorkingUnits.SI).GetWeightedTsPoint(time);
-            if (w != null)
+            var weightedPoint = GetWeightedFieldTsData(its, WorkingUnits.SI).GetWeightedTsPoint(time);
+            if (weightedPoint != null)
             {
-                w.Weight = weight;
+                weightedPoint.Weight = weight;
             }
         }
         public void UpdateWeightForWeightedFieldPvdData(SrPropertyVsDistance ipvd, float zValueSI, float weight)
         {
             // As above, zValueSI must be in SI to match the stored depths exactly.
-            var w = GetWeightedFieldPvdData(ipvd, WorkingUnits.SI).GetWeightedPvdPoint(zValueSI);
-            if (w != null)
+            var weightedPoint = GetWeightedFieldPvdData(ipvd, WorkingUnits.SI).GetWeightedPvdPoint(zValueSI);
+            if (weightedPoint != null)
             {
-                w.Weight = weight;
+                weightedPoint.Weight = weight;
             }
         }
         #endregion
@@ -516,8 +516,8 @@ namespace cmostx.connections.shared
         }
         public TimeSeriesData GetTsData(UserDefinedTimeSeries uts, WorkingUnits unitSystem)
         {
-            var equivalentEts = uts.GetEquivalentItsForVdrQuery();
-            return GetTsData(equivalentEts, unitSystem);
+            var equivalentIts = uts.GetEquivalentItsForVdrQuery();
+            return GetTsData(equivalentIts, unitSystem);
         }
 
         public WeightedTimeSeriesData GetWeightedFieldTsData(ISrTimeSeries its, WorkingUnits unitSystem)

@@ -336,11 +336,11 @@ namespace cmostx.connections.shared
                         // This mode spreads points evenly from the lower to the upper limit
                         // instead of drawing at random; for nSamples = 1 the step is 0 and the
                         // single value is the lower limit.
-                        var dVal = nSamples > 1 ? (upperLimit - lowerLimit) / (nSamples - 1) : 0;
+                        var spacing = nSamples > 1 ? (upperLimit - lowerLimit) / (nSamples - 1) : 0;
                         var doubles = new double[nSamples];
                         for (var i = 0; i < nSamples; i++)
                         {
-                            doubles[i] = lowerLimit + i * dVal;
+                            doubles[i] = lowerLimit + i * spacing;
                         }
 
                         return doubles;
@@ -380,17 +380,17 @@ namespace cmostx.connections.shared
                 // The step is a share of the range: 0.05 on a 0..10 range moves by 0.5, up or down
                 // with equal chance, clamped to the limits.
                 var stepSize = step * Range;
-                double val;
+                double newValue;
                 if (random.NextDouble() < 0.5)
                 {
-                    val = Math.Max(oldValue - stepSize, lowerLimit);
+                    newValue = Math.Max(oldValue - stepSize, lowerLimit);
                 }
                 else
                 {
-                    val = Math.Min(oldValue + stepSize, upperLimit);
+                    newValue = Math.Min(oldValue + stepSize, upperLimit);
                 }
 
-                return val.CmostToG8();
+                return newValue.CmostToG8();
             }
             else
                 return oldValueString;

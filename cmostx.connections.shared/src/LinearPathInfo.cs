@@ -198,11 +198,11 @@ namespace cmostx.connections.shared
     /// Throws on a null list, unlike the other helpers here. Both ends of each active path are
     /// merged, so shared endpoints give one block with combined flags.
     /// </summary>
-    public static BindingList<BlockUba> CmostGetAllEffectiveBlocks(this IList<LinearPathInfo> linearPathes)
+    public static BindingList<BlockUba> CmostGetAllEffectiveBlocks(this IList<LinearPathInfo> linearPaths)
     {
       BindingList<BlockUba> blocks = new BindingList<BlockUba>();
 
-      foreach (LinearPathInfo path in linearPathes)
+      foreach (LinearPathInfo path in linearPaths)
       {
         if (path.IsForGeomechanics || path.IsForReservoir)
         {
@@ -213,13 +213,13 @@ namespace cmostx.connections.shared
       return blocks;
     }
 
-    public static List<string> CmostGetLinearPathForReservoir(this IList<LinearPathInfo> linearPathes)
+    public static List<string> CmostGetLinearPathForReservoir(this IList<LinearPathInfo> linearPaths)
     {
       List<string > originNames = new List<string>();
 
-      if (linearPathes != null)
+      if (linearPaths != null)
       {
-        foreach (LinearPathInfo path in linearPathes)
+        foreach (LinearPathInfo path in linearPaths)
         {
           if (path.IsForReservoir)
           {
@@ -230,13 +230,13 @@ namespace cmostx.connections.shared
       return originNames;
     }
 
-    public static List<string> CmostGetLinearPathForGeomechanics(this IList<LinearPathInfo> linearPathes)
+    public static List<string> CmostGetLinearPathForGeomechanics(this IList<LinearPathInfo> linearPaths)
     {
       List<string> originNames = new List<string>();
 
-      if (linearPathes != null)
+      if (linearPaths != null)
       {
-        foreach (LinearPathInfo path in linearPathes)
+        foreach (LinearPathInfo path in linearPaths)
         {
           if (path.IsForGeomechanics)
           {
@@ -251,14 +251,14 @@ namespace cmostx.connections.shared
     /// A path loses a data source flag when either end lies outside that grid. The path itself is
     /// kept.
     /// </summary>
-    public static void CmostUncheckOutOfBoundaryUbaLinearPath(this IList<LinearPathInfo> linearPathes, IJKDims resDims, IJKDims geoDims)
+    public static void CmostUncheckOutOfBoundaryUbaLinearPath(this IList<LinearPathInfo> linearPaths, IJKDims resDims, IJKDims geoDims)
     {
-      if (linearPathes == null)
+      if (linearPaths == null)
       {
         return;
       }
 
-      foreach (LinearPathInfo path in linearPathes)
+      foreach (LinearPathInfo path in linearPaths)
       {
         if (path.IsForReservoir)
         {

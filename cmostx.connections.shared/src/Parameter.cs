@@ -1178,16 +1178,16 @@ namespace cmostx.connections.shared
             }
 
             // An inactive parameter maps to string, so any default passes this check.
-            Type par_type = this.GetExperimentDataColumnActualDataType();
+            Type parType = this.GetExperimentDataColumnActualDataType();
 
-            if (par_type == typeof(double))
+            if (parType == typeof(double))
             {
                 if (!double.TryParse(sampleValue, out _))
                 {
                     return false;
                 }
             }
-            else if (par_type == typeof(int))
+            else if (parType == typeof(int))
             {
                 if (!int.TryParse(sampleValue, out _))
                 {
@@ -1315,7 +1315,7 @@ namespace cmostx.connections.shared
         /// </summary>
         public string GenerateSample(ContinuousParSampling continuousOption, DiscreteParSampling discreteOption, Random? random = null)
         {
-            Random rndCem = random ?? RandomService.NextRandom();
+            Random rng = random ?? RandomService.NextRandom();
 
             if (this.active)
             {
@@ -1323,7 +1323,7 @@ namespace cmostx.connections.shared
                 {
                     case ParSource.ContinuousDouble:
                         {
-                            double res = this.data.ContinuousDouble.GenerateSample(continuousOption, rndCem);
+                            double res = this.data.ContinuousDouble.GenerateSample(continuousOption, rng);
 
                             if (!double.IsNaN(res))
                             {
@@ -1336,7 +1336,7 @@ namespace cmostx.connections.shared
                         }
                     case ParSource.DiscreteDouble:
                         {
-                            DiscreteDouble? res = this.data.DiscreteDoubles.CmostGenerateSample(discreteOption, rndCem);
+                            DiscreteDouble? res = this.data.DiscreteDoubles.CmostGenerateSample(discreteOption, rng);
 
                             if (res is not null)
                             {
@@ -1349,7 +1349,7 @@ namespace cmostx.connections.shared
                         }
                     case ParSource.DiscreteInteger:
                         {
-                            DiscreteInteger? res = this.data.DiscreteIntegers.CmostGenerateSample(discreteOption, rndCem);
+                            DiscreteInteger? res = this.data.DiscreteIntegers.CmostGenerateSample(discreteOption, rng);
 
                             if (res is not null)
                             {
@@ -1362,7 +1362,7 @@ namespace cmostx.connections.shared
                         }
                     case ParSource.DiscreteText:
                         {
-                            DiscreteText? res = this.data.DiscreteTexts.CmostGenerateSample(discreteOption, rndCem);
+                            DiscreteText? res = this.data.DiscreteTexts.CmostGenerateSample(discreteOption, rng);
 
                             if (res is not null)
                             {
@@ -1396,8 +1396,8 @@ namespace cmostx.connections.shared
         {
             if (!string.IsNullOrEmpty(this.Formula))
             {
-                CmostFormula fla = new(this.Formula, dataTransferVars, lan);
-                success = fla.EvaluateToString(out string res, out error);
+                CmostFormula formula = new(this.Formula, dataTransferVars, lan);
+                success = formula.EvaluateToString(out string res, out error);
 
                 // A numeric result that also parses as an integer is returned unchanged, so "3"
                 // stays "3" instead of being reformatted. Other numbers are rounded to 8
@@ -1438,7 +1438,7 @@ namespace cmostx.connections.shared
             // leaves the array null.
             if (this.monteCarloSamples is null && this.IsGreenUncertainParameter && this.CheckIsReadyForMonteCarloSampling())
             {
-                Random rndCem = RandomService.NextRandom();
+                Random rng = RandomService.NextRandom();
 
                 if (this.source == ParSource.ContinuousDouble)
                 {
@@ -1446,7 +1446,7 @@ namespace cmostx.connections.shared
                     // Every other prior is sampled one value at a time below.
                     if (this.data.ContinuousDouble.PriorDistribution is CustomDistributionContinuous custom)
                     {
-                        this.monteCarloSamples = custom.GenerateSamples(rndCem, NMonteCarloSamples);
+                        this.monteCarloSamples = custom.GenerateSamples(rng, NMonteCarloSamples);
                         return;
                     }
                 }
@@ -1454,7 +1454,7 @@ namespace cmostx.connections.shared
                 this.monteCarloSamples = new double[NMonteCarloSamples];
                 for (int i = 0; i < NMonteCarloSamples; i++)
                 {
-                    this.monteCarloSamples[i] = this.generateMonteCarloSample(rndCem);
+                    this.monteCarloSamples[i] = this.generateMonteCarloSample(rng);
                 }
             }
         }

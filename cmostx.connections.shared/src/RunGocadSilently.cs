@@ -205,7 +205,7 @@ namespace cmostx.connections.shared
         public override string GetProcessStartInfoArguments(string absolutePathOfDataset)
         {
             // Quoted so that a project path containing spaces stays a single argument.
-            string quottedPrjpath = gocadProjectFileRelativePath.CmostAddDoubleQuotationMarks();
+            string quotedProjectPath = gocadProjectFileRelativePath.CmostAddDoubleQuotationMarks();
 
             string script = this.scriptArg.GetArgumentString(absolutePathOfDataset);
 
@@ -213,10 +213,10 @@ namespace cmostx.connections.shared
             {
                 // Layout is switches, project, then script; for example switches "--no-ui" give "
                 // --no-ui  \"proj\"  -run-script  ..." (with the script text from scriptArg).
-                return " " + ExecutableSwitches + "  " + quottedPrjpath + " " + script;
+                return " " + ExecutableSwitches + "  " + quotedProjectPath + " " + script;
             }
 
-            return " " + quottedPrjpath + " " + script;
+            return " " + quotedProjectPath + " " + script;
         }
 
         /// <summary>
@@ -228,14 +228,14 @@ namespace cmostx.connections.shared
             // With no master script set, both XML fields keep their current values.
             if (string.IsNullOrEmpty(this.gocadMasterScriptFileRelativePath)) return;
 
-            string master1 = Path.GetFullPath(gocadMasterScriptFileRelativePath, projectFolder);
+            string masterScriptPath = Path.GetFullPath(gocadMasterScriptFileRelativePath, projectFolder);
 
             // Cleared before the file check, so a missing master script leaves an empty relative
             // path while the file name keeps its old value.
             this.gocadMasterXmlFileRelativePath = string.Empty;
-            if (File.Exists(master1))
+            if (File.Exists(masterScriptPath))
             {
-                string[] lines = File.ReadAllLines(master1, Encoding.Default);
+                string[] lines = File.ReadAllLines(masterScriptPath, Encoding.Default);
                 // Takes the text between the quotes after 'file "' on a load_xml_parameters line,
                 // for example file "params.xml" gives params.xml.
                 Regex gocad = new Regex(@"(?<=gocad load_xml_parameters.+file "").+(?="")", RegexOptions.None);
@@ -253,14 +253,14 @@ namespace cmostx.connections.shared
                     {
                         // The XML name is taken relative to the folder of the master script, not
                         // the project folder, before being made relative to the project folder.
-                        string xmlFile = Path.Combine(Path.GetDirectoryName(master1) ?? throw new InvalidOperationException(), gocadMatch.Value);
+                        string xmlFile = Path.Combine(Path.GetDirectoryName(masterScriptPath) ?? throw new InvalidOperationException(), gocadMatch.Value);
                         this.gocadMasterXmlFileName = gocadMatch.Value;
                         this.gocadMasterXmlFileRelativePath = Path.GetRelativePath(projectFolder, xmlFile);
                         return;
                     }
                     if (gocadSkuaVersion2023Match.Success) // for version 2023.1 skua
                     {
-                        string xmlFilePath = Path.Combine(Path.GetDirectoryName(master1) ?? throw new InvalidOperationException(), gocadSkuaVersion2023Match.Value);
+                        string xmlFilePath = Path.Combine(Path.GetDirectoryName(masterScriptPath) ?? throw new InvalidOperationException(), gocadSkuaVersion2023Match.Value);
                         this.gocadMasterXmlFileName = gocadSkuaVersion2023Match.Value;
                         this.gocadMasterXmlFileRelativePath = Path.GetRelativePath(projectFolder, xmlFilePath);
                         return;

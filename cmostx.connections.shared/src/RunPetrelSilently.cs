@@ -307,7 +307,7 @@ namespace cmostx.connections.shared
         /// <returns></returns>
         public override ValidationResults GetValidationResults()
         {
-            ValidationResults aResults = base.GetValidationResults();
+            ValidationResults results = base.GetValidationResults();
 
             // Inactive commands report only the base results.
             if (Active)
@@ -317,7 +317,7 @@ namespace cmostx.connections.shared
                 {
                     ValidationResult validationResult = new ValidationResult(ValidationType.Error, "Petrel workflow name is missing.");
                     validationResult.Object = this;
-                    aResults.Add(validationResult);
+                    results.Add(validationResult);
                 }
 
                 // check petrel workflow input parameters
@@ -325,7 +325,7 @@ namespace cmostx.connections.shared
                 {
                     ValidationResult validationResult = new ValidationResult(ValidationType.Error, "No input parameters defined for Petrel workflow.");
                     validationResult.Object = this;
-                    aResults.Add(validationResult);
+                    results.Add(validationResult);
                 }
 
 
@@ -334,7 +334,7 @@ namespace cmostx.connections.shared
                 {
                     ValidationResult validationResult = new ValidationResult(ValidationType.Error, "No output parameters defined for Petrel workflow.");
                     validationResult.Object = this;
-                    aResults.Add(validationResult);
+                    results.Add(validationResult);
                 }
 
                 // check model dimensions for reversing undefined in case any of J, K indices need to be reversed
@@ -346,12 +346,12 @@ namespace cmostx.connections.shared
                     {
                         ValidationResult validationResult = new ValidationResult(ValidationType.Warning, "Grid dimensions are needed for reversing J/K indexing orders.");
                         validationResult.Object = this;
-                        aResults.Add(validationResult);
+                        results.Add(validationResult);
                     }
                 }
             }
 
-            return aResults;
+            return results;
         }
 
 
@@ -380,7 +380,7 @@ namespace cmostx.connections.shared
             {
                 // Text parameters keep the word "preview"; other parameters get a random value
                 // shown with two decimals.
-                string runId = "preview";
+                string previewValue = "preview";
                 // Workflow parameters whose GUID matches no study parameter are left out of the
                 // preview.
                 Parameter par = parameters.Find(x => x.Guid == inputPar.ParameterGuid);
@@ -389,10 +389,10 @@ namespace cmostx.connections.shared
                     // generate random number for non-text parameters only, otherwise use a placeholder
                     if (par.Source != ParSource.DiscreteText)
                     {
-                        runId = RandomService.NextDouble(0, 1).ToF2();
+                        previewValue = RandomService.NextDouble(0, 1).ToF2();
                     }
 
-                    argumentString += par.Name + "=" + runId + ",";
+                    argumentString += par.Name + "=" + previewValue + ",";
                 }
             }
 

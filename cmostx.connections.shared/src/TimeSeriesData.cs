@@ -182,10 +182,10 @@ namespace cmostx.connections.shared
 
             // The label uses the new unit system for the property's dimensions. For example "m3 /
             // day" becomes "m³/day".
-            var oldUnitsString = UnitConversions.GetUnitString(tsOldUnits.PropertyUnitDims, newUnits).Replace(" / ", "/");
-            oldUnitsString = oldUnitsString.Replace("m3", "m³"); // regular fonts do not have 'm3' as a single character, but do have 'm³'.
-            oldUnitsString = oldUnitsString.Replace("ft3", "ft³");
-            tsNewUnits.YUnitLabel = oldUnitsString;
+            var newUnitsLabel = UnitConversions.GetUnitString(tsOldUnits.PropertyUnitDims, newUnits).Replace(" / ", "/");
+            newUnitsLabel = newUnitsLabel.Replace("m3", "m³"); // regular fonts do not have 'm3' as a single character, but do have 'm³'.
+            newUnitsLabel = newUnitsLabel.Replace("ft3", "ft³");
+            tsNewUnits.YUnitLabel = newUnitsLabel;
 
             // Dimensions do not depend on the unit system, so they are copied unchanged.
             tsNewUnits.PropertyUnitDims.Clear();
@@ -531,10 +531,10 @@ namespace cmostx.connections.shared
                         break; // This means we are switching via hot-reload and we are going to schedule a new calculation very soon. So save some time by not completing this calc.
                 }
 
-                var result1 = transformationCalculation(calculatedValues, uts);  // apply transformation
+                var transformedPoints = transformationCalculation(calculatedValues, uts);  // apply transformation
 
                 TsPoints.Clear();
-                TsPoints.AddRange(result1);
+                TsPoints.AddRange(transformedPoints);
             }
 
             // A single placeholder at VeryOldDateTime with value 0 keeps the series non-empty.
@@ -549,21 +549,20 @@ namespace cmostx.connections.shared
         private List<TsPoint> transformationCalculation(List<TsPoint> originalList, UserDefinedTimeSeries uts)
         {
             List<TsPoint> resultTsPoints = new List<TsPoint>();
-            var originalListYPoints = originalList.Select(aTspoint => aTspoint.Y).Select(dummy => (double)dummy).ToList();
+            var originalListYPoints = originalList.Select(aTspoint => aTspoint.Y).Select(y => (double)y).ToList();
             switch (uts.TransformationOption)
             {
                 case TransformationOptions.MovingAverage:
                     int window = ((MovingAverageSettings)uts.TransformationSetting).MovingAverageWindowPoints;
-                    double[] timeResult = new double[0];
-                    double[] yResult = new double[0];
-                    // timeResult holds the averaged values and is read at every original index, so
-                    // it must be at least originalList.Count long. If the average fails, the
-                    // result is empty.
-                    if (AverageMethod.CalculateMovingAverage2(originalListYPoints.ToArray(), window, ref timeResult, ref yResult))
+                    double[] averagedValues = new double[0];
+                    double[] unusedSecond = new double[0];
+                    // averagedValues is read at every original index, so it must be at least
+                    // originalList.Count long. If the average fails, the result is empty.
+                    if (AverageMethod.CalculateMovingAverage2(originalListYPoints.ToArray(), window, ref averagedValues, ref unusedSecond))
                     {
                         for (int i = 0; i < originalList.Count; i++)
                         {
-                            TsPoint newPoint = new TsPoint(originalList[i].Time, (float)timeResult[i]);
+                            TsPoint newPoint = new TsPoint(originalList[i].Time, (float)averagedValues[i]);
                             resultTsPoints.Add(newPoint);
                         }
                     }
@@ -686,11 +685,11 @@ namespace cmostx.connections.shared
             return result;
         }
 
-        private double getTimeUnitValue(DateTime dateTime, DateTime dateTime_2, TimeUnits timeUnits)
+        private double getTimeUnitValue(DateTime time, DateTime otherTime, TimeUnits timeUnits)
         {
             // The absolute difference makes argument order irrelevant, so the result is never
             // negative.
-            var deltaT = (dateTime_2 >= dateTime) ? (dateTime_2 - dateTime) : (dateTime - dateTime_2);
+            var deltaT = (otherTime >= time) ? (otherTime - time) : (time - otherTime);
 
             switch (timeUnits)
             {
@@ -746,15 +745,15 @@ namespace cmostx.connections.shared
             TsPoints.Clear();
             for (int i = 0; i < tsPoints.Count; i++)
             {
-                DateTime oneMinuteEarlier = tsPoints[i].Time.AddSeconds(-1.0);
+                DateTime oneSecondEarlier = tsPoints[i].Time.AddSeconds(-1.0);
                 float valueAtTime = tsPoints[i].Y;
-                TsPoints.Add(new TsPoint(oneMinuteEarlier, valueAtTime));
+                TsPoints.Add(new TsPoint(oneSecondEarlier, valueAtTime));
 
                 if (i + 1 <= tsPoints.Count - 1)
                 {
-                    DateTime oneMinuteLater = tsPoints[i].Time.AddSeconds(1.0);
+                    DateTime oneSecondLater = tsPoints[i].Time.AddSeconds(1.0);
                     float nextValueAtTime = tsPoints[i + 1].Y;
-                    TsPoints.Add(new TsPoint(oneMinuteLater, nextValueAtTime));
+                    TsPoints.Add(new TsPoint(oneSecondLater, nextValueAtTime));
                 }
             }
         }

@@ -215,9 +215,9 @@ namespace cmostx.connections.shared
                 var factorType = FactorType.Nominator;
                 var connector = "";
 
-                foreach (var dim1 in dimensionality)
+                foreach (var dimensionCode in dimensionality)
                 {
-                    dim = dim1;
+                    dim = dimensionCode;
                     factorType = FactorType.Nominator;
                     if (dim < 0)
                     {
@@ -329,9 +329,9 @@ namespace cmostx.connections.shared
                 var factorType = FactorType.Nominator;
 
                 // This is the same accumulation as the overload above, without building the label.
-                foreach (var dim1 in dimensionality)
+                foreach (var dimensionCode in dimensionality)
                 {
-                    dim = dim1;
+                    dim = dimensionCode;
                     factorType = FactorType.Nominator;
                     if (dim < 0)
                     {
@@ -404,9 +404,9 @@ namespace cmostx.connections.shared
             FactorType factorType;
             var connector = "";
 
-            foreach (var dim1 in dimensionality)
+            foreach (var dimensionCode in dimensionality)
             {
-                dim = dim1;
+                dim = dimensionCode;
                 factorType = FactorType.Nominator;
                 if (dim < 0)
                 {

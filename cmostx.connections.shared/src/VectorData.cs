@@ -290,24 +290,24 @@ namespace cmostx.connections.shared
         }
         public static WeightedTimeSeriesData Create(string fhfFullPath, WorkingUnits unit, TsRecordEntity record)
         {
-            var spanTimeSeries = new WeightedTimeSeriesData
+            var weightedTimeSeries = new WeightedTimeSeriesData
             {
                 Creator = DataCreator.Field,
                 DataSource = record.Source,
                 UnitSystem = unit,
                 SeriesShortName = System.IO.Path.GetFileName(fhfFullPath)
             }; 
-            spanTimeSeries.importEntityRecordData(record, false);
-            spanTimeSeries.SeriesName = $"{fhfFullPath}_{spanTimeSeries.DataSource}_{spanTimeSeries.OriginType}_{spanTimeSeries.OriginName}_{spanTimeSeries.PropertyName}";
+            weightedTimeSeries.importEntityRecordData(record, false);
+            weightedTimeSeries.SeriesName = $"{fhfFullPath}_{weightedTimeSeries.DataSource}_{weightedTimeSeries.OriginType}_{weightedTimeSeries.OriginName}_{weightedTimeSeries.PropertyName}";
             
             // Every imported point starts with weight 1, and the list is cleared first.
-            spanTimeSeries.WeightedTsPoints.Clear();
-            for (int i = 0; i < spanTimeSeries.TsPoints.Count; i++)
+            weightedTimeSeries.WeightedTsPoints.Clear();
+            for (int i = 0; i < weightedTimeSeries.TsPoints.Count; i++)
             {
-                var point = spanTimeSeries.TsPoints[i];
-                spanTimeSeries.WeightedTsPoints.Add(new WeightedTsPoint(point.Time, point.Y, 1));
+                var point = weightedTimeSeries.TsPoints[i];
+                weightedTimeSeries.WeightedTsPoints.Add(new WeightedTsPoint(point.Time, point.Y, 1));
             }
-            return spanTimeSeries;
+            return weightedTimeSeries;
         }
 
         public override TimeSeriesData ConvertToNewUnits(WorkingUnits newUnits)
