@@ -209,9 +209,7 @@ namespace cmostx.connections.shared
 
     private static int Comparer(BlockUba uba1, BlockUba uba2)
     {
-      String uba1String = uba1.Uba;
-      string uba2String = uba2.Uba;
-      return Comparer(uba1String, uba2String);
+      return Comparer(uba1.Uba, uba2.Uba);
     }
 
     public static void CmostSortUbaBlocksOnIjk(this IList<String> blockUbas)

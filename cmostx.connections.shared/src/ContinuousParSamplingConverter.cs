@@ -26,9 +26,8 @@ namespace cmostx.connections.shared
 
         public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)
         {
-            if (value is ContinuousParSampling)
+            if (value is ContinuousParSampling valueAsEnum)
             {
-                var valueAsEnum = (ContinuousParSampling)value;
                 if (destinationType == typeof(string))
                 {
                     // Throws if an enum value has no entry in the map.

@@ -44,10 +44,9 @@ namespace cmostx.connections.shared
 		public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)
 		{
 			//check if an enum to string conversion is possible
-			if (value is FiniteDifferenceOptions && destinationType == typeof(string))
+			if (value is FiniteDifferenceOptions option && destinationType == typeof(string))
 			{
 				//if so, fetch the description of the enum field from the dictionary map
-				FiniteDifferenceOptions option = (FiniteDifferenceOptions)value;
 				// Throws KeyNotFoundException for any value without an entry, such as a numeric
 				// value cast to the enum that names no field.
 				return map[option];
@@ -115,10 +114,9 @@ namespace cmostx.connections.shared
 		public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)
 		{
 			//check if an enum to string conversion is possible
-			if (value is NumericalIntegrationOptions && destinationType == typeof(string))
+			if (value is NumericalIntegrationOptions option && destinationType == typeof(string))
 			{
 				//if so, fetch the description of the enum field from the dictionary map
-				NumericalIntegrationOptions option = (NumericalIntegrationOptions)value;
 				return map[option];
 			}
 

@@ -24,9 +24,8 @@ namespace cmostx.connections.shared
 
         public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)
         {
-            if (value is DiscreteParSampling)
+            if (value is DiscreteParSampling valueAsEnum)
             {
-                var valueAsEnum = (DiscreteParSampling)value;
                 if (destinationType == typeof(string))
                 {
                     // Throws if an enum value has no entry in the map.

@@ -113,8 +113,7 @@ namespace cmostx.connections.shared
       {
          // The fields are written directly, bypassing the setter, so an empty or null name is
          // stored as given and no change notification is raised.
-         ElapsedTimeVariable instance = new ElapsedTimeVariable { varName = myName, timeZeroDateTime = t0DateTime };
-         return instance;
+         return new ElapsedTimeVariable { varName = myName, timeZeroDateTime = t0DateTime };
       }
 
       /// <summary>

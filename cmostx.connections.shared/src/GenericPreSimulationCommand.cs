@@ -28,11 +28,10 @@ namespace cmostx.connections.shared
 
 		public static GenericPreSimulationCommand CreateNew(string commandName)
 		{
-            GenericPreSimulationCommand theNew = new GenericPreSimulationCommand
+            return new GenericPreSimulationCommand
             {
                 Name = commandName
             };
-            return theNew;
 		}
 
 		public override string ExecutableTypeNote => "Generic Pre-Simulation Executable"; 

@@ -1387,9 +1387,7 @@ namespace cmostx.connections.shared
         {
             // This overload discards the success flag and the error text. Use the other overload
             // when failures must be detected.
-            bool success;
-            string error;
-            return this.GetParValueFromFormula(dataTransferVars, lan, out success, out error);
+            return this.GetParValueFromFormula(dataTransferVars, lan, out _, out _);
         }
 
         public string GetParValueFromFormula(Dictionary<string, string> dataTransferVars, FormulaLanguages lan, out bool success, out string error)

@@ -232,7 +232,7 @@ namespace cmostx.connections.shared
 
 			if (index >= 0)
 			{
-				bool increase = random.NextDouble() < 0.5 ? false : true;
+				bool increase = random.NextDouble() >= 0.5;
 				int newIndex = increase ? Math.Min(index + 1, candidates.Count - 1) : Math.Max(index - 1, 0);
 				return candidates[newIndex].TextValue;
 			}
@@ -257,9 +257,8 @@ namespace cmostx.connections.shared
 		public static double CmostGetPriorProbabilityValue<T>(this IList<T> candidates, string oldTextValue) where T:class,IDiscreteCandidate
 		{
 			IDiscreteCandidate theOne = null;
-			foreach (T candidateAsT in candidates)
+			foreach (T candidate in candidates)
 			{
-				IDiscreteCandidate candidate = candidateAsT as IDiscreteCandidate;
 				if (candidate.TextValue.Equals(oldTextValue, StringComparison.OrdinalIgnoreCase))
 				{
 					theOne = candidate;
@@ -347,8 +346,7 @@ namespace cmostx.connections.shared
 
 		public static bool CmostIsValidDiscreteDistribution<T>(this IList<T> candidates, DiscreteParSampling option) where T : class, IDiscreteCandidate
 		{
-			string validationMessage;
-			return candidates.CmostIsValidDiscreteDistribution(option, out validationMessage);
+			return candidates.CmostIsValidDiscreteDistribution(option, out _);
 		}
 	}
 
@@ -373,9 +371,8 @@ namespace cmostx.connections.shared
 		}
 		public override object ConvertTo(ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value, Type destinationType)
 		{
-			if (value is ParNature)
+			if (value is ParNature par)
 			{
-				ParNature par = (ParNature)value;
 				if (destinationType == typeof(String))
 				{
 					return map[par];
@@ -427,9 +424,8 @@ namespace cmostx.connections.shared
 		}
 		public override object ConvertTo(ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value, Type destinationType)
 		{
-			if (value is ParSource)
+			if (value is ParSource source)
 			{
-				ParSource source = (ParSource)value;
 				if (destinationType == typeof(String))
 				{
 					return map[source];

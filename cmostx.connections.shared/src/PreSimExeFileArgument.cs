@@ -145,19 +145,19 @@ namespace cmostx.connections.shared
 
         public override object ConvertTo(ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value, Type destinationType)
         {
-            if (value is PreSimFileTypes && destinationType == typeof(String))
+            if (value is PreSimFileTypes fileType && destinationType == typeof(String))
             {
-                return map[(PreSimFileTypes)value];
+                return map[fileType];
             }
             return base.ConvertTo(context, culture, value, destinationType);
         }
         public override object ConvertFrom(ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value)
         {
-            if (value is string)
+            if (value is string text)
             {
                 // The first key whose text matches exactly is returned. Unmatched text falls
                 // through to base parsing.
-                IEnumerable<PreSimFileTypes> found = map.Keys.Where(key => map[key] == (string)value);
+                IEnumerable<PreSimFileTypes> found = map.Keys.Where(key => map[key] == text);
                 foreach (PreSimFileTypes t in found)
                 {
                     return t;

@@ -79,8 +79,7 @@ namespace cmostx.connections.shared
 		{
 			string tmp = tmpArg.GetArgumentString(absolutePathOfDataset);
 			string dat = datArg.GetArgumentString(absolutePathOfDataset);
-			string args = $"{ExecutableSwitches} {tmp} {dat}";
-			return args;
+			return $"{ExecutableSwitches} {tmp} {dat}";
 		}
 	}
 }

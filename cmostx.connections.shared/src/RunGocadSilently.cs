@@ -35,12 +35,10 @@ namespace cmostx.connections.shared
         /// <returns></returns>
         public static RunGocadSilently CreateNew(string commandName)
         {
-            RunGocadSilently gocad = new RunGocadSilently
+            return new RunGocadSilently
             {
                 Name = commandName,
             };
-
-            return gocad;
         }
 
         #endregion Constructors

@@ -38,12 +38,10 @@ namespace cmostx.connections.shared
         /// <returns></returns>
         public static RunPetrelSilently CreateNew(string commandName)
         {
-            RunPetrelSilently petrel = new RunPetrelSilently
+            return new RunPetrelSilently
             {
                 Name = commandName,
             };
-
-            return petrel;
         }
 
         #endregion Constructors
@@ -295,9 +293,7 @@ namespace cmostx.connections.shared
         /// <returns></returns>
         public override List<CmostRootObject> GetAllCmostObjects()
         {
-            List<CmostRootObject> allObjects = new List<CmostRootObject>();           
-
-            return allObjects;
+            return new List<CmostRootObject>();
         }
 
 

@@ -51,15 +51,13 @@ namespace cmostx.connections.shared
         {
             // Matching is case sensitive and exact; any unit not listed, including "unknown",
             // gives SI.
-            WorkingUnits ret = this.WellLiquidVolumeOutUnitSpecifiedBySimulator switch
+            return this.WellLiquidVolumeOutUnitSpecifiedBySimulator switch
             {
                 "bbl" or "STB" or "RBL" or "MBBL" or "MMBBL" or "ft3" or "ft³" => WorkingUnits.Field,
                 "m3" or "E3m3" or "m³" or "10³m³" => WorkingUnits.SI,
                 "cm3" or "cm³" => WorkingUnits.Lab,
                 _ => WorkingUnits.SI // Default case treat it as SI units
             };
-
-            return ret;
         }
 
         /// <summary>

@@ -59,8 +59,7 @@ namespace cmostx.connections.shared
       {
          // The initializer goes through the VarName setter, so a null or empty myName leaves
          // VarName as the empty string.
-         SrTimeSeriesVariable instance = new SrTimeSeriesVariable { VarName = myName };
-         return instance;
+         return new SrTimeSeriesVariable { VarName = myName };
       }
 
       //#################################################################################################################

@@ -227,9 +227,8 @@ namespace cmostx.connections.shared
 
       public override object ConvertTo(ITypeDescriptorContext? context, CultureInfo? culture, object? value, Type destinationType)
       {
-         if (value is TransformationOptions)
+         if (value is TransformationOptions someValue)
          {
-            TransformationOptions someValue = (TransformationOptions)value;
             if (destinationType == typeof(string))
             {
                // The map covers every enum value, so this lookup throws only for an out-of-range
@@ -280,9 +279,8 @@ namespace cmostx.connections.shared
 
       public override object ConvertTo(ITypeDescriptorContext? context, CultureInfo? culture, object? value, Type destinationType)
       {
-         if (value is CalculationFrequencies)
+         if (value is CalculationFrequencies someValue)
          {
-            CalculationFrequencies someValue = (CalculationFrequencies)value;
             if (destinationType == typeof(string))
             {
                // A numeric value cast to CalculationFrequencies that has no defined member throws

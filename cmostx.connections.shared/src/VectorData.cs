@@ -434,9 +434,9 @@ namespace cmostx.connections.shared
         /// </summary>
         public override object ConvertTo(System.ComponentModel.ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)
         {
-            if (value is CurveSmoothingMethod && destinationType == typeof(string))
+            if (value is CurveSmoothingMethod enumValue && destinationType == typeof(string))
             {
-                return map[((CurveSmoothingMethod)value)];
+                return map[enumValue];
             }
 
             return base.ConvertTo(context, culture, value, destinationType);
@@ -448,11 +448,11 @@ namespace cmostx.connections.shared
         /// </summary>
         public override object ConvertFrom(System.ComponentModel.ITypeDescriptorContext context, CultureInfo culture, object value)
         {
-            if (value is string)
+            if (value is string text)
             {
                 foreach (var pair in map)
                 {
-                    if (pair.Value == (string)value)
+                    if (pair.Value == text)
                     {
                         return pair.Key;
                     }
@@ -488,9 +488,9 @@ namespace cmostx.connections.shared
         /// </summary>
         public override object ConvertTo(System.ComponentModel.ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)
         {
-            if (value is DistancePath && destinationType == typeof(string))
+            if (value is DistancePath enumValue && destinationType == typeof(string))
             {
-                return map[((DistancePath)value)];
+                return map[enumValue];
             }
 
             return base.ConvertTo(context, culture, value, destinationType);
@@ -498,11 +498,11 @@ namespace cmostx.connections.shared
 
         public override object ConvertFrom(System.ComponentModel.ITypeDescriptorContext context, CultureInfo culture, object value)
         {
-            if (value is string)
+            if (value is string text)
             {
                 foreach (var pair in map)
                 {
-                    if (pair.Value == (string)value)
+                    if (pair.Value == text)
                     {
                         return pair.Key;
                     }
@@ -542,9 +542,8 @@ namespace cmostx.connections.shared
         public override object ConvertTo(System.ComponentModel.ITypeDescriptorContext context, CultureInfo culture,
            object value, Type destinationType)
         {
-            if (value is NpvDefinitionPropertyFilter)
+            if (value is NpvDefinitionPropertyFilter result)
             {
-                NpvDefinitionPropertyFilter result = (NpvDefinitionPropertyFilter)value;
                 // Other destination types fall through to the base converter.
                 if (destinationType == typeof(string))
                     return map[result];
@@ -594,9 +593,9 @@ namespace cmostx.connections.shared
         public override object ConvertTo(System.ComponentModel.ITypeDescriptorContext context, CultureInfo culture,
            object value, Type destinationType)
         {
-            if (value is PropVsDistType && destinationType == typeof(string))
+            if (value is PropVsDistType enumValue && destinationType == typeof(string))
             {
-                return map[((PropVsDistType)value)];
+                return map[enumValue];
             }
 
             return base.ConvertTo(context, culture, value, destinationType);
@@ -605,11 +604,11 @@ namespace cmostx.connections.shared
         public override object ConvertFrom(System.ComponentModel.ITypeDescriptorContext context, CultureInfo culture,
            object value)
         {
-            if (value is string)
+            if (value is string text)
             {
                 foreach (var pair in map)
                 {
-                    if (pair.Value == (string)value)
+                    if (pair.Value == text)
                     {
                         return pair.Key;
                     }
@@ -647,9 +646,9 @@ namespace cmostx.connections.shared
            object value, Type destinationType)
         {
             // A WellTrajFileType member missing from the map makes this throw.
-            if (value is WellTrajFileType && destinationType == typeof(string))
+            if (value is WellTrajFileType enumValue && destinationType == typeof(string))
             {
-                return map[((WellTrajFileType)value)];
+                return map[enumValue];
             }
 
             return base.ConvertTo(context, culture, value, destinationType);
@@ -658,11 +657,11 @@ namespace cmostx.connections.shared
         public override object ConvertFrom(System.ComponentModel.ITypeDescriptorContext context, CultureInfo culture,
            object value)
         {
-            if (value is string)
+            if (value is string text)
             {
                 foreach (var pair in map)
                 {
-                    if (pair.Value == (string)value)
+                    if (pair.Value == text)
                     {
                         return pair.Key;
                     }
