@@ -36,25 +36,25 @@ public class CmostEventManager
     /// events.
     /// </summary>
     public List<CmostEvent> GetEventsToShow() {
-        List<CmostEvent> sList;
+        List<CmostEvent> eventsToShow;
         lock (myLocker) {
             switch (ShowEventOption) {
                 case ShowEventOptions.ShowError:
-                    sList = Events.FindAll(x => x.Level == CmostEventLevel.Error);
+                    eventsToShow = Events.FindAll(x => x.Level == CmostEventLevel.Error);
                     break;
                 case ShowEventOptions.ShowWarning:
-                    sList = Events.FindAll(x => x.Level == CmostEventLevel.Warning);
+                    eventsToShow = Events.FindAll(x => x.Level == CmostEventLevel.Warning);
                     break;
                 case ShowEventOptions.ShowInformation:
-                    sList = Events.FindAll(x => x.Level == CmostEventLevel.Information);
+                    eventsToShow = Events.FindAll(x => x.Level == CmostEventLevel.Information);
                     break;
                 default:
-                    sList = new List<CmostEvent>(Events);
+                    eventsToShow = new List<CmostEvent>(Events);
                     break;
             }
         }
 
-        return sList;
+        return eventsToShow;
     }
 
     public void ClearAllEventsThreadSafe() {

@@ -58,7 +58,7 @@ namespace cmostx.connections.shared
             set
             {
                 // A negative value is dropped without error and fires no change. The field starts
-                // as NaN, and NaN is unequal even to NaN, so setting NaN always passes this check.
+                // as NaN; a NaN assignment fails the range test and is dropped as well.
                 if (value != priorProbability && value >= 0)
                 {
                     priorProbability = value;

@@ -65,9 +65,9 @@ namespace cmostx.connections.shared
         /// </summary>
         public Origin GetOrigin(DataSource source, OriginTypes type)
         {
-            foreach (Origin aOrigin in this.Origins2018)
+            foreach (Origin origin in this.Origins2018)
             {
-                if (aOrigin.Source == source && aOrigin.Type == type) return aOrigin;
+                if (origin.Source == source && origin.Type == type) return origin;
             }
 
             return null;

@@ -77,11 +77,11 @@ namespace cmostx.connections.shared
             }
 
             // In the case cmostRootObject is a CmostObjectCollection, it's a nested one, make a recursion call //
-            if (cmostRootObject is CmostObjectCollection cmostObjectCollection2)
+            if (cmostRootObject is CmostObjectCollection nestedCollection)
             {
                // Recursion depth follows the nesting depth of collections; a collection that
                // contains itself would never return.
-               returnedDefinitions.AddRange(cmostObjectCollection2.GetAllTsDefinitions());
+               returnedDefinitions.AddRange(nestedCollection.GetAllTsDefinitions());
             }
          }
 

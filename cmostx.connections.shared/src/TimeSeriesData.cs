@@ -569,13 +569,13 @@ namespace cmostx.connections.shared
                     break;
 
                 case TransformationOptions.NumericalDifferentiation:
-                    NumericalDifferentiationSettings NDsettings = (NumericalDifferentiationSettings)uts.TransformationSetting;
-                    resultTsPoints = calculateDifferentiation(originalList, NDsettings);
+                    NumericalDifferentiationSettings differentiationSettings = (NumericalDifferentiationSettings)uts.TransformationSetting;
+                    resultTsPoints = calculateDifferentiation(originalList, differentiationSettings);
                     break;
 
                 case TransformationOptions.NumericalIntegration:
-                    NumericalIntegrationSettings NIsettings = (NumericalIntegrationSettings)uts.TransformationSetting;
-                    resultTsPoints = calculateIntegration(originalList, NIsettings);
+                    NumericalIntegrationSettings integrationSettings = (NumericalIntegrationSettings)uts.TransformationSetting;
+                    resultTsPoints = calculateIntegration(originalList, integrationSettings);
                     break;
 
                 default:
@@ -591,7 +591,7 @@ namespace cmostx.connections.shared
         /// Gives a running total that starts at 0 on the first point. For example, the trapezoid
         /// rule over Y=2 then Y=4, one day apart in Day units, gives 3.
         /// </summary>
-        private List<TsPoint> calculateIntegration(List<TsPoint> originalList, NumericalIntegrationSettings NIsettings)
+        private List<TsPoint> calculateIntegration(List<TsPoint> originalList, NumericalIntegrationSettings integrationSettings)
         {
             var result = new List<TsPoint>();
 
@@ -608,9 +608,9 @@ namespace cmostx.connections.shared
                 }
                 else
                 {
-                    double unitValue = getTimeUnitValue(originalList[i].Time, originalList[i - 1].Time, NIsettings.TimeUnit);
+                    double unitValue = getTimeUnitValue(originalList[i].Time, originalList[i - 1].Time, integrationSettings.TimeUnit);
                     // An unknown option adds nothing, so the running total stays flat.
-                    switch (NIsettings.IntegrationOption)
+                    switch (integrationSettings.IntegrationOption)
                     {
                         case NumericalIntegrationOptions.BackwardRectangle:
                             integrationValue += originalList[i].Y * unitValue;
@@ -633,7 +633,7 @@ namespace cmostx.connections.shared
         /// The first and last points always use a one-sided difference, whatever option is chosen.
         /// For example, a central difference with Y=10 at day 0 and Y=30 at day 2 gives 10 per day.
         /// </summary>
-        private List<TsPoint> calculateDifferentiation(List<TsPoint> originalList, NumericalDifferentiationSettings NDsettings)
+        private List<TsPoint> calculateDifferentiation(List<TsPoint> originalList, NumericalDifferentiationSettings differentiationSettings)
         {
             var result = new List<TsPoint>();
 
@@ -649,32 +649,32 @@ namespace cmostx.connections.shared
                 double unitValue = double.NaN;
                 if (i == 0)
                 {
-                    unitValue = getTimeUnitValue(originalList[1].Time, originalList[0].Time, NDsettings.TimeUnit);
+                    unitValue = getTimeUnitValue(originalList[1].Time, originalList[0].Time, differentiationSettings.TimeUnit);
                     derivativeValue = (originalList[1].Y - originalList[0].Y) / unitValue;
                 }
 
                 else if (i == originalList.Count - 1)
                 {
-                    unitValue = getTimeUnitValue(originalList[i].Time, originalList[i - 1].Time, NDsettings.TimeUnit);
+                    unitValue = getTimeUnitValue(originalList[i].Time, originalList[i - 1].Time, differentiationSettings.TimeUnit);
                     derivativeValue = (originalList[i].Y - originalList[i - 1].Y) / unitValue;
                 }
 
                 else
                 {
-                    switch (NDsettings.FiniteDifferenceOption)
+                    switch (differentiationSettings.FiniteDifferenceOption)
                     {
                         case FiniteDifferenceOptions.ForwardDifference:
-                            unitValue = getTimeUnitValue(originalList[i + 1].Time, originalList[i].Time, NDsettings.TimeUnit);
+                            unitValue = getTimeUnitValue(originalList[i + 1].Time, originalList[i].Time, differentiationSettings.TimeUnit);
                             derivativeValue = (originalList[i + 1].Y - originalList[i].Y) / unitValue;
                             break;
 
                         case FiniteDifferenceOptions.BackwardDifference:
-                            unitValue = getTimeUnitValue(originalList[i].Time, originalList[i - 1].Time, NDsettings.TimeUnit);
+                            unitValue = getTimeUnitValue(originalList[i].Time, originalList[i - 1].Time, differentiationSettings.TimeUnit);
                             derivativeValue = (originalList[i].Y - originalList[i - 1].Y) / unitValue;
                             break;
 
                         case FiniteDifferenceOptions.CentralDifference:
-                            unitValue = getTimeUnitValue(originalList[i + 1].Time, originalList[i - 1].Time, NDsettings.TimeUnit);
+                            unitValue = getTimeUnitValue(originalList[i + 1].Time, originalList[i - 1].Time, differentiationSettings.TimeUnit);
                             derivativeValue = (originalList[i + 1].Y - originalList[i - 1].Y) / unitValue;
                             break;
                     }

@@ -152,26 +152,26 @@ namespace cmostx.connections.shared
 
         public static WeightedPvdData Create(string logFullPath, WorkingUnits unit, PvdRecordEntity record)
         {
-            var weightPvdData = new WeightedPvdData
+            var weightedPvdData = new WeightedPvdData
             {
                 Creator = DataCreator.Field,
                 DataSource = record.Source,
                 UnitSystem = unit,
                 SeriesShortName = System.IO.Path.GetFileName(logFullPath)
             };
-            weightPvdData.importEntityRecordData(record);
-            weightPvdData.SeriesName =
-                $"{logFullPath}_{weightPvdData.DataSource}_{weightPvdData.OriginName}_{weightPvdData.PropertyName}_{weightPvdData.RecordDateTime.CmostToIsoFormat(false)}";
+            weightedPvdData.importEntityRecordData(record);
+            weightedPvdData.SeriesName =
+                $"{logFullPath}_{weightedPvdData.DataSource}_{weightedPvdData.OriginName}_{weightedPvdData.PropertyName}_{weightedPvdData.RecordDateTime.CmostToIsoFormat(false)}";
 
             // Every imported point starts with weight 1, and the list is cleared first so calling
             // this twice adds no duplicates.
-            weightPvdData.WeightedPvdPoints.Clear();
-            for (int i = 0; i < weightPvdData.PvdPoints.Count; i++)
+            weightedPvdData.WeightedPvdPoints.Clear();
+            for (int i = 0; i < weightedPvdData.PvdPoints.Count; i++)
             {
-                var point = weightPvdData.PvdPoints[i];
-                weightPvdData.WeightedPvdPoints.Add(new WeightedPvdPoint(point.ZValue, point.PValue, 1));                
+                var point = weightedPvdData.PvdPoints[i];
+                weightedPvdData.WeightedPvdPoints.Add(new WeightedPvdPoint(point.ZValue, point.PValue, 1));                
             }
-            return weightPvdData;
+            return weightedPvdData;
         }
 
         public override PvdData ConvertToNewUnits(WorkingUnits newUnits)
