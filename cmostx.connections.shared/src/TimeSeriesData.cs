@@ -558,7 +558,7 @@ namespace cmostx.connections.shared
                     double[] unusedSecond = new double[0];
                     // averagedValues is read at every original index, so it must be at least
                     // originalList.Count long. If the average fails, the result is empty.
-                    if (AverageMethod.CalculateMovingAverage2(originalListYPoints.ToArray(), window, ref averagedValues, ref unusedSecond))
+                    if (AverageMethod.CalculateMovingAverage(originalListYPoints.ToArray(), window, ref averagedValues, ref unusedSecond))
                     {
                         for (int i = 0; i < originalList.Count; i++)
                         {

@@ -7,7 +7,7 @@ namespace SYVOLIA.CmostPlus.MathPlus
         /// fewer points at the start of the series. The second array is not filled. Fails (false)
         /// for an empty series or a window below 1.
         /// </summary>
-        public static bool CalculateMovingAverage2(double[] y, int window, ref double[] averaged, ref double[] second)
+        public static bool CalculateMovingAverage(double[] y, int window, ref double[] averaged, ref double[] second)
         {
             if (y == null || y.Length == 0 || window < 1) return false;
 
