@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
 using System.Xml;
-using cmostx.connections.shared;
 using System.Reflection;
 using SYVOLIA.CmostPlus.Basics;
 using System.ComponentModel;

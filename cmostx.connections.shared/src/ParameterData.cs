@@ -6,7 +6,6 @@ using System;
 using System.Reflection;
 using System.ComponentModel;
 using System.Linq;
-using cmostx.connections.shared;
 using System.Collections.Generic;
 
 namespace cmostx.connections.shared

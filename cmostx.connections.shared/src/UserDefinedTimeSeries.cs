@@ -51,7 +51,7 @@ namespace cmostx.connections.shared
       {
          // One settings object per transformation option is added, so TransformationSetting finds
          // a match for each TransformationOptions value.
-         UserDefinedTimeSeries instance = new UserDefinedTimeSeries
+         return new UserDefinedTimeSeries
          {
             Name = myName,
             CalculationStartDateTime = meta.StartDateTime,
@@ -64,8 +64,6 @@ namespace cmostx.connections.shared
                new MovingAverageSettings()
             }
          };
-         // An instance of UserDefinedTimeSeries.
-         return instance;
       }
 
 
@@ -561,8 +559,7 @@ namespace cmostx.connections.shared
          FieldDataIdentification fdId = this.FieldDataIdentifier;
          // The query identity combines the identifier's source and origin type with the fixed
          // user-defined origin name and this definition's name.
-         SrTimeSeries its = new SrTimeSeries(fdId.Source, fdId.OriginType, UserDefinedOriginName, Name);
-         return its;
+         return new SrTimeSeries(fdId.Source, fdId.OriginType, UserDefinedOriginName, Name);
       }
 
       #region << Support Methods >>
