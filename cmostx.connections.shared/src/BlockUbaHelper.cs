@@ -209,9 +209,7 @@ namespace cmostx.connections.shared
 
     private static int Comparer(BlockUba uba1, BlockUba uba2)
     {
-      String uba1String = uba1.Uba;
-      string uba2String = uba2.Uba;
-      return Comparer(uba1String, uba2String);
+      return Comparer(uba1.Uba, uba2.Uba);
     }
 
     public static void CmostSortUbaBlocksOnIjk(this IList<String> blockUbas)
@@ -245,35 +243,35 @@ namespace cmostx.connections.shared
         return 0;
       }
 
-      List<int> times1 = UBAStringUtilities.CmostParseUbaString(ubas1[0]);
-      List<int> times2 = UBAStringUtilities.CmostParseUbaString(ubas2[0]);
+      List<int> ijk1 = UBAStringUtilities.CmostParseUbaString(ubas1[0]);
+      List<int> ijk2 = UBAStringUtilities.CmostParseUbaString(ubas2[0]);
 
-      if (times1.Count != 3 || times2.Count != 3)
+      if (ijk1.Count != 3 || ijk2.Count != 3)
       {
         return 0;
       }
 
-      if (times1[0] < times2[0])
+      if (ijk1[0] < ijk2[0])
       {
         return -1;
       }
-      if (times1[0] > times2[0])
+      if (ijk1[0] > ijk2[0])
       {
         return 1;
       }
-      if (times1[1] < times2[1])
+      if (ijk1[1] < ijk2[1])
       {
         return -1;
       }
-      if (times1[1] > times2[1])
+      if (ijk1[1] > ijk2[1])
       {
         return 1;
       }
-      if (times1[2] < times2[2])
+      if (ijk1[2] < ijk2[2])
       {
         return -1;
       }
-      if (times1[2] > times2[2])
+      if (ijk1[2] > ijk2[2])
       {
         return 1;
       }

@@ -38,12 +38,10 @@ namespace cmostx.connections.shared
         /// <returns></returns>
         public static RunPetrelSilently CreateNew(string commandName)
         {
-            RunPetrelSilently petrel = new RunPetrelSilently
+            return new RunPetrelSilently
             {
                 Name = commandName,
             };
-
-            return petrel;
         }
 
         #endregion Constructors
@@ -295,9 +293,7 @@ namespace cmostx.connections.shared
         /// <returns></returns>
         public override List<CmostRootObject> GetAllCmostObjects()
         {
-            List<CmostRootObject> allObjects = new List<CmostRootObject>();           
-
-            return allObjects;
+            return new List<CmostRootObject>();
         }
 
 
@@ -307,7 +303,7 @@ namespace cmostx.connections.shared
         /// <returns></returns>
         public override ValidationResults GetValidationResults()
         {
-            ValidationResults aResults = base.GetValidationResults();
+            ValidationResults results = base.GetValidationResults();
 
             // Inactive commands report only the base results.
             if (Active)
@@ -317,7 +313,7 @@ namespace cmostx.connections.shared
                 {
                     ValidationResult validationResult = new ValidationResult(ValidationType.Error, "Petrel workflow name is missing.");
                     validationResult.Object = this;
-                    aResults.Add(validationResult);
+                    results.Add(validationResult);
                 }
 
                 // check petrel workflow input parameters
@@ -325,7 +321,7 @@ namespace cmostx.connections.shared
                 {
                     ValidationResult validationResult = new ValidationResult(ValidationType.Error, "No input parameters defined for Petrel workflow.");
                     validationResult.Object = this;
-                    aResults.Add(validationResult);
+                    results.Add(validationResult);
                 }
 
 
@@ -334,7 +330,7 @@ namespace cmostx.connections.shared
                 {
                     ValidationResult validationResult = new ValidationResult(ValidationType.Error, "No output parameters defined for Petrel workflow.");
                     validationResult.Object = this;
-                    aResults.Add(validationResult);
+                    results.Add(validationResult);
                 }
 
                 // check model dimensions for reversing undefined in case any of J, K indices need to be reversed
@@ -346,12 +342,12 @@ namespace cmostx.connections.shared
                     {
                         ValidationResult validationResult = new ValidationResult(ValidationType.Warning, "Grid dimensions are needed for reversing J/K indexing orders.");
                         validationResult.Object = this;
-                        aResults.Add(validationResult);
+                        results.Add(validationResult);
                     }
                 }
             }
 
-            return aResults;
+            return results;
         }
 
 
@@ -380,7 +376,7 @@ namespace cmostx.connections.shared
             {
                 // Text parameters keep the word "preview"; other parameters get a random value
                 // shown with two decimals.
-                string runId = "preview";
+                string previewValue = "preview";
                 // Workflow parameters whose GUID matches no study parameter are left out of the
                 // preview.
                 Parameter par = parameters.Find(x => x.Guid == inputPar.ParameterGuid);
@@ -389,10 +385,10 @@ namespace cmostx.connections.shared
                     // generate random number for non-text parameters only, otherwise use a placeholder
                     if (par.Source != ParSource.DiscreteText)
                     {
-                        runId = RandomService.NextDouble(0, 1).ToF2();
+                        previewValue = RandomService.NextDouble(0, 1).ToF2();
                     }
 
-                    argumentString += par.Name + "=" + runId + ",";
+                    argumentString += par.Name + "=" + previewValue + ",";
                 }
             }
 

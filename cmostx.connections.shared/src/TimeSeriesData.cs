@@ -182,10 +182,10 @@ namespace cmostx.connections.shared
 
             // The label uses the new unit system for the property's dimensions. For example "m3 /
             // day" becomes "m³/day".
-            var oldUnitsString = UnitConversions.GetUnitString(tsOldUnits.PropertyUnitDims, newUnits).Replace(" / ", "/");
-            oldUnitsString = oldUnitsString.Replace("m3", "m³"); // regular fonts do not have 'm3' as a single character, but do have 'm³'.
-            oldUnitsString = oldUnitsString.Replace("ft3", "ft³");
-            tsNewUnits.YUnitLabel = oldUnitsString;
+            var newUnitsLabel = UnitConversions.GetUnitString(tsOldUnits.PropertyUnitDims, newUnits).Replace(" / ", "/");
+            newUnitsLabel = newUnitsLabel.Replace("m3", "m³"); // regular fonts do not have 'm3' as a single character, but do have 'm³'.
+            newUnitsLabel = newUnitsLabel.Replace("ft3", "ft³");
+            tsNewUnits.YUnitLabel = newUnitsLabel;
 
             // Dimensions do not depend on the unit system, so they are copied unchanged.
             tsNewUnits.PropertyUnitDims.Clear();
@@ -270,7 +270,7 @@ namespace cmostx.connections.shared
 
             // handle Daily, Monthly, Quarterly and Yearly for simulator results only                                                                                                  
             if (this.Creator == DataCreator.Simulator)
-                handleDailyMonthlyQuaterlyYearly();
+                handleDailyMonthlyQuarterlyYearly();
         }
 
         /// <summary>
@@ -531,10 +531,10 @@ namespace cmostx.connections.shared
                         break; // This means we are switching via hot-reload and we are going to schedule a new calculation very soon. So save some time by not completing this calc.
                 }
 
-                var result1 = transformationCalculation(calculatedValues, uts);  // apply transformation
+                var transformedPoints = transformationCalculation(calculatedValues, uts);  // apply transformation
 
                 TsPoints.Clear();
-                TsPoints.AddRange(result1);
+                TsPoints.AddRange(transformedPoints);
             }
 
             // A single placeholder at VeryOldDateTime with value 0 keeps the series non-empty.
@@ -549,34 +549,33 @@ namespace cmostx.connections.shared
         private List<TsPoint> transformationCalculation(List<TsPoint> originalList, UserDefinedTimeSeries uts)
         {
             List<TsPoint> resultTsPoints = new List<TsPoint>();
-            var originalListYPoints = originalList.Select(aTspoint => aTspoint.Y).Select(dummy => (double)dummy).ToList();
+            var originalListYPoints = originalList.Select(aTspoint => aTspoint.Y).Select(y => (double)y).ToList();
             switch (uts.TransformationOption)
             {
                 case TransformationOptions.MovingAverage:
                     int window = ((MovingAverageSettings)uts.TransformationSetting).MovingAverageWindowPoints;
-                    double[] timeResult = new double[0];
-                    double[] yResult = new double[0];
-                    // timeResult holds the averaged values and is read at every original index, so
-                    // it must be at least originalList.Count long. If the average fails, the
-                    // result is empty.
-                    if (AverageMethod.CalculateMovingAverage2(originalListYPoints.ToArray(), window, ref timeResult, ref yResult))
+                    double[] averagedValues = new double[0];
+                    double[] unusedSecond = new double[0];
+                    // averagedValues is read at every original index, so it must be at least
+                    // originalList.Count long. If the average fails, the result is empty.
+                    if (AverageMethod.CalculateMovingAverage(originalListYPoints.ToArray(), window, ref averagedValues, ref unusedSecond))
                     {
                         for (int i = 0; i < originalList.Count; i++)
                         {
-                            TsPoint newPoint = new TsPoint(originalList[i].Time, (float)timeResult[i]);
+                            TsPoint newPoint = new TsPoint(originalList[i].Time, (float)averagedValues[i]);
                             resultTsPoints.Add(newPoint);
                         }
                     }
                     break;
 
                 case TransformationOptions.NumericalDifferentiation:
-                    NumericalDifferentiationSettings NDsettings = (NumericalDifferentiationSettings)uts.TransformationSetting;
-                    resultTsPoints = calculateDifferentiation(originalList, NDsettings);
+                    NumericalDifferentiationSettings differentiationSettings = (NumericalDifferentiationSettings)uts.TransformationSetting;
+                    resultTsPoints = calculateDifferentiation(originalList, differentiationSettings);
                     break;
 
                 case TransformationOptions.NumericalIntegration:
-                    NumericalIntegrationSettings NIsettings = (NumericalIntegrationSettings)uts.TransformationSetting;
-                    resultTsPoints = calculateIntergration(originalList, NIsettings);
+                    NumericalIntegrationSettings integrationSettings = (NumericalIntegrationSettings)uts.TransformationSetting;
+                    resultTsPoints = calculateIntegration(originalList, integrationSettings);
                     break;
 
                 default:
@@ -592,7 +591,7 @@ namespace cmostx.connections.shared
         /// Gives a running total that starts at 0 on the first point. For example, the trapezoid
         /// rule over Y=2 then Y=4, one day apart in Day units, gives 3.
         /// </summary>
-        private List<TsPoint> calculateIntergration(List<TsPoint> originalList, NumericalIntegrationSettings NIsettings)
+        private List<TsPoint> calculateIntegration(List<TsPoint> originalList, NumericalIntegrationSettings integrationSettings)
         {
             var result = new List<TsPoint>();
 
@@ -609,9 +608,9 @@ namespace cmostx.connections.shared
                 }
                 else
                 {
-                    double unitValue = getTimeUnitValue(originalList[i].Time, originalList[i - 1].Time, NIsettings.TimeUnit);
+                    double unitValue = getTimeUnitValue(originalList[i].Time, originalList[i - 1].Time, integrationSettings.TimeUnit);
                     // An unknown option adds nothing, so the running total stays flat.
-                    switch (NIsettings.IntegrationOption)
+                    switch (integrationSettings.IntegrationOption)
                     {
                         case NumericalIntegrationOptions.BackwardRectangle:
                             integrationValue += originalList[i].Y * unitValue;
@@ -634,7 +633,7 @@ namespace cmostx.connections.shared
         /// The first and last points always use a one-sided difference, whatever option is chosen.
         /// For example, a central difference with Y=10 at day 0 and Y=30 at day 2 gives 10 per day.
         /// </summary>
-        private List<TsPoint> calculateDifferentiation(List<TsPoint> originalList, NumericalDifferentiationSettings NDsettings)
+        private List<TsPoint> calculateDifferentiation(List<TsPoint> originalList, NumericalDifferentiationSettings differentiationSettings)
         {
             var result = new List<TsPoint>();
 
@@ -650,32 +649,32 @@ namespace cmostx.connections.shared
                 double unitValue = double.NaN;
                 if (i == 0)
                 {
-                    unitValue = getTimeUnitValue(originalList[1].Time, originalList[0].Time, NDsettings.TimeUnit);
+                    unitValue = getTimeUnitValue(originalList[1].Time, originalList[0].Time, differentiationSettings.TimeUnit);
                     derivativeValue = (originalList[1].Y - originalList[0].Y) / unitValue;
                 }
 
                 else if (i == originalList.Count - 1)
                 {
-                    unitValue = getTimeUnitValue(originalList[i].Time, originalList[i - 1].Time, NDsettings.TimeUnit);
+                    unitValue = getTimeUnitValue(originalList[i].Time, originalList[i - 1].Time, differentiationSettings.TimeUnit);
                     derivativeValue = (originalList[i].Y - originalList[i - 1].Y) / unitValue;
                 }
 
                 else
                 {
-                    switch (NDsettings.FiniteDifferenceOption)
+                    switch (differentiationSettings.FiniteDifferenceOption)
                     {
                         case FiniteDifferenceOptions.ForwardDifference:
-                            unitValue = getTimeUnitValue(originalList[i + 1].Time, originalList[i].Time, NDsettings.TimeUnit);
+                            unitValue = getTimeUnitValue(originalList[i + 1].Time, originalList[i].Time, differentiationSettings.TimeUnit);
                             derivativeValue = (originalList[i + 1].Y - originalList[i].Y) / unitValue;
                             break;
 
                         case FiniteDifferenceOptions.BackwardDifference:
-                            unitValue = getTimeUnitValue(originalList[i].Time, originalList[i - 1].Time, NDsettings.TimeUnit);
+                            unitValue = getTimeUnitValue(originalList[i].Time, originalList[i - 1].Time, differentiationSettings.TimeUnit);
                             derivativeValue = (originalList[i].Y - originalList[i - 1].Y) / unitValue;
                             break;
 
                         case FiniteDifferenceOptions.CentralDifference:
-                            unitValue = getTimeUnitValue(originalList[i + 1].Time, originalList[i - 1].Time, NDsettings.TimeUnit);
+                            unitValue = getTimeUnitValue(originalList[i + 1].Time, originalList[i - 1].Time, differentiationSettings.TimeUnit);
                             derivativeValue = (originalList[i + 1].Y - originalList[i - 1].Y) / unitValue;
                             break;
                     }
@@ -686,11 +685,11 @@ namespace cmostx.connections.shared
             return result;
         }
 
-        private double getTimeUnitValue(DateTime dateTime, DateTime dateTime_2, TimeUnits timeUnits)
+        private double getTimeUnitValue(DateTime time, DateTime otherTime, TimeUnits timeUnits)
         {
             // The absolute difference makes argument order irrelevant, so the result is never
             // negative.
-            var deltaT = (dateTime_2 >= dateTime) ? (dateTime_2 - dateTime) : (dateTime - dateTime_2);
+            var deltaT = (otherTime >= time) ? (otherTime - time) : (time - otherTime);
 
             switch (timeUnits)
             {
@@ -735,7 +734,7 @@ namespace cmostx.connections.shared
         /// Turns each sample into a step. For example, (t0, 5), (t1, 8) becomes (t0−1s, 5), (t0+1s,
         /// 8), (t1−1s, 8), so interpolation holds each value flat over its period.
         /// </summary>
-        private void handleDailyMonthlyQuaterlyYearly()
+        private void handleDailyMonthlyQuarterlyYearly()
         {
             if (IsDailyMonthlyQuarterlyYearly() == false) // only for daily, monthly, quarterly and yearly
                 return;
@@ -746,15 +745,15 @@ namespace cmostx.connections.shared
             TsPoints.Clear();
             for (int i = 0; i < tsPoints.Count; i++)
             {
-                DateTime oneMinuteEarlier = tsPoints[i].Time.AddSeconds(-1.0);
+                DateTime oneSecondEarlier = tsPoints[i].Time.AddSeconds(-1.0);
                 float valueAtTime = tsPoints[i].Y;
-                TsPoints.Add(new TsPoint(oneMinuteEarlier, valueAtTime));
+                TsPoints.Add(new TsPoint(oneSecondEarlier, valueAtTime));
 
                 if (i + 1 <= tsPoints.Count - 1)
                 {
-                    DateTime oneMinuteLater = tsPoints[i].Time.AddSeconds(1.0);
+                    DateTime oneSecondLater = tsPoints[i].Time.AddSeconds(1.0);
                     float nextValueAtTime = tsPoints[i + 1].Y;
-                    TsPoints.Add(new TsPoint(oneMinuteLater, nextValueAtTime));
+                    TsPoints.Add(new TsPoint(oneSecondLater, nextValueAtTime));
                 }
             }
         }

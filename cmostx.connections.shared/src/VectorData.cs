@@ -152,26 +152,26 @@ namespace cmostx.connections.shared
 
         public static WeightedPvdData Create(string logFullPath, WorkingUnits unit, PvdRecordEntity record)
         {
-            var weightPvdData = new WeightedPvdData
+            var weightedPvdData = new WeightedPvdData
             {
                 Creator = DataCreator.Field,
                 DataSource = record.Source,
                 UnitSystem = unit,
                 SeriesShortName = System.IO.Path.GetFileName(logFullPath)
             };
-            weightPvdData.importEntityRecordData(record);
-            weightPvdData.SeriesName =
-                $"{logFullPath}_{weightPvdData.DataSource}_{weightPvdData.OriginName}_{weightPvdData.PropertyName}_{weightPvdData.RecordDateTime.CmostToIsoFormat(false)}";
+            weightedPvdData.importEntityRecordData(record);
+            weightedPvdData.SeriesName =
+                $"{logFullPath}_{weightedPvdData.DataSource}_{weightedPvdData.OriginName}_{weightedPvdData.PropertyName}_{weightedPvdData.RecordDateTime.CmostToIsoFormat(false)}";
 
             // Every imported point starts with weight 1, and the list is cleared first so calling
             // this twice adds no duplicates.
-            weightPvdData.WeightedPvdPoints.Clear();
-            for (int i = 0; i < weightPvdData.PvdPoints.Count; i++)
+            weightedPvdData.WeightedPvdPoints.Clear();
+            for (int i = 0; i < weightedPvdData.PvdPoints.Count; i++)
             {
-                var point = weightPvdData.PvdPoints[i];
-                weightPvdData.WeightedPvdPoints.Add(new WeightedPvdPoint(point.ZValue, point.PValue, 1));                
+                var point = weightedPvdData.PvdPoints[i];
+                weightedPvdData.WeightedPvdPoints.Add(new WeightedPvdPoint(point.ZValue, point.PValue, 1));                
             }
-            return weightPvdData;
+            return weightedPvdData;
         }
 
         public override PvdData ConvertToNewUnits(WorkingUnits newUnits)
@@ -290,24 +290,24 @@ namespace cmostx.connections.shared
         }
         public static WeightedTimeSeriesData Create(string fhfFullPath, WorkingUnits unit, TsRecordEntity record)
         {
-            var spanTimeSeries = new WeightedTimeSeriesData
+            var weightedTimeSeries = new WeightedTimeSeriesData
             {
                 Creator = DataCreator.Field,
                 DataSource = record.Source,
                 UnitSystem = unit,
                 SeriesShortName = System.IO.Path.GetFileName(fhfFullPath)
             }; 
-            spanTimeSeries.importEntityRecordData(record, false);
-            spanTimeSeries.SeriesName = $"{fhfFullPath}_{spanTimeSeries.DataSource}_{spanTimeSeries.OriginType}_{spanTimeSeries.OriginName}_{spanTimeSeries.PropertyName}";
+            weightedTimeSeries.importEntityRecordData(record, false);
+            weightedTimeSeries.SeriesName = $"{fhfFullPath}_{weightedTimeSeries.DataSource}_{weightedTimeSeries.OriginType}_{weightedTimeSeries.OriginName}_{weightedTimeSeries.PropertyName}";
             
             // Every imported point starts with weight 1, and the list is cleared first.
-            spanTimeSeries.WeightedTsPoints.Clear();
-            for (int i = 0; i < spanTimeSeries.TsPoints.Count; i++)
+            weightedTimeSeries.WeightedTsPoints.Clear();
+            for (int i = 0; i < weightedTimeSeries.TsPoints.Count; i++)
             {
-                var point = spanTimeSeries.TsPoints[i];
-                spanTimeSeries.WeightedTsPoints.Add(new WeightedTsPoint(point.Time, point.Y, 1));
+                var point = weightedTimeSeries.TsPoints[i];
+                weightedTimeSeries.WeightedTsPoints.Add(new WeightedTsPoint(point.Time, point.Y, 1));
             }
-            return spanTimeSeries;
+            return weightedTimeSeries;
         }
 
         public override TimeSeriesData ConvertToNewUnits(WorkingUnits newUnits)
@@ -434,9 +434,9 @@ namespace cmostx.connections.shared
         /// </summary>
         public override object ConvertTo(System.ComponentModel.ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)
         {
-            if (value is CurveSmoothingMethod && destinationType == typeof(string))
+            if (value is CurveSmoothingMethod enumValue && destinationType == typeof(string))
             {
-                return map[((CurveSmoothingMethod)value)];
+                return map[enumValue];
             }
 
             return base.ConvertTo(context, culture, value, destinationType);
@@ -448,11 +448,11 @@ namespace cmostx.connections.shared
         /// </summary>
         public override object ConvertFrom(System.ComponentModel.ITypeDescriptorContext context, CultureInfo culture, object value)
         {
-            if (value is string)
+            if (value is string text)
             {
                 foreach (var pair in map)
                 {
-                    if (pair.Value == (string)value)
+                    if (pair.Value == text)
                     {
                         return pair.Key;
                     }
@@ -488,9 +488,9 @@ namespace cmostx.connections.shared
         /// </summary>
         public override object ConvertTo(System.ComponentModel.ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)
         {
-            if (value is DistancePath && destinationType == typeof(string))
+            if (value is DistancePath enumValue && destinationType == typeof(string))
             {
-                return map[((DistancePath)value)];
+                return map[enumValue];
             }
 
             return base.ConvertTo(context, culture, value, destinationType);
@@ -498,11 +498,11 @@ namespace cmostx.connections.shared
 
         public override object ConvertFrom(System.ComponentModel.ITypeDescriptorContext context, CultureInfo culture, object value)
         {
-            if (value is string)
+            if (value is string text)
             {
                 foreach (var pair in map)
                 {
-                    if (pair.Value == (string)value)
+                    if (pair.Value == text)
                     {
                         return pair.Key;
                     }
@@ -542,9 +542,8 @@ namespace cmostx.connections.shared
         public override object ConvertTo(System.ComponentModel.ITypeDescriptorContext context, CultureInfo culture,
            object value, Type destinationType)
         {
-            if (value is NpvDefinitionPropertyFilter)
+            if (value is NpvDefinitionPropertyFilter result)
             {
-                NpvDefinitionPropertyFilter result = (NpvDefinitionPropertyFilter)value;
                 // Other destination types fall through to the base converter.
                 if (destinationType == typeof(string))
                     return map[result];
@@ -594,9 +593,9 @@ namespace cmostx.connections.shared
         public override object ConvertTo(System.ComponentModel.ITypeDescriptorContext context, CultureInfo culture,
            object value, Type destinationType)
         {
-            if (value is PropVsDistType && destinationType == typeof(string))
+            if (value is PropVsDistType enumValue && destinationType == typeof(string))
             {
-                return map[((PropVsDistType)value)];
+                return map[enumValue];
             }
 
             return base.ConvertTo(context, culture, value, destinationType);
@@ -605,11 +604,11 @@ namespace cmostx.connections.shared
         public override object ConvertFrom(System.ComponentModel.ITypeDescriptorContext context, CultureInfo culture,
            object value)
         {
-            if (value is string)
+            if (value is string text)
             {
                 foreach (var pair in map)
                 {
-                    if (pair.Value == (string)value)
+                    if (pair.Value == text)
                     {
                         return pair.Key;
                     }
@@ -647,9 +646,9 @@ namespace cmostx.connections.shared
            object value, Type destinationType)
         {
             // A WellTrajFileType member missing from the map makes this throw.
-            if (value is WellTrajFileType && destinationType == typeof(string))
+            if (value is WellTrajFileType enumValue && destinationType == typeof(string))
             {
-                return map[((WellTrajFileType)value)];
+                return map[enumValue];
             }
 
             return base.ConvertTo(context, culture, value, destinationType);
@@ -658,11 +657,11 @@ namespace cmostx.connections.shared
         public override object ConvertFrom(System.ComponentModel.ITypeDescriptorContext context, CultureInfo culture,
            object value)
         {
-            if (value is string)
+            if (value is string text)
             {
                 foreach (var pair in map)
                 {
-                    if (pair.Value == (string)value)
+                    if (pair.Value == text)
                     {
                         return pair.Key;
                     }
