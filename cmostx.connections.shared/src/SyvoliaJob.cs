@@ -14,7 +14,7 @@ public class SyvoliaJob
 
     public Simulator SimulatorName { get; set; }
 
-    public string SimulatorVerion { get; set; } = null!;
+    public string SimulatorVersion { get; set; } = null!;
 
     public double MaxJobRunTimeHours { get; set; }
 
