@@ -69,9 +69,9 @@ namespace CForce2.Gui
             {
                 // The key is split at the first separator, so the case part ends at the first
                 // "@@".
-                int n = sKey.IndexOf(sMid);
-                lCase = sKey.Substring(0, n);
-                lUuid = sKey.Substring(n + sMid.Length);
+                int sepIdx = sKey.IndexOf(sMid);
+                lCase = sKey.Substring(0, sepIdx);
+                lUuid = sKey.Substring(sepIdx + sMid.Length);
             }
         }
 
@@ -227,14 +227,14 @@ namespace CForce2.Gui
                 // the map is kept per model pair, not per well pair.
                 wc.pairLFName2GEMName = new SortedList<int, int>();
                 var pair = (lfKey(wc.LedaFlowCaseName, wc.LedaFlowUuid), wc.SyvoliaDatPath);
-                foreach (var pairs in lfSyvoliaCompMap[pair])
+                foreach (var compPair in lfSyvoliaCompMap[pair])
                 {
-                    (int lIdx, _) = pairs.Item1;
-                    (int cIdx, _) = pairs.Item2;
+                    (int lfIdx, _) = compPair.Item1;
+                    (int syvoliaIdx, _) = compPair.Item2;
                     // Converts the dialog's 1-based indices back to the 0-based ones the coupling
                     // stores, e.g. pair ((1,"C1"),(2,"C1")) becomes key 0, value 1. If a LedaFlow
                     // index appears twice, only its last SYVOLIA index is kept.
-                    wc.pairLFName2GEMName[lIdx - 1] = cIdx - 1;
+                    wc.pairLFName2GEMName[lfIdx - 1] = syvoliaIdx - 1;
                 }
             }
         }
@@ -478,25 +478,25 @@ namespace CForce2.Gui
             string lLFUuid = "";
             getCaseUuid(sFullLFUuidKey, out lLFCase, out lLFUuid);
 
-            object sSyvoliaDatPath = cboSyvoliaModels.SelectedItem;
+            string sSyvoliaDatPath = (string)cboSyvoliaModels.SelectedItem;
             if (cboWellComponentMap.SelectedIndex == 0) //well
             {
-                object sLFWellName = ListBoxLF_WC.SelectedItem;
-                object sSyvoliaWellName = ListBoxSyvolia_WC.SelectedItem;
+                string sLFWellName = (string)ListBoxLF_WC.SelectedItem;
+                string sSyvoliaWellName = (string)ListBoxSyvolia_WC.SelectedItem;
                 WellCoupling wc = new WellCoupling
                 {
                     LedaFlowCaseName = lLFCase,
                     LedaFlowUuid = lLFUuid,
-                    LedaFlowWellName = (string)sLFWellName,
-                    SyvoliaDatPath = (string)sSyvoliaDatPath,
-                    SyvoliaWellName = (string)sSyvoliaWellName
+                    LedaFlowWellName = sLFWellName,
+                    SyvoliaDatPath = sSyvoliaDatPath,
+                    SyvoliaWellName = sSyvoliaWellName
                 };
                 // Added in step with lstWellPairs so the list box and the list keep the same
                 // indices.
                 ListBoxWCPairs.Items.Add(wc.ToString());
                 lstWellPairs.Add(wc);
-                lfUuidWells[(string)cboLFModels.SelectedItem].Remove((string)sLFWellName);
-                syvoliaDatWells[(string)sSyvoliaDatPath].Remove((string)sSyvoliaWellName);
+                lfUuidWells[sFullLFUuidKey].Remove(sLFWellName);
+                syvoliaDatWells[sSyvoliaDatPath].Remove(sSyvoliaWellName);
                 ListBoxLF_WC.Items.Remove(sLFWellName);
                 ListBoxSyvolia_WC.Items.Remove(sSyvoliaWellName);
             }
@@ -504,7 +504,7 @@ namespace CForce2.Gui
             {
                 (int lfIdx, string lfCompName) = ((int, string))ListBoxLF_WC.SelectedItem;
                 (int syvoliaIdx, string syvoliaCompName) = ((int, string))ListBoxSyvolia_WC.SelectedItem;
-                lfSyvoliaCompMap[(sFullLFUuidKey, (string)sSyvoliaDatPath)].Add(((lfIdx, lfCompName), (syvoliaIdx, syvoliaCompName)));
+                lfSyvoliaCompMap[(sFullLFUuidKey, sSyvoliaDatPath)].Add(((lfIdx, lfCompName), (syvoliaIdx, syvoliaCompName)));
                 // A full refresh takes the new pair's components out of the available lists and
                 // shows the pair in the pairs list.
                 changeListBoxes();
@@ -519,7 +519,7 @@ namespace CForce2.Gui
             if (cboWellComponentMap.SelectedIndex == 0)
             {
                 WellCouplingBase wc = lstWellPairs[lbWCIdx];
-                (string lfCase, string lfUuid, string lfWell, string syvoliaDatPath, string syvoliaWell) = ((wc.LedaFlowCaseName, wc.LedaFlowUuid, wc.LedaFlowWellName, wc.SyvoliaDatPath, wc.SyvoliaWellName));
+                (string lfCase, string lfUuid, string lfWell, string syvoliaDatPath, string syvoliaWell) = (wc.LedaFlowCaseName, wc.LedaFlowUuid, wc.LedaFlowWellName, wc.SyvoliaDatPath, wc.SyvoliaWellName);
                 ListBoxWCPairs.Items.RemoveAt(lbWCIdx);
                 lstWellPairs.RemoveAt(lbWCIdx);
                 //add the remove wells back to listboxes
