@@ -134,11 +134,11 @@ namespace CForce2.Gui {
             // over numTicks - 1, so it is at least 1 / (numTicks - 1): a step of 0.05 over 10
             // intervals becomes 0.1.
             if (IsInteger(graphyMin) && IsInteger(graphyMax)) {
-                int tmp = (int)(ystep * (numTicks - 1));
-                if (tmp <= 0) {
-                    tmp = 1;
+                int truncatedSpan = (int)(ystep * (numTicks - 1));
+                if (truncatedSpan <= 0) {
+                    truncatedSpan = 1;
                 }
-                ystep = (double)tmp / (numTicks - 1);
+                ystep = (double)truncatedSpan / (numTicks - 1);
                 roundMin = (float)graphyMin;
                 roundMax = (float)graphyMax;
                 interval = (float)ystep;
@@ -308,7 +308,7 @@ namespace CForce2.Gui {
         }
 
         private static void addAYAxisToPlot(PlotModel pm, double yMin, double yMax, string yTitle) {
-            LinearAxis yAxisBot = new LinearAxis() {
+            LinearAxis yAxis = new LinearAxis() {
                 Position = AxisPosition.Left,
                 Minimum = yMin, Maximum = yMax,
                 Title = yTitle,
@@ -316,7 +316,7 @@ namespace CForce2.Gui {
                 TitleFontSize = 15,
                 Key = "Y"
             };
-            pm.Axes.Add(yAxisBot);
+            pm.Axes.Add(yAxis);
         }
         /// <summary>
         /// Builds the comparison chart; with bPerfZone it also or instead draws one pair per
@@ -474,7 +474,7 @@ namespace CForce2.Gui {
             }
             
             int idxStart = 0;
-            int tmpIdx = 0;
+            int yIdx = 0;
             yMin = yseries[0]; yMax = yseries[0];
             // need to remove the first zero step as 00:00:00 is also there
             if (bSYVOLIA) {
@@ -492,29 +492,29 @@ namespace CForce2.Gui {
                     // Value k is drawn at time index k + offset; with offset 1 and equal lengths,
                     // the first time has no value and the last value has no time, and both are
                     // skipped.
-                    tmpIdx = (i - yOffSYVOLIA);
-                    if (tmpIdx < 0 ||
-                        tmpIdx >= yPltFlags.Count) {
+                    yIdx = (i - yOffSYVOLIA);
+                    if (yIdx < 0 ||
+                        yIdx >= yPltFlags.Count) {
                         continue;
                     }
-                    if (!yPltFlags[tmpIdx]) {
+                    if (!yPltFlags[yIdx]) {
                         continue;
                     }
-                    if (tmpIdx >= yseries.Count) {
+                    if (yIdx >= yseries.Count) {
                         continue;
                     }
                     // Times are in days; factorS turns them into seconds for the x axis, e.g. 1.5
                     // days becomes 129600 s.
-                    lineSeries.Points.Add(new DataPoint(xseries[i] * factorS, yseries[tmpIdx]));
+                    lineSeries.Points.Add(new DataPoint(xseries[i] * factorS, yseries[yIdx]));
                 }
             } else {
                 for (int i = idxStart; i < xseries.Count; i += markerIntervals) {
-                    tmpIdx = (i - yOffSYVOLIA);
-                    if (tmpIdx < 0 ||
-                        tmpIdx >= yseries.Count) {
+                    yIdx = (i - yOffSYVOLIA);
+                    if (yIdx < 0 ||
+                        yIdx >= yseries.Count) {
                         continue;
                     }
-                    lineSeries.Points.Add(new DataPoint(xseries[i] * factorS, yseries[tmpIdx]));
+                    lineSeries.Points.Add(new DataPoint(xseries[i] * factorS, yseries[yIdx]));
                 }
             }
             // The range covers every value up to the shorter list, including points skipped above

@@ -145,7 +145,7 @@ namespace CForce2.Gui
                     // can contain one, both or neither.
                     bool plotWellOnly = cTS.plotWellOnly();
                     bool plotZoneLayerOnly = cTS.plotZoneLayerOnly() && !ViewModel.Controller.bForceWellIPR;
-                    int SYVOLIAIndex = cTS.plotSYVOLIADataOffset();
+                    int syvoliaOffset = cTS.plotSYVOLIADataOffset();
 
                     string strLine = "Time, " + cTS.SyvoliaPropertyName + ", Ledaflow_" + cTS.DisplayName;
                     sw.WriteLine(strLine);
@@ -166,15 +166,15 @@ namespace CForce2.Gui
                         OxyPlotModelFactory.lstLFValuesUnitConverted(cTS.SyvoliaPropertyName, cTS.SyvoliaValueUnit, ref lfValues);
                         
                         // Rows start at index 1, so the first SYVOLIA sample is never written. Each
-                        // row pairs SyvoliaValues[i] with LedaFlow value i - 1 + SYVOLIAIndex. For
-                        // example, with 10 SYVOLIA values and SYVOLIAIndex 2, i runs from 1 to 7 and the
+                        // row pairs SyvoliaValues[i] with LedaFlow value i - 1 + syvoliaOffset. For
+                        // example, with 10 SYVOLIA values and syvoliaOffset 2, i runs from 1 to 7 and the
                         // LedaFlow indices run from 2 to 8.
-                        for (int i = 1; i < nValuecnt - SYVOLIAIndex; i++)
+                        for (int i = 1; i < nValuecnt - syvoliaOffset; i++)
                         {
                             // Result times are in days. Multiplying by 86400 gives seconds, which
                             // matches the "s" units row.
                             strLine = (this.ViewModel.Cfc.Result.SyvoliaTimesDay[i] * 86400.0) + ",";
-                            strLine += cTS.SyvoliaValues[i] + (lfValues.Count > 0 ? ", " + lfValues[i - 1 + SYVOLIAIndex] : "");
+                            strLine += cTS.SyvoliaValues[i] + (lfValues.Count > 0 ? ", " + lfValues[i - 1 + syvoliaOffset] : "");
                             sw.WriteLine(strLine);
                         }
                     }
@@ -207,11 +207,11 @@ namespace CForce2.Gui
                             OxyPlotModelFactory.lstLFValuesUnitConverted(cTS.SyvoliaPropertyName, cTS.SyvoliaValueUnit, ref lfValues);
                             lfZoneValues.Add(lfValues);                            
                         }
-                        for (int i = 1; i < nValuecnt - SYVOLIAIndex; i++)
+                        for (int i = 1; i < nValuecnt - syvoliaOffset; i++)
                         {
                             strLine = (this.ViewModel.Cfc.Result.SyvoliaTimesDay[i] * 86400.0) + ", ";
                             for (int j = 1; j <= LFZLength; j++)
-                                strLine += syvoliaZoneValues[j-1][i] + ",  " + lfZoneValues[j-1][i -1 + SYVOLIAIndex] + ",";
+                                strLine += syvoliaZoneValues[j-1][i] + ",  " + lfZoneValues[j-1][i -1 + syvoliaOffset] + ",";
                             sw.WriteLine(strLine.TrimEnd(new char[] { ',', ' ' }));
                         }
                     }
