@@ -108,7 +108,7 @@ namespace CForce2.Gui
 
                 // The edit box gets its own Binding with the same source and path, so both the
                 // slider and the box write to the property.
-                var bind2 = new Binding(propName)
+                var editBoxBind = new Binding(propName)
                 {
                     Source = source,
                     Mode = BindingMode.TwoWay,
@@ -120,8 +120,8 @@ namespace CForce2.Gui
                 // G8 shows up to 8 significant digits, for example 0.123456789 appears as
                 // 0.12345679.
                 SliderDoubleBox.Format = "G8";
-                SliderDoubleBox.SetBinding(DoubleEditBox.ValueProperty, bind2);
-                SliderDoubleBox.SetBinding(DoubleEditBox.IntermediateValueProperty, bind2);
+                SliderDoubleBox.SetBinding(DoubleEditBox.ValueProperty, editBoxBind);
+                SliderDoubleBox.SetBinding(DoubleEditBox.IntermediateValueProperty, editBoxBind);
             }
             else
             {

@@ -62,11 +62,11 @@ namespace CForce2.Gui
         private void saveWindowPositionSize()
         {
             // A maximized or minimized window keeps its normal bounds in RestoreBounds.
-            Rect b = WindowState == WindowState.Normal ? new Rect(Left, Top, Width, Height) : RestoreBounds;
-            Properties.Settings.Default.Width = b.Width;
-            Properties.Settings.Default.Height = b.Height;
-            Properties.Settings.Default.Top = b.Top;
-            Properties.Settings.Default.Left = b.Left;
+            Rect bounds = WindowState == WindowState.Normal ? new Rect(Left, Top, Width, Height) : RestoreBounds;
+            Properties.Settings.Default.Width = bounds.Width;
+            Properties.Settings.Default.Height = bounds.Height;
+            Properties.Settings.Default.Top = bounds.Top;
+            Properties.Settings.Default.Left = bounds.Left;
             Properties.Settings.Default.Save();
         }
 

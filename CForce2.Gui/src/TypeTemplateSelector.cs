@@ -13,13 +13,13 @@ namespace CForce2.Gui {
         /// InformationTemplate, and non-message items fall back to the base selector.
         /// </summary>
         public override DataTemplate SelectTemplate(object item, System.Windows.DependencyObject container) {
-            ControllerMessage c = item as ControllerMessage;
-            if (c == null)
+            ControllerMessage message = item as ControllerMessage;
+            if (message == null)
                 return base.SelectTemplate(item, container);
 
-            if (c.Type == ControllerMessageTypes.Error)
+            if (message.Type == ControllerMessageTypes.Error)
                 return ErrorTemplate;
-            else if (c.Type == ControllerMessageTypes.Warning)
+            else if (message.Type == ControllerMessageTypes.Warning)
                 return WarningTemplate;
             return InformationTemplate;
         }

@@ -118,8 +118,8 @@ public static class ReflectionHelper
             return string.Empty;
         }
 
-        var unitstr = attr as UnitStringAttribute;
-        return "(" + unitstr!.UnitString + ")";
+        var unitAttr = attr as UnitStringAttribute;
+        return "(" + unitAttr!.UnitString + ")";
     }
 
 }
