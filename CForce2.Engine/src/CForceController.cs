@@ -346,21 +346,21 @@ namespace CForce2.Engine
                 {
                     string lenUnit = _cfc.SyvoliaModels[cm].LengthUnits_GEM[1];
                     /// LF Zones
-                    SortedList<double, WpfLFgRPCClient.LFZone> zML = new SortedList<double, WpfLFgRPCClient.LFZone>();
+                    SortedList<double, WpfLFgRPCClient.LFZone> zonesByBegin = new SortedList<double, WpfLFgRPCClient.LFZone>();
                     for (int jj = 0; jj < lfLayers; jj++)
                     {
-                        var zx = _cfc.LedaFlowModels[lm].gRPCClient.llstWellZones[lfWellName][jj];
-                        zML[zx.zoneBCT.Item1] = zx;
+                        var zone = _cfc.LedaFlowModels[lm].gRPCClient.llstWellZones[lfWellName][jj];
+                        zonesByBegin[zone.zoneBCT.Item1] = zone;
                     }
 
                     for (int jj = 0; jj < lfLayers - 1; jj++)
                     {
-                        double xx = zML.Values[jj].zoneBCT.Item3;
-                        double yy = zML.Values[jj + 1].zoneBCT.Item1;
-                        // Neighbouring zones are flagged when the next zone's first value lies
-                        // before this zone's third value. The comparison is written as !(yy >= xx)
+                        double zoneEnd = zonesByBegin.Values[jj].zoneBCT.Item3;
+                        double nextZoneBegin = zonesByBegin.Values[jj + 1].zoneBCT.Item1;
+                        // Neighbouring zones are flagged when the next zone's begin lies before
+                        // this zone's end. The comparison is written as !(nextZoneBegin >= zoneEnd)
                         // so a NaN is flagged too.
-                        if (!(yy >= xx))
+                        if (!(nextZoneBegin >= zoneEnd))
                             publishMessage($"LedaFlow Zone {jj}/{jj + 1} overlapped. Check your LedaFlow model.",
                                             ControllerMessageTypes.Warning);
                     }
@@ -368,13 +368,13 @@ namespace CForce2.Engine
                     double lfZoneLen, syvoliaZoneLen;
                     // Compares spacing between consecutive zone centres (zoneBCT.Item2) with
                     // spacing between perforation depths read from the end of the GEM list. For jj
-                    // = 1 the GEM spacing is ff[Count-2] - ff[Count-1]. Absolute values are
-                    // compared, so the two lists may run in opposite directions.
+                    // = 1 the GEM spacing is perfMDs[Count-2] - perfMDs[Count-1]. Absolute values
+                    // are compared, so the two lists may run in opposite directions.
                     for (int jj = 1; jj < lfLayers; jj++)
                     {
-                        lfZoneLen = zML.Values[jj].zoneBCT.Item2 - zML.Values[jj - 1].zoneBCT.Item2;
-                        var ff = _cfc.SyvoliaModels[cm].llstWellPerfMDs[strWellName];
-                        syvoliaZoneLen = ff[ff.Count - (jj + 1)] - ff[ff.Count - (jj)];
+                        lfZoneLen = zonesByBegin.Values[jj].zoneBCT.Item2 - zonesByBegin.Values[jj - 1].zoneBCT.Item2;
+                        var perfMDs = _cfc.SyvoliaModels[cm].llstWellPerfMDs[strWellName];
+                        syvoliaZoneLen = perfMDs[perfMDs.Count - (jj + 1)] - perfMDs[perfMDs.Count - (jj)];
                         // Converts the GEM spacing to metres before comparing it with the LedaFlow
                         // spacing against CenterTolerence.
                         syvoliaZoneLen = CONSTS.lenToMFactor(in syvoliaZoneLen, in lenUnit);
@@ -408,7 +408,7 @@ namespace CForce2.Engine
             Status = ControllerStatus.Running;
             ModelChangeCount++;
  
-            /// coupled coupledWells
+            /// coupled wells
             List<WellCoupling> coupledWells = new List<WellCoupling>();
             foreach (WellCoupling wc in _cfc.WellCouplings)
                 coupledWells.Add(wc);
@@ -416,20 +416,20 @@ namespace CForce2.Engine
             int minPINum = wellControlDataList[0].sortPITime.Keys.Count - 1;
             // Per-step flag: true marks a step that fast-forwards LedaFlow and gets the longer
             // outboard wait.
-            var vts = new List<bool>(wellControlDataList[0].sortPITime.Values);
+            var fastForwardFlags = new List<bool>(wellControlDataList[0].sortPITime.Values);
             if (minPINum > Settings.MaxTimeSteps)
                 minPINum = Settings.MaxTimeSteps;
             int intStep = 0;
             validatePerLayerSetting();
 
             dblGemIO = 0; dblLFGrpcIO = 0; // two extra-profile
-            bool vtNew = false;
+            bool fastForward = false;
             double slotTime = 0;
             for (intStep = 1; intStep <= minPINum && !StopFlag.StopFlag; intStep++)
             {
-                vtNew = vts[intStep - 1];
+                fastForward = fastForwardFlags[intStep - 1];
                 int maxWaitTime = intMaxWaitTime;
-                if (vtNew)
+                if (fastForward)
                     maxWaitTime = 3 * intMaxWaitTime; // for very-long-time steps
                 // A failed or timed-out wait, or a GEM model that has ended or failed, ends the
                 // loop as if stopped, so the final wait and plot store below are skipped.
@@ -461,11 +461,11 @@ namespace CForce2.Engine
                 // interval intStep-1 to intStep.
                 storeSyvoliaOutput(intStep - 1);
                 storeSyvoliaOBDataForPlot(intStep - 1);
-                if (vtNew)
+                if (fastForward)
                     fastForwardLedaFlow(intStep);
                 else
                     marchLedaFlow(intStep);
-                fetchLedaFlowOutput(intStep, vtNew);
+                fetchLedaFlowOutput(intStep, fastForward);
                 // On the last step GEM is told it is the final march, so it can end instead of
                 // waiting for more outboard data.
                 marchSyvolia(intStep, (intStep == minPINum)); // for outboard-data-wait 
@@ -558,9 +558,9 @@ namespace CForce2.Engine
         {
             if (_cfc.SyvoliaAdapter.ExePathName == "")
             {
-                string[] cs = SyvoliaAdapter.getInstalledGEMs();
-                if (cs?.Length > 0)
-                    _cfc.SyvoliaAdapter.ExePathName = cs[cs.Length - 1];
+                string[] installedGems = SyvoliaAdapter.getInstalledGEMs();
+                if (installedGems?.Length > 0)
+                    _cfc.SyvoliaAdapter.ExePathName = installedGems[installedGems.Length - 1];
             }
             if (_cfc.SyvoliaAdapter.ExePathName == "")
             {
@@ -643,14 +643,14 @@ namespace CForce2.Engine
             }
             _cfc.LedaFlowAdapter.isGRPCEnabled = true;
             _cfc.LedaFlowAdapter.tryToStart_gRPCServer(50051);
-            string s = "";
+            string warning = "";
             List<string> msgErrs = new List<string>();
             foreach (LedaFlowModel lm in _cfc.LedaFlowModels)
             {
                 // A model that fails to load is reported and ends the run before its first step.
-                if (!checkAndSetLedaFlowModel(lm, out s, msgErrs))
+                if (!checkAndSetLedaFlowModel(lm, out warning, msgErrs))
                 {
-                    lfgRPCMsg(s, msgErrs);
+                    lfgRPCMsg(warning, msgErrs);
                     StopFlag.StopFlag = true;
                 }
             }
@@ -809,7 +809,7 @@ namespace CForce2.Engine
                 }
             }
             // 
-            int t = 0, N = _cfc.SyvoliaModels.Count, n = 0;
+            int doneCount = 0, modelCount = _cfc.SyvoliaModels.Count, waitedMs = 0;
             do
             {
                 // loop-burst should not exist, so just check once for each, except limited by max waiting time
@@ -843,7 +843,7 @@ namespace CForce2.Engine
                                         {
                                             cm.CforceOBSignalInt1 = OBSigInt1;
                                             cm.doneOutboardData = true;
-                                            ++t;
+                                            ++doneCount;
                                         }
                                         if (bSimEnded)
                                         {
@@ -861,7 +861,7 @@ namespace CForce2.Engine
                                             publishMessage("SYVOLIA Model maximum outboard waiting time reached: " + cm.ModelName,
                                                         ControllerMessageTypes.Error, ControllerMessageOwner.SYVOLIAModel);
                                         cm.doneOutboardData = true;
-                                        ++t;
+                                        ++doneCount;
                                     }
                                     sw.Stop();
                                     dblGemIO += sw.ElapsedMilliseconds;
@@ -885,13 +885,13 @@ namespace CForce2.Engine
                         }
                     }
                 }
-                if (t >= N || StopFlag.StopFlag)
+                if (doneCount >= modelCount || StopFlag.StopFlag)
                     break;
                 Thread.Sleep(intSleepInterval);
-                n += intSleepInterval;
-            } while (n < userIntMaxWaitTime);
+                waitedMs += intSleepInterval;
+            } while (waitedMs < userIntMaxWaitTime);
             /// reach max waiting time
-            if (n >= userIntMaxWaitTime)
+            if (waitedMs >= userIntMaxWaitTime)
             {
                 publishMessage("Maximum controller waiting time reached.", ControllerMessageTypes.Warning, ControllerMessageOwner.SYVOLIAModel);
                 foreach (SyvoliaModel cm in _cfc.SyvoliaModels)
@@ -903,7 +903,7 @@ namespace CForce2.Engine
             }
 
             // A stop before every model answered leaves the step's data incomplete.
-            if (t < N)
+            if (doneCount < modelCount)
                 return false;
             /// all done is ready
             foreach (SyvoliaModel cm in _cfc.SyvoliaModels)
@@ -1467,22 +1467,22 @@ namespace CForce2.Engine
                         string lfWell = wz.LedaFlowWellName;
                         // The same value is repeated once per composition time entry so the list
                         // lengths match LedaFlow's tables.
-                        int resTimeStep = lm.gRPCClient.runLFCase_getWellCompositionTimeStep(lfWell).Count;
-                        int nln = wz.LedaFlowNZones;
+                        int compTimeCount = lm.gRPCClient.runLFCase_getWellCompositionTimeStep(lfWell).Count;
+                        int nZones = wz.LedaFlowNZones;
                         // level 2 list
                         List<List<double>> llPres = new List<List<double>>();
                         List<List<double>> llTemp = new List<List<double>>();
-                        for (int j = 0; j < nln; j++)
+                        for (int j = 0; j < nZones; j++)
                         {
                             int zoneId = j + 1;
-                            var lj = lm.gRPCClient.zoneIDLogic2Physical(lfWell, ref zoneId) - 1;
+                            var physicalZone = lm.gRPCClient.zoneIDLogic2Physical(lfWell, ref zoneId) - 1;
                             // Maps the physical zone to a GEM layer counted from the far end: with
                             // 3 zones, physical zone 0 uses layer 3 and zone 2 uses layer 1. A
                             // single zone, or per-well IPR, uses layer 0, the whole well.
-                            int l = nln <= 1 || !Settings.PerLayerZone || bForceWellIPR ? 0 : nln - lj;
+                            int l = nZones <= 1 || !Settings.PerLayerZone || bForceWellIPR ? 0 : nZones - physicalZone;
                             List<double> lPres = new List<double>();
                             List<double> lTemp = new List<double>();
-                            for (int k = 0; k < resTimeStep; k++)
+                            for (int k = 0; k < compTimeCount; k++)
                             {
                                 lPres.Add(wz.lstPIResPTs[l].Item1[iTimeStep - 1] * 100000);
                                 lTemp.Add(wz.lstPIResPTs[l].Item2[iTimeStep - 1]);
@@ -1499,7 +1499,7 @@ namespace CForce2.Engine
                         bool bMass = true; // infact for setting IPR, LedaFlow user the same as GEM, can be Mass or Standard volume
                         if(Settings.PerLayerZone && !bForceWellIPR) // layer ipr
                         {
-                            for(int j = 0; j < nln; j++)
+                            for(int j = 0; j < nZones; j++)
                             {
                                 setPerfIPRTables(lm, lfWell, gemDatSet, syvoliaWell, wz.LedaFlowLRes[j], j, bMass);
                             }
@@ -1612,17 +1612,17 @@ namespace CForce2.Engine
         /// </summary>
         private int getLFWellMatchingTimeEntry(LedaFlowModel lm, string wellName, in double tS) // used before getting other properties
         {
-            var tslst = lm.gRPCClient.runLFCase_getWellCompositionTimeStep(wellName);
-            int nt = 0;
-            for (int i = tslst.Count - 1; i >= 0; i--)
+            var times = lm.gRPCClient.runLFCase_getWellCompositionTimeStep(wellName);
+            int entry = 0;
+            for (int i = times.Count - 1; i >= 0; i--)
             {
-                if (tS >= tslst[i])
+                if (tS >= times[i])
                 {
-                    nt = i;
+                    entry = i;
                     break;
                 }
             }
-            return nt;
+            return entry;
         }
         private List<List<double>> getLFWellZoneCompositions(LedaFlowModel lm, string wellName, in double tS)
         {
@@ -1731,7 +1731,7 @@ namespace CForce2.Engine
                 foreach (string wellName in lm.WellNames.Where(x => pairs.Any(y => y.LedaFlowUuid == lm.Uuid && y.LedaFlowWellName == x)))
                 { // wells
                   /// first find the well/zone
-                    int idxW = getLFWellMatchingTimeEntry(lm, wellName, in tS);
+                    int timeEntry = getLFWellMatchingTimeEntry(lm, wellName, in tS);
                     WellCoupling coupledWellBore = null;
                     foreach (WellCoupling wc in pairs)
                     {
@@ -1767,7 +1767,7 @@ namespace CForce2.Engine
                     double BH_T = wellProps.bht;
                     double pRes = 0;
                     List<double> lstResPres = null, lstResTemp = null;
-                    if (lm.gRPCClient.runLFCase_getResPT(wellName, ref idxW, ref lstResPres, ref lstResTemp))
+                    if (lm.gRPCClient.runLFCase_getResPT(wellName, ref timeEntry, ref lstResPres, ref lstResTemp))
                     {
                         pRes = lstResPres[0];
                         pRes = CONSTS.singlePressureConversion(pRes, "pa",
@@ -1829,12 +1829,12 @@ namespace CForce2.Engine
                         }
                     }
                    /// set component composition to gem
-                   List<List<double>> lllstZoneResComps = lm.gRPCClient.runLFCase_getWellCompositions(wellName, idxW); // list-zone*(time*comp)
-                    var cmJ = matchingGemModel(lm.Uuid, wellName);
-                    if (cmJ != null && lllstZoneResComps != null)
+                   List<List<double>> lllstZoneResComps = lm.gRPCClient.runLFCase_getWellCompositions(wellName, timeEntry); // list-zone*(time*comp)
+                    var gemModel = matchingGemModel(lm.Uuid, wellName);
+                    if (gemModel != null && lllstZoneResComps != null)
                     {
                         // only first zone for the well
-                        cmJ.setInjectionCompositions(coupledWellBore.pairLFName2GEMName, lllstZoneResComps[0]);
+                        gemModel.setInjectionCompositions(coupledWellBore.pairLFName2GEMName, lllstZoneResComps[0]);
                     }
                 }
             }
