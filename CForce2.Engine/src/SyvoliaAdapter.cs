@@ -376,7 +376,7 @@ namespace CForce2.Engine
         /// INDEX-IN or SR3-IN, and returns its first quoted string plus that path resolved against
         /// the dataset's folder. Returns two empty strings when none is found.
         /// </summary>
-        private static (string Item1, string Item2) getParentArguments(string datFullPath)
+        private static (string paraMod, string fullParaMod) getParentArguments(string datFullPath)
         {
             const int maxLines = 999;
             using var fs = new FileStream(datFullPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
