@@ -257,7 +257,7 @@ namespace CForce2.Engine
             if (lines == null || !lines.Any(x => x[0] == "END-OBDATA"))
                 return false;
             var units = new Dictionary<string, string[]>();
-            int comps = lines.FindIndex(x => x[0] == "COMPONENTS");
+            int compsLine = lines.FindIndex(x => x[0] == "COMPONENTS");
             foreach (var t in lines.Where(x => x.Count == 3))
                 units[t[0]] = new[] { t[1], t[2] };
             try
@@ -274,13 +274,13 @@ namespace CForce2.Engine
             {
                 return false;
             }
-            if (comps < 0)
+            if (compsLine < 0)
                 return false;
-            var c = lines.Skip(comps + 1).Take((int)SyvoliaDataset.Num(lines[comps][1])).ToList();
-            if (ComponentNames.Count > 0 && !c.Select(x => x[0]).SequenceEqual(ComponentNames))
+            var compLines = lines.Skip(compsLine + 1).Take((int)SyvoliaDataset.Num(lines[compsLine][1])).ToList();
+            if (ComponentNames.Count > 0 && !compLines.Select(x => x[0]).SequenceEqual(ComponentNames))
                 return false;
-            ComponentNames = c.Select(x => x[0]).ToList();
-            componentMWs = c.Select(x => SyvoliaDataset.Num(x[1])).ToList();
+            ComponentNames = compLines.Select(x => x[0]).ToList();
+            componentMWs = compLines.Select(x => SyvoliaDataset.Num(x[1])).ToList();
             return true;
         }
 
