@@ -1536,7 +1536,7 @@ namespace CForce2.Engine
         /// controller's pressure and temperature units. Positive rates are logged and set to 0, so
         /// only flow into the reservoir (negative) passes. A failed query returns zeros.
         /// </summary>
-        private (double lfTime, double vfr, double bhp, double bht) getLFWellProperties(LedaFlowModel lm, string wellName, in double tS) // used before getting index based time entry
+        private (double lfTime, double massRate, double bhp, double bht) getLFWellProperties(LedaFlowModel lm, string wellName, in double tS) // used before getting index based time entry
         {
             List<(WpfLFgRPCClient.LFgRPCClient.TrendPropType, int)> lst = new List<(WpfLFgRPCClient.LFgRPCClient.TrendPropType, int)>();
             double fR = 0, lfTime = 0, pPa = 0, tK = 0;
@@ -1568,7 +1568,7 @@ namespace CForce2.Engine
         /// Reads rate, pressure and temperature for zones 1..nZones in one query; values come back
         /// in triples in request order.
         /// </summary>
-        private (List<double> vfrs, List<double> bhps, List<double> bhts) getLFWellAllZoneProperties(LedaFlowModel lm, string wellName, in int nZones) // used before getting index based time entry
+        private (List<double> massRates, List<double> bhps, List<double> bhts) getLFWellAllZoneProperties(LedaFlowModel lm, string wellName, in int nZones) // used before getting index based time entry
         {
             List<(WpfLFgRPCClient.LFgRPCClient.TrendPropType, int)> lst = new List<(WpfLFgRPCClient.LFgRPCClient.TrendPropType, int)>();
             List<double> fRs = new List<double>(), bhps = new List<double>();
@@ -1639,7 +1639,7 @@ namespace CForce2.Engine
         /// Seven properties are requested per zone; only rate, pressure and temperature are used,
         /// read at positions 0, 2 and 3.
         /// </summary>
-        private (double vfr, double bhp, double bht) getLFWellZoneProperties(LedaFlowModel lm, string wellName, int idZone, in double tS) // used before getting index based time entry
+        private (double massRate, double bhp, double bht) getLFWellZoneProperties(LedaFlowModel lm, string wellName, int idZone, in double tS) // used before getting index based time entry
         {
             List<(WpfLFgRPCClient.LFgRPCClient.TrendPropType, int)> lst = new List<(WpfLFgRPCClient.LFgRPCClient.TrendPropType, int)>();
             double fR = 0, lfTime = 0, pPa = 0, tK = 0;
@@ -1762,7 +1762,7 @@ namespace CForce2.Engine
                     }
                     var wellProps = getLFWellProperties(lm, wellName, in tS);
 
-                    double massRate = wellProps.vfr;
+                    double massRate = wellProps.massRate;
                     double BH_P = wellProps.bhp;
                     double BH_T = wellProps.bht;
                     double pRes = 0;
@@ -1808,7 +1808,7 @@ namespace CForce2.Engine
                             int idxZZ = j - 1;
                             var zoneProps = getLFWellZoneProperties(lm, wellName, j, in tS);
 
-                            massRate = zoneProps.vfr;
+                            massRate = zoneProps.massRate;
                             BH_P = zoneProps.bhp;
                             BH_T = zoneProps.bht;
                             pRes = 0;
