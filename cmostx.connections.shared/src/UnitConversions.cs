@@ -151,7 +151,7 @@ namespace cmostx.connections.shared
             var toConversionGain = 1.0;
             var toConversionOffset = 0.0;
 
-            sbyte? dim;
+            sbyte dim;
             var invertDim = false;
             string fromUnitString, toUnitString;
 
@@ -168,10 +168,10 @@ namespace cmostx.connections.shared
                     dim *= -1;
                 }
 
-                fromUnitString = GetOutputUnitString(dim.Value, fromUnit);
-                toUnitString = GetOutputUnitString(dim.Value, toUnit);
-                GetConversionFactor(dim.Value, fromUnitString, out fromConversionGain, out fromConversionOffset);
-                GetConversionFactor(dim.Value, toUnitString, out toConversionGain, out toConversionOffset);
+                fromUnitString = GetOutputUnitString(dim, fromUnit);
+                toUnitString = GetOutputUnitString(dim, toUnit);
+                GetConversionFactor(dim, fromUnitString, out fromConversionGain, out fromConversionOffset);
+                GetConversionFactor(dim, toUnitString, out toConversionGain, out toConversionOffset);
 
                 unitString = toUnitString;
 
@@ -236,13 +236,13 @@ namespace cmostx.connections.shared
                         unitString = "1";
                     }
 
-                    fromUnitString = GetOutputUnitString(dim.Value, fromUnit);
-                    toUnitString = GetOutputUnitString(dim.Value, toUnit);
+                    fromUnitString = GetOutputUnitString(dim, fromUnit);
+                    toUnitString = GetOutputUnitString(dim, toUnit);
 
                     unitString = unitString + connector + toUnitString;
 
-                    GetConversionFactor(dim.Value, fromUnitString, out fromConversionGain, out fromConversionOffset);
-                    GetConversionFactor(dim.Value, toUnitString, out toConversionGain, out toConversionOffset);
+                    GetConversionFactor(dim, fromUnitString, out fromConversionGain, out fromConversionOffset);
+                    GetConversionFactor(dim, toUnitString, out toConversionGain, out toConversionOffset);
 
                     switch (factorType)
                     {
@@ -282,7 +282,7 @@ namespace cmostx.connections.shared
             var toConversionGain = 1.0;
             var toConversionOffset = 0.0;
 
-            sbyte? dim;
+            sbyte dim;
             var invertDim = false;
             string fromUnitString, toUnitString;
 
@@ -296,10 +296,10 @@ namespace cmostx.connections.shared
                     dim *= -1;
                 }
 
-                fromUnitString = GetOutputUnitString(dim.Value, fromUnit);
-                toUnitString = GetOutputUnitString(dim.Value, toUnit);
-                GetConversionFactor(dim.Value, fromUnitString, out fromConversionGain, out fromConversionOffset);
-                GetConversionFactor(dim.Value, toUnitString, out toConversionGain, out toConversionOffset);
+                fromUnitString = GetOutputUnitString(dim, fromUnit);
+                toUnitString = GetOutputUnitString(dim, toUnit);
+                GetConversionFactor(dim, fromUnitString, out fromConversionGain, out fromConversionOffset);
+                GetConversionFactor(dim, toUnitString, out toConversionGain, out toConversionOffset);
 
                 if (invertDim)
                 {
@@ -339,11 +339,11 @@ namespace cmostx.connections.shared
                         factorType = FactorType.Denominator;
                     }
 
-                    fromUnitString = GetOutputUnitString(dim.Value, fromUnit);
-                    toUnitString = GetOutputUnitString(dim.Value, toUnit);
+                    fromUnitString = GetOutputUnitString(dim, fromUnit);
+                    toUnitString = GetOutputUnitString(dim, toUnit);
 
-                    GetConversionFactor(dim.Value, fromUnitString, out fromConversionGain, out fromConversionOffset);
-                    GetConversionFactor(dim.Value, toUnitString, out toConversionGain, out toConversionOffset);
+                    GetConversionFactor(dim, fromUnitString, out fromConversionGain, out fromConversionOffset);
+                    GetConversionFactor(dim, toUnitString, out toConversionGain, out toConversionOffset);
 
                     switch (factorType)
                     {
@@ -371,7 +371,7 @@ namespace cmostx.connections.shared
                 return unitString;
             }
 
-            sbyte? dim;
+            sbyte dim;
             bool invertDim;
 
             if (dimensionality.Count == 1)
@@ -384,7 +384,7 @@ namespace cmostx.connections.shared
                     dim *= -1;
                 }
 
-                unitString = GetOutputUnitString(dim.Value, unitSystem);
+                unitString = GetOutputUnitString(dim, unitSystem);
 
                 if (invertDim)
                 {
@@ -420,7 +420,7 @@ namespace cmostx.connections.shared
                     unitString = "1";
                 }
 
-                var toUnitString = GetOutputUnitString(dim.Value, unitSystem);
+                var toUnitString = GetOutputUnitString(dim, unitSystem);
 
                 unitString = unitString + connector + toUnitString;
 
@@ -631,8 +631,8 @@ namespace cmostx.connections.shared
             // differ only in case, such as "day" and "DAY", must map to the same factor. If they
             // did not, the earlier row would silently win.
             unitConversionTable.Add(new UnitConversionInfo(1, "day", 1.0, 0.0));
-            // 24 / 24 / 24 equals 1/24, so one hour is 1/24 day.
-            unitConversionTable.Add(new UnitConversionInfo(1, "hr", 24.0 / 24.0 / 24.0, 0.0));
+            // One hour is 1/24 day.
+            unitConversionTable.Add(new UnitConversionInfo(1, "hr", 1.0 / 24.0, 0.0));
             unitConversionTable.Add(new UnitConversionInfo(1, "min", 1.0 / 24.0 / 60.0, 0.0));
             // In this dimension a year is 365.25 days. The Well Rate Time dimension (13) uses 365,
             // so "yr" converts differently depending on the dimension code.
@@ -750,7 +750,7 @@ namespace cmostx.connections.shared
             // Interfacial tension is referenced to kPa-m, so 1 N/m is 1/1000 kPa-m and 1 dyne/cm
             // is 1e-6 kPa-m.
             unitConversionTable.Add(new UnitConversionInfo(14, "kPa-m", 1.0, 0.0));
-            unitConversionTable.Add(new UnitConversionInfo(14, "N/m", 1.0 / (1000.0), 0.0));
+            unitConversionTable.Add(new UnitConversionInfo(14, "N/m", 1.0 / 1000.0, 0.0));
             unitConversionTable.Add(new UnitConversionInfo(14, "dyne/cm", 1e-06, 0.0));
             unitConversionTable.Add(new UnitConversionInfo(14, "mN/m", 1e-06, 0.0));
 
@@ -844,14 +844,14 @@ namespace cmostx.connections.shared
 
             // The first entry with the matching dimension wins. An empty string is returned when
             // none matches, and that in turn yields the identity factor.
-            foreach (var t in units)
+            foreach (var unitInfo in units)
             {
-                if (t.Dim != dim)
+                if (unitInfo.Dim != dim)
                 {
                     continue;
                 }
 
-                return t.OutputUnit;
+                return unitInfo.OutputUnit;
             }
 
             return string.Empty;
