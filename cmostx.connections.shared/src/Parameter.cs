@@ -215,9 +215,9 @@ namespace cmostx.connections.shared
         {
             get
             {
-                if (this.DataInUse is ContinuousDoubleData)
+                if (this.DataInUse is ContinuousDoubleData continuousData)
                 {
-                    return (this.DataInUse as ContinuousDoubleData).LowerLimit.CmostToG8();
+                    return continuousData.LowerLimit.CmostToG8();
                 }
 
                 return string.Empty;
@@ -229,9 +229,9 @@ namespace cmostx.connections.shared
         {
             get
             {
-                if (this.DataInUse is ContinuousDoubleData)
+                if (this.DataInUse is ContinuousDoubleData continuousData)
                 {
-                    return (this.DataInUse as ContinuousDoubleData).UpperLimit.CmostToG8();
+                    return continuousData.UpperLimit.CmostToG8();
                 }
 
                 return string.Empty;
@@ -930,18 +930,18 @@ namespace cmostx.connections.shared
                         {
                             // The values are sorted so that a description can use the first and
                             // last entries as the minimum and maximum.
-                            double[] oldArr = this.data.DiscreteDoubles.Select(cand => cand.DoubleValue).ToArray();
-                            Array.Sort(oldArr);
+                            double[] values = this.data.DiscreteDoubles.Select(cand => cand.DoubleValue).ToArray();
+                            Array.Sort(values);
 
-                            return oldArr.Select(cand => cand.CmostToG8()).ToArray();
+                            return values.Select(cand => cand.CmostToG8()).ToArray();
                         }
 
                     case ParSource.DiscreteInteger:
                         {
-                            int[] oldArr = this.data.DiscreteIntegers.Select(cand => cand.IntegerValue).ToArray();
-                            Array.Sort(oldArr);
+                            int[] values = this.data.DiscreteIntegers.Select(cand => cand.IntegerValue).ToArray();
+                            Array.Sort(values);
 
-                            return oldArr.Select(cand => cand.ToString()).ToArray();
+                            return values.Select(cand => cand.ToString()).ToArray();
                         }
 
                     case ParSource.DiscreteText:
@@ -959,9 +959,9 @@ namespace cmostx.connections.shared
 
                     case ParSource.ContinuousDouble:
                         {
-                            string sMin = (data.ContinuousDouble.LowerLimit).CmostToG8();
-                            string sMid = (this.data.ContinuousDouble.Median).CmostToG8();
-                            string sMax = (this.data.ContinuousDouble.UpperLimit).CmostToG8();
+                            string sMin = data.ContinuousDouble.LowerLimit.CmostToG8();
+                            string sMid = this.data.ContinuousDouble.Median.CmostToG8();
+                            string sMax = this.data.ContinuousDouble.UpperLimit.CmostToG8();
 
                             // For a classical design a continuous parameter is represented by
                             // three levels: lower limit, median and upper limit.
@@ -1400,7 +1400,7 @@ namespace cmostx.connections.shared
                 // A numeric result that also parses as an integer is returned unchanged, so "3"
                 // stays "3" instead of being reformatted. Other numbers are rounded to 8
                 // significant digits, and non-numeric results are turned into a literal.
-                if (double.TryParse(res, out double resd))
+                if (double.TryParse(res, out double numericResult))
                 {
                     if (int.TryParse(res, out _))
                     {
@@ -1408,7 +1408,7 @@ namespace cmostx.connections.shared
                     }
                     else
                     {
-                        return resd.CmostToG8();
+                        return numericResult.CmostToG8();
                     }
                 }
                 else
