@@ -354,7 +354,7 @@ namespace cmostx.connections.shared {
     /// </summary>
     /// <returns>The total depth</returns>
     public float GetTotalDepth() {
-      return (GetMaximumDistance() - GetMinimumDistance());
+      return GetMaximumDistance() - GetMinimumDistance();
     }
 
     public float[] GetDistanceArray()
@@ -394,7 +394,7 @@ namespace cmostx.connections.shared {
         coalescenceZmin = zMin;
         coalescenceZmax = zMax;
 
-        const int NUM_PTS = 200;
+        const int NUM_PTS = CoalescenceDataPoints;
         coalescenceData = new double[NUM_PTS];
         // The 200 samples include both ends. For zMin 0 and zMax 199 the step is 1. The cached
         // array itself is returned, so a caller that changes it changes later results.
@@ -591,7 +591,7 @@ namespace cmostx.connections.shared {
     public List<sbyte> PropertyDims { get; set; }
 
     /// <summary>
-    /// Get the distnace array
+    /// Get the distance array
     /// </summary>
     public float[] Distances { get; set; }
 

@@ -140,7 +140,7 @@ namespace cmostx.connections.shared
             if (ValidateEntityRecord(record))
                 newTs.importEntityRecordData(record, filtering);
             else
-                throw new SYVOLIASr3FhfDataException($"Time series record is invalid for '{record.FamilyName + "'" + Environment.NewLine + "Data ID=" + record.ItsKey}");
+                throw new SYVOLIASr3FhfDataException($"Time series record is invalid for '{record.FamilyName}'{Environment.NewLine}Data ID={record.ItsKey}");
 
             return newTs;
         }
@@ -189,7 +189,7 @@ namespace cmostx.connections.shared
 
             // Dimensions do not depend on the unit system, so they are copied unchanged.
             tsNewUnits.PropertyUnitDims.Clear();
-            tsNewUnits.PropertyUnitDims.AddRange(tsOldUnits.PropertyUnitDims); // value of they-variable will be the same, but units will now be different.
+            tsNewUnits.PropertyUnitDims.AddRange(tsOldUnits.PropertyUnitDims); // value of the y-variable will be the same, but units will now be different.
 
             // Times are kept and each Y is converted from the old unit system to newUnits. The
             // result stays a float.
@@ -197,7 +197,7 @@ namespace cmostx.connections.shared
             foreach (var tspoint in tsOldUnits.TsPoints)
                 tsNewUnits.TsPoints.Add(new TsPoint(tspoint.Time, UnitConversions.ConvertValue<float>(tspoint.Y, tsOldUnits.PropertyUnitDims, tsOldUnits.UnitSystem, newUnits)));
 
-            //also covnert the weighted ts in mcyh file if there's any
+            //also convert the weighted ts in mcyh file if there's any
             if (tsOldUnits is WeightedTimeSeriesData weightedTsOldUnits)
             {
                 // When the source is weighted, the target must also be a WeightedTimeSeriesData;
@@ -252,7 +252,7 @@ namespace cmostx.connections.shared
             this.PropertyName = record.PropertyName;
             this.YUnitLabel = record.PropertyStringUnit;
             this.PropertyUnitDims.Clear();
-            this.PropertyUnitDims.AddRange(record.PropertyUnitDims); // value of they-variable will be the same, but units will now be different.
+            this.PropertyUnitDims.AddRange(record.PropertyUnitDims); // value of the y-variable will be the same, but units will now be different.
 
             // Must run before the points are built, because convertDoubleToDateTime adds the
             // offsets to ReferenceTime.
@@ -386,7 +386,7 @@ namespace cmostx.connections.shared
             {
                 var firstTime = TsPoints[0].Time;
                 var lastTime = TsPoints[TsPoints.Count - 1].Time;
-                return (lastTime - firstTime);
+                return lastTime - firstTime;
             }
 
             return new TimeSpan(0);
@@ -476,7 +476,7 @@ namespace cmostx.connections.shared
                 coalescenceDataT1 = t1;
                 coalescenceDataT2 = t2;
 
-                coalescenceData = new double[200]; // scan with 200 points
+                coalescenceData = new double[CoalescenceDataPoints]; // scan with 200 points
 
                 // The 200 samples include both t1 and t2. For example, a 199-day span gives 1-day
                 // steps. If t2 is before t1 the step is negative and the samples run backwards.
@@ -522,7 +522,7 @@ namespace cmostx.connections.shared
                     // points than there are calculation times.
                     if (new CmostFormula(uts.Formula, runModeVariables, lan).EvaluateToDouble(out double result, out string _))
                     {
-                        if (!(double.IsNaN(result)))
+                        if (!double.IsNaN(result))
                             calculatedValues.Add(new TsPoint(time, (float)result));
                     }
                     // Cancellation is checked after each time. The partial list is still
@@ -739,20 +739,20 @@ namespace cmostx.connections.shared
             if (IsDailyMonthlyQuarterlyYearly() == false) // only for daily, monthly, quarterly and yearly
                 return;
 
-            var tsPoints = new List<TsPoint>();
-            tsPoints.AddRange(TsPoints);
+            var originalPoints = new List<TsPoint>();
+            originalPoints.AddRange(TsPoints);
 
             TsPoints.Clear();
-            for (int i = 0; i < tsPoints.Count; i++)
+            for (int i = 0; i < originalPoints.Count; i++)
             {
-                DateTime oneSecondEarlier = tsPoints[i].Time.AddSeconds(-1.0);
-                float valueAtTime = tsPoints[i].Y;
+                DateTime oneSecondEarlier = originalPoints[i].Time.AddSeconds(-1.0);
+                float valueAtTime = originalPoints[i].Y;
                 TsPoints.Add(new TsPoint(oneSecondEarlier, valueAtTime));
 
-                if (i + 1 <= tsPoints.Count - 1)
+                if (i + 1 <= originalPoints.Count - 1)
                 {
-                    DateTime oneSecondLater = tsPoints[i].Time.AddSeconds(1.0);
-                    float nextValueAtTime = tsPoints[i + 1].Y;
+                    DateTime oneSecondLater = originalPoints[i].Time.AddSeconds(1.0);
+                    float nextValueAtTime = originalPoints[i + 1].Y;
                     TsPoints.Add(new TsPoint(oneSecondLater, nextValueAtTime));
                 }
             }
