@@ -278,9 +278,9 @@ namespace cmostx.connections.shared
                 List<WeightedPvdData> results = new List<WeightedPvdData>();
                 foreach (var item in pvdDataList)
                 {
-                    if (item is WeightedPvdData && standardPropertyNames.CmostContainsCaseSensitive(item.PropertyName) && item.DataSource == source)
+                    if (item is WeightedPvdData weightedItem && standardPropertyNames.CmostContainsCaseSensitive(item.PropertyName) && item.DataSource == source)
                     {
-                        results.Add(item as WeightedPvdData);
+                        results.Add(weightedItem);
                     }
                 }
                 return results;

@@ -71,7 +71,7 @@ namespace cmostx.connections.shared
       // Class constants
       //#################################################################################################################
       /// <summary>
-      /// Origin name for used defined time series definitions.
+      /// Origin name for user defined time series definitions.
       /// </summary>
       public static readonly string UserDefinedOriginName = "User Defined";
 
@@ -352,7 +352,7 @@ namespace cmostx.connections.shared
       /// <returns>A new repeated instance of UserDefinedTimeSeries, or null if not possible.</returns>
       public IRepeatableBaseData RepeatForAnotherOriginName(string anotherOriginName)
       {
-         // We can only repeat is condition allows //
+         // We can only repeat if condition allows //
          if (this.CanRepeat())
          {
             // Clone a new instance with new Guid from this instance //
@@ -392,9 +392,9 @@ namespace cmostx.connections.shared
          return null;
       }
       /// <summary>
-      /// Check if this instance of defintion can repeat to another origin name.
+      /// Check if this instance of definition can repeat to another origin name.
       /// </summary>
-      /// <returns>True/flase based on given conditions.</returns>
+      /// <returns>True/false based on given conditions.</returns>
       public bool CanRepeat(out OriginTypes myOriginType, out string myOriginName)
       {
          // Repeating needs at least one variable, and the first one fixes the origin type and name
@@ -522,28 +522,28 @@ namespace cmostx.connections.shared
       {
          Dictionary<string, string> dataTransferVars = new Dictionary<string, string>();
 
-         // Calculate the data transfer variables by iterare in SrTimeSeriesVarName instances.
-         foreach (SrTimeSeriesVariable srTimeSeriesVarName in SrTsVariables)
+         // Calculate the data transfer variables by iterating over SrTimeSeriesVariable instances.
+         foreach (SrTimeSeriesVariable srTimeSeriesVariable in SrTsVariables)
          {
             // A repeated VarName keeps the value of the first series that uses it, and a series
             // name shadows an elapsed-time variable of the same name.
-            if (dataTransferVars.ContainsKey(srTimeSeriesVarName.VarName) == false)
+            if (dataTransferVars.ContainsKey(srTimeSeriesVariable.VarName) == false)
             {
                // GetTsData can return null, as getCommonPointTimes also allows; a missing series
                // gives NaN, so the formula yields no point at this time.
-               TimeSeriesData tsData = vectorStore.GetTsData(srTimeSeriesVarName, unit);
-               dataTransferVars.Add(srTimeSeriesVarName.VarName, (tsData?.GetYValueAt(time) ?? double.NaN).CmostToG8());
+               TimeSeriesData tsData = vectorStore.GetTsData(srTimeSeriesVariable, unit);
+               dataTransferVars.Add(srTimeSeriesVariable.VarName, (tsData?.GetYValueAt(time) ?? double.NaN).CmostToG8());
             }
          }
 
-         // Calculate the data transfer variables by iterare in ElapsedTimeVariableSpec instances.
-         foreach (ElapsedTimeVariable elapsedTimeVariableSpec in ElapsedTimeVariables.Where(tVar => dataTransferVars.ContainsKey(tVar.VarName) == false))
+         // Calculate the data transfer variables by iterating over ElapsedTimeVariable instances.
+         foreach (ElapsedTimeVariable elapsedTimeVariable in ElapsedTimeVariables.Where(tVar => dataTransferVars.ContainsKey(tVar.VarName) == false))
          {
             // This check repeats the Where filter; it is still needed because the filter is
             // evaluated lazily while the dictionary grows.
-            if (dataTransferVars.ContainsKey(elapsedTimeVariableSpec.VarName) == false)
+            if (dataTransferVars.ContainsKey(elapsedTimeVariable.VarName) == false)
             {
-               dataTransferVars.Add(elapsedTimeVariableSpec.VarName, (elapsedTimeVariableSpec.GetElapsedTimeValue(time)).CmostToG8());
+               dataTransferVars.Add(elapsedTimeVariable.VarName, elapsedTimeVariable.GetElapsedTimeValue(time).CmostToG8());
             }
          }
 
@@ -636,9 +636,9 @@ namespace cmostx.connections.shared
 
          // Get all required TimeSeriesData instances in this list.
          List<TimeSeriesData> tsList = new List<TimeSeriesData>();
-         foreach (SrTimeSeriesVariable srTimeSeriesVarName in SrTsVariables)
+         foreach (SrTimeSeriesVariable srTimeSeriesVariable in SrTsVariables)
          {
-            TimeSeriesData tsData = vectorStore.GetTsData(srTimeSeriesVarName, unit);
+            TimeSeriesData tsData = vectorStore.GetTsData(srTimeSeriesVariable, unit);
             if (tsData != null)
             {
                tsList.Add(tsData);
@@ -683,7 +683,7 @@ namespace cmostx.connections.shared
 
             // Points closer together than span/5000 are thinned out. For example, over 1000 days
             // any time within 0.2 days of the last kept time is skipped.
-            double calculationIntervalInDays = (this.calculationEndDateTime - this.calculationStartDateTime).TotalDays / (pointLimit);
+            double calculationIntervalInDays = (this.calculationEndDateTime - this.calculationStartDateTime).TotalDays / pointLimit;
 
             List<DateTime> realCalculationTimes = new List<DateTime>() { calculationTimes[0] };
 

@@ -38,7 +38,7 @@ namespace cmostx.connections.shared
         [XmlIgnore]
         public CmostSolutionCategory SolutionCategory { get; set; }  = CmostSolutionCategory.Undefined;
         /// <summary>
-        /// Origin type for ProductionTimeSeies data. Origin type is well,  block etc
+        /// Origin type for ProductionTimeSeries data. Origin type is well,  block etc
         /// </summary>
         public OriginTypes OriginType
         {
@@ -134,7 +134,7 @@ namespace cmostx.connections.shared
     public class WeightedPvdData : PvdData
     {
         /// <summary>
-        /// array length should be consistent with _distancesBase64/_propertyValuesBase64.
+        /// array length should be consistent with DistancesBase64/PropertiesBase64.
         /// </summary>
         public string CompressedWeights { get; set; } = string.Empty;
         [XmlIgnore]
@@ -273,7 +273,7 @@ namespace cmostx.connections.shared
     public class WeightedTimeSeriesData : TimeSeriesData
     {
         /// <summary>
-        /// _compressWeights must be same length with _daysOffsetBase64/_yValuesBase64
+        /// CompressedWeights must be same length with DaysOffsetBase64/YValuesBase64
         /// </summary>
         public string CompressedWeights { get; set; } = String.Empty;
         [XmlIgnore]
@@ -542,11 +542,11 @@ namespace cmostx.connections.shared
         public override object ConvertTo(System.ComponentModel.ITypeDescriptorContext context, CultureInfo culture,
            object value, Type destinationType)
         {
-            if (value is NpvDefinitionPropertyFilter result)
+            if (value is NpvDefinitionPropertyFilter enumValue)
             {
                 // Other destination types fall through to the base converter.
                 if (destinationType == typeof(string))
-                    return map[result];
+                    return map[enumValue];
             }
 
             return base.ConvertTo(context, culture, value, destinationType);
@@ -556,12 +556,11 @@ namespace cmostx.connections.shared
            object value)
         {
             // Strings that match no label fall back to EnumConverter, which parses member names.
-            var aString = value as string;
-            if (aString != null)
+            if (value is string text)
             {
                 foreach (var pair in map)
                 {
-                    if (pair.Value == aString)
+                    if (pair.Value == text)
                     {
                         return pair.Key;
                     }
