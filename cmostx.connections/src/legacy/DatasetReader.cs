@@ -386,16 +386,16 @@ namespace cmostx.connections.legacy
 				//Check if INUNIT presents
 				if (lines[i].StartsWith("INUNIT", StringComparison.OrdinalIgnoreCase))
 				{
-					string[] line = lines[i].Split(new char[] { }, StringSplitOptions.RemoveEmptyEntries);
-					line[0] = line[0].ToUpperInvariant();
-					if (line[0] == "INUNIT" && line.Length >= 2)
+					string[] tokens = lines[i].Split(new char[] { }, StringSplitOptions.RemoveEmptyEntries);
+					tokens[0] = tokens[0].ToUpperInvariant();
+					if (tokens[0] == "INUNIT" && tokens.Length >= 2)
 					{
-						line[1] = line[1].ToUpperInvariant();
-						if (line[1][0] == '*')
+						tokens[1] = tokens[1].ToUpperInvariant();
+						if (tokens[1][0] == '*')
 						{
-							line[1] = line[1].Remove(0, 1);
+							tokens[1] = tokens[1].Remove(0, 1);
 						}
-						if (line[1] == "LAB")
+						if (tokens[1] == "LAB")
 						{
 							inputTimeUnit = DatasetTimeUnits.min;
 						}
@@ -405,9 +405,9 @@ namespace cmostx.connections.legacy
 				//Check if OUTUNIT presents, break
 				if (lines[i].StartsWith("OUTUNIT", StringComparison.OrdinalIgnoreCase))
 				{
-					string[] line = lines[i].Split(new char[] { }, StringSplitOptions.RemoveEmptyEntries);
-					line[0] = line[0].ToUpperInvariant();
-					if (line[0] == "OUTUNIT" && line.Length >= 2)
+					string[] tokens = lines[i].Split(new char[] { }, StringSplitOptions.RemoveEmptyEntries);
+					tokens[0] = tokens[0].ToUpperInvariant();
+					if (tokens[0] == "OUTUNIT" && tokens.Length >= 2)
 					{
 						break;
 					}
@@ -421,23 +421,23 @@ namespace cmostx.connections.legacy
 				}
 				if (exceptHeaderIndex >= 0)
 				{
-					string[] line = lines[i].Substring(exceptHeaderIndex).Split(new char[] { }, StringSplitOptions.RemoveEmptyEntries);
-					if (line.Length >= 1)
+					string[] tokens = lines[i].Substring(exceptHeaderIndex).Split(new char[] { }, StringSplitOptions.RemoveEmptyEntries);
+					if (tokens.Length >= 1)
 					{
-						if (line[0][0] == '*')
+						if (tokens[0][0] == '*')
 						{
-							line[0] = line[0].Substring(1);
+							tokens[0] = tokens[0].Substring(1);
 						}
 					}
-					if (line[0].ToUpperInvariant() == "EXCEPT" && line.Length >= 3)
+					if (tokens[0].ToUpperInvariant() == "EXCEPT" && tokens.Length >= 3)
 					{
 						// A non-numeric EXCEPT argument is ignored and the unit found so far is
 						// kept.
 						try
 						{
-							if (int.Parse(line[1], CultureInfo.InvariantCulture.NumberFormat) == 1)
+							if (int.Parse(tokens[1], CultureInfo.InvariantCulture.NumberFormat) == 1)
 							{
-								int inputTimeUnitInt = int.Parse(line[2], CultureInfo.InvariantCulture.NumberFormat);
+								int inputTimeUnitInt = int.Parse(tokens[2], CultureInfo.InvariantCulture.NumberFormat);
 								inputTimeUnit = (DatasetTimeUnits)inputTimeUnitInt;
 							}
 						}
@@ -453,14 +453,14 @@ namespace cmostx.connections.legacy
 			string restartString = string.Empty;
 			for (int i = 0; i <= stopLineIndex; i++) {
 				if (lines[i].StartsWith("FILENAME", StringComparison.OrdinalIgnoreCase)) {
-					string[] line = lines[i].Split(new char[] { }, StringSplitOptions.RemoveEmptyEntries);
-					line = Array.ConvertAll(line, token => token.ToUpperInvariant());
-					if (line[0] == "FILENAME" || line[0] == "FILENAMES") {
+					string[] tokens = lines[i].Split(new char[] { }, StringSplitOptions.RemoveEmptyEntries);
+					tokens = Array.ConvertAll(tokens, token => token.ToUpperInvariant());
+					if (tokens[0] == "FILENAME" || tokens[0] == "FILENAMES") {
 						bool isRestart = false;
 						// The last token is skipped because it holds the file name, not a type
 						// keyword.
-						for (int j = 1; j <= line.Length - 2; j++) {
-							if (line[j] == "INDEX-IN" || line[j] == "*INDEX-IN" || line[j] == "SR3-IN" || line[j] == "*SR3-IN") {
+						for (int j = 1; j <= tokens.Length - 2; j++) {
+							if (tokens[j] == "INDEX-IN" || tokens[j] == "*INDEX-IN" || tokens[j] == "SR3-IN" || tokens[j] == "*SR3-IN") {
 								isRestart = true;
 								break;
 							}
@@ -480,9 +480,9 @@ namespace cmostx.connections.legacy
 			List<string> list = new List<string>();
 			for (int i = 0; i <= stopLineIndex; i++) {
 				if (lines[i].StartsWith("INCLUDE", StringComparison.OrdinalIgnoreCase)) {
-					string[] line = lines[i].Split(new char[] { }, StringSplitOptions.RemoveEmptyEntries);
-					line[0] = line[0].ToUpperInvariant();
-					if (line[0] == "INCLUDE") {
+					string[] tokens = lines[i].Split(new char[] { }, StringSplitOptions.RemoveEmptyEntries);
+					tokens[0] = tokens[0].ToUpperInvariant();
+					if (tokens[0] == "INCLUDE") {
 						string includeString = DatasetReader.GetFirstQuotedString(lines[i]);
 						if (!string.IsNullOrEmpty(includeString)) {
 							list.Add(includeString);
@@ -619,8 +619,8 @@ namespace cmostx.connections.legacy
 
 			DateTime minDtAll = new DateTime();
 
-			bool flagWsrfDate = false;
-			bool flagWsrfTime = false;
+			bool flagTimeLine = false;
+			bool flagDateLine = false;
 			bool flagWsrfGridTime = false;
 			bool flagWsrfGridTnext = false;
 			bool flagWsrfGrid0 = false;
@@ -735,8 +735,8 @@ namespace cmostx.connections.legacy
 								{
 									break;
 								}
-								flagWsrfTime = true;
-								flagWsrfDate = false;
+								flagDateLine = true;
+								flagTimeLine = false;
 								flagWsrfGridTime = false;
 								flagWsrfGridTnext = false;
 								flagWsrfGrid0 = false;
@@ -746,8 +746,8 @@ namespace cmostx.connections.legacy
 							case 2:
 								if (tokens[0].StartsWith("TIME", true, null) || tokens[0].StartsWith("*TIME", true, null))
 								{
-									flagWsrfTime = false;
-									flagWsrfDate = true;
+									flagDateLine = false;
+									flagTimeLine = true;
 									flagWsrfGridTime = false;
 									flagWsrfGridTnext = false;
 									flagWsrfGrid0 = false;
@@ -770,8 +770,8 @@ namespace cmostx.connections.legacy
 
 									if (tokens[2].StartsWith("TIME", true, null) || tokens[2].StartsWith("*TIME", true, null))
 									{
-										flagWsrfTime = false;
-										flagWsrfDate = false;
+										flagDateLine = false;
+										flagTimeLine = false;
 										flagWsrfGridTime = true;
 										flagWsrfGridTnext = false;
 										flagWsrfGrid0 = false;
@@ -779,8 +779,8 @@ namespace cmostx.connections.legacy
 									}
 									else if (tokens[2].StartsWith("TNEXT", true, null) || tokens[2].StartsWith("*TNEXT", true, null))
 									{
-										flagWsrfTime = false;
-										flagWsrfDate = false;
+										flagDateLine = false;
+										flagTimeLine = false;
 										flagWsrfGridTime = false;
 										flagWsrfGridTnext = true;
 										flagWsrfGrid0 = false;
@@ -788,8 +788,8 @@ namespace cmostx.connections.legacy
 									}
 									else if ((tokens[2].StartsWith("0", true, null)))
 									{
-										flagWsrfTime = false;
-										flagWsrfDate = false;
+										flagDateLine = false;
+										flagTimeLine = false;
 										flagWsrfGridTime = false;
 										flagWsrfGridTnext = false;
 										flagWsrfGrid0 = true;
@@ -797,8 +797,8 @@ namespace cmostx.connections.legacy
 									}
 									else if (tokens[2].CmostIsDouble() && System.Convert.ToDouble(tokens[2], CultureInfo.InvariantCulture) > 0.0)
 									{
-										flagWsrfTime = false;
-										flagWsrfDate = false;
+										flagDateLine = false;
+										flagTimeLine = false;
 										flagWsrfGridTime = false;
 										flagWsrfGridTnext = false;
 										flagWsrfGrid0 = false;
@@ -862,12 +862,12 @@ namespace cmostx.connections.legacy
 							}
 						}
 
-						if (flagWsrfDate && flagForAllWsrfGridTnext)
+						if (flagTimeLine && flagForAllWsrfGridTnext)
 						{
 							double dtn = GetTimeValue(cmmLines[i], i);
 							allDatesOrTimesInWsrfGridTnext.Add(minimumDateInCmmFile.AddDays(dtn).ToString("s")); allDatesOrTimesInWsrfGridTnext.Add(string.Format("{0:0.0000000}", dtn));
 						}
-						if (flagWsrfTime && flagForAllWsrfGridTnext)
+						if (flagDateLine && flagForAllWsrfGridTnext)
 						{
 							allDatesOrTimesInWsrfGridTnext.Add(GetDateValue(cmmLines[i], i, minDtAll).ToString("s"));
 						}
@@ -878,13 +878,13 @@ namespace cmostx.connections.legacy
 							flagForAllWsrfGridTnext = false;
 							flagForAllWsrfGrid0 = false;
 						}
-						if (flagWsrfDate && flagForAllWsrfGridTime)
+						if (flagTimeLine && flagForAllWsrfGridTime)
 						{
 							double dt = GetTimeValue(cmmLines[i], i);
 							allDatesOrTimesInWsrfGridTime.Add(minimumDateInCmmFile.AddDays(dt).ToString("s")); allDatesOrTimesInWsrfGridTime.Add(string.Format("{0:0.0000000}", dt));
 							dateOrTimeSubList.Add(minimumDateInCmmFile.AddDays(dt).ToString("s")); dateOrTimeSubList.Add(string.Format("{0:0.0000000}", dt));
 						}
-						if (flagWsrfTime && flagForAllWsrfGridTime)
+						if (flagDateLine && flagForAllWsrfGridTime)
 						{
 							allDatesOrTimesInWsrfGridTime.Add(GetDateValue(cmmLines[i], i, minDtAll).ToString("s"));
 							dateOrTimeSubList.Add(GetDateValue(cmmLines[i], i, minDtAll).ToString("s"));
@@ -898,12 +898,12 @@ namespace cmostx.connections.legacy
 							cmostDatesOrTimes = AddEachDatesOrTimesGroup(cmostDatesOrTimes, dateOrTimeSubList);
 							dateOrTimeSubList.Clear();
 						}
-						if (flagWsrfDate && flagForAllWsrfGrid0)
+						if (flagTimeLine && flagForAllWsrfGrid0)
 						{
 							double dt = GetTimeValue(cmmLines[i], i);
 							allDatesOrTimesInWsrfGrid0.Add(minimumDateInCmmFile.AddDays(dt).ToString("s")); allDatesOrTimesInWsrfGrid0.Add(string.Format("{0:0.0000000}", dt));
 						}
-						if (flagWsrfTime && flagForAllWsrfGrid0)
+						if (flagDateLine && flagForAllWsrfGrid0)
 						{
 							allDatesOrTimesInWsrfGrid0.Add(GetDateValue(cmmLines[i], i, minDtAll).ToString("s"));
 						}
@@ -912,8 +912,8 @@ namespace cmostx.connections.legacy
 
 					else
 					{
-						flagWsrfDate = false;
-						flagWsrfTime = false;
+						flagTimeLine = false;
+						flagDateLine = false;
 						flagWsrfGridTime = false;
 						flagWsrfGridTnext = false;
 						flagWsrfGrid0 = false;
@@ -924,13 +924,13 @@ namespace cmostx.connections.legacy
 					// WSRF GRID TIME were set.
 					if (!(flagForAllWsrfGridTime) && !(flagForAllWsrfGridTnext) && !(flagForAllWsrfGrid0))
 					{
-						if (flagWsrfDate)
+						if (flagTimeLine)
 						{
 							double dt = GetTimeValue(cmmLines[i], i);
 							allDatesOrTimesInWsrfGridTime.Add(minimumDateInCmmFile.AddDays(dt).ToString("s")); allDatesOrTimesInWsrfGridTime.Add(string.Format("{0:0.0000000}", dt));
 							dateOrTimeSubList.Add(minimumDateInCmmFile.AddDays(dt).ToString("s")); dateOrTimeSubList.Add(string.Format("{0:0.0000000}", dt));
 						}
-						if (flagWsrfTime)
+						if (flagDateLine)
 						{
 							allDatesOrTimesInWsrfGridTime.Add(GetDateValue(cmmLines[i], i, minDtAll).ToString("s"));
 							dateOrTimeSubList.Add(GetDateValue(cmmLines[i], i, minDtAll).ToString("s"));
@@ -963,19 +963,19 @@ namespace cmostx.connections.legacy
 		/// </summary>
 		public List<List<string>> AddEachDatesOrTimesGroup(List<List<string>> parent, List<string> child)
 		{
-			List<string> childtemp = new List<string>(child);
-			if (childtemp.Count > 0)
+			List<string> childCopy = new List<string>(child);
+			if (childCopy.Count > 0)
 			{
 				if (parent.Count != 0)
 				{
-					if (!childtemp.SequenceEqual(parent[parent.Count - 1]))
+					if (!childCopy.SequenceEqual(parent[parent.Count - 1]))
 					{
-						parent.Add(childtemp);
+						parent.Add(childCopy);
 					}
 				}
 				else
 				{
-					parent.Add(childtemp);
+					parent.Add(childCopy);
 				}
 			}
 			return parent;
@@ -1310,16 +1310,16 @@ namespace cmostx.connections.legacy
 				{
 					inputString = inputString.Replace(matchThis.Groups[0].Value, string.Empty);
 				}
-				string tempParameterName = inputString.Trim();
+				string parameterName = inputString.Trim();
 				foreach (Parameter parameter in parameters)
 				{
-					if (parameter.Name == tempParameterName)
+					if (parameter.Name == parameterName)
 					{
 						if ((parameter.Source == ParSource.DesignTable) && parameter.Active)
 						{
-							foreach (DiscreteText cmostData in parameter.Data.DiscreteTexts)
+							foreach (DiscreteText discreteText in parameter.Data.DiscreteTexts)
 							{
-								string textValue = cmostData.TextValue;
+								string textValue = discreteText.TextValue;
 								// Values need at least one character inside the quotes; others are
 								// ignored.
 								if (textValue.Length >= 3 && textValue[0] == '"' && textValue[textValue.Length - 1] == '"')
