@@ -175,18 +175,18 @@ namespace cmostx.connections.legacy
 		private static List<Origin> getAllOrigins(DataFile dataFile, DataSource source)
 		{
 			List<Origin> origins = new List<Origin>();
-			foreach (OriginTypes ot in GetSr3OriginTypes())
+			foreach (OriginTypes originType in GetSr3OriginTypes())
 			{
-				Origin origin = new Origin() { Source = source, Type = ot };
-				results_origin_type rop = ot.convertToResultsOriginType();
+				Origin origin = new Origin() { Source = source, Type = originType };
+				results_origin_type resultsOriginType = originType.convertToResultsOriginType();
 				// Origin types the file does not offer are still added, with empty name and
 				// property lists, so callers always get one Origin per type from
 				// GetSr3OriginTypes.
-				if (dataFile.AvailableOriginTypes.Contains(rop))
+				if (dataFile.AvailableOriginTypes.Contains(resultsOriginType))
 				{
 					// This is the case when SR3 does not contain binary data for the origin type originally wanted as per CmostSr3Requests.
 					// For example, CmostSr3Data_Melange.db HostData/3DSeg_vapor_extract.sr3 has no producer in OriginType.Well_Operation_Property.
-					TimeSeries ts = dataFile.CreateTimeSeries(rop);
+					TimeSeries ts = dataFile.CreateTimeSeries(resultsOriginType);
 					if (ts != null)
 					{
 						// Origin names are deduplicated because the time series can list the same
@@ -203,7 +203,7 @@ namespace cmostx.connections.legacy
 
 		private static List<string> getPropertyNames(TimeSeries ts)
 		{
-			List<string> prpNames = new List<string>();
+			List<string> propertyNames = new List<string>();
 			foreach (Variable variable in ts.Variables)
 			{
 				// A "($C)" variable is expanded into one name per component, and "[$T]" into one
@@ -212,24 +212,24 @@ namespace cmostx.connections.legacy
 				// exists, the raw name is kept.
 				if (variable.Name.Contains("($C)") && variable.Components?.Count >= 1)
 				{
-					foreach (string cc in variable.Components)
+					foreach (string component in variable.Components)
 					{
-						prpNames.Add(variable.Name.injectComponentOrTracer(cc, string.Empty));
+						propertyNames.Add(variable.Name.injectComponentOrTracer(component, string.Empty));
 					}
 				}
 				else if (variable.Name.Contains("[$T]") && variable.Tracers?.Count >= 1)
 				{
-					foreach (string tr in variable.Tracers)
+					foreach (string tracer in variable.Tracers)
 					{
-						prpNames.Add(variable.Name.injectComponentOrTracer(string.Empty, tr));
+						propertyNames.Add(variable.Name.injectComponentOrTracer(string.Empty, tracer));
 					}
 				}
 				else
 				{
-					prpNames.Add(variable.Name);
+					propertyNames.Add(variable.Name);
 				}
 			}
-			return prpNames;
+			return propertyNames;
 		}
 
 		/// <summary>
@@ -399,8 +399,8 @@ namespace cmostx.connections.legacy
 			// Special origin types use the requested name as is.
 			if (!its.OriginType.isSpecial()) { propNameWithDollarCT = its.PropertyName.extractComponentOrTracer(out component, out tracer); }
 
-			results_origin_type rop = its.OriginType.convertToResultsOriginType();
-			TimeSeries ts = dataFile.CreateTimeSeries(rop);
+			results_origin_type resultsOriginType = its.OriginType.convertToResultsOriginType();
+			TimeSeries ts = dataFile.CreateTimeSeries(resultsOriginType);
 			Variable variable = ts.Variables.Find(x => x.Name == propNameWithDollarCT);
 			// The returned index locates this curve in the array that FetchData returns.
 			int idx = ts.QueueCurve(its.OriginName, propNameWithDollarCT, component, tracer);
@@ -418,8 +418,8 @@ namespace cmostx.connections.legacy
 		private static List<TsRecordEntity> readTsRecordsForOriginType(string familyName, DataFile dataFile, DataSource source, OriginTypes originType)
 		{
 			var tsRecords = new List<TsRecordEntity>();
-			results_origin_type rop = originType.convertToResultsOriginType();
-			TimeSeries ts = dataFile.CreateTimeSeries(rop);
+			results_origin_type resultsOriginType = originType.convertToResultsOriginType();
+			TimeSeries ts = dataFile.CreateTimeSeries(resultsOriginType);
 			foreach (string originName in ts.Origins)
 			{
 				foreach (Variable variable in ts.Variables)
@@ -536,19 +536,19 @@ namespace cmostx.connections.legacy
 				{
 					SetUnitSystem(unitSystem);
 					wlgDataFile = openFile(wlgPath);
-					foreach (HandleTextPair twh in wlgDataFile.Wells)
+					foreach (HandleTextPair well in wlgDataFile.Wells)
 					{
 						// Path times are 1-based indices into TimeTable, hence the -1.
-						List<uint> dates = wlgDataFile.GetTimesForPath(twh.Handle);
-						foreach (uint d in dates)
+						List<uint> dates = wlgDataFile.GetTimesForPath(well.Handle);
+						foreach (uint timeIndex in dates)
 						{
-							DateTime recDate = wlgDataFile.TimeTable[(int)d - 1].Date.CmostParseDoubleDate();
-							foreach (SpatialProperty sp in wlgDataFile.SpatialProperties)
+							DateTime recDate = wlgDataFile.TimeTable[(int)timeIndex - 1].Date.CmostParseDoubleDate();
+							foreach (SpatialProperty spatialProperty in wlgDataFile.SpatialProperties)
 							{
 								// Every record from a well log is read as a well path in MD with
 								// block centres, using the file's own unit system.
 								ReadSrSettings settings = new ReadSrSettings(DataSource.SR3, unitSystem, false);
-								SrPropertyVsDistance pvd = new SrPropertyVsDistance(DataSource.SR3, twh.Text, sp.Name, recDate)
+								SrPropertyVsDistance pvd = new SrPropertyVsDistance(DataSource.SR3, well.Text, spatialProperty.Name, recDate)
 								{
 									AlongPath = PropVsDistType.AlongWellPath,
 									TVDorMD = DistancePath.Md,
@@ -556,8 +556,8 @@ namespace cmostx.connections.legacy
 									UseAccumulationFlow = false,
 									UseNormalizedFlow = false,
 								};
-								var pve = getPvdRecord(sr3Name, wlgDataFile, settings, pvd);
-								pvdRecords.Add(pve);
+								var pvdRecord = getPvdRecord(sr3Name, wlgDataFile, settings, pvd);
+								pvdRecords.Add(pvdRecord);
 							}
 						}
 					}
@@ -817,23 +817,23 @@ namespace cmostx.connections.legacy
 			bool isStatus = hasStatus && hasOpen && hasClose;
 			if (isStatus) { return propNameWithComponentOrTracer; }
 
-			int idx = propNameWithComponentOrTracer.IndexOf('(');
-			int idx2 = propNameWithComponentOrTracer.IndexOf(')');
+			int openIndex = propNameWithComponentOrTracer.IndexOf('(');
+			int closeIndex = propNameWithComponentOrTracer.IndexOf(')');
 			// The bracket pair needs at least one character between its ends. "Mole Fraction(CH4)"
 			// gives component "CH4" and template "Mole Fraction($C)", while "()" is left as is.
 			// Only the first '(' and first ')' are used.
-			if (idx >= 0 && idx2 - idx >= 2)
+			if (openIndex >= 0 && closeIndex - openIndex >= 2)
 			{
-				component = propNameWithComponentOrTracer.Substring(idx + 1, idx2 - idx - 1);
+				component = propNameWithComponentOrTracer.Substring(openIndex + 1, closeIndex - openIndex - 1);
 				return propNameWithComponentOrTracer.Replace(component, "$C");
 			}
 			// Tracers are looked for only when no component parenthesis was found. For example,
 			// "Conc[T1]" gives tracer "T1" and template "Conc[$T]".
-			idx = propNameWithComponentOrTracer.IndexOf('[');
-			idx2 = propNameWithComponentOrTracer.IndexOf(']');
-			if (idx >= 0 && idx2 - idx >= 2)
+			openIndex = propNameWithComponentOrTracer.IndexOf('[');
+			closeIndex = propNameWithComponentOrTracer.IndexOf(']');
+			if (openIndex >= 0 && closeIndex - openIndex >= 2)
 			{
-				tracer = propNameWithComponentOrTracer.Substring(idx + 1, idx2 - idx - 1);
+				tracer = propNameWithComponentOrTracer.Substring(openIndex + 1, closeIndex - openIndex - 1);
 				return propNameWithComponentOrTracer.Replace(tracer, "$T");
 			}
 			return propNameWithComponentOrTracer;
