@@ -165,14 +165,14 @@ namespace cmostx.connections.legacy
                 return false;
             }
 
-            string voidingComments = (!tempLine.Contains("**")) ? tempLine : tempLine.Substring(0, tempLine.IndexOf("**"));
+            string lineWithoutComment = (!tempLine.Contains("**")) ? tempLine : tempLine.Substring(0, tempLine.IndexOf("**"));
 
-            if (voidingComments.Contains("DATE") || voidingComments.Contains("TIME"))
+            if (lineWithoutComment.Contains("DATE") || lineWithoutComment.Contains("TIME"))
             {
                 // Only a first token of DATE or TIME, with or without *, counts, so words such as
                 // DATETIME are not matched.
-                string aFirstString = voidingComments.Split(new char[] { }, StringSplitOptions.RemoveEmptyEntries)[0];
-                if (aFirstString == "DATE" || aFirstString == "*DATE" || aFirstString == "TIME" || aFirstString == "*TIME")
+                string firstToken = lineWithoutComment.Split(new char[] { }, StringSplitOptions.RemoveEmptyEntries)[0];
+                if (firstToken == "DATE" || firstToken == "*DATE" || firstToken == "TIME" || firstToken == "*TIME")
                 {
                     return true;
                 }
@@ -184,7 +184,7 @@ namespace cmostx.connections.legacy
         private DateTime GetTimePointFromTimeLine(string aLine, DateTime SimulationStartTime)
         {
             DateTime result = DateTime.MinValue;
-            bool TimeOrDate = false;
+            bool isTimeLine = false;
 
             string tempLine = aLine.Trim().ToUpper();
             string splitLine = (tempLine.Contains("**")) ? tempLine.Substring(0, tempLine.IndexOf("**")) : tempLine;
@@ -192,37 +192,37 @@ namespace cmostx.connections.legacy
             // line is parsed as a calendar date.
             if (splitLine.Contains("Time".ToUpper()))
             {
-                TimeOrDate = true;
+                isTimeLine = true;
             }
 
-            if (!TimeOrDate)
+            if (!isTimeLine)
             {
-                Regex regexP = new Regex(@"(?<=date)[\s\t]*\d*\s*\d*\s*\d*\.?\d*",
+                Regex dateRegex = new Regex(@"(?<=date)[\s\t]*\d*\s*\d*\s*\d*\.?\d*",
                                       RegexOptions.IgnoreCase);
-                Match matchingP = regexP.Match(splitLine);
-                if (matchingP.Success)
+                Match dateMatch = dateRegex.Match(splitLine);
+                if (dateMatch.Success)
                 {
-                    if (matchingP.Value.Contains("."))
+                    if (dateMatch.Value.Contains("."))
                     {
                         // A value such as "2020 1 15.5" is split into the date "2020 1 15" plus
                         // half a day.
-                        string date = matchingP.Value.Split(".".ToArray())[0];
-                        double days = double.Parse("0." + matchingP.Value.Split(".".ToArray())[1], CultureInfo.InvariantCulture);
+                        string date = dateMatch.Value.Split(".".ToArray())[0];
+                        double days = double.Parse("0." + dateMatch.Value.Split(".".ToArray())[1], CultureInfo.InvariantCulture);
                         result = DateTime.Parse(date, CultureInfo.InvariantCulture) + TimeSpan.FromDays(days);
                     }
                     else
                     {
-                        result = DateTime.Parse(matchingP.Value, CultureInfo.InvariantCulture);
+                        result = DateTime.Parse(dateMatch.Value, CultureInfo.InvariantCulture);
                     }
                 }
             }
             else
             {
-                Regex regexP = new Regex(@"(?<=time)[\s\t]*\d+\.?\d*", RegexOptions.IgnoreCase);
-                Match matchingP = regexP.Match(splitLine);
-                if (matchingP.Success)
+                Regex timeRegex = new Regex(@"(?<=time)[\s\t]*\d+\.?\d*", RegexOptions.IgnoreCase);
+                Match timeMatch = timeRegex.Match(splitLine);
+                if (timeMatch.Success)
                 {
-                    double aValue = double.Parse(matchingP.Value, CultureInfo.InvariantCulture);
+                    double aValue = double.Parse(timeMatch.Value, CultureInfo.InvariantCulture);
                     if (isLabUnit)
                     {
                         result = simulationStart + TimeSpan.FromMinutes(aValue);
@@ -289,13 +289,13 @@ namespace cmostx.connections.legacy
         {
             // Elapsed-time variables replace parameter values of the same name for this card only.
             var dict = new Dictionary<string, string>(this.parValues);
-            foreach (var i in we.GetElapsedTimeVarsValues(dateTime))
+            foreach (var elapsedTimeVar in we.GetElapsedTimeVarsValues(dateTime))
             {
-                if (dict.ContainsKey(i.Key))
+                if (dict.ContainsKey(elapsedTimeVar.Key))
                 {
-                    dict.Remove(i.Key);
+                    dict.Remove(elapsedTimeVar.Key);
                 }
-                dict.Add(i.Key, i.Value);
+                dict.Add(elapsedTimeVar.Key, elapsedTimeVar.Value);
             }
 
             var cmostFormula = new CmostFormula(we.Formula, dict, this.language);
