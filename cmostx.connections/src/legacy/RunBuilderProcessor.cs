@@ -159,10 +159,10 @@ namespace cmostx.connections.legacy
             }
         }
 
-        private string CopyIncludeBinaryFilesForSilentBuilder(string thePath, string TempSilentFolder)
+        private string CopyIncludeBinaryFilesForSilentBuilder(string thePath, string tempSilentFolder)
         {
             string srcFile = "";
-            string desFile = "";
+            string destFile = "";
             string fileNameOnly = Path.GetFileName(thePath);
 
             // An absolute path, a bare name and a relative path each resolve their source
@@ -170,21 +170,21 @@ namespace cmostx.connections.legacy
             if (Path.IsPathRooted(thePath))
             {
                 srcFile = thePath;
-                desFile = Path.Combine(TempSilentFolder, fileNameOnly);
+                destFile = Path.Combine(tempSilentFolder, fileNameOnly);
             }
             else if (fileNameOnly == thePath)
             {
                 srcFile = Path.Combine(this.myStudyFolder, thePath);
-                desFile = Path.Combine(TempSilentFolder, thePath);
+                destFile = Path.Combine(tempSilentFolder, thePath);
             }
             else
             {
                 srcFile = Path.GetFullPath(thePath, this.myStudyFolder);
-                desFile = Path.Combine(TempSilentFolder, fileNameOnly);
+                destFile = Path.Combine(tempSilentFolder, fileNameOnly);
             }
 
-            IoUtilities.CopyFileInPreSim(srcFile, desFile, true);
-            return desFile;
+            IoUtilities.CopyFileInPreSim(srcFile, destFile, true);
+            return destFile;
         }
 
         private void handleIncludeFilesThatMayBeModifiedByBuilder()
@@ -198,10 +198,10 @@ namespace cmostx.connections.legacy
                     // For example, case "Case1" and "grid.inc" give "Case1_grid.inc" in the
                     // project folder, and the dataset is pointed at that copy by its path relative
                     // to the dataset's folder.
-                    string path_tmpNameOnlyStr = this.myInstructions.DerivedCaseName + "_" + fileNameOnlyStr;
-                    string path_tmpFile = Path.Combine(this.myProjectFolder, path_tmpNameOnlyStr);
-                    File.Copy(fileKV.Key, path_tmpFile, true);
-                    this.dicDatFileBackReplacement[fileNameOnlyStr] = Path.GetRelativePath(this.myStudyFolder, path_tmpFile);
+                    string caseFileNameOnlyStr = this.myInstructions.DerivedCaseName + "_" + fileNameOnlyStr;
+                    string caseFile = Path.Combine(this.myProjectFolder, caseFileNameOnlyStr);
+                    File.Copy(fileKV.Key, caseFile, true);
+                    this.dicDatFileBackReplacement[fileNameOnlyStr] = Path.GetRelativePath(this.myStudyFolder, caseFile);
                 }
             }
         }

@@ -176,8 +176,8 @@ namespace cmostx.connections.legacy
             {
 	            string err = "Run pre-simulation dataset processing command";
 	            string description = "GOCAD project file \"" + absPathOfProjectFile + "\" can not be found";
-	            string dump = "Error in running GOCAD silently";
-	            throw new SYVOLIACmostEngineException(err, description, dump);
+	            string details = "Error in running GOCAD silently";
+	            throw new SYVOLIACmostEngineException(err, description, details);
             }
 
             string nameOnlyOfProjectFile = Path.GetFileName(absPathOfProjectFile);
@@ -329,13 +329,13 @@ namespace cmostx.connections.legacy
                     else if (new CmostFormula(value, this.myInstructions.ParNameParValueDictionary,
                         this.myInstructions.ParFormulaLanguage).EvaluateToString(out valueStr, out error))
                     {
-                        double valueDBL;
-                        int valueINT;
+                        double doubleValue;
+                        int intValue;
                         // Non-integer numbers are reformatted through CmostToG8. Integer text is
                         // kept as evaluated.
-                        if (double.TryParse(valueStr, out valueDBL) && int.TryParse(valueStr, out valueINT) == false)
+                        if (double.TryParse(valueStr, out doubleValue) && int.TryParse(valueStr, out intValue) == false)
                         {
-                            valueStr = valueDBL.CmostToG8();
+                            valueStr = doubleValue.CmostToG8();
                         }
 
                         cpDictionary.Add(value, valueStr);
@@ -363,9 +363,9 @@ namespace cmostx.connections.legacy
                 // folder. A missing output makes GOCADBugFix skip it, and the copy then decides
                 // what happens.
                 string absFile = Path.GetFullPath(relativeFile, this.myTempSilentFolder);
-                string desFile = PathUtilities.ChangeFolder(absFile, this.myStudyFolder);
+                string destFile = PathUtilities.ChangeFolder(absFile, this.myStudyFolder);
                 this.GOCADBugFix(absFile);
-                IoUtilities.CopyFileInPreSim(absFile, desFile, true);
+                IoUtilities.CopyFileInPreSim(absFile, destFile, true);
             }
         }
 
@@ -412,10 +412,10 @@ namespace cmostx.connections.legacy
                 lineReturn = new string[indexLatest + 1];
                 for (int j = 0; j < indexLatest + 1; j++)
                 {
-                    var CRegex = new System.Text.RegularExpressions.Regex(@"^P", RegexOptions.IgnoreCase);
+                    var leadingPRegex = new System.Text.RegularExpressions.Regex(@"^P", RegexOptions.IgnoreCase);
                     if (j == skippedFirstLines + 1)
                     {
-                        if (CRegex.Match(linesNoComment[j]).Success)
+                        if (leadingPRegex.Match(linesNoComment[j]).Success)
                         {
                             if (!linesNoComment[j].TrimEnd().EndsWith("All", true, null))
                             {
@@ -437,7 +437,7 @@ namespace cmostx.connections.legacy
 
             if (File.Exists(jobNameTagScriptAbsFilePath))
             {
-                string[] Lines = File.ReadAllLines(
+                string[] lines = File.ReadAllLines(
                     jobNameTagScriptAbsFilePath, Encoding.Default);
                 // Matches the quoted file name after write_sgrid_as_SYVOLIA_ascii_file, only when
                 // it contains the case name.
@@ -445,7 +445,7 @@ namespace cmostx.connections.legacy
                     "(?<=write_sgrid_as_SYVOLIA_ascii_file File_name \\\")" + ".*" +
                                              Path.GetFileName(this.myInstructions.DerivedCaseName) + ".*?(?=\\\")",
                     RegexOptions.IgnoreCase);
-                foreach (string aline in Lines)
+                foreach (string aline in lines)
                 {
                     string matchStr = patternRegex.Match(aline).Value;
                     if (!string.IsNullOrEmpty(matchStr))
@@ -458,7 +458,7 @@ namespace cmostx.connections.legacy
                     // duplicates are possible.
                     if (aline.Contains("macro" + "::"))
                     {
-                        List<string> macroList = this.GetMacroParaNameList(Lines);
+                        List<string> macroList = this.GetMacroParaNameList(lines);
                         foreach (string macroPara in macroList)
                         {
                             string fileStr = Path.GetFullPath(Path.GetFileName(this.myInstructions.DerivedCaseName) + macroPara, this.myTempSilentFolder);
