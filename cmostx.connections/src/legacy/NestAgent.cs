@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.Reflection;
+using SYVOLIA.CmostPlus.Basics;
 using SYVOLIA.JobService.Interfaces;
 using cmostx.connections.bees;
 using Grpc.Net.Client;
@@ -9,7 +10,7 @@ namespace cmostx.connections.legacy;
 public sealed class NestAgent
 {
     private static NestAgent? agent;
-    private static readonly object mylock = new object();
+    private static readonly object agentLock = new object();
     private readonly GrpcChannel channel;
     private readonly Nest.NestClient nestClient;
 
@@ -26,7 +27,7 @@ public sealed class NestAgent
     /// </summary>
     public static NestAgent? ConnectToNest()
     {
-        lock (mylock)
+        lock (agentLock)
         {
             // Check if the service is running
             if (!Mutex.TryOpenExisting("Global\\CmostNestServiceByCMGL", out var serviceMutex))
@@ -59,19 +60,19 @@ public sealed class NestAgent
     /// </summary>
     public SchedulerInfo[] GetAllSchedulerInfo()
     {
-        var sched = new SchedulerInfo
+        var schedulerInfo = new SchedulerInfo
         {
             Name = "Local",
             Type = "Local Nest",
             Address = Environment.MachineName + ": " + channel.Target,
             AddlSubmitSwitches = string.Empty
         };
-        return new[] { sched };
+        return new[] { schedulerInfo };
     }
 
     public JobStatusInfo AddJob(JobSubmitInfo submitInfo)
     {
-        var syvoliaHome = Environment.GetEnvironmentVariable("SYVOLIA_HOME");
+        var syvoliaHome = Environment.GetEnvironmentVariable(Constants.SYVOLIAHome);
         // ExeFile must follow the "mx202310.exe" style layout: a two-letter prefix, four digits
         // of major and two of minor, as in "gm202310.exe" giving version "2023.10". A shorter name
         // throws here or in Substring.
@@ -199,17 +200,17 @@ public sealed class NestAgent
         {
             if (lines[i].StartsWith("FILENAME", StringComparison.OrdinalIgnoreCase))
             {
-                var split = lines[i].Split(Array.Empty<char>(), StringSplitOptions.RemoveEmptyEntries);
-                split = Array.ConvertAll(split, token => token.ToUpperInvariant());
-                if (split[0] == "FILENAME" || split[0] == "FILENAMES")
+                var tokens = lines[i].Split(Array.Empty<char>(), StringSplitOptions.RemoveEmptyEntries);
+                tokens = Array.ConvertAll(tokens, token => token.ToUpperInvariant());
+                if (tokens[0] == "FILENAME" || tokens[0] == "FILENAMES")
                 {
                     var found = false;
                     // The last token is skipped because it should be the quoted path that follows
                     // the keyword.
-                    for (var j = 1; j <= split.Length - 2; j++)
+                    for (var j = 1; j <= tokens.Length - 2; j++)
                     {
-                        if (split[j] == "INDEX-IN" || split[j] == "*INDEX-IN" ||
-                            split[j] == "SR3-IN" || split[j] == "*SR3-IN")
+                        if (tokens[j] == "INDEX-IN" || tokens[j] == "*INDEX-IN" ||
+                            tokens[j] == "SR3-IN" || tokens[j] == "*SR3-IN")
                         {
                             found = true;
                             break;

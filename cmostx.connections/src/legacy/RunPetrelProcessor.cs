@@ -139,7 +139,7 @@ namespace cmostx.connections.legacy
         {
             // The whole file is rebuilt in memory and then written back over the same path.
             var myoutputString = new StringBuilder("");
-            string[] inputString = File.ReadAllLines(aIncludeFileGeneratedbyPetrel);
+            string[] inputLines = File.ReadAllLines(aIncludeFileGeneratedbyPetrel);
 
             if (reverseJ || reverseK)
             {
@@ -150,21 +150,21 @@ namespace cmostx.connections.legacy
                                                 reverseJ,
                                                 reverseK,
                                                 myoutputString,
-                                                inputString);
+                                                inputLines);
             }
             else
             {
-                postProcessWithoutReverseDirection(myoutputString, inputString);
+                postProcessWithoutReverseDirection(myoutputString, inputLines);
             }
             File.WriteAllText(aIncludeFileGeneratedbyPetrel, myoutputString.ToString());
         }
 
-        private void postProcessWithoutReverseDirection(StringBuilder myoutputString, string[] inputString)
+        private void postProcessWithoutReverseDirection(StringBuilder myoutputString, string[] inputLines)
         {
             // Every line up to and including the property name line is kept as a comment by
             // prefixing "** "; data lines follow it.
             bool isFillingData = false;
-            foreach (string aline in inputString)
+            foreach (string aline in inputLines)
             {
                 if (isFillingData == false)
                 {
@@ -211,12 +211,12 @@ namespace cmostx.connections.legacy
                                                             bool reverseJ,
                                                             bool reverseK,
                                                             StringBuilder myoutputString,
-                                                            string[] inputString)
+                                                            string[] inputLines)
         {
             var numbersList = new List<string>();
             bool isFillingData = false;
 
-            foreach (string aline in inputString)
+            foreach (string aline in inputLines)
             {
                 string trimmedLine = aline.Trim();
                 if (isFillingData == false)
@@ -238,11 +238,11 @@ namespace cmostx.connections.legacy
                         {
                             if (oneString.Contains("*") == true)
                             {
-                                string[] arrString = oneString.Split("*".ToCharArray());
+                                string[] repeatParts = oneString.Split("*".ToCharArray());
                                 // A token such as 3*0.25 becomes three copies of 0.25; a
                                 // non-integer count makes int.Parse throw.
-                                int repeatTime = int.Parse(arrString[0]);
-                                string content = arrString[1];
+                                int repeatTime = int.Parse(repeatParts[0]);
+                                string content = repeatParts[1];
                                 for (int i = 0; i < repeatTime; i++)
                                 {
                                     numbersList.Add(content);
@@ -297,7 +297,7 @@ namespace cmostx.connections.legacy
 
             //Write data out following the reverse pattern
             k = 0;
-            var sb14 = new StringBuilder(string.Empty);
+            var lineBuilder = new StringBuilder(string.Empty);
             for (int zk = 0; zk < kMax; zk++)
             {
                 for (int yj = 0; yj < jMax; yj++)
@@ -327,22 +327,22 @@ namespace cmostx.connections.legacy
                             content = gridValues[xi, jMax - yj - 1, kMax - zk - 1];
                         }
 
-                        sb14.Append(content);
-                        sb14.Append(" ");
+                        lineBuilder.Append(content);
+                        lineBuilder.Append(" ");
                         k++;
 
                         // A line break is added after every 14th value, and after the last value
                         // when the total is not a multiple of 14.
                         if (k % 14 == 0)
                         {
-                            sb14.Append(Environment.NewLine);
-                            myoutputString.Append(sb14.ToString());
-                            sb14 = new StringBuilder();
+                            lineBuilder.Append(Environment.NewLine);
+                            myoutputString.Append(lineBuilder.ToString());
+                            lineBuilder = new StringBuilder();
                         }
                         else if (k == numbersList.Count)
                         {
-                            sb14.Append(Environment.NewLine);
-                            myoutputString.Append(sb14.ToString());
+                            lineBuilder.Append(Environment.NewLine);
+                            myoutputString.Append(lineBuilder.ToString());
                         }
                     }
                 }
