@@ -62,10 +62,10 @@ namespace cmostx.connections.legacy
             return parameters;
         }
         /// <summary>
-        /// ProcessedLines must be at least as long as originalLines, because each index is written
+        /// processedLines must be at least as long as originalLines, because each index is written
         /// in place.
         /// </summary>
-        public static bool ProcessCommentAndResultCmostKeywords(string[] originalLines, string[] ProcessedLines, string fullPath, out string changeMessage)
+        public static bool ProcessCommentAndResultCmostKeywords(string[] originalLines, string[] processedLines, string fullPath, out string changeMessage)
         {
             bool changeInCommentIdentifier = false;
             bool changeInModifyMethodOFAIoutput = false;
@@ -83,12 +83,12 @@ namespace cmostx.connections.legacy
                         // The marker applies to every later line, and a later COMMENT line
                         // replaces it.
                         origCommentLabel = regexComment.Match(originalLines[i]).Value;
-                        ProcessedLines[i] = "**Commented_out_by_CMOST " + originalLines[i];
+                        processedLines[i] = "**Commented_out_by_CMOST " + originalLines[i];
                         changeInCommentIdentifier = true;
                     }
                     else
                     {
-                        ProcessedLines[i] = originalLines[i];
+                        processedLines[i] = originalLines[i];
                     }
                 }
                 else
@@ -99,36 +99,36 @@ namespace cmostx.connections.legacy
                     {
                         // The custom marker's characters are trimmed from both ends of the line
                         // before the default label is added, so "//abc" becomes "**abc".
-                        ProcessedLines[i] = commentLabel + trimmedLine.Trim(origCommentLabel.ToCharArray());
+                        processedLines[i] = commentLabel + trimmedLine.Trim(origCommentLabel.ToCharArray());
                         changeInCommentIdentifier = true;
                     }
                     else
                     {
-                        ProcessedLines[i] = originalLines[i];
+                        processedLines[i] = originalLines[i];
                     }
                 }
                 // comment existing RESULTS CMOST AI-SATGA keywords
                 string copyLine = DatasetReader.TrimAndRemoveFirstKeywordIndicator(originalLines[i]);
                 if (copyLine.StartsWith("RESULTS CMOST HEADER", true, CultureInfo.InvariantCulture))
                 {
-                    ProcessedLines[i] = "**Commented_out_by_CMOST " + originalLines[i];
+                    processedLines[i] = "**Commented_out_by_CMOST " + originalLines[i];
                     changeInModifyMethodOFAIoutput = true;
                 }
                 if (copyLine.StartsWith("RESULTS CMOST FOOTER", true, CultureInfo.InvariantCulture))
                 {
-                    ProcessedLines[i] = "**Commented_out_by_CMOST " + originalLines[i];
+                    processedLines[i] = "**Commented_out_by_CMOST " + originalLines[i];
                     changeInModifyMethodOFAIoutput = true;
                 }
                 if (copyLine.StartsWith("**CMOST_PARAMETER", true, CultureInfo.InvariantCulture))
                 {
-                    ProcessedLines[i] = "**Commented_out_by_CMOST " + originalLines[i];
+                    processedLines[i] = "**Commented_out_by_CMOST " + originalLines[i];
                     changeInModifyMethodOFAIoutput = true;
                 }
                 if (copyLine.Contains("CMOST$MODIFIED$LINE"))
                 {
                     // Removing this tag does not set a change flag, so it is never reported on its
                     // own.
-                    ProcessedLines[i] = ProcessedLines[i].Replace("CMOST$MODIFIED$LINE", "");
+                    processedLines[i] = processedLines[i].Replace("CMOST$MODIFIED$LINE", "");
                 }
             }
 

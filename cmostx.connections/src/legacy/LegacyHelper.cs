@@ -1,4 +1,5 @@
 using System.Globalization;
+using SYVOLIA.CmostPlus.Basics;
 using cmostx.connections.shared;
 
 namespace cmostx.connections.legacy;
@@ -36,7 +37,7 @@ public static class LegacyHelper
     /// </summary>
     public static string GetSimulatorExeFileFromVersion(Simulator simulator, string simulatorVersion)
     {
-        string versionString = simulator switch
+        string exePrefix = simulator switch
         {
             Simulator.IMEX => "mx",
             Simulator.GEM => "gm",
@@ -48,11 +49,11 @@ public static class LegacyHelper
         simulatorVersion = simulatorVersion.Trim();
         if (string.IsNullOrEmpty(simulatorVersion))
         {
-            return versionString + ".exe";
+            return exePrefix + ".exe";
         }
 
         var withoutDot = simulatorVersion.Replace(".", string.Empty);
-        return versionString + withoutDot + ".exe";
+        return exePrefix + withoutDot + ".exe";
     }
 
     /// <summary>
@@ -61,7 +62,7 @@ public static class LegacyHelper
     /// </summary>
     public static List<string> GetSimulatorVersionsInLocalMachine(Simulator simulator)
     {
-        var syvoliaHome = Environment.GetEnvironmentVariable("SYVOLIA_HOME");
+        var syvoliaHome = Environment.GetEnvironmentVariable(Constants.SYVOLIAHome);
         var wildCard = simulator switch
         {
             Simulator.IMEX => "mx*.exe",
@@ -69,7 +70,7 @@ public static class LegacyHelper
             Simulator.STARS => "st*.exe",
             _ => "mx*.exe"
         };
-        var vers = new List<string>();
+        var versions = new List<string>();
         if (syvoliaHome != null && Directory.Exists(syvoliaHome))
         {
             foreach (var exePath in Directory.GetFiles(syvoliaHome, wildCard, SearchOption.AllDirectories))
@@ -80,28 +81,28 @@ public static class LegacyHelper
                 var versionStandardFormat = versionWithoutPrefix.Length == 6
                     ? versionWithoutPrefix.Insert(4, ".")
                     : versionWithoutPrefix;
-                if (!vers.Contains(versionStandardFormat))
+                if (!versions.Contains(versionStandardFormat))
                 {
-                    vers.Add(versionStandardFormat);
+                    versions.Add(versionStandardFormat);
                 }
             }
         }
 
         // The sort is ordinal on strings, so the descending order holds only while all names share
         // the same format.
-        vers.Sort();
-        vers.Reverse();
-        return vers;
+        versions.Sort();
+        versions.Reverse();
+        return versions;
     }
 
     public static string GetLatestSimulatorVersionInLocalMachine(Simulator simulator)
     {
-        var vers = GetSimulatorVersionsInLocalMachine(simulator);
-        if (vers.Count < 1)
+        var versions = GetSimulatorVersionsInLocalMachine(simulator);
+        if (versions.Count < 1)
         {
             return string.Empty;
         }
 
-        return vers[0];
+        return versions[0];
     }
 }

@@ -25,10 +25,10 @@ public static class LegacyJobServices
 
     public static Scheduler[] GetSchedulers(CmostSchedulerMode mode)
     {
-        SchedulerInfo[] schedInfo;
+        SchedulerInfo[] schedulerInfos;
         try
         {
-            schedInfo = getSyvoliaJobService(mode).GetAllSchedulerInfo();
+            schedulerInfos = getSyvoliaJobService(mode).GetAllSchedulerInfo();
         }
         catch
         {
@@ -50,7 +50,7 @@ public static class LegacyJobServices
         }
 
         // Schedulers managed by a queen are left out of the result.
-        return schedInfo.Where(x => !x.ManagedByQueen)
+        return schedulerInfos.Where(x => !x.ManagedByQueen)
             .Select(x => new Scheduler(x.Name, x.Type, x.Address, x.AddlSubmitSwitches)).ToArray();
     }
 
