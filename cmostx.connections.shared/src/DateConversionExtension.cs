@@ -11,11 +11,11 @@ public static class DateConversionExtension
     public static DateTime CmostParseDoubleDate(this double theDoubleDate) {
         // G16 keeps up to 16 significant digits so the fractional day survives, e.g. 20240115.25
         // gives "20240115.25".
-        var str = theDoubleDate.ToString("G16", CultureInfo.InvariantCulture);
+        var dateString = theDoubleDate.ToString("G16", CultureInfo.InvariantCulture);
 
         // Fewer than eight characters cannot hold YYYYMMDD; longer input that is still malformed
         // fails later in parsing or in the DateTime constructor.
-        if (str.Length < 8) {
+        if (dateString.Length < 8) {
             throw new ArgumentException($"Argument {nameof(theDoubleDate)}={theDoubleDate} is not a valid double date (YYYYMMDD.FractionalDays)",
                 nameof(theDoubleDate));
         }
@@ -23,16 +23,16 @@ public static class DateConversionExtension
         const NumberStyles numberStyle = NumberStyles.Integer;
 
         // YYYY
-        var year = int.Parse(str.Substring(0, 4), numberStyle, CultureInfo.InvariantCulture.NumberFormat);
+        var year = int.Parse(dateString.Substring(0, 4), numberStyle, CultureInfo.InvariantCulture.NumberFormat);
 
         // MM
-        var month = int.Parse(str.Substring(4, 2), numberStyle, CultureInfo.InvariantCulture.NumberFormat);
+        var month = int.Parse(dateString.Substring(4, 2), numberStyle, CultureInfo.InvariantCulture.NumberFormat);
 
         // DD
-        var day = int.Parse(str.Substring(6, 2), numberStyle, CultureInfo.InvariantCulture.NumberFormat);
+        var day = int.Parse(dateString.Substring(6, 2), numberStyle, CultureInfo.InvariantCulture.NumberFormat);
 
         // FractionalDays
-        var fractionalDaysString = str.Substring(8);
+        var fractionalDaysString = dateString.Substring(8);
 
         var fractionalDays = 0d;
         // A whole-number date has no text after DD, so the fraction stays 0.

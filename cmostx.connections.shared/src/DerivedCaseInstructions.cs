@@ -38,17 +38,17 @@ public class DerivedCaseInstructions
         var stringBuilder = new StringBuilder();
         foreach (var p in Parameters) {
             // Throws if a parameter has no value for its Guid.
-            var pt = ParGuidParValueDictionary[p.Guid];
-            if (pt.Length > 255) {
+            var parValue = ParGuidParValueDictionary[p.Guid];
+            if (parValue.Length > 255) {
                 continue;
             }
 
-            if (pt.Contains(Environment.NewLine)) {
+            if (parValue.Contains(Environment.NewLine)) {
                 continue;
             }
 
-            var s = string.IsNullOrEmpty(header) ? $"{p.Name,-20}   {pt}" : $"{header}   {p.Name,-20}   {pt}";
-            stringBuilder.AppendLine(s);
+            var line = string.IsNullOrEmpty(header) ? $"{p.Name,-20}   {parValue}" : $"{header}   {p.Name,-20}   {parValue}";
+            stringBuilder.AppendLine(line);
         }
 
         return stringBuilder.ToString();
