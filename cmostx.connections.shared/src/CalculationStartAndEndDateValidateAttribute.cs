@@ -14,9 +14,8 @@ namespace cmostx.connections.shared
 		/// </summary>
 		public override ValidationResult IsValid(object value, ValidationContext context)
 		{
-			if(context.ObjectInstance is UserDefinedTimeSeries)
+			if(context.ObjectInstance is UserDefinedTimeSeries instance)
 			{
-				var instance = context.ObjectInstance as UserDefinedTimeSeries;
 				var startDate = instance.CalculationStartDateTime;
 				var endDate = instance.CalculationEndDateTime;
 

@@ -226,9 +226,8 @@ namespace cmostx.connections.shared
                 }
             }
 
-            if (priorDistribution is DeterministicDistribution)
+            if (priorDistribution is DeterministicDistribution deterministicDistribution)
             {
-                var deterministicDistribution = priorDistribution as DeterministicDistribution;
                 xyDataSeries.DataPoints.Add(new XYDataPoint(minX, 0));
                 // A deterministic prior is drawn as a narrow spike of height 1 at the fixed value,
                 // 0.01% of the axis width on each side.
@@ -238,9 +237,8 @@ namespace cmostx.connections.shared
                 xyDataSeries.DataPoints.Add(new XYDataPoint(maxX, 0));
 
             }
-            else if (priorDistribution is CustomDistributionContinuous)
+            else if (priorDistribution is CustomDistributionContinuous customDistribution)
             {
-                var customDistribution = priorDistribution as CustomDistributionContinuous;
                 xyDataSeries.DataPoints.AddRange(customDistribution.GetPdfCurveXYDataPoints());
             }
             else

@@ -299,16 +299,14 @@ namespace cmostx.connections.shared
 					return false;
 				}
 
-				if (candidate is DiscreteDouble && double.IsNaN((candidate as DiscreteDouble).DoubleValue))
+				if (candidate is DiscreteDouble discreteDouble && double.IsNaN(discreteDouble.DoubleValue))
 				{
 					validationMessage = "Parameter value should not be NaN";
 					return false;
 				}
 
-				if (candidate is DiscreteText)
+				if (candidate is DiscreteText discreteText)
 				{
-					DiscreteText discreteText = candidate as DiscreteText;
-
 					if (string.IsNullOrEmpty(discreteText.TextValue))
 					{
 						validationMessage = "The text value has not been specified";
