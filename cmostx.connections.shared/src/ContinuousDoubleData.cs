@@ -335,13 +335,13 @@ namespace cmostx.connections.shared
                         // instead of drawing at random; for nSamples = 1 the step is 0 and the
                         // single value is the lower limit.
                         var spacing = nSamples > 1 ? (upperLimit - lowerLimit) / (nSamples - 1) : 0;
-                        var doubles = new double[nSamples];
+                        var samples = new double[nSamples];
                         for (var i = 0; i < nSamples; i++)
                         {
-                            doubles[i] = lowerLimit + i * spacing;
+                            samples[i] = lowerLimit + i * spacing;
                         }
 
-                        return doubles;
+                        return samples;
                     }
                     else
                     {
@@ -350,16 +350,16 @@ namespace cmostx.connections.shared
                 case ContinuousParSampling.ContinuousPriorDistribution:
                     if (priorDistribution.IsValidDistribution())
                     {
-                        var doubles = new double[nSamples];
+                        var samples = new double[nSamples];
 
                         for (int i = 0; i < nSamples; i++)
                         {
                             // Each draw goes through GenerateSample so it follows the same
                             // prior-validity rule.
-                            doubles[i] = GenerateSample(option, random);
+                            samples[i] = GenerateSample(option, random);
                         }
 
-                        return doubles;
+                        return samples;
                     }
                     else
                     {

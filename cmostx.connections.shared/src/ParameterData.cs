@@ -192,21 +192,21 @@ namespace cmostx.connections.shared
 			// 50, 50 and 100.
 			double factor = 50.0 * totalPrior / minPrior;
 
-			List<T> all = new List<T>();
+			List<T> weightedCandidates = new List<T>();
 			foreach (T candidate in candidates)
 			{
 				// Truncation gives a candidate whose prior is below about 2% of the smallest prior
 				// zero entries, so it is never drawn. Negative priors also give zero entries.
-				int n = (int)(factor * candidate.PriorProbability / totalPrior);
-				for (int i = 0; i < n; i++)
+				int copies = (int)(factor * candidate.PriorProbability / totalPrior);
+				for (int i = 0; i < copies; i++)
 				{
-					all.Add(candidate);
+					weightedCandidates.Add(candidate);
 				}
 			}
 
 			// If every count truncates to zero this throws, because Next(0) returns 0 and the list
 			// is empty.
-			return all[random.Next(all.Count)];
+			return weightedCandidates[random.Next(weightedCandidates.Count)];
 		}
 
 		/// <summary>
@@ -255,19 +255,19 @@ namespace cmostx.connections.shared
 		/// </summary>
 		public static double CmostGetPriorProbabilityValue<T>(this IList<T> candidates, string oldTextValue) where T:class,IDiscreteCandidate
 		{
-			IDiscreteCandidate theOne = null;
+			IDiscreteCandidate match = null;
 			foreach (T candidate in candidates)
 			{
 				if (candidate.TextValue.Equals(oldTextValue, StringComparison.OrdinalIgnoreCase))
 				{
-					theOne = candidate;
+					match = candidate;
 					break;
 				}
 			}
 
-			if (theOne != null)
+			if (match != null)
 			{
-				return theOne.PriorProbability;
+				return match.PriorProbability;
 			}
 			else
 			{

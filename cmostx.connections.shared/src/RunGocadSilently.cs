@@ -188,12 +188,10 @@ namespace cmostx.connections.shared
         {
             // The script argument is the only object exposed, so callers walking command objects
             // reach the script file setting through this list.
-            List<CmostRootObject> allObjects = new()
+            return new List<CmostRootObject>
             {
                 scriptArg
             };
-
-            return allObjects;
         }
 
         public override bool NeedParameterValuesFile { get { return false; } }
@@ -236,7 +234,7 @@ namespace cmostx.connections.shared
                 string[] lines = File.ReadAllLines(masterScriptPath, Encoding.Default);
                 // Takes the text between the quotes after 'file "' on a load_xml_parameters line,
                 // for example file "params.xml" gives params.xml.
-                Regex gocad = new Regex(@"(?<=gocad load_xml_parameters.+file "").+(?="")", RegexOptions.None);
+                Regex gocadBefore2023 = new Regex(@"(?<=gocad load_xml_parameters.+file "").+(?="")", RegexOptions.None);
 
                 // The following is for the changes in Gocad 2023.1
                 Regex gocadSkuaVersion2023 = new Regex(@"(?<=MacroCommandLoadFromFile.+files "").+(?<=xml)", RegexOptions.None);
@@ -244,7 +242,7 @@ namespace cmostx.connections.shared
                 // loading lines are ignored.
                 foreach (string line in lines)
                 {
-                    Match gocadMatch = gocad.Match(line);
+                    Match gocadMatch = gocadBefore2023.Match(line);
                     Match gocadSkuaVersion2023Match = gocadSkuaVersion2023.Match(line);
 
                     if (gocadMatch.Success) // version 2022.10 earlier where the structure of -run-script has not been changed for -pre-oper

@@ -227,13 +227,13 @@ namespace cmostx.connections.shared
 
       public override object ConvertTo(ITypeDescriptorContext? context, CultureInfo? culture, object? value, Type destinationType)
       {
-         if (value is TransformationOptions someValue)
+         if (value is TransformationOptions option)
          {
             if (destinationType == typeof(string))
             {
                // The map covers every enum value, so this lookup throws only for an out-of-range
                // cast value.
-               return map[someValue];
+               return map[option];
             }
          }
          return base.ConvertTo(context, culture, value, destinationType);
@@ -279,13 +279,13 @@ namespace cmostx.connections.shared
 
       public override object ConvertTo(ITypeDescriptorContext? context, CultureInfo? culture, object? value, Type destinationType)
       {
-         if (value is CalculationFrequencies someValue)
+         if (value is CalculationFrequencies frequency)
          {
             if (destinationType == typeof(string))
             {
                // A numeric value cast to CalculationFrequencies that has no defined member throws
                // KeyNotFoundException instead of using the base conversion.
-               return map[someValue];
+               return map[frequency];
             }
          }
          return base.ConvertTo(context, culture, value, destinationType);
