@@ -28,7 +28,7 @@ namespace cmostx.connections.shared
 		/// </summary>
 		EveryDay,
 		/// <summary>
-		/// Ever month.
+		/// Every month.
 		/// </summary>
 		EveryMonth,
 		/// <summary>
@@ -453,7 +453,7 @@ namespace cmostx.connections.shared
 		/// </summary>
 		Day,
 		/// <summary>
-		/// Ever month.
+		/// Every month.
 		/// </summary>
 		Month,
 		/// <summary>

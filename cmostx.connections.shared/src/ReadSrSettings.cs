@@ -29,7 +29,7 @@ namespace cmostx.connections.shared
         public List<string> BlockUbaStrings { get; } = new();
 
         /// <summary>
-        /// Create a new ReadSrSetttings object
+        /// Create a new ReadSrSettings object
         /// </summary>
         /// <param name="source"></param>
         /// <param name="units"></param>

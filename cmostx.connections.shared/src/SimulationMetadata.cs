@@ -44,7 +44,7 @@ namespace cmostx.connections.shared
         public List<string> ComponentNames { get; } = new();
 
         /// <summary>
-        /// A routine may be helpful if user does not specify tge unit system in their commands (Simulation/Observation)
+        /// A routine may be helpful if user does not specify the unit system in their commands (Simulation/Observation)
         /// </summary>
         /// <returns></returns>
         public WorkingUnits SuggestStudyWorkingUnits()

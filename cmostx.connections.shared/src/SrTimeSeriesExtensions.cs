@@ -26,7 +26,7 @@ namespace cmostx.connections.shared
          // Contains on a list makes the duplicate check quadratic in the number of definitions.
          List<string> itsKeyList = new List<string>();                       // Keep a list of primary keys for ISrTimeSeries //
 
-         // For each of the ISrTimeSeries definitions, check if it's a dulicated definition //
+         // For each of the ISrTimeSeries definitions, check if it's a duplicated definition //
          foreach (ISrTimeSeries srTimeSeries in allTsList)
          {
             // Get the key of the ISrTimeSeries instance //
@@ -59,7 +59,7 @@ namespace cmostx.connections.shared
       /// <returns>The instances of ISrTimeSeries stored in the current CmostObjectCollection in a new List.</returns>
       public static List<ISrTimeSeries> GetAllTsDefinitions(this CmostObjectCollection cmostObjectCollection)
       {
-         // Keep the list of returned objects in a seperate list //
+         // Keep the list of returned objects in a separate list //
          List<ISrTimeSeries> returnedDefinitions = new List<ISrTimeSeries>();
 
          // Get all the objects in the given CmostObjectCollection //

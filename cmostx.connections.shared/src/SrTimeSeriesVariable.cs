@@ -51,9 +51,9 @@ namespace cmostx.connections.shared
       }
 
       /// <summary>
-      /// Create a new instance of SrTimeSeriesVarName.
+      /// Create a new instance of SrTimeSeriesVariable.
       /// </summary>
-      /// <param name="myName">The local variable in SCON to represent this SrTimeSeriesVarName.</param>
+      /// <param name="myName">The local variable in SCON to represent this SrTimeSeriesVariable.</param>
       /// <returns></returns>
       public static SrTimeSeriesVariable CreateNew(string myName)
       {

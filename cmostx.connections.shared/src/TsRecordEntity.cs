@@ -5,7 +5,7 @@ namespace cmostx.connections.shared
 {
 
     /// <summary>
-    /// Fundamental information of a ISrTimeSeries used by CmostTsData.
+    /// Fundamental information of a ISrTimeSeries used by TimeSeriesData.
     /// </summary>
     /// <remarks> This class is only used in the connections project. </remarks>
     public class TsRecordEntity
@@ -26,7 +26,7 @@ namespace cmostx.connections.shared
         #region Public Properties
 
         /// <summary>
-        /// Original file source of CmostVectorData.
+        /// Original file source of the vector data.
         /// </summary>
         public DataSource Source { get; private set; }
 
