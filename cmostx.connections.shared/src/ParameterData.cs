@@ -98,36 +98,36 @@ namespace cmostx.connections.shared
 		/// </summary>
 		public string Perturbate(ParSource source, string oldValueString, Random random)
 		{
-			string theValue = null;
+			string perturbedValue = null;
 			switch (source)
 			{
 				case ParSource.ContinuousDouble:
 					{
-						theValue = continuousDouble.Perturbate(random, oldValueString, 0.05);
+						perturbedValue = continuousDouble.Perturbate(random, oldValueString, 0.05);
 						break;
 					}
 				case ParSource.DiscreteDouble:
 					{
-						theValue = DiscreteDoubles.CmostPerturbation(oldValueString, random);
+						perturbedValue = DiscreteDoubles.CmostPerturbation(oldValueString, random);
 						break;
 					}
 				case ParSource.DiscreteInteger:
 					{
-						theValue = DiscreteIntegers.CmostPerturbation(oldValueString, random);
+						perturbedValue = DiscreteIntegers.CmostPerturbation(oldValueString, random);
 						break;
 					}
 				case ParSource.DiscreteText:
 					{
-						theValue = DiscreteTexts.CmostPerturbation(oldValueString, random);
+						perturbedValue = DiscreteTexts.CmostPerturbation(oldValueString, random);
 						break;
 					}
 				default:
 					{
-						theValue = oldValueString;
+						perturbedValue = oldValueString;
 						break;
 					}
 			}
-			return theValue;
+			return perturbedValue;
 		}
 
 		private void continuousDouble_PropertyChanged(object sender, PropertyChangedEventArgs e)

@@ -31,13 +31,13 @@ namespace cmostx.connections.shared
 			// of failing creation.
 			try
 			{
-				string resFile = StringUtilities.GetSyvoliaExeFullPathForTheLatestVersion("Builder.exe");
+				string exePath = StringUtilities.GetSyvoliaExeFullPathForTheLatestVersion("Builder.exe");
 				// Builder.exe is preferred. Resgb.exe is used only when Builder.exe is not found.
-				if (string.IsNullOrWhiteSpace(resFile) || !File.Exists(resFile))
+				if (string.IsNullOrWhiteSpace(exePath) || !File.Exists(exePath))
 				{
-					resFile = StringUtilities.GetSyvoliaExeFullPathForTheLatestVersion("Resgb.exe");
+					exePath = StringUtilities.GetSyvoliaExeFullPathForTheLatestVersion("Resgb.exe");
 				}
-				result.ExecutablePath = resFile;
+				result.ExecutablePath = exePath;
 			}
 			catch
 			{
