@@ -226,9 +226,8 @@ namespace cmostx.connections.shared
                 }
             }
 
-            if (priorDistribution is DeterministicDistribution)
+            if (priorDistribution is DeterministicDistribution deterministicDistribution)
             {
-                var deterministicDistribution = priorDistribution as DeterministicDistribution;
                 xyDataSeries.DataPoints.Add(new XYDataPoint(minX, 0));
                 // A deterministic prior is drawn as a narrow spike of height 1 at the fixed value,
                 // 0.01% of the axis width on each side.
@@ -238,9 +237,8 @@ namespace cmostx.connections.shared
                 xyDataSeries.DataPoints.Add(new XYDataPoint(maxX, 0));
 
             }
-            else if (priorDistribution is CustomDistributionContinuous)
+            else if (priorDistribution is CustomDistributionContinuous customDistribution)
             {
-                var customDistribution = priorDistribution as CustomDistributionContinuous;
                 xyDataSeries.DataPoints.AddRange(customDistribution.GetPdfCurveXYDataPoints());
             }
             else
@@ -337,13 +335,13 @@ namespace cmostx.connections.shared
                         // instead of drawing at random; for nSamples = 1 the step is 0 and the
                         // single value is the lower limit.
                         var spacing = nSamples > 1 ? (upperLimit - lowerLimit) / (nSamples - 1) : 0;
-                        var doubles = new double[nSamples];
+                        var samples = new double[nSamples];
                         for (var i = 0; i < nSamples; i++)
                         {
-                            doubles[i] = lowerLimit + i * spacing;
+                            samples[i] = lowerLimit + i * spacing;
                         }
 
-                        return doubles;
+                        return samples;
                     }
                     else
                     {
@@ -352,16 +350,16 @@ namespace cmostx.connections.shared
                 case ContinuousParSampling.ContinuousPriorDistribution:
                     if (priorDistribution.IsValidDistribution())
                     {
-                        var doubles = new double[nSamples];
+                        var samples = new double[nSamples];
 
                         for (int i = 0; i < nSamples; i++)
                         {
                             // Each draw goes through GenerateSample so it follows the same
                             // prior-validity rule.
-                            doubles[i] = GenerateSample(option, random);
+                            samples[i] = GenerateSample(option, random);
                         }
 
-                        return doubles;
+                        return samples;
                     }
                     else
                     {

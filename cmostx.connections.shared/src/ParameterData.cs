@@ -98,36 +98,36 @@ namespace cmostx.connections.shared
 		/// </summary>
 		public string Perturbate(ParSource source, string oldValueString, Random random)
 		{
-			string theValue = null;
+			string perturbedValue = null;
 			switch (source)
 			{
 				case ParSource.ContinuousDouble:
 					{
-						theValue = continuousDouble.Perturbate(random, oldValueString, 0.05);
+						perturbedValue = continuousDouble.Perturbate(random, oldValueString, 0.05);
 						break;
 					}
 				case ParSource.DiscreteDouble:
 					{
-						theValue = DiscreteDoubles.CmostPerturbation(oldValueString, random);
+						perturbedValue = DiscreteDoubles.CmostPerturbation(oldValueString, random);
 						break;
 					}
 				case ParSource.DiscreteInteger:
 					{
-						theValue = DiscreteIntegers.CmostPerturbation(oldValueString, random);
+						perturbedValue = DiscreteIntegers.CmostPerturbation(oldValueString, random);
 						break;
 					}
 				case ParSource.DiscreteText:
 					{
-						theValue = DiscreteTexts.CmostPerturbation(oldValueString, random);
+						perturbedValue = DiscreteTexts.CmostPerturbation(oldValueString, random);
 						break;
 					}
 				default:
 					{
-						theValue = oldValueString;
+						perturbedValue = oldValueString;
 						break;
 					}
 			}
-			return theValue;
+			return perturbedValue;
 		}
 
 		private void continuousDouble_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -192,21 +192,21 @@ namespace cmostx.connections.shared
 			// 50, 50 and 100.
 			double factor = 50.0 * totalPrior / minPrior;
 
-			List<T> all = new List<T>();
+			List<T> weightedCandidates = new List<T>();
 			foreach (T candidate in candidates)
 			{
 				// Truncation gives a candidate whose prior is below about 2% of the smallest prior
 				// zero entries, so it is never drawn. Negative priors also give zero entries.
-				int n = (int)(factor * candidate.PriorProbability / totalPrior);
-				for (int i = 0; i < n; i++)
+				int copies = (int)(factor * candidate.PriorProbability / totalPrior);
+				for (int i = 0; i < copies; i++)
 				{
-					all.Add(candidate);
+					weightedCandidates.Add(candidate);
 				}
 			}
 
 			// If every count truncates to zero this throws, because Next(0) returns 0 and the list
 			// is empty.
-			return all[random.Next(all.Count)];
+			return weightedCandidates[random.Next(weightedCandidates.Count)];
 		}
 
 		/// <summary>
@@ -255,19 +255,19 @@ namespace cmostx.connections.shared
 		/// </summary>
 		public static double CmostGetPriorProbabilityValue<T>(this IList<T> candidates, string oldTextValue) where T:class,IDiscreteCandidate
 		{
-			IDiscreteCandidate theOne = null;
+			IDiscreteCandidate match = null;
 			foreach (T candidate in candidates)
 			{
 				if (candidate.TextValue.Equals(oldTextValue, StringComparison.OrdinalIgnoreCase))
 				{
-					theOne = candidate;
+					match = candidate;
 					break;
 				}
 			}
 
-			if (theOne != null)
+			if (match != null)
 			{
-				return theOne.PriorProbability;
+				return match.PriorProbability;
 			}
 			else
 			{
@@ -299,16 +299,14 @@ namespace cmostx.connections.shared
 					return false;
 				}
 
-				if (candidate is DiscreteDouble && double.IsNaN((candidate as DiscreteDouble).DoubleValue))
+				if (candidate is DiscreteDouble discreteDouble && double.IsNaN(discreteDouble.DoubleValue))
 				{
 					validationMessage = "Parameter value should not be NaN";
 					return false;
 				}
 
-				if (candidate is DiscreteText)
+				if (candidate is DiscreteText discreteText)
 				{
-					DiscreteText discreteText = candidate as DiscreteText;
-
 					if (string.IsNullOrEmpty(discreteText.TextValue))
 					{
 						validationMessage = "The text value has not been specified";
