@@ -39,7 +39,7 @@ namespace SYVOLIA.CmostPlus.Basics
             {
             }
 
-            //intialize CmostFunctions
+            //initialize CmostFunctions
             CmostFunctions.Add(new BuiltInFunction("IF", "IF(logical_test, value_if_true, value_if_false)"));
             CmostFunctions.Add(new BuiltInFunction("LOOKUP", "LOOKUP(expression, [value1, value2, ...], [result1, result2, ...])"));
 

@@ -108,7 +108,7 @@ namespace SYVOLIA.CmostPlus.Basics
         }
 
         /// <summary>
-        ///  to make sure there is no error to cerate directory no matter what the path is
+        ///  to make sure there is no error to create directory no matter what the path is
         /// </summary>
         public static bool DirectoryExistence(string path)
         {
