@@ -142,14 +142,14 @@ namespace SYVOLIA.CmostPlus.Basics
         {
             if (!string.IsNullOrEmpty(fValuesString))
             {
-                var valueByte = Convert.FromBase64String(fValuesString);
+                var valueBytes = Convert.FromBase64String(fValuesString);
 
                 // Integer division drops any trailing bytes, yet BlockCopy still copies the full
                 // byte count.
-                var floatValue = new float[valueByte.Length / sizeof(float)];
-                Buffer.BlockCopy(valueByte, 0, floatValue, 0, valueByte.Length);
+                var floatValues = new float[valueBytes.Length / sizeof(float)];
+                Buffer.BlockCopy(valueBytes, 0, floatValues, 0, valueBytes.Length);
 
-                return floatValue;
+                return floatValues;
             }
 
             return new float[0];
@@ -159,12 +159,12 @@ namespace SYVOLIA.CmostPlus.Basics
         {
             if (!string.IsNullOrEmpty(dValuesString))
             {
-                var valueByte = Convert.FromBase64String(dValuesString);
+                var valueBytes = Convert.FromBase64String(dValuesString);
 
-                var doubleValue = new double[valueByte.Length / sizeof(double)];
-                Buffer.BlockCopy(valueByte, 0, doubleValue, 0, valueByte.Length);
+                var doubleValues = new double[valueBytes.Length / sizeof(double)];
+                Buffer.BlockCopy(valueBytes, 0, doubleValues, 0, valueBytes.Length);
 
-                return doubleValue;
+                return doubleValues;
             }
 
             return new double[0];

@@ -12,9 +12,9 @@ namespace SYVOLIA.CmostPlus.Basics
         public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value,
                                          Type destinationType)
         {
-            if (value is DateTime && destinationType == typeof(string))
+            if (value is DateTime dateTime && destinationType == typeof(string))
             {
-                return ((DateTime)value).CmostToIsoFormat(false);
+                return dateTime.CmostToIsoFormat(false);
             }
             return base.ConvertTo(context, culture, value, destinationType);
         }

@@ -428,13 +428,12 @@ namespace SYVOLIA.CmostPlus.Basics
         /// </summary>
         public static bool CmostIsDouble(this string input, out double result)
         {
-            bool isValidDouble = double.TryParse(input,
-                                                 NumberStyles.AllowLeadingWhite | NumberStyles.AllowTrailingWhite |
-                                                 NumberStyles.AllowLeadingSign |
-                                                 NumberStyles.AllowDecimalPoint | NumberStyles.AllowThousands |
-                                                 NumberStyles.AllowExponent, CultureInfo.InvariantCulture.NumberFormat,
-                                                 out result);
-            return isValidDouble;
+            return double.TryParse(input,
+                                   NumberStyles.AllowLeadingWhite | NumberStyles.AllowTrailingWhite |
+                                   NumberStyles.AllowLeadingSign |
+                                   NumberStyles.AllowDecimalPoint | NumberStyles.AllowThousands |
+                                   NumberStyles.AllowExponent, CultureInfo.InvariantCulture.NumberFormat,
+                                   out result);
         }
 
         public static double CmostToDouble(this string input)
@@ -444,10 +443,9 @@ namespace SYVOLIA.CmostPlus.Basics
 
         public static bool CmostIsInt32(this string input, out int result)
         {
-            bool isValidInt32 = int.TryParse(input,
-                                             NumberStyles.Integer, CultureInfo.InvariantCulture.NumberFormat,
-                                             out result);
-            return isValidInt32;
+            return int.TryParse(input,
+                                NumberStyles.Integer, CultureInfo.InvariantCulture.NumberFormat,
+                                out result);
         }
 
         public static int CmostToInt32(this string input)
@@ -522,12 +520,12 @@ namespace SYVOLIA.CmostPlus.Basics
             return originalName;
         }
 
-        public static string CmostGetUniqueNameIgnoreCase(this List<string> existingNames, string prefix, int nOptimalDigits)
+        public static string CmostGetUniqueNameIgnoreCase(this List<string> existingNames, string prefix, int numDigits)
         {
             const int MAX_VALUE = 99999;
             for (int i = 1; i <= MAX_VALUE; i++)
             {
-                var uniqueName = prefix + i.CmostToDx(nOptimalDigits);
+                var uniqueName = prefix + i.CmostToDx(numDigits);
                 if (existingNames.CmostContainsIgnoreCase(uniqueName) == false)
                 {
                     return uniqueName;

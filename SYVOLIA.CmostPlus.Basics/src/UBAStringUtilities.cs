@@ -33,7 +33,7 @@ namespace SYVOLIA.CmostPlus.Basics
             foreach (var oneInput in input.CmostParseUbaStringForRefinement())
             {
                 var oneUbaBlock = oneInput.Trim(TrimmedChars);
-                // Each block can be separated by commas or spaces; double.Split on both leaves
+                // Each block can be separated by commas or spaces; splitting on both leaves
                 // empty parts, which then fail to parse and are dropped.
                 var splittedString = oneUbaBlock.Split(IjkUserInputAllowedSeparators);
                 string oneResultString = string.Empty;
@@ -112,9 +112,9 @@ namespace SYVOLIA.CmostPlus.Basics
             }
 
             //我们只会要求用户必须输入逗号
-            var oneUbaString = uba.Split(AllSeparators, StringSplitOptions.RemoveEmptyEntries);
+            var ubaTokens = uba.Split(AllSeparators, StringSplitOptions.RemoveEmptyEntries);
             var result = new List<int>();
-            foreach (var oneInput in oneUbaString)
+            foreach (var oneInput in ubaTokens)
             {
                 var oneResult = 1;
                 if (int.TryParse(oneInput, out oneResult))

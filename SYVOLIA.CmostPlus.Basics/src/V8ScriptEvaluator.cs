@@ -37,8 +37,8 @@ namespace SYVOLIA.CmostPlus.Basics
         /// </summary>
         private const string LOOKUP = "function LOOKUP(x, a, b) {for (var i = 0; i < a.length; i++) {if (x == a[i]) {return b[i];} } }";
         
-        private static readonly string[] funs = new string[] { ABS, COS, EXP, LN, LOG10, MAX, MIN, POWER, SIN, SQRT, TAN, IF, LOOKUP };
-        private static readonly string predefined = string.Join(Environment.NewLine, funs);
+        private static readonly string[] helperFunctions = new string[] { ABS, COS, EXP, LN, LOG10, MAX, MIN, POWER, SIN, SQRT, TAN, IF, LOOKUP };
+        private static readonly string predefined = string.Join(Environment.NewLine, helperFunctions);
 
         static V8ScriptEvaluator()
         {
@@ -55,8 +55,7 @@ namespace SYVOLIA.CmostPlus.Basics
                 {
                     // The helpers are redefined on every call, so script code cannot leave changed
                     // helper functions for later calls.
-                    var tempResult = engine.Evaluate(predefined + Environment.NewLine + code);
-                    result = tempResult.ToString();
+                    result = engine.Evaluate(predefined + Environment.NewLine + code).ToString();
                     engine.CollectGarbage(false);
                     error = string.Empty;
                     return true;
