@@ -11,18 +11,18 @@ namespace SYVOLIA.CmostPlus.Exceptions
         /// <summary>
         /// Leaves Message at the base default text.
         /// </summary>
-        public SYVOLIACannotCreateColumnException(string theProperty)
+        public SYVOLIACannotCreateColumnException(string propertyName)
         {
-            PropertyName = theProperty;
+            PropertyName = propertyName;
         }
-        public SYVOLIACannotCreateColumnException(string theProperty, string errorMessage) : base(errorMessage) 
+        public SYVOLIACannotCreateColumnException(string propertyName, string errorMessage) : base(errorMessage) 
         {
-            PropertyName = theProperty;
+            PropertyName = propertyName;
         }
-        public SYVOLIACannotCreateColumnException(string theProperty, string expectedBinding, string errorMessage) : base(errorMessage) 
+        public SYVOLIACannotCreateColumnException(string propertyName, string expectedBinding, string errorMessage) : base(errorMessage) 
         {
             ExpectedBinding = expectedBinding;
-            PropertyName = theProperty;
+            PropertyName = propertyName;
         }
 
         public string PropertyName { get; set; }
