@@ -40,9 +40,8 @@ namespace SYVOLIA.CmostPlus.Validation
             if (result == ValidationResult.Success)
                 return ValidationResult.Success;
 
-            if (result is ValidationResult)
+            if (result is ValidationResult customResult)
             {
-                var customResult = result as ValidationResult;
                 // The text is stored on the attribute so the IDataErrorInfo indexer can show it.
                 // An empty custom message falls back to the formatted default.
                 ErrorMessage = string.IsNullOrEmpty(customResult.Message)

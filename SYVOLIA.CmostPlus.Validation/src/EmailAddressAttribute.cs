@@ -31,10 +31,10 @@ namespace SYVOLIA.CmostPlus.Validation
                     return new ValidationResult(ValidationType.Error,"Invalid email address");
                 }
             }
-            catch (Exception exp)
+            catch (Exception ex)
             {
                 // The parser's own exception message is shown to the user.
-                return new ValidationResult(ValidationType.Error,exp.Message);
+                return new ValidationResult(ValidationType.Error,ex.Message);
             }
 
             // Success is signalled here by null, not by ValidationResult.Success.

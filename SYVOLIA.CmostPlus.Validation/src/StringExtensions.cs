@@ -42,9 +42,9 @@ namespace SYVOLIA.CmostPlus.Validation
                             pathString = pathString.Trim();
                         }
 
-                        var indexOf = pathString.IndexOfAny(new[] { BackSlash[0], Path.DirectorySeparatorChar });
+                        var separatorIndex = pathString.IndexOfAny(new[] { BackSlash[0], Path.DirectorySeparatorChar });
                         // A backslash is removed only when it is the first character left.
-                        fileName = indexOf != 0 ? pathString : pathString.Remove(indexOf, 1);
+                        fileName = separatorIndex != 0 ? pathString : pathString.Remove(separatorIndex, 1);
                     }
                 }
 

@@ -124,8 +124,8 @@ namespace SYVOLIA.CmostPlus.Validation
                 var getter = subObject.Value;
                 if (getter != null)
                 {
-                    var property = getter(this);
-                    var child = property as ValidatableObject;
+                    var propertyValue = getter(this);
+                    var child = propertyValue as ValidatableObject;
                     if (child != null)
                     {
                         // Errors from child objects are flattened into this object's results.
@@ -136,7 +136,7 @@ namespace SYVOLIA.CmostPlus.Validation
                         continue;
                     }
 
-                    var listOfChildren = property as IEnumerable<ValidatableObject>;
+                    var listOfChildren = propertyValue as IEnumerable<ValidatableObject>;
                     if (listOfChildren != null)
                     {
                         foreach (var ch in listOfChildren)
