@@ -72,7 +72,7 @@ namespace SYVOLIA.CmostPlus.Validation
         public virtual string ErrorMessageString { get; set; }
 
         /// <summary>
-        /// Applies formatting to and error message, based on the data field where the error occurred.
+        /// Applies formatting to an error message, based on the data field where the error occurred.
         /// </summary>
         /// <param name="name">The name to include in the formatted message.</param>
         /// <param name="value">The value that was not valid</param>
@@ -87,7 +87,7 @@ namespace SYVOLIA.CmostPlus.Validation
         }
 
         /// <summary>
-        /// Attemps to validate the given value and returns an appropriate value. This exists
+        /// Attempts to validate the given value and returns an appropriate value. This exists
         /// because IsValid returns ValidationResult.Success instead of true when everything
         /// is ok and in tests it becomes hard to not hard code this to check for anything 
         /// but true or false.

@@ -196,11 +196,11 @@ namespace SYVOLIA.CmostPlus.Validation
         }
 
         /// <summary>
-        /// setups up the min, max, and conversion function based on the operand type
+        /// sets up the min, max, and conversion function based on the operand type
         /// </summary>
         private void SetupConversion()
         {
-            //  this method is called everytime the properties are validated, so 
+            //  this method is called every time the properties are validated, so 
             //  we only need to set things up once. This could be moved to the constructor,
             //  but that requires that OperandType is set before the constructor used (not guaranteed)
             //  or this gets pulled out into its own method and all implementors need to call.

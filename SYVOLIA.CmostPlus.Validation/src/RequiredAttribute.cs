@@ -14,7 +14,7 @@ namespace SYVOLIA.CmostPlus.Validation
         }
 
         /// <summary>
-        /// Validates that the value isnt null or empty
+        /// Validates that the value isn't null or empty
         /// </summary>
         public override ValidationResult IsValid(object value, ValidationContext context)
         {

@@ -70,7 +70,7 @@ namespace SYVOLIA.CmostPlus.Validation
                     }
                 }
 
-                // falls back to member name if diplay name not set
+                // falls back to member name if display name not set
                 if (string.IsNullOrEmpty(displayName))
                 {
                     // The member name is cached as the display name until MemberName changes.
